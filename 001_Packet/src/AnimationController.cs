@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class AnimationController : MonoBehaviour {
+	public virtual void NotifyAvatarChange(){
+
+	}
+}

@@ -1,0 +1,4 @@
+public class CMessengerDefinition {
+    public string messengerAdminId;
+    public string messengerAdminPic;
+}

@@ -1,0 +1,6 @@
+public class CMessengerTalk
+{
+	public float camHeightNormal;
+	
+	public float camHeightKeyboard;
+}

@@ -1,0 +1,6 @@
+public class ConstDistAndTargetHeight
+{
+	public int dist;
+	
+	public float th;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DefaultBriefOffInfo : MonoBehaviour
+{
+    public DefaultBriefOffInfo()
+    {
+
+    }
+}

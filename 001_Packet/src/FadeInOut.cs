@@ -1,0 +1,6 @@
+public class FadeInOut
+{
+	public float fadeIn;
+	
+	public float fadeOut;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class FeetDistLimitInfo : MonoBehaviour
+{
+    public float maxKneeDist;
+    public float maxFeetDist;
+}

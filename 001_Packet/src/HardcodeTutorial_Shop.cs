@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public partial class HardcodeTutorial
+{
+    public class Shop : TutorialBase
+    {
+    }
+}

@@ -1,0 +1,4 @@
+public class MatToTextureRequestMap : AsyncRequestMap<string, AsyncRequest<LiaComposeResult>, LiaComposeResult>
+{
+
+}

@@ -1,0 +1,4 @@
+public abstract class PNProvider
+{
+    public abstract string GetRegistrationId();
+}

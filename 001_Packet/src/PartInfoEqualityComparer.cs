@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+public class PartInfoEqualityComparer :IEqualityComparer<List<PartInfo>> {
+    
+    private const int _multiplier = 89;
+
+    public bool Equals(List<PartInfo> x, List<PartInfo> y) {
+        return x.IsListEqual(y);
+    }
+
+    public int GetHashCode(List<PartInfo> obj) {
+        return obj.GetHashCode();
+    }
+}

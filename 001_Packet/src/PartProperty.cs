@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PartProperty : MonoBehaviour {
+	public string assetName;
+	public GameObject originalPrefab;
+}

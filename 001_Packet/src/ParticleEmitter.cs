@@ -1,0 +1,7 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class ParticleEmitter : MonoBehaviour {
+	
+	public List<string> targetParts;
+}

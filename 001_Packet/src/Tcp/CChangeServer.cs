@@ -1,0 +1,13 @@
+namespace Tcp
+{
+    public class CChangeServer : RespondableClientPacket<CChangeServer.ReceiveData>
+    {
+        protected override void OnResponse(ReceiveData data)
+        {
+        }
+
+        public class ReceiveData : ReceiveDataBase
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Tcp
+{
+	public class CContestChat : ClientPacket
+	{
+		public string msg;
+		public CContestChat(string msg)
+		{
+			this.msg = msg;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace Tcp
+{
+    public class CContestDecisionMaking : ClientPacket
+    {
+        public int select;
+        public CContestDecisionMaking(int select)
+        {
+            this.select = select;
+        }
+    }
+}

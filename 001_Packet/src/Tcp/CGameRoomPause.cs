@@ -1,0 +1,11 @@
+namespace Tcp
+{
+    public class CGameRoomPause : ClientPacket
+    {
+        public CGameRoomPause()
+        {
+
+        }
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace Tcp
+{
+	public class CPing : ClientPacket {
+		public CPing()
+		{
+			
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace Tcp
+{
+	public class CPingAck : ClientPacket {
+		public CPingAck()
+		{
+			
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace Tcp
+{
+    public class SContestKickUser : ServerPacket
+    {
+        public SContestKickUser()
+        {
+        }
+        
+        public override void OnReceive()
+        {
+            Singleton<ContestGameData>.instance.OnKickUser();
+        }
+    }
+}

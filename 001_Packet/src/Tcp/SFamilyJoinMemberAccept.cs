@@ -1,0 +1,16 @@
+namespace Tcp
+{
+	public class SFamilyJoinMemberAccept : ServerPacket
+	{
+		public string familyId;
+
+		public SFamilyJoinMemberAccept()
+		{
+		}
+
+		public override void OnReceive()
+		{
+			FamilyManager.OnReiceveJoinMemberAccept(familyId);
+		}
+	}
+}

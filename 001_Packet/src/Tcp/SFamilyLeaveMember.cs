@@ -1,0 +1,16 @@
+namespace Tcp
+{
+	public class SFamilyLeaveMember : ServerPacket
+	{
+		public string leaveMemberId;
+
+		public SFamilyLeaveMember()
+		{
+		}
+
+		public override void OnReceive()
+		{
+			FamilyManager.OnReiceveLeaveMemberNoti(leaveMemberId);
+		}
+	}
+}

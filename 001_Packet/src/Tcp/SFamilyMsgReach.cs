@@ -1,0 +1,14 @@
+namespace Tcp
+{
+	public class SFamilyMsgReach : ServerPacket
+	{
+		public SFamilyMsgReach()
+		{
+		}
+
+		public override void OnReceive()
+		{
+			FamilyManager.OnRecieveNewMsgNoti();
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace Tcp
+{
+    public class SGameRoomShowFirstRoundInfo : ServerPacket
+    {
+        public SGameRoomShowFirstRoundInfo()
+        {
+        }
+
+        public override void OnReceive()
+        {
+            Singleton<ContestGameData>.instance.OnGameRoomShowFirstRoundInfo();
+        }
+    }
+}

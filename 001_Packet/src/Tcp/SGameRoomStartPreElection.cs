@@ -1,0 +1,14 @@
+namespace Tcp
+{
+    public class SGameRoomStartPreElection : ServerPacket
+    {
+        public SGameRoomStartPreElection()
+        {
+
+        }
+
+        public override void OnReceive()
+        {
+        }
+    }
+}

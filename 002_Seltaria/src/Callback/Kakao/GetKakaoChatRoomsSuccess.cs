@@ -1,0 +1,4 @@
+namespace Seltaria.Callback.Kakao
+{
+    public delegate void OnGetKakaoChatRoomsSuccess(System.Collections.Generic.List<object> chatRooms);
+}

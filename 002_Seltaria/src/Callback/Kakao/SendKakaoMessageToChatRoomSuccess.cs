@@ -1,0 +1,4 @@
+namespace Seltaria.Callback.Kakao
+{
+    public delegate void OnSendKakaoMessageToChatRoomSuccess();
+}

@@ -1,0 +1,4 @@
+namespace Seltaria.Callback
+{
+    public delegate void OnUseCouponSuccess();
+}
