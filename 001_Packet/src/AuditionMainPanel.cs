@@ -1,4 +1,3 @@
-using ClothData;
 using System;
 using System.Collections;
 using System.Collections.Generic;

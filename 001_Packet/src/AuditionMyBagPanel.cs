@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ObsaVan;
 using UnityEngine;
 using UnityEngine.UI;
-using ClothData;
 using Packet;
 
 public class AuditionMyBagPanel : MyBagPanel {

@@ -3,7 +3,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
-using ClothData;
 using Packet;
 
 public class AuditionPlayPanel : FashionShowContext {

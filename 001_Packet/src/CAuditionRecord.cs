@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SeltariaDataCommon;
 
 /// <summary>
 /// 오디션 기록

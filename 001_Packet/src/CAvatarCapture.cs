@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.Contracts;
-using SeltariaDataCommon;
 
 public class CAvatarCapture
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SeltariaDataCommon;
 
 /// <summary>
 /// 베스트 드레서 정보

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NGUI.Utils;
-using SeltariaDataCommon;
 using UnityEngine;
 using UnityEngine.Assertions;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SeltariaDataCommon;
 
 /// <summary>
 /// 소즈 의상 홀더

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using P2T;
 
 public class ChapterClearPanel : PanelContext
 {

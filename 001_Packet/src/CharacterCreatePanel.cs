@@ -4,9 +4,7 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using UnityStandardAssets.ImageEffects;
 
-using P2T;
 
 public class CharacterCreatePanel : PanelContext
 {

@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using System.Collections;
 using Packet;
-using LitJson;
-using DECO.Define;
-using DECO.Avatar;
 
 public class ContestMainPanel : PanelContext, IAvatarVisibleControllable
 {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using fLib.Json;
-using fLib.Json.Mapper.Internal;
 
 public class CostumeConceptDefinition
 {

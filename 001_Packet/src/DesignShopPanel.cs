@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using SeltariaSDK;
 
 /*
  * 공용되는 치장 가게 을 처리하는 Panel의 코드 이다.

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using AssetBundles;
 
 public class EffectCanvas : MonoBehaviour, IRepresentativeAssetIndicator
 {

@@ -1,8 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using lanronix;
-using SeltariaSDKCore;
-using ProductionConst;
 using UnityEngine;
 using UnityEngine.UI;
 

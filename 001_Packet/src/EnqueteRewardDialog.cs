@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using lanronix;
-using ProductionConst;
 using UnityEngine;
 using UnityEngine.UI;
 

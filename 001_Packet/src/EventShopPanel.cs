@@ -4,8 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using System;
-using Shop;
-using Mix.SDK2;
 
 public class EventShopPanel : DressRoomPanelBase
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using LitJson;
 
 public abstract class FashionBattleContext : PanelContext
 {
@@ -450,7 +449,7 @@ public abstract class FashionBattleContext : PanelContext
 
     void OnMultiCamAnimEventActivate(string param)
     {
-        Dictionary<string, string> paramDict = LitJson.JsonMapper.Deserialize<Dictionary<string, string>>(param);
+        Dictionary<string, string> paramDict = JsonMapper.Deserialize<Dictionary<string, string>>(param);
 
         foreach (var elem in paramDict)
         {
@@ -476,7 +475,7 @@ public abstract class FashionBattleContext : PanelContext
 
     private void DoProcessCEvent(string param)
     {
-        List<int> indices = LitJson.JsonMapper.Deserialize<List<int>>(param);
+        List<int> indices = JsonMapper.Deserialize<List<int>>(param);
 
         Camera prevCam = _multicamAnim.GetCurCamera();
 

@@ -1,7 +1,5 @@
 using UnityEngine;
-using Facepunch;
 using LRUCache;
-using LitJson;
 
 public class JsonManager : Singleton<JsonManager>
 {

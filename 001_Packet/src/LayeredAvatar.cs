@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 
-using DALSATRO.Util;
 
 public class LayeredAvatar : MonoBehaviour
 {

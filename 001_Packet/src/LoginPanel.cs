@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using ABManager;
-using LitJson;
 using UnityEngine;
 using UnityEngine.UI;
 

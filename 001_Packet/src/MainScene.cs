@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using System;
 using System.Linq;
-using SeltariaSDK;
 
 public class MainScene : SceneBase
 {

@@ -1,10 +1,6 @@
-using Velnevan;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using AuthProvider;
-using Data;
-using SimpleJSON;
 using System;
 using UnityEngine.Assertions;
 using UnityEngine.UI;

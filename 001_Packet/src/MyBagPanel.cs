@@ -3,8 +3,6 @@ using System.CodeDom;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using CLObjectPooling;
-using PopPetWithHeroPointrStars;
 using UnityEngine;
 using UnityEngine.UI;
 

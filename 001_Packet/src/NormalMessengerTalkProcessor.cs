@@ -1,8 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SimpleJSON;
-using Data;
-using Json;
 
 public class NormalMessengerTalkProcessor : IMessengerTalkProcessor
 {

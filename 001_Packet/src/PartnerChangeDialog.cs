@@ -1,5 +1,4 @@
 using UnityEngine;
-using neko;
 
 public class PartnerChangeDialog : ModalPanel
 {

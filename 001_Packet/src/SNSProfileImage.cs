@@ -1,5 +1,4 @@
 using System;
-using Cloud.SNS;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using Seltaria;
-using MiniJSON;
 
 public class SeltariaAuthProvider : AuthProvider
 {

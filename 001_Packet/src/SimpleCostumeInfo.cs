@@ -1,4 +1,3 @@
-using fLib.Json;
 using System.Collections.Generic;
 
 public class SimpleCostumeInfo

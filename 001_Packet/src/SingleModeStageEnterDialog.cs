@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using GameDB;
-using ItemAcquisition;
-using TeamContestUnit;
 
 public class SingleModeStageEnterDialog : ModalPanel
 {

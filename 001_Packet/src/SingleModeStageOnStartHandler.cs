@@ -1,12 +1,7 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using GameMessage;
-using Mobilink;
-using TeamContestUnit;
-using GameDB;
 using Firebase.Analytics;
-using GA;
 
 public class SingleModeStageOnStartHandler
 {

@@ -1,8 +1,6 @@
 using UnityEngine.UI;
 using System.Collections.Generic;
 using System.Collections;
-using GameDB;
-using Holoville.HOTween;
 using UnityEngine;
 
 public class SingleModeStageOutroPanel : SingleModeStagePanelBase

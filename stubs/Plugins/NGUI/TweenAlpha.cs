@@ -1,0 +1,4 @@
+// Stand-in for NGUI (Tasharen): TweenAlpha; nothing animates.
+public class TweenAlpha : UITweener
+{
+}

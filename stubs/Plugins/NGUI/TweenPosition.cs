@@ -1,0 +1,4 @@
+// Stand-in for NGUI (Tasharen): TweenPosition; nothing animates.
+public class TweenPosition : UITweener
+{
+}

@@ -1,0 +1,10 @@
+// Stand-in for NGUI (Tasharen): UITweener, the base of the tweens; playing only enables it, nothing animates.
+using UnityEngine;
+
+public class UITweener : MonoBehaviour
+{
+	public void Play(bool forward)
+	{
+		enabled = true;
+	}
+}

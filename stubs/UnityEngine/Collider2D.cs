@@ -1,0 +1,14 @@
+// Stand-in for the Unity engine: Collider2D and BoxCollider2D; shapes are stored, there is no physics.
+namespace UnityEngine
+{
+	public class Collider2D : Behaviour
+	{
+		public bool isTrigger { get; set; }
+		public Vector2 offset { get; set; }
+	}
+
+	public class BoxCollider2D : Collider2D
+	{
+		public Vector2 size { get; set; } = Vector2.one;
+	}
+}

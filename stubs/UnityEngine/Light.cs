@@ -1,0 +1,31 @@
+// Stand-in for the Unity engine: Light (+LightType, LightShadows); settings are stored, nothing is lit.
+namespace UnityEngine
+{
+	public enum LightType
+	{
+		Spot = 0,
+		Directional = 1,
+		Point = 2,
+		Area = 3,
+	}
+
+	public enum LightShadows
+	{
+		None = 0,
+		Hard = 1,
+		Soft = 2,
+	}
+
+	public class Light : Behaviour
+	{
+		public LightType type { get; set; } = LightType.Point;
+		public Color color { get; set; } = Color.white;
+		public float intensity { get; set; } = 1f;
+		public float bounceIntensity { get; set; } = 1f;
+		public LightShadows shadows { get; set; }
+		public float shadowStrength { get; set; } = 1f;
+		public float range { get; set; } = 10f;
+		public float spotAngle { get; set; } = 30f;
+		public int cullingMask { get; set; } = -1;
+	}
+}
