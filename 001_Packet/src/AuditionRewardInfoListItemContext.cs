@@ -32,7 +32,7 @@ public class AuditionRewardInfoListItemContext : ListItemContext
                 }
             }
 
-            _labelRewardCnt.text = string.Format("{0} {1}", ST.Get(data.rewardInfo.rewards[0].type.ToString()), data.rewardInfo.rewards[0].GetDisplayAmount(autoUnit: false, isFromType: RewardFromType.AuditionRecord));
+            _labelRewardCnt.text = string.Format("{0} {1}", ST.Get(data.rewardInfo.rewards[0].type.ToString()), data.rewardInfo.rewards[0].GetDisplayAmount(false, RewardFromType.AuditionRecord));
         }
     }
 

@@ -103,7 +103,7 @@ public class BrandNewSetEventPanel : PanelContext
 
             eac.Init(idle.animationClips[0], animInfoMap);
             yield return 0;
-            int aniCnt = npcAni.type == NpcAniPrototype.Type.Iter ? 1 : npcAni.ani.Count;
+            int aniCnt = npcAni.type == NpcAniSeqType.rnd ? 1 : npcAni.ani.Count;
             List<string> aniNames = new List<string>();
             for (int j = 0; j < aniCnt; j++)
                 aniNames.Add(string.Format("action{0}", j));

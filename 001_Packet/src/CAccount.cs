@@ -47,7 +47,7 @@ public class CAccount
     public int selectedEnqueteIdx = 0;
 
 	// 누적 구매 유료재화(누적량에 따라 결제 후 메일링)
-	public CAccmGemUsageInfo accmGemUsageInfo = null;
+	public CAccmGemUsageInfo accmGemUsageInfo;
 
 	// 핫딜 구매 정보
 	public List<string> purchasedHotdeal = null;

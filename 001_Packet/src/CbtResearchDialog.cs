@@ -45,7 +45,7 @@ public class CbtResearchDialog : ModalPanel
 
         for (int i = 0; i < qProto.a.Count; ++i)
         {
-            _items.Add(new ResearchAnswerListItemContext.DataPrototype(qProto.a[i]));
+            _items.Add(new ResearchAnswerListItemContext.DataPrototype(qProto.a[i], false));
         }
 
         _nextButton.gameObject.SetActive(Def.researchDefinition.cbtResearch.Count > curQIndex + 1);

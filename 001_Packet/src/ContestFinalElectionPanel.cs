@@ -367,7 +367,7 @@ public class ContestFinalElectionPanel : PanelContext, IAvatarVisibleControllabl
         UI.ShowMessageBoxST(
             "ContestLeave",
             () => {LeaveRoom(true, false, action);},
-            ignoreBlocker: true
+            hasCancel: false
         );
         return true;
     }

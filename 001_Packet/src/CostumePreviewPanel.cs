@@ -36,7 +36,7 @@ public class CostumePreviewPanel : PanelContext
 
         for(int i = 0; i < rewards.Count; ++i)
         {
-            this._rewards.Add(new RewardListItemContext.DataPrototype(rewards[i]));
+            this._rewards.Add(new RewardListItemContext.DataPrototype(rewards[i], false, null));
             _decoGrid.GetChild(i).gameObject.SetActive(true);
         }
     }

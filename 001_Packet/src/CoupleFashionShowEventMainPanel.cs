@@ -170,7 +170,7 @@ public class CoupleFashionShowEventMainPanel : PanelContext
 					string nPalette = loadedNpcInfo.parts[i].p[ii];
 					if(!string.IsNullOrEmpty(nPalette))
 					{
-						LiaPaletteManager.LiaPalette nLiaPalette = Singleton<LiaPaletteManager>.instance.Get(nPalette);
+						var nLiaPalette = Singleton<LiaPaletteManager>.instance.Get(nPalette);
 						if(nLiaPalette == null)
 						{
 							loadedNpcInfo.parts[i].p[ii] = null;

@@ -273,7 +273,7 @@ public class CoupleFashionShowScoreContext : MonoBehaviour
                         _getRewardCnt.transform.localScale = new Vector3(1f, v2, 1f);
                         _eventTokenIcon.transform.localScale = new Vector3(2f, 2f * v2, 2f);
                     }, 
-                    Util.EasedInOutValue);
+                    null, Util.EasedInOutValue);
                 }
 
                 _score.text = string.Format("{0:####}<size={1}>{2}</size>", Mathf.RoundToInt(prevChrScore + v), _score.fontSize - 20, ST.Get("unit_score"));

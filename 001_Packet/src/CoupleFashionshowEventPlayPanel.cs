@@ -153,7 +153,7 @@ public class CoupleFashionshowEventPlayPanel : FashionBattleContext
                 npcAniProto = Def.npcDefinition.npcAnis[tc.npcAnis[i]];
             else
                 npcAniProto = Def.npcDefinition.npcAnis[npcDef.anim_play];
-            int poseCnt = ((npcAniProto.type == NpcAniType.constant) ? 1 : npcAniProto.ani.Count);
+            int poseCnt = ((npcAniProto.type == NpcAniSeqType.rnd) ? 1 : npcAniProto.ani.Count);
 
             List<string> aniNames = new List<string>();
             for (int j = 0; j < poseCnt; ++j)

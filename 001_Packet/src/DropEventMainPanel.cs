@@ -110,13 +110,13 @@ public class DropEventMainPanel : PanelContext
             var animInfoMap = default(Dictionary<string, EmotionAnimationClipInfo>);
             var idle = default(AnimationClipHolder);
             var npcAni = Def.npcDefinition.npcAnis[animName];
-            npcAni.GetAnimSequence(out idle, ref animInfoMap, "action", useRandomAnim: false);
+            npcAni.GetAnimSequence(out idle, ref animInfoMap, "action", false);
 
             eac.Init(idle.animationClips[0], animInfoMap);
 
             yield return 0;
 
-            int aniCnt = (npcAni.type == AniType.loop) ? 1 : npcAni.ani.Count;
+            int aniCnt = (npcAni.type == NpcAniSeqType.rnd) ? 1 : npcAni.ani.Count;
             List<string> aniNames = new List<string>();
             for (int j = 0; j < aniCnt; j++)
             {

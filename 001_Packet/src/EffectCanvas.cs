@@ -193,7 +193,7 @@ public class EffectCanvas : MonoBehaviour, IRepresentativeAssetIndicator
 			reservedAnimations[type]++;
 	}
 
-	public void StartAnimation(CReward reward, GameObject fromObject, bool isAlreadyAdded, Action onFinish = null)
+	public void StartAnimation(CReward reward, GameObject fromObject, bool isAlreadyAdded = true, Action onFinish = null)
 	{
 		switch (reward.type)
 		{
@@ -740,7 +740,7 @@ public class EffectCanvas : MonoBehaviour, IRepresentativeAssetIndicator
 	{
 		_prefabLoader.EnsureLoad();
 		_dmExpTemplate = _prefabLoader.GetObject<DailyMissionGiftTemplate>();
-		OverlayIconManager.Instance.BlockInput(autoUnblockAfter3sec: false);	// 파티클 생성속도가 0.4초고, 0.8초가량 애니메이션되는데, 3초 지나면 입력이 가능해서 경합of상태 생기는 문제로 auto Unblock을 끕니다.
+		OverlayIconManager.Instance.BlockInput();	// 파티클 생성속도가 0.4초고, 0.8초가량 애니메이션되는데, 3초 지나면 입력이 가능해서 경합of상태 생기는 문제로 auto Unblock을 끕니다.
 		RewardType type = itemReward.type;
 
 		int amount = itemReward.GetAmount();

@@ -170,7 +170,7 @@ public class EventPopupPanel : PanelContext
             
             yield return 0;
             
-            int aniCnt = (npcAni.type == AnimePatternType.SEQUENCE) ? 1 : npcAni.ani.Count;
+            int aniCnt = (npcAni.type == NpcAniSeqType.rnd) ? 1 : npcAni.ani.Count;
             List<string> aniNames = new List<string>();
             for (int num = 0; num < aniCnt; ++num)
             {

@@ -494,7 +494,7 @@ public class EventShopPanel : DressRoomPanelBase
 
                         if (Def.costumeDefinition.costumes.ContainsKey(costumeId))
                         {
-                            Mix.PhoneInterface.analyzerProvider.BuyClothes(Def.costumeDefinition.costumes[costumeId].type, Mix.GA.PathIntoShop.None);
+                            PhoneInterface.analyzerProvider.BuyClothes(Def.costumeDefinition.costumes[costumeId].type, GA.PathIntoShop.None);
                         }
                     }
                 });

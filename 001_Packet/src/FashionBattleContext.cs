@@ -305,7 +305,7 @@ public abstract class FashionBattleContext : PanelContext
         {
             npcAnis.Add(Def.npcDefinition.npcAnis[tc.npcAnis[i]]);
 
-            int count = npcAnis[i].type == NpcAniType.PingPong ? 1 : npcAnis[i].ani.Count;
+            int count = npcAnis[i].type == NpcAniSeqType.rnd ? 1 : npcAnis[i].ani.Count;
 
             List<string> aniNames = new List<string>();
 

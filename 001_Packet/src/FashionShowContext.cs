@@ -322,7 +322,7 @@ public abstract class FashionShowContext : PanelContext
 		yield return new WaitForSeconds (stopTime - 0.5f);
 
 		var npc = Def.npcDefinition.npcAnis [tc.npcAnis [0]];
-		int aniCnt = npc.type == NpcAniPrototype.NpcAniType.Auto ? 1 : npc.ani.Count;
+		int aniCnt = npc.type == NpcAniSeqType.rnd ? 1 : npc.ani.Count;
 		List<string> aniNames = new List<string> ();
 		for (int i = 0; i < aniCnt; ++i) {
 			aniNames.Add (string.Format ("action{0}", i));

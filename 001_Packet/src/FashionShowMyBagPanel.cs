@@ -286,7 +286,7 @@ public class FashionShowMyBagPanel : MyBagPanel {
 	public IEnumerator ShowDyeTutoAvatar(int phase) {
 		var rotationSpeed = this.targetCamera.rotationSpeedInThreshold;
 		if(phase == 0) {
-			this.PanelContext._bg.SetActive(false);
+			PanelContext._bg.SetActive(false);
 			foreach(var graphic in this.GetComponentsInChildren<Graphic>()) {
 				graphic.enabled = false;
 			}
@@ -318,7 +318,7 @@ public class FashionShowMyBagPanel : MyBagPanel {
 	}
 
 	public IEnumerator HideDyeTutoAvatar() {
-		this.PanelContext._bg.SetActive(true);
+		PanelContext._bg.SetActive(true);
 		foreach(var graphic in this.GetComponentsInChildren<Graphic>()) {
 			graphic.enabled = true;
 		}

@@ -150,6 +150,7 @@ public partial class HardcodeTutorial
         private HashSet<PanelEventType> acceptablePanelEvents;
         private ScrollRect[] scrollRects;
 
+        public GenericPhaseBase() : this(new HashSet<PanelEventType> { PanelEventType.AppearFinish, PanelEventType.UncoverFinish, PanelEventType.Running }) { }
         public GenericPhaseBase(HashSet<PanelEventType> acceptablePanelEvents)
         {
             this.acceptablePanelEvents = acceptablePanelEvents;

@@ -86,7 +86,7 @@ public partial class HardcodeTutorial
 
             private void OnClickSelectCompleteHook(string rouletteId)
             {
-                _talkPanel.UpdateUI();
+                _talkPanel.UpdateUI(false);
                 _talkPanel.FriendRoulettePresent(rouletteId);
             }
 
@@ -94,7 +94,7 @@ public partial class HardcodeTutorial
             {
                 _rouletteContext._rollBtn.interactable = false;
 
-                new Packet.RouletteRewardGet(_rouletteContext.messengerRewardId).Send(_rouletteContext
+                new Packet.RouletteRewardGet(_rouletteContext.messengerRewardId, null, true).Send(_rouletteContext
                     .OnReceiveRouletteRoll);
             }
 
@@ -177,7 +177,7 @@ public partial class HardcodeTutorial
                             NotiQueue.Instance.RemoveNoti(NotiType.FriendRouletteRemain,
                                 new List<string> {talkContext.talkElem.speaker, talkContext.talkElem.rewardInfo.id});
 
-                            panel.OnReceiveMessengerReward(talkContext, reward);
+                            panel.OnReceiveMessengerReward(talkContext, reward, false);
                             panel.SendThxMsg(reward);
                         }, false, ST.Get("elly"));
                 }

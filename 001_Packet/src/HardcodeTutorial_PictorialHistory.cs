@@ -74,7 +74,7 @@ public partial class HardcodeTutorial
                 appraisal.participants = new List<CPictorialAppraisal.AppraisedPictorialInfo>();
                 appraisal.participants.Add(new CPictorialAppraisal.AppraisedPictorialInfo(GameData.Account.id,
                     GameData.Character.gender, 0,
-                    string.Empty));
+                    string.Empty, null));
 
                 appraisal.rewardGetIds = new HashSet<string>();
                 appraisal.rewardGetIds.Add(GameData.Account.id);

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 public class ItemAcquisitionPathBtnListItemContext : ListItemContext
 {
-	public struct DataPrototype
+	public class DataPrototype
 	{
 		public string stockId;
 

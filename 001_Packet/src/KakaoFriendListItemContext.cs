@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 public class KakaoFriendListItemContext : ListItemContext
 {
-	public struct DataPrototype
+	public class DataPrototype
 	{
 		public int lev;
 

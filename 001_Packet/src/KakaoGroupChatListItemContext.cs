@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 public class KakaoGroupChatListItemContext : ListItemContext
 {
-	public struct DataPrototype
+	public class DataPrototype
 	{
 		public SNSProvider.CKakaoChatRoom roomObj;
 		public bool isDisabled;

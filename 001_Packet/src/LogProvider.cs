@@ -90,19 +90,19 @@ public abstract class LogProvider
     public virtual void LogContestEnd(string tcKey, int realUserCnt, int durationSecs, bool isFinished)
     {
     }
-    public virtual void LogGemGet(int amt, GetUseType getType, RewardFromType? rewardType)
+    public virtual void LogGemGet(int amt, GetUseType getType, RewardFromType? rewardType = null)
     {
     }
     public virtual void LogGemUse(int amt, GetUseType useType)
     {
     }
-    public virtual void LogMoneyGet(int amt, GetUseType getType, RewardFromType? rewardType)
+    public virtual void LogMoneyGet(int amt, GetUseType getType, RewardFromType? rewardType = null)
     {
     }
     public virtual void LogMoneyUse(int amt, GetUseType useType)
     {
     }
-    public virtual void LogCtMoneyGet(int amt, GetUseType getType, RewardFromType? rewardType)
+    public virtual void LogCtMoneyGet(int amt, GetUseType getType, RewardFromType? rewardType = null)
     {
     }
     public virtual void LogCtMoneyUse(int amt, GetUseType useType)
@@ -114,7 +114,7 @@ public abstract class LogProvider
     public virtual void LogSpMoneyUse(int amt, GetUseType useType)
     {
     }
-    public virtual void LogPtMoneyGet(int amt, GetUseType getType, RewardFromType? rewardType)
+    public virtual void LogPtMoneyGet(int amt, GetUseType getType, RewardFromType? rewardType = null)
     {
     }
     public virtual void LogPtMoneyUse(int amt, GetUseType useType)
@@ -132,19 +132,19 @@ public abstract class LogProvider
     public virtual void LogFgMoneyUse(int amt, GetUseType useType)
     {
     }
-    public virtual void LogAdMoneyGet(int amt, GetUseType getType, RewardFromType? rewardType)
+    public virtual void LogAdMoneyGet(int amt, GetUseType getType, RewardFromType? rewardType = null)
     {
     }
     public virtual void LogAdMoneyUse(int amt, GetUseType useType)
     {
     }
-    public virtual void LogGachaTicketGet(int amt, GetUseType getType, RewardFromType? rewardType)
+    public virtual void LogGachaTicketGet(int amt, GetUseType getType, RewardFromType? rewardType = null)
     {
     }
     public virtual void LogGachaTicketUse(int amt, GetUseType useType)
     {
     }
-    public virtual void LogSboxVoucherGet(int amt, GetUseType getType, RewardFromType? rewardType)
+    public virtual void LogSboxVoucherGet(int amt, GetUseType getType, RewardFromType? rewardType = null)
     {
     }
     public virtual void LogSboxVoucherUse(int amt, GetUseType useType)

@@ -315,7 +315,7 @@ public class LoginPanel : PanelContext, ILoginStateViewer
 
 	IEnumerator Process()
 	{
-		IsDebug = Debug.isDebugBuild;
+		IsDebug = UnityEngine.Debug.isDebugBuild;
 		Version = Application.version;
 		ClickNoticeVisible = false;
 		ProgressBarVisible = false;
@@ -384,7 +384,7 @@ public class LoginPanel : PanelContext, ILoginStateViewer
 		{
 		}, t =>
 		{
-			UI.ShowMessageBoxST("AssetTimeout", null, onClicked : (b) =>
+			UI.ShowMessageBoxST("AssetTimeout", null, onClose : (b) =>
 			{
 				Application.Quit();
 			});
@@ -522,21 +522,21 @@ public class LoginPanel : PanelContext, ILoginStateViewer
 			{
 				if (isAllowedIP)
 				{
-					UI.ShowMessageBoxST("MaintenanceAllowedIP", null, onClicked : (b) =>
+					UI.ShowMessageBoxST("MaintenanceAllowedIP", null, onClose : (b) =>
 					{
 						ay.SetDone();
 					});
 				}
 				else if (Session.instance.GetConfig().GetAllowedMaintenanceServerEnter(PhoneInterface.authProvider.localUser.GetAccountId()))
 				{
-					UI.ShowMessageBoxST("MaintenanceAdminId", null, onClicked : (b) =>
+					UI.ShowMessageBoxST("MaintenanceAdminId", null, onClose : (b) =>
 					{
 						ay.SetDone();
 					});
 				}
 				else
 				{
-					UI.ShowMessageBox(ST.Get("titleServerMaintenance"), maintenanceMsg, onClicked : (b) =>
+					UI.ShowMessageBox(ST.Get("titleServerMaintenance"), maintenanceMsg, onClose : (b) =>
 					{
 						Application.Quit();
 					});

@@ -319,7 +319,7 @@ public class MainMenuPanel : PanelContext, IAvatarVisibleControllable
 		
 		Util.RollUp (this, 0.1f, 1f, 0f, v => {
 			groupHideBtn.alpha = v;
-		}, null, () => {
+		}, null, null, () => {
 			groupHideBtn.gameObject.SetActive(false);
 			UI.UnblockInput ();
 		});
@@ -345,7 +345,7 @@ public class MainMenuPanel : PanelContext, IAvatarVisibleControllable
 			
 			Util.RollUp (this, 0.1f, 1, 0f, v => {
 				groupUI.alpha = v;
-			}, null, () => {
+			}, null, null, () => {
 				groupUI.gameObject.SetActive(false);
 				emc.StopSeq();
 				tac.enabled = true;

@@ -212,8 +212,8 @@ public class MessengerTabPanel : MonoBehaviour, IMessengerEventHandler, OnMessen
             var isRecved = GameData.Account.IsAlreadyRecvedKakaoInviteReward(i);
             var catGetReward = GameData.Account.CanGetRecvKakaoInviteReward(i);
 
-            _kakaoInviteRewards.Add(new KakaoInviteRewardListItemContext.DataPrototype(rewardInfo.reward, isRecved: false, rewardFromType: RewardFromType.KakaoInvite,
-                alreadyRecved: isRecved, canGetReward: catGetReward));
+            _kakaoInviteRewards.Add(new KakaoInviteRewardListItemContext.DataPrototype(rewardInfo.reward, alreadyBonusApplied: false, fromType: RewardFromType.KakaoInvite,
+                alreadyGet: isRecved, canGetReward: catGetReward));
         }
     }
 
@@ -523,10 +523,10 @@ public class MessengerTabPanel : MonoBehaviour, IMessengerEventHandler, OnMessen
             UI.Appear<SimpleRewardGetPanel>(p =>
             {
                 p.Init(new List<CReward>() { r.reward }, RewardFromType.KakaoInvite, true);
-            }, modal: true);
+            }, blockInput: true);
 
             var rewardData = (KakaoInviteRewardListItemContext.DataPrototype)_kakaoInviteRewards[index];
-            _kakaoInviteRewards[index] = new KakaoInviteRewardListItemContext.DataPrototype(rewardData, alreadyRecved: true);
+            _kakaoInviteRewards[index] = new KakaoInviteRewardListItemContext.DataPrototype(rewardData, alreadyGet: true);
         });
     }
 }

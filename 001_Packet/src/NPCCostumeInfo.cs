@@ -54,7 +54,7 @@ public class NPCCostumeInfo
             if (p.partType == PartType.Body && !p.assetName.Contains("def"))
             {
                 string a = string.Format("{0}({1})", p.assetName, p.partName);
-                r.Add(new CostumeInfo(p.partName, a, p.p));
+                r.Add(new CostumeInfo(p.partName, a, p.p, false));
             }
 
         }

@@ -30,7 +30,7 @@ public class NormalMessengerTalkProcessor : IMessengerTalkProcessor
 		{
 			var rewardUid = talkContext.talkElem.rewardInfo.reward.GetRouletteId();
             var rewards = Def.rouletteDefinition.roulettes[rewardUid].rewards;
-			panel.dialogState = MessengerTalkPanel.DialogState.Roulette;
+			panel.dialogState = 2;
             panel._dialogRoulettePanel.gameObject.SetActive(true);
 			panel._dialogRoulettePanel.Init(
 				panel,
@@ -39,7 +39,7 @@ public class NormalMessengerTalkProcessor : IMessengerTalkProcessor
 				rewards,
 				(reward) =>
 				{
-					NotiQueue.Instance.RemoveNoti(NotiType.FriendRouletteRemain, new List<string> { talkContext.talkElem.speaker, talkContext.talkElem.rewardInfo.id }, isRefreshNow: true);
+					NotiQueue.Instance.RemoveNoti(NotiType.FriendRouletteRemain, new List<string> { talkContext.talkElem.speaker, talkContext.talkElem.rewardInfo.id }, showOtherNoti: true);
 					panel.OnReceiveMessengerReward(talkContext, reward, false);
 					RemoveMessengerRewardNoti(talkContext.talkElem);
 

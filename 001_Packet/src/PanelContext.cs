@@ -269,7 +269,7 @@ public class PanelContext : MonoBehaviour
         this._curState = PanelState.Top;
         stopwatch.Stop();
         PhoneInterface.analyzerProvider.ChangeScreen(this);
-        PhoneInterface.analyzerProvider.Timing("Panel","appear",stopwatch.ElapsedMilliseconds,this.GetSimpleName());
+        PhoneInterface.analyzerProvider.Timing("Panel","appear",stopwatch.ElapsedMilliseconds,GetType().Name);
     }
 
     // Called by UI
@@ -424,7 +424,7 @@ public class PanelContext : MonoBehaviour
 				if (avatarLighting != null) {
 					avatarLighting.Init (GetComponentInChildren<AvatarArea> ());
 				}
-                RenderUtil.ReapplyShaders(this._bg);
+                RenderUtil.ReapplyShaders(_bg);
                 Util.SetParentPreservingLocalTransform(_bg.transform, UI.instance.BackCamera.transform.parent);
             }
         }

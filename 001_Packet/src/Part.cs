@@ -35,6 +35,7 @@ public static class Part
 
 
     public const string defaultBriefs = "brf";
+    public const string FACE = fc, UPPER_BODY = ub, LOWER_BODY = lb, UPPER_BODY_AND_LOWER_BODY = "lbub", BRIEFS = defaultBriefs, HAND_NAIL_LEFT = hnl, HAND_NAIL_RIGHT = hnr, EYELID = eyelid, EYEBALL = eyeball, EYEBROW = eyebrow, NOSE = nose, LIP = lip;
 
     public const string postFixForTattooPart = "_forTattoo";
 

@@ -121,7 +121,7 @@ public class PhoneInterface : MonoSingleton<PhoneInterface>
 
     public static LanguageType GetSelectedLang()
     {
-        if (MainScene.buildType == BuildType.kinaer) return LanguageType.kr;
+        if (MainScene.buildType == MainScene.BuildType.Local) return LanguageType.kr;
         var savedLang = PlayerPrefs.GetString(LANG_KEY, GetLanguage().ToString());
         try
         {

@@ -69,7 +69,7 @@ public class PictorialAppraisalRankPanel : PanelContext {
 		pictorials = null;
 	}
 		
-	public void Init(List<Pictorial> pictorials, string title, bool forTutorial, List<PictorialUrlInfo> pictorialUrls) {
+	public void Init(List<Pictorial> pictorials, string title, bool forTutorial, List<PictorialUrlInfo> pictorialUrls = null) {
 		myPictorialUrl = null;
 		this.forTutorial = forTutorial;
 		_pictorialLists.Clear ();
@@ -147,7 +147,7 @@ public class PictorialAppraisalRankPanel : PanelContext {
 		}
 	}
 
-	public void Init(List<Pictorial> pictorials, List<CReward> rewards, string title, bool forTutorial, List<PictorialUrlInfo> pictorialUrls) {
+	public void Init(List<Pictorial> pictorials, List<CReward> rewards, string title, bool forTutorial, List<PictorialUrlInfo> pictorialUrls = null) {
 		Init(pictorials, title, forTutorial, pictorialUrls);
 		this.rewards = rewards;
 	}

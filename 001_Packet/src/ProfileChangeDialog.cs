@@ -49,7 +49,7 @@ public class ProfileChangeDialog : ModalPanel
 
 		for (int f = 0; f < GameData.UserFrames.Count; f++)
 		{ // 가지고 있는 프로필 프렘
-			UserFrame userFrame = GameData.UserFrames[f];
+			CUserFrame userFrame = GameData.UserFrames[f];
 			_items.Add(new UserFrameListItemContext.DataPrototype(userFrame.frameId, true));
 			owndFrames.Add(userFrame.frameId);
 		}

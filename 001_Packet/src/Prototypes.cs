@@ -31,7 +31,7 @@ public class NpcAniPrototype
         return 0;
     }
 
-    public void GetAnimSequence(out AnimationClipHolder idle, ref Dictionary<string, EmotionAnimationClipInfo> emotionAnimationClipMap, string actionKeyPrefix, bool appendMode = false)
+    public void GetAnimSequence(out AnimationClipHolder idle, ref Dictionary<string, EmotionAnimationClipInfo> emotionAnimationClipMap, string actionKeyPrefix = "action", bool appendMode = false)
     {
         if (emotionAnimationClipMap == null || !appendMode)
             emotionAnimationClipMap = new Dictionary<string, EmotionAnimationClipInfo>();   // clear
@@ -629,6 +629,7 @@ public class NpcRequestPrototype
 
 public class CSingleModeDefinition
 {
+	public const int NPC_STAGE_CNT = 5;	// 4 stages and the outro for each npc
 	public List<int> clearCountResetPrice;	// 각 Chapter 는 독립된 reset 카운트를 갖으며, clear count 를 reset 할 때 마다 reset 가격을 제공하는 배열에서 다음 번째 가격을 읽어 가격을 갱신한다. 할인을 적용한다.
 	public int resetTimeHour;
 
@@ -851,7 +852,7 @@ public class CSingleModeDefinition
 		{
 			get
 			{
-				if (MainScene.buildType == MainScene.MainSceneBuildType.GooglePlay)
+				if (MainScene.buildType == MainScene.BuildType.Local)
 					return androidPrice;
 				else
 					return iosPrice;

@@ -328,7 +328,7 @@ public class QuizEventContestPanel : PanelContext, IAvatarVisibleControllable
 		_questionText.text = string.Format(ST.Get("quizEventQuestionFormat"), serverLocalDateTime.Month, serverLocalDateTime.Day, ST.Get("contest"));
 		CTasteCatchDefinition tasteProto = Def.GetTasteCatchDefinition(GameData.Character.gender.ToString());
 		stageProto = tasteProto.tasteCatchs[quizData.tcMap[GameData.Character.gender]];
-		SoundManager.PlayBgm(stageProto.statScore[0]);
+		SoundManager.PlayBgm(stageProto.statScore[0], true);
 		CostumeStatType statOfStage = stageProto.statScore[0];
 		for (int i = 0; i < 2; i++)
 		{
@@ -475,9 +475,9 @@ public class QuizEventContestPanel : PanelContext, IAvatarVisibleControllable
 		leftAvatar.gameObject.SetActive(value: true);
 		rightAvatar.gameObject.SetActive(value: true);
 		leftAvatar.SetFacialExpression("default");
-		AsyncRequest<bool> ar1 = leftAvatar.Apply(updateBlendShape: false);
+		AsyncRequest<bool> ar1 = leftAvatar.Apply(false);
 		rightAvatar.SetFacialExpression("default");
-		AsyncRequest<bool> ar2 = rightAvatar.Apply(updateBlendShape: false);
+		AsyncRequest<bool> ar2 = rightAvatar.Apply(false);
 		leftAvatar.transform.localPosition = new Vector3(avatarFinalPosList[0].x, avatarFinalPosList[0].y, -7f);
 		leftAvatar.gameObject.transform.localRotation = Quaternion.Euler(Vector3.zero);
 		rightAvatar.transform.localPosition = new Vector3(avatarFinalPosList[1].x, avatarFinalPosList[1].y, -7f);

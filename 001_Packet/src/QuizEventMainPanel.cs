@@ -90,7 +90,7 @@ public class QuizEventMainPanel : PanelContext
             controller.Init(idle.animationClips[0], aniInfoMap);
             yield return 0; // need for apply new animator.
 
-            int aniCnt = npcAni.type == NpcAniType.ANIM ? 1 : npcAni.ani.Count;
+            int aniCnt = npcAni.type == NpcAniSeqType.rnd ? 1 : npcAni.ani.Count;
             List<string> sequenceNames = new List<string>();
             
             Vector3 initPos = Vector3.zero;
@@ -125,7 +125,7 @@ public class QuizEventMainPanel : PanelContext
         eventInfo = GameData.EventInfo.GetCurrentQuizEventInfo(eventId);
         rewardInfo = Def.eventDefinition.quizRewards[eventId];
 
-        _labelTitle.text = ST.Get(rewardInfo.qType == CEventDefinition.ContentType.pictorialQuiz ? "QuizEventMain_PictorialQuiz" : "QuizEventMain_ContestQuiz");
+        _labelTitle.text = ST.Get(rewardInfo.qType == CEventDefinition.ContentType.pictorial ? "QuizEventMain_PictorialQuiz" : "QuizEventMain_ContestQuiz");
         _labelEventTokenCnt.text = eventInfo.cnt + ST.Get("unit_ea");
         _labelPurchaseTokenCnt1.text = "x " + rewardInfo.rewardSetList[0].cost.ToString();
         _labelPurchaseTokenCnt2.text = "x " + rewardInfo.rewardSetList[1].cost.ToString();

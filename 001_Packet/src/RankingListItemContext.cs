@@ -81,14 +81,14 @@ public class RankingListItemContext : ListItemContext
             _data = value;
 
             _textRank.text = string.Format(ST.Get("format_rank"), _data.rankDelta.rank);
-            int areaIdx = _data.rankingType == RankingDataSource.RankingType.Level ? 0 : 1;
+            int areaIdx = _data.rankingType == RankingDataSource.RankingType.All ? 0 : 1;
             _areaText[areaIdx].SetActive(true);
             _areaText[1 - areaIdx].SetActive(false);
 
             _areaText[areaIdx].transform.Find("t-lev").GetComponent<Text>().text = string.Format(ST.Get("format_level"), _data.lev);
             _areaText[areaIdx].transform.Find("t-name").GetComponent<Text>().text = _data.name;
 
-            if (_data.rankingType != RankingDataSource.RankingType.Level)
+            if (_data.rankingType != RankingDataSource.RankingType.All)
             {
                 string formatKey = _data.rankingType == RankingDataSource.RankingType.Costume ? "formatRankingListCostume" : "formatRankingListDefault";
 

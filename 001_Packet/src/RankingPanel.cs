@@ -311,7 +311,7 @@ public class RankingPanel : PanelContext
 			ch.gender = gender;
 			for (int i = 0; i < proto.costumes[gender].Count; ++i)
 			{
-				ch.costumes.Add(proto.costumes[gender][i].GetCostumeInfo(isPurchased: false));
+				ch.costumes.Add(proto.costumes[gender][i].GetCostumeInfo(false));
 			}
 			int rank	= (page - 1) * RankingDataSource.ITEMS_PER_PAGE + (idx + 1);
 
@@ -381,7 +381,7 @@ public class RankingPanel : PanelContext
 		eac.Init(idle.animationClips[0], animInfoMap);
 
 		yield return 0;
-		int aniCnt	= npcAni.type == EmotionAnimationClipInfo.Type.PLAY_ONCE ? 1 : npcAni.ani.Count;
+		int aniCnt	= npcAni.type == NpcAniSeqType.rnd ? 1 : npcAni.ani.Count;
 		List<string> aniNames	= new List<string>();
 		for (int i = 0; i < aniCnt; i++)
 		{

@@ -33,7 +33,7 @@ public class SnsProfileImageLoader : MonoBehaviour, IDisposable
         Instance.InitWithTexture(texture, displayTag, ranking, frameId);
     }
 
-    public void InitWithFriend(CFriend friend, bool displayTag)
+    public void InitWithFriend(CFriend friend, bool displayTag = false)
     {
         EnsureGameObject();
         Instance.InitWithFriend(friend, displayTag);

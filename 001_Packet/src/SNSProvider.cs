@@ -1,10 +1,10 @@
 using System.Collections;
 using UnityEngine;
-using Seltaria.SeltariaSDK.KakaoPlatform;
+using static Seltaria.SeltariaSDK.KakaoPlatform;
 using System.Collections.Generic;
 using Seltaria;
 using Seltaria.Callback.Kakao;
-using Seltaria.SeltariaSDK;
+using static Seltaria.SeltariaSDK;
 using System;
 
 public class SNSProvider

@@ -142,7 +142,7 @@ public abstract class ShowCaseContext : PanelContext {
 		string showcaseAniName = _avatarContext.GetAvatar(0).gender == Gender.w ? "w_showcase" : "m_showcase";
 		NpcAniPrototype npcAni = Def.npcDefinition.npcAnis[showcaseAniName];
 		
-		int aniCnt = npcAni.type == NpcAniType.Fixed ? 1 : npcAni.ani.Count;
+		int aniCnt = npcAni.type == NpcAniSeqType.rnd ? 1 : npcAni.ani.Count;
 		
 		List<string> aniNames = new List<string>();
 		for(int i = 0; i < aniCnt; ++i) {

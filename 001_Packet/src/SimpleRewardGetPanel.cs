@@ -75,12 +75,12 @@ public class SimpleRewardGetPanel : ModalPanel {
 		if(needBonus) {
 			int newBrandCnt = GameData.BrandNewItemCnt;
 			_bonusItems.Add(new RewardBonusListItemContext.DataPrototype(type:RewardBonusListItemContext.Type.NewBrand,
-																		bonusPt:Def.rewardDefinition.rewBonusByNewItem[newBrandCnt] * 100f,
-																		detailStr:newBrandCnt));
+																		pct:Def.rewardDefinition.rewBonusByNewItem[newBrandCnt] * 100f,
+																		contentNumber:newBrandCnt));
 			int lev = GameData.Account.GetLev();
 			_bonusItems.Add(new RewardBonusListItemContext.DataPrototype(type:RewardBonusListItemContext.Type.Level,
-																		bonusPt:Def.rewardDefinition.rewBonusByLev[lev] * 100f,
-																		detailStr:lev));
+																		pct:Def.rewardDefinition.rewBonusByLev[lev] * 100f,
+																		contentNumber:lev));
 			
 		}
 		
@@ -90,7 +90,7 @@ public class SimpleRewardGetPanel : ModalPanel {
 			CEventDefinition.FeverTimePrototype curFeverTimeEvent = Def.eventDefinition.GetAppliedRewardFeverTimeEvent();
 			
 			if(curFeverTimeEvent != null) {
-				if(fromType == RewardFromType.Single && curFeverTimeEvent.type != FeverTimeReason.SingleStage) {
+				if(fromType == RewardFromType.Single && curFeverTimeEvent.type != CEventDefinition.FeverTimePrototype.FeverType.material) {
 					return;
 				}
 				string detailStr = string.Format(ST.GetFeverTimeST(curFeverTimeEvent.type.ToString()), curFeverTimeEvent.GetBonusCoeff().ToString());
@@ -100,8 +100,8 @@ public class SimpleRewardGetPanel : ModalPanel {
 				
 				if(isApplied) {
 					_bonusItems.Add(new RewardBonusListItemContext.DataPrototype(type:RewardBonusListItemContext.Type.Fever,
-																				 bonusPt:pt,
-																				 detailStr:detailStr));
+																				 pct:pt,
+																				 feverDesc:detailStr));
 				}
 			}
 		}

@@ -59,7 +59,7 @@ public class SingleModeStageOnStartHandler
         }
         else
         {
-            new Packet.SingleModeStageFail(chapterIdx, npcIdx, stageNum).Send(null, null);
+            new Packet.SingleModeStageFail(chapterIdx, npcIdx, stageNum, false).Send(null, null);
 
             UI.Appear<SingleModeStageResultPanel>(p =>
             {

@@ -165,7 +165,7 @@ public class SoundManager : MonoSingleton<SoundManager> {
         MonoSingleton<SoundManager>.instance.audioSourceLobbyBGM.Play();
     }
 
-    public static void ChageLobbyBgm(bool backstage)
+    public static void ChageLobbyBgm(bool backstage = false)
     {
         float curtime = MonoSingleton<SoundManager>.instance.audioSourceLobbyBGM.time;
         GameObject.DestroyImmediate(MonoSingleton<SoundManager>.instance.audioSourceLobbyBGM.clip);

@@ -34,7 +34,7 @@ public class StartStoryPanel : PanelContext
 			}
 			else
 			{
-				UI.Appear<CharacterSelectPanel>(appearedCallback: p =>
+				UI.Appear<CharacterSelectPanel>(afterAppearFinish: p =>
 				{
 					foreach (var elem in storyObjMap)
 					{
@@ -42,7 +42,7 @@ public class StartStoryPanel : PanelContext
 					}
 
 					storyObjMap.Clear();
-				}, tween: true);
+				}, blockInput: true);
 			}
 		}
 	}

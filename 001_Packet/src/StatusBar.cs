@@ -119,7 +119,7 @@ public class StatusBar : MonoBehaviour, IRepresentativeAssetIndicator
 
     public void OnClickMessenger()
     {
-        UI.Appear<MessengerPanel>(null, null, null, isStacked: true);
+        UI.Appear<MessengerPanel>(null, null, null, blockInput: true);
     }
 
     public GameObject GetGemImage()

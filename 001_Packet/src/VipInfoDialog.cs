@@ -171,7 +171,7 @@ public class VipInfoDialog : ModalPanel
         {
             for (int i = 0; i < rewardInfo.achieveRewards.Count; ++i)
             {
-                _achieveGifts.Add(new RewardListItemContext.DataPrototype(rewardInfo.achieveRewards[i], from: RewardFromType.VipAchieve, archived: alreadyGet));
+                _achieveGifts.Add(new RewardListItemContext.DataPrototype(rewardInfo.achieveRewards[i], false, RewardFromType.VipAchieve, alreadyGet));
             }
         }
 
@@ -197,7 +197,7 @@ public class VipInfoDialog : ModalPanel
         {
             for (int i = 0; i < rewardInfo.dailyRewards.Count; ++i)
             {
-                _dailyGifts.Add(new RewardListItemContext.DataPrototype(rewardInfo.dailyRewards[i], from: RewardFromType.VipDaily, archived: completable));
+                _dailyGifts.Add(new RewardListItemContext.DataPrototype(rewardInfo.dailyRewards[i], false, RewardFromType.VipDaily, completable));
             }
         }
 
@@ -281,7 +281,7 @@ public class VipInfoDialog : ModalPanel
 
         new Packet.VipAchieveRewardGet(showingVipLevel).Send(r =>
         {
-            UI.Appear<SimpleRewardGetPanel>(p => p.Init(r.rewards, from: RewardFromType.VipAchieve, isApplyReward: true), p => UpdateBeneficialUI(showingVipLevel));
+            UI.Appear<SimpleRewardGetPanel>(p => p.Init(r.rewards, RewardFromType.VipAchieve, true), p => UpdateBeneficialUI(showingVipLevel));
         });
     }
 
@@ -304,7 +304,7 @@ public class VipInfoDialog : ModalPanel
 
         new Packet.VipDailyRewardGet().Send(r =>
         {
-            UI.Appear<SimpleRewardGetPanel>(p => p.Init(r.rewards, from: RewardFromType.VipDaily, isApplyReward: true), p => UpdateBeneficialUI(showingVipLevel));
+            UI.Appear<SimpleRewardGetPanel>(p => p.Init(r.rewards, RewardFromType.VipDaily, true), p => UpdateBeneficialUI(showingVipLevel));
         });
     }
 }

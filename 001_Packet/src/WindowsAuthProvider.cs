@@ -638,12 +638,12 @@ public class WindowsAuthProvider : AuthProvider
 
 		Contact ret = new Contact(
 			authType: AuthType.tel,
-			accountId: c.phoneNumber,
+			id: c.phoneNumber,
 			name: c.name,
-			pictureUrl: tempUrls[tempUrlIdx],
-			memo: c.name,
+			photoURL: tempUrls[tempUrlIdx],
+			kakaoId: c.name,
 			messageBlocked: c.messageBlocked,
-			supportPlatform: c.supportedDevice
+			supportedDevice: c.supportedDevice
 			);
 		tempUrlIdx = (tempUrlIdx + 1) % tempUrls.Count;
 		return ret; 

@@ -80,6 +80,17 @@ namespace UnityEngine
 
 	public static class Application
 	{
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+		public static event LogCallback logMessageReceived;
+
+		internal static void RaiseLogMessage(string condition, LogType type, string stackTrace = "")
+		{
+			LogCallback callback = logMessageReceived;
+			if (callback != null)
+				callback(condition, stackTrace ?? "", type);
+		}
+
 		public static RuntimePlatform platform
 		{
 			get { return RuntimePlatform.WindowsPlayer; }

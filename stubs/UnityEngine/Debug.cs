@@ -13,6 +13,7 @@ namespace UnityEngine
 		public static void Log(object message)
 		{
 			Console.Error.WriteLine(message);
+			Application.RaiseLogMessage(Convert.ToString(message), LogType.Log);
 		}
 
 		public static void Log(object message, Object context)
@@ -28,6 +29,7 @@ namespace UnityEngine
 		public static void LogWarning(object message)
 		{
 			Console.Error.WriteLine("Warning: " + message);
+			Application.RaiseLogMessage(Convert.ToString(message), LogType.Warning);
 		}
 
 		public static void LogWarning(object message, Object context)
@@ -43,6 +45,7 @@ namespace UnityEngine
 		public static void LogError(object message)
 		{
 			Console.Error.WriteLine("Error: " + message);
+			Application.RaiseLogMessage(Convert.ToString(message), LogType.Error);
 		}
 
 		public static void LogError(object message, Object context)
@@ -58,6 +61,7 @@ namespace UnityEngine
 		public static void LogException(Exception exception)
 		{
 			Console.Error.WriteLine("Exception: " + exception);
+			Application.RaiseLogMessage(exception.GetType().Name + ": " + exception.Message, LogType.Exception, exception.StackTrace);
 		}
 
 		public static void LogException(Exception exception, Object context)

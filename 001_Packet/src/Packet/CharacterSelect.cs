@@ -16,7 +16,7 @@ namespace Packet {
 			GameData.Character = selectedCharacter;
 			GameData.Character.InitNewDyeList();
 			
-			if (selectedCharacter.gender == Gender.Male)
+			if (selectedCharacter.gender == Gender.m)
 			{
 				TutorialManager.Instance.enable = false;
 			}

@@ -34,7 +34,7 @@ namespace Packet
             foreach (var reward in data.rewards)
             {
                 PhoneInterface.logProvider.LogStageClear(sendData.chapterIdx, sendData.npcIdx, sendData.stageNum
-                    , fanCnt, reward, isAutoClear: true, durationSec: 0);
+                    , fanCnt, reward, isAuto: true, durationSecs: 0);
             }
 
             int countToday = UserPrefs.GetInt("wpc" + DateTime.Now.Day, 0);

@@ -3,6 +3,9 @@ using UnityEngine;
 
 public class UITweener : MonoBehaviour
 {
+	public float delay;
+	public float duration = 1f;
+
 	public void Play(bool forward)
 	{
 		enabled = true;

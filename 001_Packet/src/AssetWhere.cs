@@ -1,0 +1,5 @@
+public enum AssetWhere
+{
+	AssetBundle,
+	Resource,
+}

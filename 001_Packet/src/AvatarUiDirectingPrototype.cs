@@ -1,0 +1,5 @@
+public class AvatarUiDirectingPrototype
+{
+	public AvatarUIAvatarDirectingPrototype[] avatarData;
+	public AvatarUICamDirectingPrototype cam;
+}

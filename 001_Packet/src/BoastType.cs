@@ -1,0 +1,5 @@
+public enum BoastType
+{
+	pictorial,
+	contest,
+}

@@ -1,0 +1,5 @@
+public enum BoneType
+{
+	Normal,
+	Breast,
+}

@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public class CAvatarUiDirecting
+{
+	public Dictionary<string, AvatarUiDirectingPrototype> directing;
+}

@@ -1,0 +1,5 @@
+// A costume category as the dress-room panels list it.
+public interface CategoryListItemAdapter
+{
+	string GetCategory();
+}

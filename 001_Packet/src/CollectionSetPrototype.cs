@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+public class CollectionSetPrototype
+{
+	public string groupId;
+	public Gender gender;
+	public string bg;
+	public List<string> costumeIds;
+}

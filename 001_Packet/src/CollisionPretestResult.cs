@@ -1,0 +1,6 @@
+public enum CollisionPretestResult
+{
+	NoIntersect,
+	Intersect,
+	AboveMaxY,
+}

@@ -1,0 +1,6 @@
+public enum ConnectionDestroyType
+{
+	UserBan,
+	DuplicateLogin,
+	ServerMaintenance,
+}

@@ -1,0 +1,5 @@
+public enum ConsiderFlip
+{
+	None,
+	InnerOnly,
+}

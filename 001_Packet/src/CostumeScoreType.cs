@@ -1,0 +1,5 @@
+public enum CostumeScoreType
+{
+	@base,
+	acc,
+}

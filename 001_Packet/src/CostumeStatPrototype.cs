@@ -1,0 +1,5 @@
+public class CostumeStatPrototype
+{
+	public CostumeStatType stat;
+	public int val;
+}

@@ -1,0 +1,5 @@
+public enum DanceSyncMode
+{
+	Flexible,
+	ForceSync,
+}

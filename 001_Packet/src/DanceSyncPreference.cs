@@ -1,0 +1,6 @@
+public enum DanceSyncPreference
+{
+	Faster,
+	Mid,
+	Slower,
+}

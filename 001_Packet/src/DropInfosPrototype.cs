@@ -1,0 +1,4 @@
+public class DropInfosPrototype
+{
+	public DropInfosDetailPrototype dropInfos;
+}

@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public class DyeCostPrototype
+{
+	public List<int> costs;		// by grade - 1
+}

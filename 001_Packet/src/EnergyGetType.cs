@@ -1,0 +1,5 @@
+public enum EnergyGetType
+{
+	Reward,
+	Levelup,
+}

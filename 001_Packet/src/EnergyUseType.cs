@@ -1,0 +1,5 @@
+public enum EnergyUseType
+{
+	Single,
+	Contest,
+}

@@ -1,0 +1,8 @@
+public enum EnqueteState
+{
+	WaitJoin,
+	CanJoin,
+	WaitResult,
+	CanReceive,
+	Testing,
+}

@@ -1,0 +1,14 @@
+public enum GetUseType
+{
+	Reward,
+	Purchase,
+	FirstCostumeGet,
+	BonusBox,
+	SpecialBox,
+	SingleAutoRefresh,
+	QuizEventTicketPurchase,
+	ItemMake,
+	FamilyCreate,
+	Dye,
+	AuditionCntRefresh,
+}

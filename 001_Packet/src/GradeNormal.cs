@@ -1,0 +1,8 @@
+public enum GradeNormal
+{
+	bronze,
+	silver,
+	gold,
+	platinum,
+	diamond,
+}

@@ -1,0 +1,7 @@
+public enum IAPProductType
+{
+	gem,
+	monthly,
+	levelup,
+	hotdeal,
+}

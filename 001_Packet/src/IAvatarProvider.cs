@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IAvatarProvider
+{
+	LayeredAvatar Avatar { get; }
+	GameObject Bg { get; }
+}

@@ -1,0 +1,5 @@
+public interface IBeatProvider
+{
+	float BPM { get; }
+	float GetCurMeasure();
+}

@@ -1,0 +1,4 @@
+public interface ILoginStateViewer
+{
+	string stateText { set; }
+}

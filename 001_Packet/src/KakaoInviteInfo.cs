@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public struct KakaoInviteInfo
+{
+	public Dictionary<int, bool> recvIdx;
+}

@@ -1,0 +1,6 @@
+public enum KakaoPicStatus
+{
+	NONE,
+	OFF,
+	FRIEND,
+}

@@ -1,0 +1,9 @@
+public enum LanguageType
+{
+	kr,
+	en,
+	ja,
+	th,
+	zhtw,
+	vi,
+}

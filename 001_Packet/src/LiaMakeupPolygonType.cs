@@ -1,0 +1,5 @@
+public enum LiaMakeupPolygonType
+{
+	line,
+	area,
+}

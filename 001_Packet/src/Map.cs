@@ -1,0 +1,5 @@
+using System.Collections.Generic;
+
+public class Map<T> : Dictionary<string, T>
+{
+}

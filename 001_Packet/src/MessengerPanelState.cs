@@ -1,0 +1,5 @@
+public enum MessengerPanelState
+{
+	Tab,
+	Talk,
+}

@@ -1,0 +1,5 @@
+public enum MessengerState
+{
+	Tab,
+	Talk,
+}

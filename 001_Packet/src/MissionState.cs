@@ -1,0 +1,7 @@
+public enum MissionState
+{
+	NotReceivable,
+	Receivable,
+	Achieved,
+	Completed,
+}

@@ -1,0 +1,8 @@
+public enum NpcAniSeqType
+{
+	rnd,
+	seq,
+	loop,
+	rndLoop,
+	rndLoop1,
+}

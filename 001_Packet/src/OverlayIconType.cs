@@ -1,0 +1,5 @@
+public enum OverlayIconType
+{
+	recommend,
+	remark,
+}

@@ -1,0 +1,7 @@
+namespace Packet
+{
+	public interface IPacket
+	{
+		void CancelPacketProcess();
+	}
+}

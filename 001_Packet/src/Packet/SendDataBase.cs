@@ -1,0 +1,7 @@
+namespace Packet
+{
+	// request body of a packet: its public fields
+	public class SendDataBase
+	{
+	}
+}

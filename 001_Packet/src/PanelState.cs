@@ -1,0 +1,10 @@
+public enum PanelState
+{
+	Appearing,
+	Top,
+	Disappearing,
+	Undefined,
+	ActiveInBack,
+	DeActiveInBack,
+	Uncovering,
+}

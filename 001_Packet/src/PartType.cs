@@ -1,0 +1,6 @@
+public enum PartType
+{
+	Body,
+	Face,
+	Skin,
+}

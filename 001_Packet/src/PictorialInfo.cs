@@ -1,0 +1,7 @@
+using System;
+
+public struct PictorialInfo
+{
+	public int representIdx;
+	public DateTime? lastAppraise;
+}

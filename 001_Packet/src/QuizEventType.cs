@@ -1,0 +1,12 @@
+public enum QuizEventType
+{
+	login,
+	attend,
+	quiz,
+	research,
+	couple,
+	drop,
+	hotdeal,
+	openWeb,
+	gemFevertime,
+}

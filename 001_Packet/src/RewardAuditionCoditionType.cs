@@ -1,0 +1,5 @@
+public enum RewardAuditionCoditionType
+{
+	rank,
+	percent,
+}

@@ -1,0 +1,6 @@
+public enum RewardBonusType
+{
+	NewBrand,
+	Level,
+	Fever,
+}

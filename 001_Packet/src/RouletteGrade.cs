@@ -1,0 +1,8 @@
+public enum RouletteGrade
+{
+	bronze,
+	silver,
+	gold,
+	platinum,
+	diamond,
+}

@@ -1,0 +1,6 @@
+using UnityEngine.UI;
+
+// The game's text input (chat, status message).
+public class SolnetiaInputField : InputField
+{
+}

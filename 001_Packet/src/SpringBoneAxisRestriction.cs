@@ -1,0 +1,6 @@
+public enum SpringBoneAxisRestriction
+{
+	None,
+	y,
+	z,
+}

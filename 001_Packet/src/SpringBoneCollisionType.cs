@@ -1,0 +1,6 @@
+public enum SpringBoneCollisionType
+{
+	None,
+	Body,
+	Body_Preserved,
+}

@@ -1,0 +1,5 @@
+public enum SpringBoneLinkMode
+{
+	Local,
+	CharacterSpace,
+}

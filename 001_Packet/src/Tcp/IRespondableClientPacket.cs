@@ -1,0 +1,7 @@
+namespace Tcp
+{
+	public interface IRespondableClientPacket
+	{
+		void CancelPacketProcess();
+	}
+}

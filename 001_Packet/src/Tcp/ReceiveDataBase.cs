@@ -1,0 +1,6 @@
+namespace Tcp
+{
+	public class ReceiveDataBase
+	{
+	}
+}

@@ -1,0 +1,5 @@
+public enum TweenDirection
+{
+	Appear,
+	Disappear,
+}

@@ -1,0 +1,7 @@
+// What a tween table of CUIConsts (tweenTableUse) is for; its name is the key.
+public enum TweenTableFor
+{
+	FadeIn,
+	FadeOut,
+	OverShooting,
+}

@@ -1,0 +1,7 @@
+public enum WorldTourScoreAction
+{
+	TotScore,
+	StatScore,
+	CondCnt,
+	ClothesCnt,
+}

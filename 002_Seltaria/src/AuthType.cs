@@ -1,0 +1,9 @@
+namespace Seltaria
+{
+	public enum AuthType
+	{
+		none,
+		guest,
+		kakao
+	}
+}

@@ -1,0 +1,472 @@
+// A stand-in for the game's server and CDN, on 127.0.0.1 only.
+// HTTP: GET /download/config.txt, POST /api/{PacketClassName}, GET /asset_bundle/{file}.
+// TCP: the real-time link, one JSON object per line (see Tcp.cs).
+// Every answer comes from a template under data/ whose "$field" marks are filled from the request
+// and from the little state a job needs (account, characters, items, session id).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	public static class Program
+	{
+		public static void Main(string[] args)
+		{
+			int httpPort = args.Length > 0 ? int.Parse(args[0]) : 22010;
+			int tcpPort = args.Length > 1 ? int.Parse(args[1]) : httpPort + 1;
+			using (Server server = Server.Start(httpPort, tcpPort))
+			{
+				Console.WriteLine("GameServer: http://127.0.0.1:" + httpPort + "/ tcp 127.0.0.1:" + tcpPort);
+				var quit = new ManualResetEvent(false);
+				Console.CancelKeyPress += (s, e) => { e.Cancel = true; quit.Set(); };
+				AppDomain.CurrentDomain.ProcessExit += (s, e) => quit.Set();
+				quit.WaitOne();
+			}
+		}
+	}
+
+	public sealed class Server : IDisposable
+	{
+		private static readonly Regex Mark = new Regex(@"\$(?:\{([A-Za-z_][A-Za-z0-9_]*)\}|([A-Za-z_][A-Za-z0-9_]*))");
+
+		public readonly int httpPort;
+		public readonly int tcpPort;
+		public readonly string dataDir;
+
+		private readonly HttpListener http = new HttpListener();
+		private readonly TcpLink tcp;
+		private readonly object stateLock = new object();
+
+		// what the jobs need kept between requests
+		private readonly JObject state = new JObject
+		{
+			["accountId"] = "local:1",
+			["accountName"] = "",
+			["sessionId"] = null,
+			["characters"] = new JArray(),
+			["items"] = new JObject(),      // characterId -> [CItem]
+			["materials"] = new JObject(),  // characterId -> [CMaterial]
+			["characterId"] = null,
+			["gender"] = "w",
+		};
+		private int nextId = 1;
+
+		private Server(int httpPort, int tcpPort, string dataDir)
+		{
+			this.httpPort = httpPort;
+			this.tcpPort = tcpPort;
+			this.dataDir = dataDir;
+			tcp = new TcpLink(this, tcpPort);
+		}
+
+		// Starts the server in this process on the given loopback ports (tcpPort 0: httpPort + 1); Dispose or Stop ends it.
+		public static Server Start(int httpPort, int tcpPort = 0, string dataDir = null)
+		{
+			var server = new Server(httpPort, tcpPort > 0 ? tcpPort : httpPort + 1, dataDir ?? Path.Combine(AppContext.BaseDirectory, "data"));
+			server.http.Prefixes.Add("http://127.0.0.1:" + httpPort + "/");
+			server.http.Start();
+			server.tcp.Start();
+			new Thread(server.Serve) { IsBackground = true }.Start();
+			return server;
+		}
+
+		public void Stop()
+		{
+			tcp.Stop();
+			if (http.IsListening)
+			{
+				http.Stop();
+			}
+			http.Close();
+		}
+
+		public void Dispose()
+		{
+			Stop();
+		}
+
+		private void Serve()
+		{
+			while (http.IsListening)
+			{
+				HttpListenerContext context;
+				try
+				{
+					context = http.GetContext();
+				}
+				catch (Exception)
+				{
+					return;
+				}
+				ThreadPool.QueueUserWorkItem(_ => Handle(context));
+			}
+		}
+
+		private void Handle(HttpListenerContext context)
+		{
+			string path = context.Request.Url.AbsolutePath;
+			int status = 200;
+			byte[] body;
+			string type = "application/json";
+			try
+			{
+				if (path == "/download/config.txt")
+				{
+					body = Encoding.UTF8.GetBytes(FillText(File.ReadAllText(DataPath("config.txt")), Values(new JObject())));
+				}
+				else if (path.StartsWith("/api/") && context.Request.HttpMethod == "POST")
+				{
+					string text = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+					body = Encoding.UTF8.GetBytes(Answer(path.Substring(5), text).ToString(Formatting.None));
+				}
+				else if (path.StartsWith("/asset_bundle/"))
+				{
+					body = AssetBundleFile(Uri.UnescapeDataString(path.Substring("/asset_bundle/".Length)));
+					type = "application/octet-stream";
+					if (body == null)
+					{
+						status = 404;
+						body = Encoding.UTF8.GetBytes("not found");
+					}
+				}
+				else
+				{
+					status = 404;
+					body = Encoding.UTF8.GetBytes("not found");
+				}
+			}
+			catch (Exception e)
+			{
+				status = 500;
+				body = Encoding.UTF8.GetBytes(e.ToString());
+			}
+			try
+			{
+				context.Response.StatusCode = status;
+				context.Response.ContentType = type;
+				context.Response.ContentLength64 = body.Length;
+				context.Response.OutputStream.Write(body, 0, body.Length);
+				context.Response.Close();
+			}
+			catch (Exception)
+			{
+				// the client went away
+			}
+		}
+
+		private string DataPath(params string[] parts)
+		{
+			return Path.Combine(new[] { dataDir }.Concat(parts).ToArray());
+		}
+
+		// {"errorCode":0,"errorMessage":null,"now":ms,"data":{...}} for one HTTP packet
+		public JObject Answer(string packetName, string requestJson)
+		{
+			long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			string template = DataPath("packets", packetName + ".json");
+			if (packetName.IndexOfAny(new[] { '/', '\\', '.' }) >= 0 || !File.Exists(template))
+			{
+				return new JObject { ["errorCode"] = 404, ["errorMessage"] = "unknown packet " + packetName, ["now"] = now, ["data"] = null };
+			}
+			JObject request = string.IsNullOrWhiteSpace(requestJson) ? new JObject() : JObject.Parse(requestJson);
+			JToken data;
+			lock (stateLock)
+			{
+				Before(packetName, request);
+				data = packetName == "DefinitionGet" ? DefinitionChanges(request) : Fill(JToken.Parse(File.ReadAllText(template)), Values(request));
+				After(packetName, request, data);
+			}
+			return new JObject { ["errorCode"] = 0, ["errorMessage"] = null, ["now"] = now, ["data"] = data };
+		}
+
+		// the values a template may name: the server's own, then the request's fields
+		private Dictionary<string, JToken> Values(JObject request)
+		{
+			var values = new Dictionary<string, JToken>();
+			foreach (JProperty p in state.Properties())
+			{
+				values[p.Name] = p.Value;
+			}
+			string characterId = (string)state["characterId"];
+			values["items"] = characterId != null && state["items"][characterId] != null ? state["items"][characterId] : new JArray();
+			values["materials"] = characterId != null && state["materials"][characterId] != null ? state["materials"][characterId] : new JArray();
+			JToken character = state["characters"].FirstOrDefault(c => (string)c["id"] == characterId);
+			values["characterName"] = character?["name"];
+			values["newId"] = "id" + nextId;
+			values["port"] = httpPort;
+			values["tcpPort"] = tcpPort;
+			values["host"] = "127.0.0.1";
+			values["now"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+			values["nowMs"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			values["nowSecs"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			values["today"] = DateTime.UtcNow.Date.ToString("yyyy-MM-ddTHH:mm:ssZ");
+			foreach (JProperty p in request.Properties())
+			{
+				values[p.Name] = p.Value;
+			}
+			return values;
+		}
+
+		// the state a packet sets before its reply is made
+		private void Before(string packetName, JObject request)
+		{
+			switch (packetName)
+			{
+				case "Login":
+					if (request["accountId"] != null && (string)request["accountId"] != (string)state["accountId"])
+					{
+						state["accountId"] = request["accountId"];
+						state["accountName"] = "";
+						state["characters"] = new JArray();
+						state["items"] = new JObject();
+						state["materials"] = new JObject();
+						state["characterId"] = null;
+					}
+					state["sessionId"] = Guid.NewGuid().ToString("N");
+					break;
+				case "AccountNameSet":
+					state["accountName"] = request["accountName"];
+					break;
+				case "CharacterCreate":
+					state["characterId"] = "ch" + nextId++;
+					state["gender"] = request["gender"];
+					break;
+				case "CharacterSelect":
+					state["characterId"] = request["characterId"];
+					state["gender"] = request["gender"];
+					break;
+			}
+		}
+
+		// the state a reply leaves: characters created, items and materials received
+		private void After(string packetName, JObject request, JToken data)
+		{
+			string characterId = (string)state["characterId"];
+			if (packetName == "CharacterCreate" && data["character"] is JObject character)
+			{
+				((JArray)state["characters"]).Add(character);
+				var items = new JArray();
+				foreach (JToken costume in (request["costumeIds"] as JArray) ?? new JArray())
+				{
+					items.Add(new JObject { ["id"] = "it" + nextId++, ["characterId"] = characterId, ["itemId"] = costume, ["cnt"] = 1 });
+				}
+				state["items"][characterId] = items;
+				state["materials"][characterId] = new JArray();
+			}
+			if (packetName == "DressChange" && request["costumes"] != null)
+			{
+				foreach (JObject c in state["characters"])
+				{
+					if ((string)c["id"] == characterId)
+					{
+						c["costumes"] = request["costumes"];
+					}
+				}
+			}
+			if (characterId == null)
+			{
+				return;
+			}
+			// rewards of costumes and materials go into the bag (CReward: type, param [id, cnt], item)
+			foreach (JToken reward in data.SelectTokens("$..rewards[*]").Concat(data.SelectTokens("$..rewards[*][*]")).ToList())
+			{
+				if (!(reward is JObject))
+				{
+					continue;
+				}
+				string kind = (string)reward["type"];
+				JArray param = (reward["param"] as JArray) ?? new JArray();
+				if ((kind != "costume" && kind != "material") || param.Count == 0)
+				{
+					continue;
+				}
+				string list = kind == "costume" ? "items" : "materials";
+				string key = kind == "costume" ? "itemId" : "materialId";
+				var bag = (JArray)(state[list][characterId] ?? (state[list][characterId] = new JArray()));
+				JObject have = bag.OfType<JObject>().FirstOrDefault(o => (string)o[key] == (string)param[0]);
+				if (kind == "material" && have != null)
+				{
+					have["cnt"] = (int)have["cnt"] + (param.Count > 1 ? (int)param[1] : 1);
+				}
+				else
+				{
+					bag.Add(reward["item"] is JObject item ? item.DeepClone() : new JObject { ["id"] = "it" + nextId++, ["characterId"] = characterId, [key] = param[0], ["cnt"] = param.Count > 1 ? (int)param[1] : 1 });
+				}
+			}
+		}
+
+		// Fills "$name" (or "${name}") marks: a string that is only a mark becomes the value itself (any JSON), a mark inside text its text.
+		public static JToken Fill(JToken token, IDictionary<string, JToken> values)
+		{
+			switch (token.Type)
+			{
+				case JTokenType.Object:
+					var o = new JObject();
+					foreach (JProperty p in ((JObject)token).Properties())
+					{
+						o[FillText(p.Name, values)] = Fill(p.Value, values);
+					}
+					return o;
+				case JTokenType.Array:
+					var a = new JArray();
+					foreach (JToken t in (JArray)token)
+					{
+						// {"$each":"$list", ...}: the rest of the object once for each element of the list, the element as $it
+						if (t is JObject each && each["$each"] != null)
+						{
+							var item = (JObject)each.DeepClone();
+							item.Remove("$each");
+							foreach (JToken it in (Fill(each["$each"], values) as JArray) ?? new JArray())
+							{
+								var inner = new Dictionary<string, JToken>(values) { ["it"] = it };
+								a.Add(Fill(item, inner));
+							}
+							continue;
+						}
+						a.Add(Fill(t, values));
+					}
+					return a;
+				case JTokenType.String:
+					string s = (string)token;
+					Match whole = Mark.Match(s);
+					if (whole.Success && whole.Length == s.Length)
+					{
+						JToken value;
+						return values.TryGetValue(MarkName(whole), out value) && value != null ? value.DeepClone() : JValue.CreateNull();
+					}
+					return new JValue(FillText(s, values));
+				default:
+					return token.DeepClone();
+			}
+		}
+
+		private static string MarkName(Match m)
+		{
+			return m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value;
+		}
+
+		public static string FillText(string text, IDictionary<string, JToken> values)
+		{
+			return Mark.Replace(text, m =>
+			{
+				JToken value;
+				if (!values.TryGetValue(MarkName(m), out value) || value == null)
+				{
+					return m.Value;
+				}
+				return value.Type == JTokenType.String ? (string)value : value.ToString(Formatting.None);
+			});
+		}
+
+		// DefinitionGet: every table asked for as new, or whose cached crc differs from the server's
+		private JObject DefinitionChanges(JObject request)
+		{
+			var wanted = new HashSet<string>(((request["n"] as JArray) ?? new JArray()).Select(t => (string)t));
+			var have = (request["u"] as JObject) ?? new JObject();
+			var changes = new JObject();
+			foreach (string file in Directory.GetFiles(DataPath("definitions"), "*.json").OrderBy(f => f, StringComparer.Ordinal))
+			{
+				string name = Path.GetFileNameWithoutExtension(file);
+				string json = JToken.Parse(File.ReadAllText(file)).ToString(Formatting.None);
+				byte[] bytes = Encoding.UTF8.GetBytes(json);
+				int crc = (int)Crc32(bytes);
+				if (wanted.Contains(name) || (have[name] != null && (int)have[name] != crc))
+				{
+					changes[name] = new JObject { ["crc"] = crc, ["data"] = Convert.ToBase64String(Gzip(bytes)) };
+				}
+			}
+			return new JObject { ["changes"] = changes };
+		}
+
+		private static byte[] Gzip(byte[] bytes)
+		{
+			var output = new MemoryStream();
+			using (var gzip = new GZipStream(output, CompressionLevel.Optimal, true))
+			{
+				gzip.Write(bytes, 0, bytes.Length);
+			}
+			return output.ToArray();
+		}
+
+		// CRC-32 (zlib)
+		public static uint Crc32(byte[] bytes)
+		{
+			uint crc = 0xFFFFFFFF;
+			foreach (byte b in bytes)
+			{
+				crc ^= b;
+				for (int k = 0; k < 8; k++)
+				{
+					crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+				}
+			}
+			return ~crc;
+		}
+
+		// a file of data/asset_bundle, or the manifest made from the bundles there
+		private byte[] AssetBundleFile(string name)
+		{
+			string folder = DataPath("asset_bundle");
+			string file = Path.GetFullPath(Path.Combine(folder, name));
+			if (!file.StartsWith(Path.GetFullPath(folder) + Path.DirectorySeparatorChar))
+			{
+				return null;
+			}
+			if (File.Exists(file))
+			{
+				return File.ReadAllBytes(file);
+			}
+			if (name != "manifest.json")
+			{
+				return null;
+			}
+			var bundles = new JObject();
+			var defaults = new JArray();
+			foreach (string path in Directory.GetFiles(folder).OrderBy(f => f, StringComparer.Ordinal))
+			{
+				byte[] bytes = File.ReadAllBytes(path);
+				JObject bundle = JObject.Parse(Encoding.UTF8.GetString(bytes));
+				string bundleName = Path.GetFileName(path);
+				bundles[bundleName] = new JObject
+				{
+					["crc"] = Crc32(bytes),
+					["size"] = bytes.Length,
+					["dependencies"] = bundle["dependencies"] ?? new JArray(),
+					["assets"] = new JArray(((JObject)bundle["assets"]).Properties().Select(p => p.Name)),
+				};
+				defaults.Add(bundleName);
+			}
+			return Encoding.UTF8.GetBytes(new JObject { ["defaultBundles"] = defaults, ["bundles"] = bundles }.ToString(Formatting.None));
+		}
+
+		// the contest definition of the selected character's gender (the room's size and timings)
+		internal JObject ContestDefinition()
+		{
+			string file = DataPath("definitions", "contestDefinition_" + ((string)state["gender"] ?? "w") + ".json");
+			return File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
+		}
+
+		// for the TCP link: the template data/tcp/{name}.json filled with the given values and the state
+		internal JToken TcpTemplate(string name, JObject values)
+		{
+			string file = DataPath("tcp", name + ".json");
+			if (!File.Exists(file))
+			{
+				return null;
+			}
+			lock (stateLock)
+			{
+				return Fill(JToken.Parse(File.ReadAllText(file)), Values(values));
+			}
+		}
+	}
+}
