@@ -227,7 +227,7 @@ public static class ABManager
 	}
 
 	// one asset: its Unity type (default TextAsset when it has text, else GameObject), a text asset's text,
-	// a texture's size, the clips an animation model carries
+	// a texture's size, the clips an animation model carries, the other components a prefab carries
 	private class AssetEntry
 	{
 		public string type;
@@ -235,6 +235,7 @@ public static class ABManager
 		public int width = 4;
 		public int height = 4;
 		public List<string> clips;
+		public List<string> components;
 	}
 
 	private class LoadedAssetBundle
@@ -322,6 +323,17 @@ public static class ABManager
 			}
 			obj.name = stem;
 			GameObject go = obj as GameObject;
+			if (go != null && entry.components != null)
+			{
+				foreach (string component in entry.components)
+				{
+					Type componentType = FindType(component);
+					if (componentType != null && go.GetComponent(componentType) == null)
+					{
+						go.AddComponent(componentType);
+					}
+				}
+			}
 			if (go != null && entry.clips != null)
 			{
 				AnimationClipHolder holder = go.GetComponent<AnimationClipHolder>();

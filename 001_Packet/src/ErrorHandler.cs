@@ -9,6 +9,11 @@ public class ErrorHandler : MonoSingleton<ErrorHandler>
 		Application.logMessageReceived += OnLogMessageReceived;
 	}
 
+	void OnDestroy()
+	{
+		Application.logMessageReceived -= OnLogMessageReceived;
+	}
+
 	// a box titled/texted by the string table's "title"/"text" + the code's name
 	public void OnError(ErrorCode ec, string em, Action onClose)
 	{

@@ -2,15 +2,17 @@ using System;
 using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 
-// JSON through Newtonsoft.Json: public fields and settable properties (no delegates), enums as names, DateTime as ISO 8601 UTC.
+// JSON through Newtonsoft.Json: public fields and settable properties (no delegates), enums as names, DateTime as ISO 8601 UTC,
+// whole numbers in object slots as int (long when too large), as the callers cast them.
 public static class JsonMapper
 {
 	private static readonly JsonSerializerSettings settings = new JsonSerializerSettings
 	{
 		ContractResolver = new MemberResolver(),
-		Converters = { new StringEnumConverter() },
+		Converters = { new StringEnumConverter(), new ObjectSlotConverter() },
 		DateTimeZoneHandling = DateTimeZoneHandling.Utc,
 		DateParseHandling = DateParseHandling.None,
 		MissingMemberHandling = MissingMemberHandling.Ignore,
@@ -34,6 +36,32 @@ public static class JsonMapper
 	public static object Deserialize(string json, Type type)
 	{
 		return JsonConvert.DeserializeObject(json, type, settings);
+	}
+
+	// an object slot (List<object>, Dictionary<string, object>, object): a whole number that fits is an int; the rest as Newtonsoft reads it
+	private class ObjectSlotConverter : JsonConverter
+	{
+		public override bool CanWrite { get { return false; } }
+
+		public override bool CanConvert(Type objectType)
+		{
+			return objectType == typeof(object);
+		}
+
+		public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+		{
+			if (reader.TokenType == JsonToken.Integer && reader.Value is long && (long)reader.Value >= int.MinValue && (long)reader.Value <= int.MaxValue)
+			{
+				return (int)(long)reader.Value;
+			}
+			JToken token = JToken.ReadFrom(reader);
+			return token is JValue ? ((JValue)token).Value : token;
+		}
+
+		public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+		{
+			throw new NotSupportedException();
+		}
 	}
 
 	private class MemberResolver : DefaultContractResolver

@@ -81,6 +81,7 @@ public class ListItemController
 			}
 
 			var gameObj = pair.Value.gameObject.transform;
+			gameObj.gameObject.SetActive (true);
 			gameObj.localPosition = localPosition;
 			gameObj.localRotation = Quaternion.identity;
 			gameObj.localScale = Vector3.one;
@@ -96,6 +97,7 @@ public class ListItemController
 	 */
 	private void DeactivateContext (ListItemContext context, int index)
 	{
+		context.gameObject.SetActive (false);
 		recycler [index] = context;
 	}
 

@@ -81,7 +81,10 @@ namespace Host
 			ui.BackCamera = new GameObject("BackCamera").AddComponent<Camera>();
 			ui.BackCamera.transform.SetParent(new GameObject("Back").transform, false);
 			ui.statusBar = Spawn<StatusBar>(root);
+			ui.statusBar.gameObject.SetActive(false);
 			ui.effectCanvas = Spawn<EffectCanvas>(root);
+			Spawn<OverlayIconManager>(root);
+			Spawn<AdminNoticeManager>(root);
 			root.SetActive(true);
 		}
 
@@ -158,7 +161,7 @@ namespace Host
 		public static string Describe()
 		{
 			List<PanelContext> stack = UI.instance == null ? new List<PanelContext>() : UI.GetAllPanelContextsInStack();
-			var lines = new List<string> { "panels: " + string.Join(" > ", stack.Select(p => p.GetType().Name)) };
+			var lines = new List<string> { "panels: " + string.Join(" > ", stack.Select(p => p.GetType().Name).Reverse()) };
 			PanelContext top = stack.Count > 0 ? UI.GetTopPanelContext() : null;
 			if (top != null)
 			{

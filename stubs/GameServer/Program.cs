@@ -45,6 +45,7 @@ namespace GameServer
 		private readonly HttpListener http = new HttpListener();
 		private readonly TcpLink tcp;
 		private readonly object stateLock = new object();
+		private readonly System.Collections.Concurrent.ConcurrentDictionary<string, int> httpReceived = new System.Collections.Concurrent.ConcurrentDictionary<string, int>();
 
 		// what the jobs need kept between requests
 		private readonly JObject state = new JObject
@@ -94,6 +95,29 @@ namespace GameServer
 			Stop();
 		}
 
+		// for tests: the count of client packets of this name the real-time link received
+		public int TcpReceived(string name)
+		{
+			return tcp.Received(name);
+		}
+
+		// for tests: the count of HTTP requests for this path (e.g. "/asset_bundle/base")
+		public int HttpReceived(string path)
+		{
+			return httpReceived.TryGetValue(path, out int count) ? count : 0;
+		}
+
+		// for tests: a push to every client of the real-time link, and a lost link (every client's socket closed)
+		public void TcpPush(string name, JObject data)
+		{
+			tcp.PushAll(name, data);
+		}
+
+		public void TcpDrop()
+		{
+			tcp.DropAll();
+		}
+
 		private void Serve()
 		{
 			while (http.IsListening)
@@ -114,6 +138,7 @@ namespace GameServer
 		private void Handle(HttpListenerContext context)
 		{
 			string path = context.Request.Url.AbsolutePath;
+			httpReceived.AddOrUpdate(path, 1, (_, count) => count + 1);
 			int status = 200;
 			byte[] body;
 			string type = "application/json";
@@ -126,7 +151,7 @@ namespace GameServer
 				else if (path.StartsWith("/api/") && context.Request.HttpMethod == "POST")
 				{
 					string text = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-					body = Encoding.UTF8.GetBytes(Answer(path.Substring(5), text).ToString(Formatting.None));
+					body = Encoding.UTF8.GetBytes(Answer(path.Substring(5), text, context.Request.Headers["X-Session"]).ToString(Formatting.None));
 				}
 				else if (path.StartsWith("/asset_bundle/"))
 				{
@@ -168,8 +193,9 @@ namespace GameServer
 			return Path.Combine(new[] { dataDir }.Concat(parts).ToArray());
 		}
 
-		// {"errorCode":0,"errorMessage":null,"now":ms,"data":{...}} for one HTTP packet
-		public JObject Answer(string packetName, string requestJson)
+		// {"errorCode":0,"errorMessage":null,"now":ms,"data":{...}} for one HTTP packet;
+		// a packet other than Login carrying another session id than the last Login gave is answered AuthorizeFail (2)
+		public JObject Answer(string packetName, string requestJson, string sessionId = null)
 		{
 			long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 			string template = DataPath("packets", packetName + ".json");
@@ -181,6 +207,10 @@ namespace GameServer
 			JToken data;
 			lock (stateLock)
 			{
+				if (sessionId != null && packetName != "Login" && sessionId != (string)state["sessionId"])
+				{
+					return new JObject { ["errorCode"] = 2, ["errorMessage"] = "session expired", ["now"] = now, ["data"] = null };
+				}
 				Before(packetName, request);
 				data = packetName == "DefinitionGet" ? DefinitionChanges(request) : Fill(JToken.Parse(File.ReadAllText(template)), Values(request));
 				After(packetName, request, data);

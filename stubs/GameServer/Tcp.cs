@@ -27,6 +27,7 @@ namespace GameServer
 		private readonly Server server;
 		private readonly TcpListener listener;
 		private readonly List<Client> clients = new List<Client>();
+		private readonly Dictionary<string, int> received = new Dictionary<string, int>();
 		private volatile bool stopped;
 
 		public TcpLink(Server server, int port)
@@ -52,6 +53,41 @@ namespace GameServer
 					client.Close();
 				}
 				clients.Clear();
+			}
+		}
+
+		// for tests: how many client packets of this name arrived
+		public int Received(string name)
+		{
+			lock (received)
+			{
+				int count;
+				received.TryGetValue(name, out count);
+				return count;
+			}
+		}
+
+		// for tests: pushes {"name":name,"data":data} to every connected client
+		public void PushAll(string name, JObject data)
+		{
+			lock (clients)
+			{
+				foreach (Client client in clients)
+				{
+					client.Write(new JObject { ["name"] = name, ["data"] = data });
+				}
+			}
+		}
+
+		// for tests: closes every client's socket, as a lost link would
+		public void DropAll()
+		{
+			lock (clients)
+			{
+				foreach (Client client in clients)
+				{
+					client.Close();
+				}
 			}
 		}
 
@@ -129,6 +165,12 @@ namespace GameServer
 			private void Receive(JObject message)
 			{
 				string name = (string)message["name"];
+				lock (link.received)
+				{
+					int count;
+					link.received.TryGetValue(name, out count);
+					link.received[name] = count + 1;
+				}
 				JObject data = (message["data"] as JObject) ?? new JObject();
 				var values = (JObject)data.DeepClone();
 				switch (name)
@@ -172,7 +214,7 @@ namespace GameServer
 				Write(new JObject { ["name"] = name, ["data"] = link.server.TcpTemplate(name, values) ?? new JObject() });
 			}
 
-			private void Write(JObject message)
+			public void Write(JObject message)
 			{
 				byte[] bytes = Encoding.UTF8.GetBytes(message.ToString(Formatting.None) + "\n");
 				lock (writeLock)

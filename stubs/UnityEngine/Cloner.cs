@@ -67,6 +67,7 @@ namespace UnityEngine
 		{
 			GameObject dst = new GameObject(src.name, true);
 			dst.m_ActiveSelf = src.m_ActiveSelf;
+			dst.m_Placeholder = src.m_Placeholder;
 			dst.layer = src.layer;
 			dst.tag = src.tag;
 			dst.hideFlags = src.hideFlags;

@@ -12,6 +12,8 @@ namespace UnityEngine
 		internal bool m_WasActive;
 		internal bool m_Destroying;
 		internal bool m_IsAsset;
+		// part of a blank prefab placeholder: a child the game looks up by name is made blank on demand
+		internal bool m_Placeholder;
 		internal bool m_DontDestroyOnLoad;
 		string m_Tag = "Untagged";
 
@@ -182,12 +184,25 @@ namespace UnityEngine
 
 		public Component GetComponent(Type type)
 		{
+			return FindComponent(type) ?? BlankOnDemand(type);
+		}
+
+		Component FindComponent(Type type)
+		{
 			foreach (Component c in m_Components)
 			{
 				if (!c.m_Destroyed && type.IsInstanceOfType(c))
 					return c;
 			}
 			return null;
+		}
+
+		// a placeholder's missing component, made blank when the game asks for it
+		Component BlankOnDemand(Type type)
+		{
+			if (!m_Placeholder || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type))
+				return null;
+			return AddComponent(type);
 		}
 
 		public Component GetComponent(string type)
@@ -202,12 +217,8 @@ namespace UnityEngine
 
 		public T GetComponent<T>()
 		{
-			foreach (Component c in m_Components)
-			{
-				if (!c.m_Destroyed && c is T)
-					return (T)(object)c;
-			}
-			return default(T);
+			Component c = GetComponent(typeof(T));
+			return c == null ? default(T) : (T)(object)c;
 		}
 
 		public T[] GetComponents<T>()
@@ -252,12 +263,19 @@ namespace UnityEngine
 		{
 			if (!includeInactive && !ActiveForSearch)
 				return null;
-			Component found = GetComponent(type);
+			return FindInChildren(type, includeInactive) ?? BlankOnDemand(type);
+		}
+
+		Component FindInChildren(Type type, bool includeInactive)
+		{
+			if (!includeInactive && !ActiveForSearch)
+				return null;
+			Component found = FindComponent(type);
 			if (found != null)
 				return found;
 			foreach (Transform child in m_Transform.m_Children)
 			{
-				found = child.m_GameObject.GetComponentInChildren(type, includeInactive);
+				found = child.m_GameObject.FindInChildren(type, includeInactive);
 				if (found != null)
 					return found;
 			}

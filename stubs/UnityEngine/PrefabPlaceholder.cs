@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: the blank prefab a Resources load of a GameObject returns (PLAN.md "Prefabs and art").
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -7,47 +8,79 @@ namespace UnityEngine
 {
 	internal static class PrefabPlaceholder
 	{
-		// An inactive template named `name` carrying `script` (if any); its empty object fields get blank children.
-		internal static GameObject Build(string name, Type script)
+		// An inactive template named `name` carrying `script` (if any); its empty object fields, and its empty arrays and lists of objects, get blank children.
+		// `blankOnDemand`: a part the game looks up and the blank lacks (a child by name, a component) is made blank then.
+		internal static GameObject Build(string name, Type script, bool blankOnDemand)
 		{
 			GameObject go = new GameObject(name, true);
+			go.m_Placeholder = blankOnDemand;
 			go.UseRectTransform();
 			if (script != null)
 				Fill(go.AddComponent(script), 0, new List<Type> { script });
 			return go;
 		}
 
+		// how many blank elements a prefab's array or list of objects gets
+		const int ListCount = 3;
+
 		static void Fill(Component owner, int depth, List<Type> path)
 		{
 			foreach (FieldInfo f in SerializedFields.Of(owner.GetType()))
 			{
-				if (!ReferenceEquals(f.GetValue(owner), null))
-					continue;
+				object value = f.GetValue(owner);
 				Type t = f.FieldType;
-				if (t == typeof(GameObject))
+				Type e = t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+				if (e != null && value is IList items && items.Count == 0 && CanBlank(e))
 				{
-					f.SetValue(owner, Child(owner, f.Name));
+					IList filled = t.IsArray ? Array.CreateInstance(e, ListCount) : items;
+					for (int i = 0; i < ListCount; i++)
+					{
+						Object blank = Blank(owner, e, f.Name + i, depth, path);
+						if (t.IsArray)
+							filled[i] = blank;
+						else
+							filled.Add(blank);
+					}
+					f.SetValue(owner, filled);
 					continue;
 				}
-				if (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract || t.IsGenericTypeDefinition)
-					continue;
-				GameObject child = Child(owner, f.Name);
-				Component c = child.AddComponent(t);
-				f.SetValue(owner, c);
-				if (!SerializedFields.IsEngineType(t) && depth < 3 && !path.Contains(t))
-				{
-					path.Add(t);
-					Fill(c, depth + 1, path);
-					path.RemoveAt(path.Count - 1);
-				}
+				if (ReferenceEquals(value, null) && CanBlank(t))
+					f.SetValue(owner, Blank(owner, t, f.Name, depth, path));
 			}
+		}
+
+		static bool CanBlank(Type t)
+		{
+			return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition);
+		}
+
+		// a blank child of the owner: the GameObject, or the component of type t it carries (itself filled)
+		static Object Blank(Component owner, Type t, string name, int depth, List<Type> path)
+		{
+			GameObject child = Child(owner, name);
+			if (t == typeof(GameObject))
+				return child;
+			Component c = child.AddComponent(t);
+			if (!SerializedFields.IsEngineType(t) && depth < 3 && !path.Contains(t))
+			{
+				path.Add(t);
+				Fill(c, depth + 1, path);
+				path.RemoveAt(path.Count - 1);
+			}
+			return c;
 		}
 
 		static GameObject Child(Component owner, string name)
 		{
+			return Child(owner.transform, name);
+		}
+
+		internal static GameObject Child(Transform parent, string name)
+		{
 			GameObject child = new GameObject(name, true);
+			child.m_Placeholder = parent.m_GameObject.m_Placeholder;
 			child.UseRectTransform();
-			child.transform.SetParent(owner.transform, false);
+			child.transform.SetParent(parent, false);
 			child.m_IsAsset = false;
 			return child;
 		}

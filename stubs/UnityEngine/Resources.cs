@@ -102,7 +102,8 @@ namespace UnityEngine
 			Object o;
 			if (s_Loaded.TryGetValue(key, out o) && o != null)
 				return (GameObject)o;
-			GameObject go = PrefabPlaceholder.Build(path.Substring(path.LastIndexOf('/') + 1), script);
+			// the UI's prefabs (under Prefab/) stand for a structure the game looks into; a bundle's model does not
+			GameObject go = PrefabPlaceholder.Build(path.Substring(path.LastIndexOf('/') + 1), script, path.StartsWith("Prefab/"));
 			s_Loaded[key] = go;
 			return go;
 		}

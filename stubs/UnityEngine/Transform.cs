@@ -118,9 +118,9 @@ namespace UnityEngine
 						break;
 					}
 				}
-				if (found == null)
+				if (found == null && !t.m_GameObject.m_Placeholder)
 					return null;
-				t = found;
+				t = found ?? PrefabPlaceholder.Child(t, part).transform;
 			}
 			return t;
 		}

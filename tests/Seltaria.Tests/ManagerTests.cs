@@ -1,0 +1,165 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Seltaria.Tests
+{
+	// Issue 9: the feature managers: TutorialManager (J52), FamilyManager with the SFamily* pushes (J34),
+	// MessengerManager with SMessengerMsgReach (J29).
+	public class ManagerTests : IDisposable
+	{
+		CTutorialDefinition servedTutorials;
+		CTutorialST servedTutorialSteps;
+
+		// the definitions loaded as LoginPanel loads them, then logged in
+		static void LogIn()
+		{
+			Game.Start();
+			Assert.True(Game.RunUntil(() => Session.instance.GetConfig() != null, 10), "config");
+			HttpServer.Init(Session.instance);
+			Def.UpdateDefinitionDataFromServer();
+			Assert.True(Game.RunUntil(() => Def.AllDataReady() && !Def.isBusy(), 30), "definitions ready");
+			Packet.Login.ReceiveData login = null;
+			new PacketSequence.LoginSequence(d => login = d, (ec, em) => false);
+			Assert.True(Game.RunUntil(() => login != null, 10), "logged in");
+		}
+
+		// a character chosen and the real-time link opened, as CharacterSelect leaves the game
+		static void Connect()
+		{
+			GameData.Character = new CCharacter { id = "c1", gender = Gender.w };
+			bool identified = false;
+			MonoSingleton<DisconnectionHandler>.instance.OnTcpConnectCallback = () => identified = true;
+			new Packet.TcpServerGet().Send();
+			Assert.True(Game.RunUntil(() => identified, 10), "CSelfIdentify answered");
+		}
+
+		public void Dispose()
+		{
+			TcpServer.Disconnect();
+			if (servedTutorials != null)
+			{
+				Def.tutorialDefinition = servedTutorials;
+				Def.tutorialST = servedTutorialSteps;
+				TutorialManager.Instance.enable = false;
+			}
+		}
+
+		// J52: a tutorial starts when its first phase's panel appears, the next phase waits for its own panel,
+		// and the last one sends TutorialDone and marks it done, so it never starts again
+		[Fact]
+		public void TutorialRunsPhaseByPhaseAndCompletesOnce()
+		{
+			LogIn();
+			servedTutorials = Def.tutorialDefinition;
+			servedTutorialSteps = Def.tutorialST;
+			Def.tutorialDefinition = JsonMapper.Deserialize<CTutorialDefinition>(
+				"{\"tutorial\":{\"LuckyBoxNormal\":{\"enable\":true,\"phase\":[\"LuckyBoxNormal_1\",\"LuckyBoxNormal_2\"]}}}");
+			Def.tutorialST = JsonMapper.Deserialize<CTutorialST>(
+				"{\"phase\":{\"LuckyBoxNormal_1\":[{\"text\":\"Tap the lucky box\"}]}}");
+			TutorialManager tutorial = TutorialManager.Instance;
+			tutorial.enable = true;
+			int tickets = GameData.Account.gachaTicket;
+			int done = Game.server.HttpReceived("/api/TutorialDone");
+
+			UI.Appear<ShoppingPanel>(p => p.Init(GA.PathIntoShop.None));
+			Assert.True(Game.RunUntil(() => tutorial.CurrentRunningTutorial != null, 10), "started on the shop");
+			Assert.Equal("LuckyBoxNormal", tutorial.CurrentRunningTutorial.Name);
+			Assert.Equal(tickets + 1, GameData.Account.gachaTicket);
+
+			// the balloon is tapped: phase 1 ends, phase 2 waits for the lucky box shop
+			tutorial.OnClickMessage();
+			Game.RunUntil(() => false, 0.3f);
+			Assert.True(tutorial.CurrentRunningTutorial != null, "ended before its last phase");
+			Assert.False(GameData.Account.CheckTutorialDone("LuckyBoxNormal"));
+
+			Game.Top<ShoppingPanel>().OnClickLuckyBox();
+			Assert.True(Game.RunUntil(() => tutorial.CurrentRunningTutorial == null, 10), "completed on the lucky box shop");
+			Assert.Equal(tickets, GameData.Account.gachaTicket);
+			Assert.True(GameData.Account.CheckTutorialDone("LuckyBoxNormal"));
+			Assert.True(Game.RunUntil(() => Game.server.HttpReceived("/api/TutorialDone") == done + 1, 10), "TutorialDone sent");
+
+			UI.Appear<ShoppingPanel>(p => p.Init(GA.PathIntoShop.None));
+			Game.RunUntil(() => false, 1f);
+			Assert.True(tutorial.CurrentRunningTutorial == null, "started again");
+			Assert.Equal(tickets, GameData.Account.gachaTicket);
+		}
+
+		// J34: the pushes join the player (accept), add and remove members (leave), and drop the player's family (kick)
+		[Fact]
+		public void FamilyPushesChangeTheMembersAndThePlayersFamily()
+		{
+			LogIn();
+			Connect();
+			string me = GameData.Account.id;
+			string other = "local:" + Guid.NewGuid().ToString("N");
+
+			Game.server.TcpPush("SFamilyJoinMemberAccept", new JObject { ["familyId"] = "f1" });
+			Assert.True(Game.RunUntil(() => FamilyManager.GetFamily() != null && FamilyManager.GetFamily()._id == "f1", 10), "family info got");
+			Assert.Equal("f1", GameData.Account.fId);
+			Assert.Equal(new[] { me }, FamilyManager.GetFamily().members.Select(m => m.aId));
+			Assert.NotNull(FamilyManager.GetFamilyMemberById(me));
+
+			Game.server.TcpPush("SFamilyJoinMember", new JObject
+			{
+				["newMember"] = new JObject { ["aId"] = other },
+				["detailInfo"] = new JObject { ["id"] = other, ["name"] = "Bo", ["lev"] = 3, ["authType"] = "member" },
+			});
+			Assert.True(Game.RunUntil(() => FamilyManager.GetFamilyMemberById(other) != null, 10), "member joined");
+			Assert.Equal(new[] { me, other }, FamilyManager.GetFamily().members.Select(m => m.aId));
+			Assert.Equal(2, FamilyManager.GetFamily().memberCnt);
+
+			Game.server.TcpPush("SFamilyChangeAuthMember", new JObject { ["changedMemberId"] = other, ["auth"] = "represent" });
+			Assert.True(Game.RunUntil(() => FamilyManager.GetFamilyMemberAuthTypeById(other) == CFamily.FamilyAuthType.represent, 10), "auth changed");
+			Assert.Equal(CFamily.FamilyAuthType.elder, FamilyManager.GetFamilyMemberAuthTypeById(me));
+
+			Game.server.TcpPush("SFamilyLeaveMember", new JObject { ["leaveMemberId"] = other });
+			Assert.True(Game.RunUntil(() => FamilyManager.GetFamilyMemberById(other) == null, 10), "member left");
+			Assert.Equal(new[] { me }, FamilyManager.GetFamily().members.Select(m => m.aId));
+			Assert.Equal(1, FamilyManager.GetFamily().memberCnt);
+			Assert.Equal("f1", GameData.Account.fId);
+
+			Game.server.TcpPush("SFamilyLeaveMember", new JObject { ["leaveMemberId"] = me });
+			Assert.True(Game.RunUntil(() => FamilyManager.GetFamily() == null, 10), "player kicked");
+			Assert.Null(GameData.Account.fId);
+			Assert.False(FamilyManager.IsJoinFamily());
+			Assert.Null(FamilyManager.GetFamilyMemberById(me));
+		}
+
+		// J29: each message that reaches the player counts as unread for its sender and in the total, unless the player
+		// blocks messages from non-friends; opening the talk with the friend reads them
+		[Fact]
+		public void MessagesCountAsUnreadUntilTheTalkIsOpened()
+		{
+			LogIn();
+			Connect();
+			string friend = "local:" + Guid.NewGuid().ToString("N");
+			string stranger = "local:" + Guid.NewGuid().ToString("N");
+			int total = MessengerManager.GetTotalNewMsgCnt();
+			var talk = new JObject { ["speaker"] = friend, ["msg"] = "hi", ["time"] = Util.GetCurrentJavascriptTimestamp() };
+
+			Game.server.TcpPush("SMessengerMsgReach", new JObject { ["sender"] = friend, ["talkElem"] = talk });
+			Game.server.TcpPush("SMessengerMsgReach", new JObject { ["sender"] = friend, ["talkElem"] = talk });
+			Game.server.TcpPush("SMessengerMsgReach", new JObject { ["sender"] = stranger, ["talkElem"] = talk });
+			Assert.True(Game.RunUntil(() => MessengerManager.GetNewMsgCntByFriendId(stranger) == 1, 10), "messages reached");
+			Assert.Equal(2, MessengerManager.GetNewMsgCntByFriendId(friend));
+			Assert.Equal(total + 3, MessengerManager.GetTotalNewMsgCnt());
+
+			GameData.Followings.Add(new CFriend { id = friend, name = "Bo" });
+			GameData.GameSettings.BlockMsgWithoutFriend = true;
+			Game.server.TcpPush("SMessengerMsgReach", new JObject { ["sender"] = stranger, ["talkElem"] = talk });
+			Game.server.TcpPush("SMessengerMsgReach", new JObject { ["sender"] = friend, ["talkElem"] = talk });
+			Assert.True(Game.RunUntil(() => MessengerManager.GetNewMsgCntByFriendId(friend) == 3, 10), "the friend's message reached");
+			Assert.Equal(1, MessengerManager.GetNewMsgCntByFriendId(stranger));
+
+			MessengerPanel messenger = null;
+			UI.Appear<MessengerPanel>(null, null, p => messenger = p);
+			Assert.True(Game.RunUntil(() => messenger != null, 10), "messenger");
+			messenger.InitChatRoom(friend);
+			Assert.True(Game.RunUntil(() => MessengerManager.GetNewMsgCntByFriendId(friend) == 0, 10), "talk read");
+			Assert.Equal(total + 1, MessengerManager.GetTotalNewMsgCnt());
+		}
+	}
+}

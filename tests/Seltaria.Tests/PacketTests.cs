@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Seltaria.Tests
+{
+	// The HTTP packet layer (Packet<,>, Session, HttpServer, ErrorHandler, LoginSequence) against the stand-in server.
+	public class PacketTests
+	{
+		// the Main scene up to the login panel (config loaded by MainScene), packets routed as LoginPanel does
+		static void StartAtLogin()
+		{
+			Game.Start();
+			Assert.True(Game.RunUntil(() => Game.Top<LoginPanel>() != null, 20));
+			HttpServer.Init(Session.instance);
+		}
+
+		[Fact]
+		public void SendAppliesOnResponseBeforeTheSuccessCallback()
+		{
+			StartAtLogin();
+			CMission before = GameData.MissionInfo;
+			Packet.MissionRewardGet.ReceiveData got = null;
+			bool appliedFirst = false;
+			new Packet.MissionRewardGet("daily_1").Send(r =>
+			{
+				appliedFirst = GameData.MissionInfo != before && GameData.MissionInfo == r.missionInfo;
+				got = r;
+			});
+			Assert.True(Game.RunUntil(() => got != null, 10));
+			Assert.True(appliedFirst);
+			Assert.Equal("daily_1", ((Packet.MissionRewardGet.SendData)got.__sendData).missionKey);
+		}
+
+		[Fact]
+		public void ErrorReplyGoesToTheCallerThenToTheErrorHandler()
+		{
+			StartAtLogin();
+			Session.instance.sessionId = "expired";
+			ErrorCode handled = ErrorCode.None;
+			bool succeeded = false;
+			new Packet.MissionRewardGet("daily_1").Send(r => succeeded = true, (ec, em) => { handled = ec; return true; });
+			Assert.True(Game.RunUntil(() => handled != ErrorCode.None, 10));
+			Assert.Equal(ErrorCode.AuthorizeFail, handled);
+			Game.RunUntil(() => false, 0.3f);
+			Assert.Null(Game.Top<MessageBoxPanel>());
+
+			ErrorCode passed = ErrorCode.None;
+			new Packet.MissionRewardGet("daily_1").Send(r => succeeded = true, (ec, em) => { passed = ec; return false; });
+			Assert.True(Game.RunUntil(() => Game.Top<MessageBoxPanel>() != null, 10));
+			Assert.Equal(ErrorCode.AuthorizeFail, passed);
+			Assert.False(succeeded);
+		}
+
+		[Fact]
+		public void LoginSequenceLogsInAndSendsTheSessionAfterwards()
+		{
+			StartAtLogin();
+			Packet.Login.ReceiveData login = null;
+			new PacketSequence.LoginSequence(d => login = d, (ec, em) => false);
+			Assert.True(Game.RunUntil(() => login != null, 10));
+			Assert.True(Session.instance.isLoggedIn);
+			Assert.Equal(PhoneInterface.authProvider.localUser.GetAccountId(), GameData.Account.id);
+			Assert.Equal(login.sessionId, HttpServer.sessionId);
+
+			// the server answers AuthorizeFail to any other session id, so this passes only with the login's id in X-Session
+			bool done = false;
+			new Packet.MissionRewardGet("daily_1").Send(r => done = true, (ec, em) => false);
+			Assert.True(Game.RunUntil(() => done, 10));
+		}
+
+		// the server must answer every packet the client can send
+		[Fact]
+		public void EveryPacketHasAServerTemplate()
+		{
+			string folder = Path.Combine(AppContext.BaseDirectory, "data", "packets");
+			string[] missing = typeof(Packet.Login).Assembly.GetTypes()
+				.Where(t => !t.IsAbstract && t.BaseType != null && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(Packet.Packet<,>))
+				.Select(t => t.Name)
+				.Where(name => !File.Exists(Path.Combine(folder, name + ".json")))
+				.ToArray();
+			Assert.Empty(missing);
+		}
+	}
+}

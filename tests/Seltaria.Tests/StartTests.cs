@@ -1,0 +1,63 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Seltaria.Tests
+{
+	public class StartTests
+	{
+		// runs frames until done() holds; else fails showing the panels
+		static void Until(System.Func<bool> done, float seconds = 30f)
+		{
+			Assert.True(Game.RunUntil(done, seconds), Host.Program.Describe());
+		}
+
+		// the program started as Unity starts it: terms, guest log-in, the download, the account name,
+		// a new female character, its selection, and the main menu showing the character the server returned
+		[Fact]
+		public void GuestReachesMainMenuWithNewCharacter()
+		{
+			Game.Start();
+			Until(() => Game.Top<TermsDialog>() != null, 20f);
+			Game.Top<TermsDialog>().OnCheckedAgreeAll(true);
+			Game.Top<TermsDialog>().OnClickOK();
+			Until(() => Game.Top<LoginPanel>() != null);
+			Game.Top<LoginPanel>().OnClickGuestLogin();
+			Until(() => Game.Top<MessageBoxPanel>() != null);
+			Game.Top<MessageBoxPanel>().OnClickButton0();
+			Until(() => Game.Top<LoginPanel>() != null && Game.Top<LoginPanel>().ClickNoticeVisible, 60f);
+			Game.Top<LoginPanel>().OnClickStart();
+
+			Until(() => Game.Top<StartStoryPanel>() != null);
+			StartStoryPanel story = Game.Top<StartStoryPanel>();
+			GameObject nameInput = story.transform.Find("_accountNameInputObj").gameObject;
+			GameObject cover = story.transform.Find("_cover").gameObject;
+			Until(() => !cover.activeSelf);
+			Until(() =>
+			{
+				story.OnClickNext();
+				return nameInput.activeSelf;
+			});
+			story.GetComponentsInChildren<InputField>(true).Single().text = "Player";
+			story.OnClickAccountNameSet();
+			Until(() => Game.Top<CharacterSelectPanel>() != null);
+			Assert.Equal("Player", GameData.Account.name);
+
+			Game.Top<CharacterSelectPanel>().OnClickCharacterCreate(0);
+			Until(() => Game.Top<CharacterCreatePanel>() != null);
+			CharacterCreatePanel create = Game.Top<CharacterCreatePanel>();
+			Game.RunUntil(() => false, 2f);
+			create.OnClickSelectFace();
+			create.OnClickSelectDress();
+			create.GetComponentsInChildren<InputField>(true).Single().text = "Alice";
+			create.OnClickCreateCharacter();
+
+			Until(() => Game.Top<MainMenuPanel>() != null);
+			Assert.False(string.IsNullOrEmpty(GameData.Character.id));
+			Assert.Equal("Alice", GameData.Character.name);
+			Assert.Equal(Gender.w, GameData.Character.gender);
+			Assert.Same(GameData.MyCharacters.Single(), GameData.Character);
+		}
+	}
+}
