@@ -236,6 +236,7 @@ public static class ABManager
 		public int height = 4;
 		public List<string> clips;
 		public List<string> components;
+		public Dictionary<string, string> fields;	// a prefab's serialized values on its main component (e.g. an avatar's gender)
 	}
 
 	private class LoadedAssetBundle
@@ -322,6 +323,15 @@ public static class ABManager
 				return null;
 			}
 			obj.name = stem;
+			if (entry.fields != null && obj is GameObject && type != typeof(GameObject))
+			{
+				Component main = (obj as GameObject).GetComponent(type);
+				foreach (KeyValuePair<string, string> field in entry.fields)
+				{
+					System.Reflection.FieldInfo info = type.GetField(field.Key);
+					info.SetValue(main, JsonMapper.Deserialize(JsonMapper.Serialize(field.Value), info.FieldType));
+				}
+			}
 			GameObject go = obj as GameObject;
 			if (go != null && entry.components != null)
 			{

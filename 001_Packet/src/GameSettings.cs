@@ -59,14 +59,23 @@ public class GameSettings
 	public bool AlarmEnable
 	{
 		get { return alarmEnable; }
-		set { alarmEnable = value; SetBool(KEY_ALARM, value); }
+		set
+		{
+			alarmEnable = value;
+			SetBool(KEY_ALARM, value);
+			PhoneInterface.authProvider.EnablePushNotification(value);
+		}
 	}
 
 	// The same stored choice the terms dialog asks for.
 	public bool NightAlarmEnable
 	{
 		get { return TermsDialog.NightPushAlarmEnabled; }
-		set { TermsDialog.NightPushAlarmEnabled = value; }
+		set
+		{
+			TermsDialog.NightPushAlarmEnabled = value;
+			PhoneInterface.authProvider.EnableNightPushNotification(value);
+		}
 	}
 
 	public bool AllowPictorialAppraised

@@ -1,3 +1,7 @@
 public enum ShopItemProductType
 {
+	money,
+	energy,
+	gachaTicket,
+	sBoxVoucher,
 }

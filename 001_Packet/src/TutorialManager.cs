@@ -294,7 +294,9 @@ public class TutorialManager : MonoSingleton<TutorialManager>
 	public void UpdateKeyword()
 	{
 		reservedKeyword["{AccountName}"] = GameData.Account.name;
-		reservedKeyword["{CharacterName}"] = GameData.Character.name;
+		// on CharacterCreate the new character is not selected yet: the one just made
+		CCharacter character = GameData.Character ?? GameData.MyCharacters[GameData.MyCharacters.Count - 1];
+		reservedKeyword["{CharacterName}"] = character.name;
 	}
 
 	private string ReplaceKeyword(string text)

@@ -4,6 +4,8 @@ using UnityEngine.EventSystems;
 // the UI area over the dress room avatar: a tap zooms the camera in or out (unless lockZoomCam), a drag turns the avatar
 public class UIShopPreviewAvatarRect : MonoBehaviour, IPointerClickHandler, IDragHandler
 {
+	// set by the panel once its avatar is loaded, not part of the prefab
+	[System.NonSerialized]
 	public LayeredAvatar avatar;
 	public bool lockZoomCam;
 	public ShopCamera shopCamScript;

@@ -58,6 +58,10 @@ namespace GameServer
 			["materials"] = new JObject(),  // characterId -> [CMaterial]
 			["characterId"] = null,
 			["gender"] = "w",
+			["singleClearCounts"] = new JObject(),  // characterId -> {stagePK: clears}
+			["singleResetCounts"] = new JObject(),  // characterId -> {stagePK: clear-count resets}
+			["msgs"] = new JObject(),       // sender -> [CMessengerTalkElem] pushed to the player, until MessengerGetMsg reads them
+			["blocked"] = new JArray(),     // [CFriend] the player blocked in the messenger
 		};
 		private int nextId = 1;
 
@@ -110,6 +114,14 @@ namespace GameServer
 		// for tests: a push to every client of the real-time link, and a lost link (every client's socket closed)
 		public void TcpPush(string name, JObject data)
 		{
+			if (name == "SMessengerMsgReach")
+			{
+				lock (stateLock)
+				{
+					var unread = (JArray)(state["msgs"][(string)data["sender"]] ?? (state["msgs"][(string)data["sender"]] = new JArray()));
+					unread.Add(data["talkElem"].DeepClone());
+				}
+			}
 			tcp.PushAll(name, data);
 		}
 
@@ -231,6 +243,9 @@ namespace GameServer
 			values["materials"] = characterId != null && state["materials"][characterId] != null ? state["materials"][characterId] : new JArray();
 			JToken character = state["characters"].FirstOrDefault(c => (string)c["id"] == characterId);
 			values["characterName"] = character?["name"];
+			values["singleModeScoreMap"] = character?["singleModeScoreMap"] ?? new JObject();
+			values["singleModeClearCountInfo"] = characterId != null ? state["singleClearCounts"][characterId] ?? new JObject() : new JObject();
+			values["singleModeClearCountResetCountInfo"] = characterId != null ? state["singleResetCounts"][characterId] ?? new JObject() : new JObject();
 			values["newId"] = "id" + nextId;
 			values["port"] = httpPort;
 			values["tcpPort"] = tcpPort;
@@ -260,6 +275,8 @@ namespace GameServer
 						state["items"] = new JObject();
 						state["materials"] = new JObject();
 						state["characterId"] = null;
+						state["msgs"] = new JObject();
+						state["blocked"] = new JArray();
 					}
 					state["sessionId"] = Guid.NewGuid().ToString("N");
 					break;
@@ -273,6 +290,44 @@ namespace GameServer
 				case "CharacterSelect":
 					state["characterId"] = request["characterId"];
 					state["gender"] = request["gender"];
+					break;
+			}
+			SingleMode(packetName, request);
+		}
+
+		// world tour: a stage's stars (the best, by the stage's clear_cond), its clear count (plays entered) and its count resets, kept per character
+		private void SingleMode(string packetName, JObject request)
+		{
+			string characterId = (string)state["characterId"];
+			JToken character = state["characters"].FirstOrDefault(c => (string)c["id"] == characterId);
+			if (character == null || request["chapterIdx"] == null)
+			{
+				return;
+			}
+			string pk = ((int)request["chapterIdx"] * 10000 + (int)request["npcIdx"] * 100 + (int)request["stageNum"]).ToString();
+			var scores = (JObject)(character["singleModeScoreMap"] ?? (character["singleModeScoreMap"] = new JObject()));
+			var counts = (JObject)(state["singleClearCounts"][characterId] ?? (state["singleClearCounts"][characterId] = new JObject()));
+			var resets = (JObject)(state["singleResetCounts"][characterId] ?? (state["singleResetCounts"][characterId] = new JObject()));
+			switch (packetName)
+			{
+				case "SingleModeStageClear":
+					string file = DataPath("definitions", "singleModeDefinition_" + ((string)state["gender"] ?? "w") + ".json");
+					JToken stage = JObject.Parse(File.ReadAllText(file))["stages"][pk];
+					int stars = stage == null ? 3 : stage["clear_cond"].Count(c => (int)c <= (int)request["fanCnt"]);
+					scores[pk] = Math.Max(stars, (int?)scores[pk] ?? 0);
+					break;
+				case "SingleModeStageEnter":
+					counts[pk] = ((int?)counts[pk] ?? 0) + 1;
+					break;
+				case "SingleModeStageOutroRewardGet":
+					scores[pk] = Math.Max(1, (int?)scores[pk] ?? 0);
+					break;
+				case "SingleModeStageAutoClear":
+					counts[pk] = ((int?)counts[pk] ?? 0) + (int)request["cnt"];
+					break;
+				case "SingleModeClearCountCharge":
+					counts[pk] = 0;
+					resets[pk] = ((int?)resets[pk] ?? 0) + 1;
 					break;
 			}
 		}
@@ -289,8 +344,44 @@ namespace GameServer
 				{
 					items.Add(new JObject { ["id"] = "it" + nextId++, ["characterId"] = characterId, ["itemId"] = costume, ["cnt"] = 1 });
 				}
+				// what a new character starts with beside its dresses (data/newCharacter.json: items, materials)
+				string start = DataPath("newCharacter.json");
+				JObject given = File.Exists(start) ? JObject.Parse(File.ReadAllText(start)) : new JObject();
+				var materials = new JArray();
+				foreach (JObject item in (given["items"] as JArray) ?? new JArray())
+				{
+					items.Add(new JObject(item) { ["id"] = "it" + nextId++, ["characterId"] = characterId });
+				}
+				foreach (JObject material in (given["materials"] as JArray) ?? new JArray())
+				{
+					materials.Add(new JObject(material) { ["id"] = "mt" + nextId++, ["characterId"] = characterId });
+				}
 				state["items"][characterId] = items;
-				state["materials"][characterId] = new JArray();
+				state["materials"][characterId] = materials;
+			}
+			// a material sold leaves the bag, the rest is answered
+			if (packetName == "MaterialSell" && characterId != null && state["materials"][characterId] is JArray bagOfMaterials)
+			{
+				JObject sold = bagOfMaterials.OfType<JObject>().FirstOrDefault(o => (string)o["materialId"] == (string)request["materialId"]);
+				if (sold != null)
+				{
+					sold["cnt"] = Math.Max(0, (int)sold["cnt"] - (int)request["cnt"]);
+					data["material"] = sold.DeepClone();
+				}
+			}
+			// the messages pushed from a sender are read once; a blocked user is listed until unblocked
+			if (packetName == "MessengerGetMsg" && state["msgs"][(string)request["friendId"]] is JArray unread)
+			{
+				data["msgs"] = unread;
+				((JObject)state["msgs"]).Remove((string)request["friendId"]);
+			}
+			if (packetName == "MessengerBlockUser")
+			{
+				((JArray)state["blocked"]).Add(new JObject { ["id"] = request["accountId"] });
+			}
+			if (packetName == "MessengerUnblockUser")
+			{
+				((JArray)state["blocked"]).Where(f => (string)f["id"] == (string)request["accountId"]).ToList().ForEach(f => f.Remove());
 			}
 			if (packetName == "DressChange" && request["costumes"] != null)
 			{
@@ -323,8 +414,9 @@ namespace GameServer
 				string key = kind == "costume" ? "itemId" : "materialId";
 				var bag = (JArray)(state[list][characterId] ?? (state[list][characterId] = new JArray()));
 				JObject have = bag.OfType<JObject>().FirstOrDefault(o => (string)o[key] == (string)param[0]);
-				if (kind == "material" && have != null)
+				if (have != null)
 				{
+					// one more of what is held (a costume's design, cnt 0, becomes the costume)
 					have["cnt"] = (int)have["cnt"] + (param.Count > 1 ? (int)param[1] : 1);
 				}
 				else
@@ -340,6 +432,12 @@ namespace GameServer
 			switch (token.Type)
 			{
 				case JTokenType.Object:
+					// {"$case":"$name", "<value>":{...}, ...}: the entry named by the mark's value, filled
+					if (token["$case"] != null)
+					{
+						JToken chosen = token[(string)Fill(token["$case"], values)];
+						return chosen == null ? JValue.CreateNull() : Fill(chosen, values);
+					}
 					var o = new JObject();
 					foreach (JProperty p in ((JObject)token).Properties())
 					{

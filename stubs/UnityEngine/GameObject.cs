@@ -134,6 +134,12 @@ namespace UnityEngine
 
 		public Component AddComponent(Type componentType)
 		{
+			return AddComponent(componentType, false);
+		}
+
+		// blank: a placeholder's part made on demand, its own empty object fields made blank before it wakes
+		internal Component AddComponent(Type componentType, bool blank)
+		{
 			if (componentType == typeof(Transform))
 				return m_Transform;
 			if (componentType == typeof(RectTransform))
@@ -150,6 +156,8 @@ namespace UnityEngine
 			c.m_GameObject = this;
 			m_Components.Add(c);
 			SerializedFields.ApplyDefaults(c);
+			if (blank)
+				PrefabPlaceholder.FillMade(c);
 			if (m_WasActive)
 				c.HierarchyActivated();
 			return c;
@@ -202,8 +210,20 @@ namespace UnityEngine
 		{
 			if (!m_Placeholder || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type))
 				return null;
-			return AddComponent(type);
+			// only the outermost part made on demand is filled: parts its own blanks ask for as they wake stay bare
+			s_BlankDepth++;
+			try
+			{
+				return AddComponent(type, s_BlankDepth == 1);
+			}
+			finally
+			{
+				s_BlankDepth--;
+			}
 		}
+
+		[ThreadStatic]
+		static int s_BlankDepth;
 
 		public Component GetComponent(string type)
 		{
@@ -313,11 +333,13 @@ namespace UnityEngine
 			{
 				if (!t.m_GameObject.ActiveForSearch)
 					continue;
-				T c = t.m_GameObject.GetComponent<T>();
+				Component c = t.m_GameObject.FindComponent(typeof(T));
 				if (c != null)
-					return c;
+					return (T)(object)c;
 			}
-			return default(T);
+			// none up the hierarchy: a placeholder makes it blank on itself (never on a parent before the parents are searched)
+			Component blank = BlankOnDemand(typeof(T));
+			return blank == null ? default(T) : (T)(object)blank;
 		}
 
 		public T[] GetComponentsInParent<T>(bool includeInactive)

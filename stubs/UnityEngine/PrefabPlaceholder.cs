@@ -20,6 +20,13 @@ namespace UnityEngine
 			return go;
 		}
 
+		// a component made on demand on a placeholder: filled as a prefab's script is
+		internal static void FillMade(Component c)
+		{
+			if (!SerializedFields.IsEngineType(c.GetType()))
+				Fill(c, 0, new List<Type> { c.GetType() });
+		}
+
 		// how many blank elements a prefab's array or list of objects gets
 		const int ListCount = 3;
 
@@ -44,6 +51,12 @@ namespace UnityEngine
 					f.SetValue(owner, filled);
 					continue;
 				}
+				// a prefab's colour table (e.g. alternating row tints) has entries: blank colours
+				if (t == typeof(Color[]) && (value == null || ((Color[])value).Length == 0))
+				{
+					f.SetValue(owner, new Color[ListCount]);
+					continue;
+				}
 				if (ReferenceEquals(value, null) && CanBlank(t))
 					f.SetValue(owner, Blank(owner, t, f.Name, depth, path));
 			}
@@ -54,10 +67,11 @@ namespace UnityEngine
 			return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition);
 		}
 
-		// a blank child of the owner: the GameObject, or the component of type t it carries (itself filled)
+		// a blank part of the owner: the GameObject, or the component of type t it carries (itself filled); it sits in a blank
+		// holder of its own, as a prefab's parts sit in a frame or balloon (code shows and hides a part's parent)
 		static Object Blank(Component owner, Type t, string name, int depth, List<Type> path)
 		{
-			GameObject child = Child(owner, name);
+			GameObject child = Child(Child(owner, name).transform, name);
 			if (t == typeof(GameObject))
 				return child;
 			Component c = child.AddComponent(t);

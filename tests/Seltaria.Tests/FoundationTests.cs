@@ -7,16 +7,6 @@ namespace Seltaria.Tests
 	// The foundation the jobs rest on: definitions, JSON, the account's assets, the item bag, VIP level, the server clock.
 	public class FoundationTests
 	{
-		// the Main scene started, then every definition table asked from the stand-in server as LoginPanel does
-		static void LoadDefinitions()
-		{
-			Game.Start();
-			Assert.True(Game.RunUntil(() => Session.instance.GetConfig() != null, 10f), "no config");
-			HttpServer.Init(Session.instance);
-			Def.UpdateDefinitionDataFromServer();
-			Assert.True(Game.RunUntil(() => Def.AllDataReady() && !Def.isBusy(), 30f), "definitions not ready");
-		}
-
 		[Fact]
 		public void DefinitionGetFillsTheTablesTheCallersRead()
 		{
@@ -24,7 +14,7 @@ namespace Seltaria.Tests
 			Def.stringTable = new StringTable();
 			Def.membershipDefinition = new CMembershipDefinition();
 
-			LoadDefinitions();
+			Game.LoadDefinitions();
 
 			CostumePrototype hair = Def.costumeDefinition.costumes["w_hr_02"];
 			Assert.Equal("hr", hair.type);
@@ -75,7 +65,7 @@ namespace Seltaria.Tests
 		[Fact]
 		public void ItemBagAddsCountsReplacesExpiredAndRemoves()
 		{
-			LoadDefinitions();
+			Game.LoadDefinitions();
 			GameData.Account = new CAccount { id = "seltaria1" };
 			GameData.Character = new CCharacter { id = "c1", gender = Gender.w };
 			// as CharacterSelect's reply fills it: one hair, one top long expired
@@ -107,7 +97,7 @@ namespace Seltaria.Tests
 		[Fact]
 		public void VipLevelFollowsVipExpOverTheMembershipTable()
 		{
-			LoadDefinitions();
+			Game.LoadDefinitions();
 			GameData.Account = new CAccount();
 			GameData.Account.BindGetter();
 			var levels = new List<int>();

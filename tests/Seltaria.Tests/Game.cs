@@ -26,6 +26,7 @@ namespace Seltaria.Tests
 				httpPort = Host.Program.FreePort();
 				server = GameServer.Server.Start(httpPort, Host.Program.FreePort());
 			}
+			TcpServer.Disconnect();
 			EngineLoop.Reset();
 			string data = dataFolder ?? Path.Combine(Path.GetTempPath(), "SeltariaTests", Guid.NewGuid().ToString("N"));
 			Environment.SetEnvironmentVariable("SELTARIA_DATA", data);
@@ -52,6 +53,82 @@ namespace Seltaria.Tests
 		{
 			Reset(dataFolder);
 			Host.Program.StartMainScene();
+		}
+
+		// the Main scene started, then every definition table asked from the stand-in server as LoginPanel does
+		public static void LoadDefinitions()
+		{
+			Start();
+			Assert.True(RunUntil(() => Session.instance.GetConfig() != null, 10f), "no config");
+			HttpServer.Init(Session.instance);
+			Def.UpdateDefinitionDataFromServer();
+			Assert.True(RunUntil(() => Def.AllDataReady() && !Def.isBusy(), 30f), "definitions not ready");
+		}
+
+		// the definitions loaded, then logged in through LoginSequence as LoginPanel.SendLogin does
+		public static void LogIn()
+		{
+			LoadDefinitions();
+			// signed in through the provider first, as the login screen's guest button does (the provider's contacts built)
+			PhoneInterface.authProvider.Login(AuthProvider.LoginType.Guest, null);
+			Assert.True(RunUntil(() => PhoneInterface.authProvider.Authorized(), 10f), "not signed in");
+			bool loggedIn = false;
+			new PacketSequence.LoginSequence(r => loggedIn = true, (ec, em) => false);
+			Assert.True(RunUntil(() => loggedIn, 10f), "not logged in");
+		}
+
+		// logged in, a female character created (the first time) and selected with the packets CharacterCreatePanel sends:
+		// the game as it stands when the main menu opens
+		public static void Enter()
+		{
+			LogIn();
+			if (GameData.MyCharacters.Count == 0)
+			{
+				new Packet.CharacterCreate("Alice", "w", Def.costumeDefinition.initSelectDresses, new System.Collections.Generic.List<CostumeInfo>()).Send();
+				Assert.True(RunUntil(() => GameData.MyCharacters.Count > 0, 10f), "no character created");
+			}
+			bool selected = false;
+			int identifies = server.TcpReceived("CSelfIdentify");
+			new Packet.CharacterSelect(GameData.MyCharacters[0]).Send(r => selected = true);
+			Assert.True(RunUntil(() => selected && server.TcpReceived("CSelfIdentify") > identifies, 10f), "no character selected or no real-time link");
+		}
+
+		// the default asset bundles loaded as LoginPanel.Process2 loads them
+		public static void LoadAssetBundles()
+		{
+			string url = null;
+			new Packet.UrlGet().Send(data => url = HttpServer.GetAssetBundleURL(data.assetBundle));
+			Assert.True(RunUntil(() => url != null, 10f), "no UrlGet reply");
+			ABManager.PreloadOption = ABPreloadOption.Normal;
+			ABManager.SetSourceAssetBundleURL(url);
+			ABLoadManifestOperation init = ABManager.Initialize();
+			Assert.True(RunUntil(() => init.isDone, 10f), "no manifest");
+			ABLoadDefaultAssetBundlesOperation download = ABManager.DownloadDefaultAssetBundles();
+			download.isBlocked = false;
+			Assert.True(RunUntil(() => download.isDone, 30f), "asset bundles not loaded");
+		}
+
+		// entered, the default asset bundles loaded as LoginPanel.Process2 loads them, then the character picked on
+		// CharacterSelectPanel (its avatar made the main one): the main menu as the player first sees it
+		public static MainMenuPanel MainMenu()
+		{
+			Enter();
+			LoadAssetBundles();
+			UI.Appear<CharacterSelectPanel>();
+			Assert.True(RunUntil(() => Top<CharacterSelectPanel>() != null && Top<CharacterSelectPanel>().state == PanelState.Top, 20f), "no CharacterSelectPanel");
+			Top<CharacterSelectPanel>().OnClickCharacterSelect(0);
+			Assert.True(RunUntil(() => Top<MainMenuPanel>() != null && Top<MainMenuPanel>().state == PanelState.Top, 20f), "no MainMenuPanel");
+			return Top<MainMenuPanel>();
+		}
+
+		// a character chosen and the real-time link opened through TcpServerGet, as CharacterSelect leaves the game
+		public static void Connect(CCharacter character)
+		{
+			GameData.Character = character;
+			bool identified = false;
+			MonoSingleton<DisconnectionHandler>.instance.OnTcpConnectCallback = () => identified = true;
+			new Packet.TcpServerGet().Send();
+			Assert.True(RunUntil(() => identified, 10f), "CSelfIdentify not answered");
 		}
 
 		// runs frames until done() holds; false when it did not within the time

@@ -13,29 +13,6 @@ namespace Seltaria.Tests
 		CTutorialDefinition servedTutorials;
 		CTutorialST servedTutorialSteps;
 
-		// the definitions loaded as LoginPanel loads them, then logged in
-		static void LogIn()
-		{
-			Game.Start();
-			Assert.True(Game.RunUntil(() => Session.instance.GetConfig() != null, 10), "config");
-			HttpServer.Init(Session.instance);
-			Def.UpdateDefinitionDataFromServer();
-			Assert.True(Game.RunUntil(() => Def.AllDataReady() && !Def.isBusy(), 30), "definitions ready");
-			Packet.Login.ReceiveData login = null;
-			new PacketSequence.LoginSequence(d => login = d, (ec, em) => false);
-			Assert.True(Game.RunUntil(() => login != null, 10), "logged in");
-		}
-
-		// a character chosen and the real-time link opened, as CharacterSelect leaves the game
-		static void Connect()
-		{
-			GameData.Character = new CCharacter { id = "c1", gender = Gender.w };
-			bool identified = false;
-			MonoSingleton<DisconnectionHandler>.instance.OnTcpConnectCallback = () => identified = true;
-			new Packet.TcpServerGet().Send();
-			Assert.True(Game.RunUntil(() => identified, 10), "CSelfIdentify answered");
-		}
-
 		public void Dispose()
 		{
 			TcpServer.Disconnect();
@@ -52,7 +29,7 @@ namespace Seltaria.Tests
 		[Fact]
 		public void TutorialRunsPhaseByPhaseAndCompletesOnce()
 		{
-			LogIn();
+			Game.LogIn();
 			servedTutorials = Def.tutorialDefinition;
 			servedTutorialSteps = Def.tutorialST;
 			Def.tutorialDefinition = JsonMapper.Deserialize<CTutorialDefinition>(
@@ -91,8 +68,8 @@ namespace Seltaria.Tests
 		[Fact]
 		public void FamilyPushesChangeTheMembersAndThePlayersFamily()
 		{
-			LogIn();
-			Connect();
+			Game.LogIn();
+			Game.Connect(new CCharacter { id = "c1", gender = Gender.w });
 			string me = GameData.Account.id;
 			string other = "local:" + Guid.NewGuid().ToString("N");
 
@@ -133,8 +110,8 @@ namespace Seltaria.Tests
 		[Fact]
 		public void MessagesCountAsUnreadUntilTheTalkIsOpened()
 		{
-			LogIn();
-			Connect();
+			Game.Enter();
+			Game.LoadAssetBundles();
 			string friend = "local:" + Guid.NewGuid().ToString("N");
 			string stranger = "local:" + Guid.NewGuid().ToString("N");
 			int total = MessengerManager.GetTotalNewMsgCnt();
@@ -155,6 +132,7 @@ namespace Seltaria.Tests
 			Assert.Equal(1, MessengerManager.GetNewMsgCntByFriendId(stranger));
 
 			MessengerPanel messenger = null;
+			MessengerTests.ShapeMessengerPrefab();
 			UI.Appear<MessengerPanel>(null, null, p => messenger = p);
 			Assert.True(Game.RunUntil(() => messenger != null, 10), "messenger");
 			messenger.InitChatRoom(friend);

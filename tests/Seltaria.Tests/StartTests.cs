@@ -13,6 +13,11 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(done, seconds), Host.Program.Describe());
 		}
 
+		static T Field<T>(object owner, string name)
+		{
+			return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(owner);
+		}
+
 		// the program started as Unity starts it: terms, guest log-in, the download, the account name,
 		// a new female character, its selection, and the main menu showing the character the server returned
 		[Fact]
@@ -31,15 +36,15 @@ namespace Seltaria.Tests
 
 			Until(() => Game.Top<StartStoryPanel>() != null);
 			StartStoryPanel story = Game.Top<StartStoryPanel>();
-			GameObject nameInput = story.transform.Find("_accountNameInputObj").gameObject;
-			GameObject cover = story.transform.Find("_cover").gameObject;
+			GameObject nameInput = Field<GameObject>(story, "_accountNameInputObj");
+			GameObject cover = Field<Image>(story, "_cover").gameObject;
 			Until(() => !cover.activeSelf);
 			Until(() =>
 			{
 				story.OnClickNext();
 				return nameInput.activeSelf;
 			});
-			story.GetComponentsInChildren<InputField>(true).Single().text = "Player";
+			Field<InputField>(story, "_inputAccountName").text = "Player";
 			story.OnClickAccountNameSet();
 			Until(() => Game.Top<CharacterSelectPanel>() != null);
 			Assert.Equal("Player", GameData.Account.name);
@@ -47,13 +52,15 @@ namespace Seltaria.Tests
 			Game.Top<CharacterSelectPanel>().OnClickCharacterCreate(0);
 			Until(() => Game.Top<CharacterCreatePanel>() != null);
 			CharacterCreatePanel create = Game.Top<CharacterCreatePanel>();
-			Game.RunUntil(() => false, 2f);
+			// the face categories listed once the avatar is loaded
+			Until(() => Field<ListItemSource>(create, "items_category").Count > 0);
 			create.OnClickSelectFace();
 			create.OnClickSelectDress();
-			create.GetComponentsInChildren<InputField>(true).Single().text = "Alice";
+			Field<InputField>(create, "_inputCharacterName").text = "Alice";
 			create.OnClickCreateCharacter();
 
-			Until(() => Game.Top<MainMenuPanel>() != null);
+			// the main menu's lazy loads done (Init, the avatar, the event buttons, the notifications)
+			Until(() => Game.Top<MainMenuPanel>() != null && Game.Top<MainMenuPanel>().state == PanelState.Top);
 			Assert.False(string.IsNullOrEmpty(GameData.Character.id));
 			Assert.Equal("Alice", GameData.Character.name);
 			Assert.Equal(Gender.w, GameData.Character.gender);

@@ -11,25 +11,6 @@ namespace Seltaria.Tests
 	// Issue 7 / J54, J26: the real-time link against the stand-in server's TCP side.
 	public class TcpTests : IDisposable
 	{
-		// the game as LoginPanel and CharacterSelect leave it (logged in, account and character chosen), then its TcpServerGet,
-		// whose reply connects; returns once the server answered CSelfIdentify with Connect
-		static void Connect()
-		{
-			Game.Start();
-			Assert.True(Game.RunUntil(() => Session.instance.GetConfig() != null, 10), "config");
-			HttpServer.Init(Session.instance);
-			Def.UpdateDefinitionDataFromServer();
-			Assert.True(Game.RunUntil(() => Def.AllDataReady() && !Def.isBusy(), 30), "definitions");
-			bool loggedIn = false;
-			new PacketSequence.LoginSequence(r => loggedIn = true, null);
-			Assert.True(Game.RunUntil(() => loggedIn, 10), "login");
-			GameData.Character = new CCharacter { id = "character1" };
-			bool identified = false;
-			MonoSingleton<DisconnectionHandler>.instance.OnTcpConnectCallback = () => identified = true;
-			new Packet.TcpServerGet().Send();
-			Assert.True(Game.RunUntil(() => identified, 10), "CSelfIdentify answered Connect");
-		}
-
 		public void Dispose()
 		{
 			TcpServer.Disconnect();
@@ -39,7 +20,8 @@ namespace Seltaria.Tests
 		[Fact]
 		public void ConnectsIdentifiesAndAnswersThePing()
 		{
-			Connect();
+			Game.LogIn();
+			Game.Connect(new CCharacter { id = "character1" });
 			int acks = Game.server.TcpReceived("CPingAck");
 			Assert.True(Game.RunUntil(() => Game.server.TcpReceived("CPingAck") > acks, 10), "the server's SPing got a CPingAck");
 		}
@@ -47,7 +29,8 @@ namespace Seltaria.Tests
 		[Fact]
 		public void ALostLinkComesBackOnlyWhileLoggedIn()
 		{
-			Connect();
+			Game.LogIn();
+			Game.Connect(new CCharacter { id = "character1" });
 			int identifies = Game.server.TcpReceived("CSelfIdentify");
 			Game.server.TcpDrop();
 			Assert.True(Game.RunUntil(() => Game.server.TcpReceived("CSelfIdentify") > identifies, 10), "identified again");
@@ -61,7 +44,8 @@ namespace Seltaria.Tests
 		[Fact]
 		public void EachReplyReachesItsOwnRequestAndACancelledOneNone()
 		{
-			Connect();
+			Game.LogIn();
+			Game.Connect(new CCharacter { id = "character1" });
 			var detail = new CContestDefinition.ContestScheduleDetailInnerPrototype { tasteCatch = "tc1" };
 			Tcp.CGameRoomJoin.ReceiveData joined = null;
 			Tcp.CGameRoomResume.ReceiveData resumed = null;
@@ -86,7 +70,8 @@ namespace Seltaria.Tests
 		[Fact]
 		public void PushesReachTheirHandlerOnTheMainThread()
 		{
-			Connect();
+			Game.LogIn();
+			Game.Connect(new CCharacter { id = "character1" });
 			Thread handlerThread = null;
 			string received = null;
 			ContestGameData.OnChatRecvEvent = (accountId, msg) =>
@@ -106,7 +91,8 @@ namespace Seltaria.Tests
 		[Fact]
 		public void ConnectionDestroyEndsTheSessionExceptMaintenanceForAnAllowedAccount()
 		{
-			Connect();
+			Game.LogIn();
+			Game.Connect(new CCharacter { id = "character1" });
 			Session.instance.GetConfig().maintenanceAllowedAccountIds.Add(PhoneInterface.authProvider.localUser.GetAccountId());
 
 			Game.server.TcpPush("SConnectionDestroy", new JObject { ["type"] = "ServerMaintenance" });

@@ -1,0 +1,267 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Seltaria.Tests
+{
+	// Terms, notices, profile, settings, account, notifications, and the event panels reached from the main menu (J02, J05, J43-J46, J48-J50).
+	public class AccountTests
+	{
+		static void Until(Func<bool> done, float seconds = 20f)
+		{
+			Assert.True(Game.RunUntil(done, seconds), Host.Program.Describe());
+		}
+
+		// the part of a panel that its field `name` holds, as the prefab wires it
+		static T Part<T>(Component panel, string name) where T : class
+		{
+			return (T)panel.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(panel);
+		}
+
+		// waits for the message box ShowMessageBoxST(key) opens, then taps its first button
+		static void Confirm(string key)
+		{
+			Until(() => Game.Top<MessageBoxPanel>() != null && Game.Top<MessageBoxPanel>().Title == ST.Get("title" + key));
+			Game.Top<MessageBoxPanel>().OnClickButton0();
+		}
+
+		// the Main scene, terms agreed, logged in through the login panel's button until "touch to start" shows
+		static void LogInAt(Action<LoginPanel> tapLogin)
+		{
+			Game.Start();
+			Until(() => Game.Top<TermsDialog>() != null);
+			Game.Top<TermsDialog>().OnCheckedAgreeAll(true);
+			Game.Top<TermsDialog>().OnClickOK();
+			Until(() => Game.Top<LoginPanel>() != null && Game.Top<LoginPanel>().LoginButtonVisible);
+			tapLogin(Game.Top<LoginPanel>());
+		}
+
+		static void UntilLoggedIn()
+		{
+			Until(() => Game.Top<LoginPanel>() != null && Game.Top<LoginPanel>().ClickNoticeVisible, 60f);
+		}
+
+		static void LogInAsGuest()
+		{
+			LogInAt(login =>
+			{
+				login.OnClickGuestLogin();
+				Confirm("GuestLoginConfirm");
+			});
+			UntilLoggedIn();
+		}
+
+		// J02: OK refused until both terms are checked; agreed, the SDK keeps it and the version gate (checkSeltariaVersion) reads the SDK's version
+		[Fact]
+		public void Terms_RefusedUntilAgreed_ThenVersionGateRuns()
+		{
+			SettingsDialog.RecentVersion = "-";
+			Game.Start();
+			Until(() => Game.Top<TermsDialog>() != null);
+			TermsDialog terms = Game.Top<TermsDialog>();
+			terms.OnClickOK();
+			Confirm("ShouldAgreeRequired");
+			Until(() => Game.Top<TermsDialog>() == terms);
+			Assert.False(SeltariaSDK.Instance.TermsAgreed);
+
+			terms.OnCheckedAgreeAll(true);
+			terms.OnClickOK();
+			Until(() => Game.Top<LoginPanel>() != null && Game.Top<LoginPanel>().LoginButtonVisible);
+			Assert.True(SeltariaSDK.Instance.TermsAgreed);
+			Assert.True(TermsDialog.NightPushAlarmEnabled);
+			Assert.Equal("1.0.0", SettingsDialog.RecentVersion);
+		}
+
+		// J05: the notices in force show one after another after login; "don't show for a day" keeps one away
+		[Fact]
+		public void LoginNotices_ShownInTurn_DontShowForADay()
+		{
+			int urls = 0, logins = 0;
+			LogInAt(login =>
+			{
+				urls = Game.server.HttpReceived("/api/UrlGet");
+				logins = Game.server.HttpReceived("/api/Login");
+				login.OnClickGuestLogin();
+				Confirm("GuestLoginConfirm");
+			});
+			// the definitions asked again after sign-in (with UrlGet); to them, before the login answer, two notices in force now
+			Until(() => Game.server.HttpReceived("/api/UrlGet") > urls && Def.AllDataReady() && !Def.isBusy() && Game.server.HttpReceived("/api/Login") == logins, 60f);
+			DateTime now = Util.SyncUtcNow;
+			foreach (string id in new[] { "n1", "n2" })
+			{
+				Def.noticeDefinition.notices.Add(new CNoticeDefinition.NoticePrototype { id = id, startDate = now.AddDays(-1), endDate = now.AddDays(1), imgUrl = Game.apiUrl + "/none.png", linkUrl = "http://127.0.0.1/notice", priority = id == "n1" ? 1 : 2 });
+			}
+			Until(() => Game.Top<NoticeDialog>() != null, 60f);
+			NoticeDialog dialog = Game.Top<NoticeDialog>();
+			Part<UGUICheckbox>(dialog, "_checkDontShow1Day").Value = true;
+			Assert.True(dialog.OnHardwareBack());
+			Assert.Same(dialog, Game.Top<NoticeDialog>());
+
+			Assert.Equal(new[] { "n2" }, Def.noticeDefinition.GetAppliedNotices(Util.SyncUtcNow).Select(n => n.id));
+		}
+
+		// J05: the admin's instant notice pushed on the real-time link shows in the notice bar
+		[Fact]
+		public void InstantNotice_PushedOnTcp_Shown()
+		{
+			Game.Enter();
+			AdminNoticeManager notices = AdminNoticeManager.Instance;
+			UnityEngine.UI.Text text = Part<UnityEngine.UI.Text>(notices, "_instantMsg");
+			// pushed until the link is identified and the push arrives
+			Until(() =>
+			{
+				Game.server.TcpPush("SInstantNotice", new JObject { ["msg"] = "Server restarts at noon" });
+				return text.text == "Server restarts at noon";
+			});
+			Assert.True(Part<GameObject>(notices, "_instant").activeSelf);
+		}
+
+		// answer `index` of the survey's list as its grid shows it: a blank row prefab bound by the dialog's own Binder
+		static ResearchAnswerListItemContext Answer(CbtResearchDialog dialog, int index)
+		{
+			ListItemSource source = dialog.GetComponentsInChildren<ListItemSource>(true).Single();
+			ResearchAnswerListItemContext row = ObjectPool.Spawn("Prefab/UIListItem/ResearchAnswerListItemContext").GetComponent<ResearchAnswerListItemContext>();
+			source.FillContext(index, row);
+			return row;
+		}
+
+		// J44: each question needs an answer; the answers sent, the survey's reward is asked and given
+		[Fact]
+		public void CbtResearch_AnswersSent_RewardGiven()
+		{
+			Game.Enter();
+			UI.Appear<CbtResearchDialog>();
+			Until(() => Game.Top<CbtResearchDialog>() != null);
+			CbtResearchDialog research = Game.Top<CbtResearchDialog>();
+			research.OnClickNext();
+			Confirm("DoNotInputResearchAnswer");
+			Until(() => Game.Top<CbtResearchDialog>() == research);
+			Answer(research, 0).OnClick();
+			research.OnClickNext();
+			Answer(research, 1).OnClick();
+			long money = GameData.Account.money;
+			int answers = Game.server.HttpReceived("/api/ResearchAnswerSend");
+			research.OnClickComplete();
+			Until(() => Game.Top<CbtResearchDialog>() == null);
+			Assert.Equal(answers + 1, Game.server.HttpReceived("/api/ResearchAnswerSend"));
+			Assert.Equal(money + 100, GameData.Account.money);
+		}
+
+		// J46: my status asks the account's info; the profile dialog changes the frame on the server
+		[Fact]
+		public void MyStatus_ProfileFrameChange_Sent()
+		{
+			Game.Enter();
+			Game.LoadAssetBundles();
+			int infos = Game.server.HttpReceived("/api/AccountInfoGet");
+			UI.Appear<MyStatusDialog>();	// MainMenuPanel.OnClickAvatarIcon
+			Until(() => Game.Top<MyStatusDialog>() != null && Game.server.HttpReceived("/api/AccountInfoGet") > infos);
+			MyStatusDialog status = Game.Top<MyStatusDialog>();
+			Until(() => !Part<GameObject>(status, "_loadingImg").activeSelf);
+
+			status.OnClickPictureChange();
+			Until(() => Game.Top<ProfileChangeDialog>() != null);
+			int changes = Game.server.HttpReceived("/api/UserFrameChange");
+			Game.Top<ProfileChangeDialog>().OnClickSelectFrame("frame1");
+			Until(() => Game.server.HttpReceived("/api/UserFrameChange") > changes);
+			Assert.Equal("frame1", GameData.FrameId);
+		}
+
+		// J48: the toggles change the settings and the SDK's push flags, are kept in PlayerPrefs, and closing sends them
+		[Fact]
+		public void Settings_Toggled_SavedAndSentOnClose()
+		{
+			Game.Enter();
+			UI.Appear<SettingsDialog>();
+			Until(() => Game.Top<SettingsDialog>() != null);
+			SettingsDialog settings = Game.Top<SettingsDialog>();
+			settings.OnCheckAlarmEnable(false);
+			settings.OnCheckBlockMsgWithoutFriend(true);
+			KakaoPicStatus kpic = GameData.GameSettings.KakaoPictureOption;
+			settings.OnClickKpicSts();
+			settings.OnClickTab(1);
+			settings.OnChangeBGMVolume(0.3f);
+
+			int updates = Game.server.HttpReceived("/api/GameSettingsUpdate");
+			settings.OnClickBack();
+			Until(() => Game.server.HttpReceived("/api/GameSettingsUpdate") > updates && Game.Top<SettingsDialog>() == null);
+			Assert.False(SeltariaSDK.Instance.PushServiceEnabled);
+
+			GameSettings kept = new GameSettings();
+			kept.Init();
+			Assert.False(kept.AlarmEnable);
+			Assert.True(kept.BlockMsgWithoutFriend);
+			Assert.Equal((KakaoPicStatus)(((int)kpic + 1) % 3), kept.KakaoPictureOption);
+			Assert.Equal(0.3f, kept.BGMVolume);
+		}
+
+		// J49: a guest links Kakao from the settings, then logs out: the SDK and the game session are left, the app quits
+		[Fact]
+		public void Guest_LinksKakao_ThenLogsOut()
+		{
+			LogInAsGuest();
+			UI.Appear<SettingsDialog>();
+			Until(() => Game.Top<SettingsDialog>() != null);
+			SettingsDialog settings = Game.Top<SettingsDialog>();
+			settings.OnClickTab(2);
+			Assert.True(Part<UnityEngine.UI.Button>(settings, "_btnAddAuth").gameObject.activeSelf);
+			settings.OnClickAddAuth();
+			Confirm("ConfirmAddAuth");
+			Confirm("CompleteAddAuth");
+			Assert.False(SeltariaSDK.Instance.IsGuest);
+
+			int logouts = Game.server.HttpReceived("/api/Logout");
+			settings.OnClickLogout();
+			Confirm("LogoutConfirm");
+			Confirm("LogoutSuccess");
+			Until(() => EngineLoop.quitRequested);
+			Assert.Equal(logouts + 1, Game.server.HttpReceived("/api/Logout"));
+			Assert.False(Session.instance.isLoggedIn);
+			Assert.Equal(0, SeltariaSDK.Instance.LoggedInUserId);
+			Assert.False(SeltariaSDK.Instance.TermsAgreed);
+		}
+
+		// J49: a Kakao user leaves (unregisters) from the settings; a relogin (MainScene.ProcessLogout) goes back to the login panel
+		[Fact]
+		public void KakaoUser_Unregisters_AndReloginReturnsToLogin()
+		{
+			LogInAt(login => login.OnClickKakaoLogin());
+			UntilLoggedIn();
+			UI.Appear<SettingsDialog>();
+			Until(() => Game.Top<SettingsDialog>() != null);
+			Game.Top<SettingsDialog>().OnClickLeave();
+			Confirm("ConfirmUnregister");
+			Confirm("UnregisterSuccess");
+			Until(() => EngineLoop.quitRequested);
+			Assert.Equal(0, SeltariaSDK.Instance.LoggedInUserId);
+			Assert.False(SeltariaSDK.Instance.TermsAgreed);
+
+			Game.Enter();
+			Until(() => TcpServer.conn != null);
+			UnityEngine.Object.FindObjectOfType<MainScene>().ProcessLogout();
+			Until(() => Game.Top<LoginPanel>() != null);
+			Assert.Null(TcpServer.conn);
+			Assert.Empty(GameData.MyCharacters);
+		}
+
+		// J50: entering with a character schedules the start-event notification; with push switched off in the settings it is not set again
+		[Fact]
+		public void StartEventNotification_SetOnEnter_NotWhenPushOff()
+		{
+			Game.Enter();
+			CGeneralDefinition.StartEventPushPrototype push = Def.generalDefinition.startEventPush.Single();
+			int at = PlayerPrefs.GetInt(push.title, 0);
+			Assert.True(Math.Abs(at - Util.GetCurrentUtcTimestamp() - push.min * 60) < 60 || Math.Abs(at - Util.GetCurrentUtcTimestamp() - (push.min + 720) * 60) < 60, at.ToString());
+
+			GameData.GameSettings.AlarmEnable = false;
+			PlayerPrefs.DeleteKey(push.title);
+			bool selected = false;
+			new Packet.CharacterSelect(GameData.MyCharacters[0]).Send(r => selected = true);
+			Until(() => selected);
+			Assert.False(PlayerPrefs.HasKey(push.title));
+		}
+	}
+}

@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Seltaria.Tests
+{
+	// J12 material sale, J13 acquisition guide, J15 item making, through their panels' own handlers
+	// (J10/J11/J14 run in DressRoomPanelBase panels that a blank prefab cannot yet show: see the report)
+	public class BagShopTests
+	{
+		static T Open<T>(Func<T> top) where T : PanelContext
+		{
+			Assert.True(Game.RunUntil(() => top() != null && top().state == PanelState.Top, 20f), typeof(T).Name + " not shown");
+			return top();
+		}
+
+		// row `index` of the panel's list holding TData, as its grid shows it: a blank row prefab bound by the panel's own Binder
+		static T Row<T, TData>(PanelContext panel, int index) where T : ListItemContext
+		{
+			ListItemSource source = panel.GetComponentsInChildren<ListItemSource>(true).First(s => s.Count > index && s[index] is TData);
+			T row = ObjectPool.Spawn("Prefab/UIListItem/" + typeof(T).Name).GetComponent<T>();
+			source.FillContext(index, row);
+			return row;
+		}
+
+		[Fact]
+		public void MaterialBagSellsAMaterialForMoney()
+		{
+			Game.Enter();
+			UI.Appear<MaterialBagPanel>();
+			MaterialBagPanel bag = Open(Game.Top<MaterialBagPanel>);
+			int held = GameData.Materials.GetCnt("mat_01");
+			long money = GameData.Account.money;
+			Assert.True(held >= 2, "no material to sell");
+			Row<MaterialListItemContext, MaterialListItemContext.DataPrototype>(bag, 0).OnClick();
+			MaterialSellPanel sell = Open(Game.Top<MaterialSellPanel>);
+			sell.OnClickPlus();
+			sell.OnClickSell();
+			Assert.True(Game.RunUntil(() => GameData.Materials.GetCnt("mat_01") == held - 2, 10f), "count not down");
+			Assert.True(GameData.Account.money > money, "no money for the sale");
+		}
+
+		[Fact]
+		public void AcquisitionGuideListsWhereACostumeDropsAndOpensTheStage()
+		{
+			Game.Enter();
+			// MyBagPanel.OnClickStockItem on a hoped-for costume not held
+			UI.Appear<ItemAcquisitionPathDialog>((p) => p.Init("w_hr_02", GA.PathIntoShop.WorldTour, 0));
+			ItemAcquisitionPathDialog guide = Open(Game.Top<ItemAcquisitionPathDialog>);
+			var stage = Row<ItemAcquisitionPathBtnListItemContext, ItemAcquisitionPathBtnListItemContext.DataPrototype>(guide, 0);
+			var shop = Row<ItemAcquisitionPathBtnListItemContext, ItemAcquisitionPathBtnListItemContext.DataPrototype>(guide, 1);
+			Assert.Equal(DropInfosDetailPrototype.DropType.costume, stage.data.dropInfo.dropType);
+			Assert.Equal(DropInfosDetailPrototype.DropType.shop_normal, shop.data.dropInfo.dropType);
+			stage.OnClickBtn();
+			Open(Game.Top<SingleModeStageEnterDialog>);
+		}
+
+		[Fact]
+		public void CostumeMakeTurnsADesignIntoTheCostume()
+		{
+			Game.Enter();
+			// ItemAcquisitionPathDialog's shop_make path
+			UI.Appear<CostumeMakePanel>((p) => p.Init("w_ub_02", GA.PathIntoShop.None));
+			CostumeMakePanel make = Open(Game.Top<CostumeMakePanel>);
+			Assert.False(GameData.Items.HaveItemByItemId("w_ub_02"));
+			long money = GameData.Account.money;
+			make.OnClickMake();
+			Assert.True(Game.RunUntil(() => GameData.Items.HaveItemByItemId("w_ub_02"), 10f), "costume not made");
+			Assert.Equal(money - 100, GameData.Account.money);
+		}
+	}
+}

@@ -1,0 +1,219 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+using SdkStandIn = Seltaria.Internal.SeltariaSDKNativeLibraryStandIn;
+
+namespace Seltaria.Tests
+{
+	// J16, J18-J22: lucky box, the in-app store, monthly VIP, level-up package, hot deal, VIP rewards,
+	// each through its panel's own handlers. Real-money purchases stay unpaid unless a test sets the SDK stand-in to pay.
+	public class OfferTests
+	{
+		// a panel's [SerializeField] (what the prefab wires)
+		static T Field<T>(object owner, string name)
+		{
+			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+		}
+
+		static T Appeared<T>() where T : PanelContext
+		{
+			Assert.True(Game.RunUntil(() => Game.Top<T>() != null && Game.Top<T>().state == PanelState.Top, 10), typeof(T).Name + " not shown");
+			return Game.Top<T>();
+		}
+
+		static void Confirm()
+		{
+			Appeared<MessageBoxPanel>().OnClickButton0();
+		}
+
+		static int Sent(string packet)
+		{
+			return Game.server.HttpReceived("/api/" + packet);
+		}
+
+		// the row a list's grid would spawn for index, filled by the list's binder
+		static T Row<T>(ListItemSource list, int index) where T : ListItemContext
+		{
+			var row = ObjectPool.Spawn("Prefab/UIListItem/" + typeof(T).Name).GetComponent<T>();
+			FieldInfo colors = typeof(T).GetField("_colors", BindingFlags.Instance | BindingFlags.NonPublic);
+			if (colors != null)
+				colors.SetValue(row, new[] { Color.white, Color.gray });	// the row colours the prefab sets
+			list.FillContext(index, row);
+			return row;
+		}
+
+		// the asset bundles downloaded as LoginPanel.Process2 does (UrlGet, manifest, default bundles)
+		static void LoadAssetBundles()
+		{
+			string url = null;
+			new Packet.UrlGet().Send(data => url = HttpServer.GetAssetBundleURL(data.assetBundle));
+			Assert.True(Game.RunUntil(() => url != null, 10f), "no UrlGet reply");
+			ABManager.SetSourceAssetBundleURL(url);
+			ABLoadManifestOperation init = ABManager.Initialize();
+			Assert.True(Game.RunUntil(() => init.isDone, 10f), "no manifest");
+			ABLoadDefaultAssetBundlesOperation download = ABManager.DownloadDefaultAssetBundles();
+			download.isBlocked = false;
+			Assert.True(Game.RunUntil(() => download.isDone, 30f), "asset bundles not loaded");
+		}
+
+		// a purchase with real money: refused by the billing SDK (nothing sent to the game server, nothing gained),
+		// then paid once the stand-in pays, and the game server told
+		static void PayFailsThenSucceeds(Action buy, string packet, Func<bool> gained)
+		{
+			PhoneInterface.billingProvider.InitBilling();	// as LoginPanel.OnReceiveLogin does
+			int before = Sent(packet);
+			buy();
+			Assert.True(Game.RunUntil(() => Game.Top<MessageBoxPanel>() != null, 10), "unpaid purchase not reported");
+			Game.Top<MessageBoxPanel>().OnClickButton0();
+			Game.RunUntil(() => false, 0.5f);
+			Assert.Equal(before, Sent(packet));
+			Assert.False(gained());
+
+			SdkStandIn.payPurchases = true;
+			try
+			{
+				buy();
+				Assert.True(Game.RunUntil(() => Sent(packet) > before && gained(), 10), packet + " not applied");
+			}
+			finally
+			{
+				SdkStandIn.payPurchases = false;
+			}
+		}
+
+		// J16: the slots come on opening; a ticket draws one slot into the bag; a free refresh renews the slots
+		[Fact]
+		public void LuckyBoxDrawsASlotWithATicketAndRefreshes()
+		{
+			Game.Enter();
+			UI.Appear<LuckyBoxShopPanel>(null, null, null, true);
+			LuckyBoxShopPanel panel = Appeared<LuckyBoxShopPanel>();
+			Assert.True(Game.RunUntil(() => GameData.Character.luckyBoxSlots.HasValue, 10), "slots not got");
+			Assert.Equal(3, Field<ListItemSource>(panel, "_items").Count);
+
+			panel.OnClickGachaPurchase();
+			Appeared<SimpleRewardGetPanel>();
+			Assert.Equal(2, GameData.Account.gachaTicket);
+			Assert.True(GameData.Character.luckyBoxSlots.Value.AlreadyGet(0));
+			Assert.True(GameData.Items.HaveItemByItemId("w_ub_02"));
+
+			int updates = Sent("LuckyBoxSlotUpdate");
+			Appeared<SimpleRewardGetPanel>().OnClickBack();
+			Appeared<LuckyBoxShopPanel>();
+			panel.OnClickRefresh();
+			Confirm();
+			Assert.True(Game.RunUntil(() => Sent("LuckyBoxSlotUpdate") > updates && !GameData.Character.luckyBoxSlots.Value.AlreadyGet(0), 10), "not refreshed");
+			Assert.Equal(0, GameData.Account.GetLuckyBoxFreeRefreshCnt());
+		}
+
+		// J18: gems are bought through billing (unpaid: nothing; paid: ShopItemPurchase adds them);
+		// money and energy are bought with gems through ShopItemPurchase
+		[Fact]
+		public void StoreSellsGemsForCashAndMoneyAndEnergyForGems()
+		{
+			Game.Enter();
+			UI.Appear<AssetPurchaseDialog>(p => p.Init(type: RewardType.gem));
+			AssetPurchaseDialog dialog = Appeared<AssetPurchaseDialog>();
+			var items = Field<ListItemSource>(dialog, "_items");
+			Assert.Equal(3, items.Count);
+			PayFailsThenSucceeds(() => Row<AssetPurchaseBtnListItemContext>(items, 0).OnClickBtn(), "ShopItemPurchase", () => GameData.Account.gem == 1060);
+			Assert.Equal(11, GameData.Account.vipExp);
+			Appeared<SimpleRewardGetPanel>().OnClickBack();
+
+			dialog = Appeared<AssetPurchaseDialog>();
+			dialog.OnClickMoneyTab();
+			Assert.Equal(1, items.Count);
+			Row<AssetPurchaseBtnListItemContext>(items, 0).OnClickBtn();
+			Assert.True(Game.RunUntil(() => GameData.Account.money == 11000, 10), "money not bought");
+			Assert.Equal(1050, GameData.Account.gem);
+
+			dialog.OnClickEnergyTab();
+			var energy = Field<ListItemSource>(Field<EnergyPurchaseContext>(dialog, "_energyPurchaseContext"), "_items");
+			Assert.Equal(1, energy.Count);
+			Row<AssetPurchaseBtnListItemContext>(energy, 0).OnClickBtn();
+			Assert.True(Game.RunUntil(() => GameData.Account.gem == 1040, 10), "energy not bought");
+		}
+
+		// J19: the monthly membership starts only after a paid purchase; its daily gems are then received once
+		[Fact]
+		public void MonthlyMembershipStartsWhenPaidAndGivesTheDailyGems()
+		{
+			Game.Enter();
+			UI.Appear<AssetPurchaseDialog>(p => p.Init(type: RewardType.gem));
+			var membership = Field<MonthlyMembershipContext>(Appeared<AssetPurchaseDialog>(), "_monthlyMembership");
+			PayFailsThenSucceeds(() => { membership.OnClickStartMonthlyMembership(); Confirm(); }, "MembershipMonthlyStart", () => GameData.Account.IsMonthlyVipJoined());
+			Appeared<SimpleRewardGetPanel>();
+			Assert.Equal(1100, GameData.Account.gem);
+			Appeared<SimpleRewardGetPanel>().OnClickBack();
+
+			Appeared<AssetPurchaseDialog>();
+			Assert.True(GameData.Account.IsMonthlyVipReceivable());
+			membership.OnClickReceiveMonthlyMembershipReward();
+			Assert.True(Game.RunUntil(() => !GameData.Account.IsMonthlyVipReceivable(), 10), "daily gems not received");
+			Assert.Equal(1110, GameData.Account.gem);
+		}
+
+		// J20: the level-up package is joined only after a paid purchase; then a reached level's reward is received
+		[Fact]
+		public void LevelupPackageJoinsWhenPaidAndGivesTheLevelReward()
+		{
+			Game.Enter();
+			LoadAssetBundles();
+			UI.Appear<LevelupPkgPanel>();
+			LevelupPkgPanel panel = Appeared<LevelupPkgPanel>();
+			PayFailsThenSucceeds(() => { panel.OnClickStartLevelupPkg(); Confirm(); }, "LevelupPkgStart", () => GameData.Account.IsLevelupPkgJoined());
+			Assert.True(GameData.Account.IsLevelupPkgReceivable(0));
+
+			var rewards = Field<ListItemSource>(panel, "items_reward");
+			Row<LevelupPkgRewardListItemContext>(rewards, 0).OnClickGet();
+			Appeared<SimpleRewardGetPanel>();
+			Assert.True(GameData.Account.IsLevelupPkgRewardAlreadyGet(0));
+			Assert.Equal(1050, GameData.Account.gem);
+		}
+
+		// J21: the hot deal of the running event is bought only when paid, and once
+		[Fact]
+		public void HotDealIsBoughtWhenPaidAndOnlyOnce()
+		{
+			Game.Enter();
+			string eventId = Def.eventDefinition.GetAppliedQuizEventId(QuizEventType.hotdeal);
+			UI.Appear(Def.eventDefinition.events[eventId].scene);
+			HotDealEventDialog dialog = Appeared<HotDealEventDialog>();
+			PayFailsThenSucceeds(() => { dialog.OnClickPurchase(); Confirm(); }, "HotDealPurchase", () => GameData.Account.IsAlreadyPurchasedHotdeal(eventId));
+			Appeared<SimpleRewardGetPanel>();
+			Assert.True(GameData.Items.HaveItemByItemId("w_ft_02"));
+			Appeared<SimpleRewardGetPanel>().OnClickBack();
+
+			Appeared<HotDealEventDialog>().OnClickPurchase();
+			Assert.Contains("AlreadyPurchasedHotdeal", Appeared<MessageBoxPanel>().Title);
+		}
+
+		// J22: the VIP level's achievement gift and today's daily gift are received once each
+		[Fact]
+		public void VipGiftsAreReceivedOnceEach()
+		{
+			Game.Enter();
+			UI.Appear<VipInfoDialog>(p => { p.Init(); });
+			VipInfoDialog dialog = Appeared<VipInfoDialog>();
+
+			dialog.OnClickAchieveGiftRecv();
+			Appeared<SimpleRewardGetPanel>();
+			Assert.True(GameData.Account.IsVipAchieveRewardAlreadyGet(1));
+			Appeared<SimpleRewardGetPanel>().OnClickBack();
+			Appeared<VipInfoDialog>().OnClickDailyGiftRecv();
+			Appeared<SimpleRewardGetPanel>();
+			Assert.False(GameData.Account.IsVipDailyRewardGettable());
+			Assert.Equal(1011, GameData.Account.gem);
+			Appeared<SimpleRewardGetPanel>().OnClickBack();
+
+			int achieves = Sent("VipAchieveRewardGet");
+			int dailies = Sent("VipDailyRewardGet");
+			Appeared<VipInfoDialog>().OnClickAchieveGiftRecv();
+			dialog.OnClickDailyGiftRecv();
+			Game.RunUntil(() => false, 0.5f);
+			Assert.Equal(achieves, Sent("VipAchieveRewardGet"));
+			Assert.Equal(dailies, Sent("VipDailyRewardGet"));
+		}
+	}
+}

@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Seltaria.Tests
+{
+	// J23-J26: world tour stages, auto-clear and clear-count reset, audition and contest, played through their panels
+	public class PlayTests
+	{
+		static T Open<T>(Func<T> top) where T : PanelContext
+		{
+			Assert.True(Game.RunUntil(() => top() != null && top().state == PanelState.Top, 20f), typeof(T).Name + " not shown");
+			return top();
+		}
+
+		// J23: the map opens stage 1-1, its story plays to the end, its start dresses for the show; the show's result
+		// handler clears the stage: the character's clear state follows the server and the next stage opens
+		[Fact]
+		public void WorldTourStageStoryDressAndClearOpenTheNextStage()
+		{
+			// the character picked (its avatar the main one) and the game avatar made, as the main menu leaves them; then
+			// MainMenuPanel.OnClickFashionShow's call (the main menu itself does not open yet with blank prefabs)
+			Game.Enter();
+			Game.LoadAssetBundles();
+			UI.Appear<CharacterSelectPanel>();
+			Open(Game.Top<CharacterSelectPanel>);
+			AsyncRequest<bool> made = MonoSingleton<AvatarManager>.instance.MakeGameAvatar();
+			Assert.True(Game.RunUntil(() => made.isDone, 10f), "no game avatar");
+			UI.Appear<SingleModePanel>();
+			SingleModePanel map = Open(Game.Top<SingleModePanel>);
+			Assert.False(GameData.Character.IsSingleModeStageEnterable(1, 1, 2));
+			map.OnClickStage(0);
+			Open(Game.Top<SingleModeStageEnterDialog>).OnClickEnter();
+			SingleModeStagePanel stage = Open(Game.Top<SingleModeStagePanel>);
+			Assert.True(Game.RunUntil(() => { stage.OnClickNext(); return !stage._btnNext.gameObject.activeSelf; }, 20f), "story not over");
+			stage.OnClickStart();
+			Assert.True(Game.RunUntil(() => Game.Top<FashionShowMyBagPanel>() != null, 10f), "no dress-up for the stage");
+			FashionShowMyBagPanel bag = Game.Top<FashionShowMyBagPanel>();
+			Assert.Equal(1, bag.stageNum);
+
+			// the show panel's OnClickShowResult with a three-star show
+			var stageDef = bag.stage;
+			new SingleModeStageOnStartHandler(stageDef, 1, 1, 1, GameData.Character.costumes, Def.tasteCatchDefinition.tasteCatchs[stageDef.fs.tc[0]],
+				() => 100, score => stageDef.clear_cond[2]).OnClickShowResult(bag);
+			Assert.True(Game.RunUntil(() => Game.Top<SingleModeStageResultPanel>() != null, 10f), "no result");
+			Assert.Equal(3, GameData.Character.GetSingleModeGetScore(1, 1, 1));
+			Assert.True(GameData.Character.IsSingleModeStageEnterable(1, 1, 2));
+		}
+
+		// J24: a stage played out (five plays) asks for a count reset, the reset dialog charges it back to zero; an
+		// auto-clear of one counts a clear, one of five needs the VIP level that allows it and sends nothing
+		[Fact]
+		public void ClearCountResetAndAutoClearFollowTheStageCountsAndTheVipRule()
+		{
+			Game.Enter();
+			// the stage cleared, then played five times (FashionShowMyBagPanel.OnClickOK's packet)
+			new Packet.SingleModeStageClear(1, 1, 1, 3, null).Send();
+			for (int i = 0; i < 5; i++)
+				new Packet.SingleModeStageEnter(1, 1, 1, new List<string>()).Send();
+			Assert.True(Game.RunUntil(() => GameData.GetSingleModeStageClearCount(1, 1, 1) == 5, 10f), "stage not played out");
+			UI.Appear<SingleModeStageEnterDialog>(p => p.Init(1, 1, 1, false));
+			SingleModeStageEnterDialog enter = Open(Game.Top<SingleModeStageEnterDialog>);
+
+			enter.OnClickEnter();
+			Open(Game.Top<MessageBoxPanel>).OnClickButton0();
+			Open(Game.Top<SingleModeClearCountResetDialog>).OnClickReset();
+			Assert.True(Game.RunUntil(() => GameData.GetSingleModeStageClearCount(1, 1, 1) == 0, 10f), "count not reset");
+			Assert.Equal(1, GameData.GetSingleModeStageClearCountResetCount(1, 1, 1));
+
+			Open(Game.Top<SingleModeStageEnterDialog>).OnClickAutoClear(1);
+			Open(Game.Top<SimpleRewardGetPanel>);
+			Assert.Equal(1, GameData.GetSingleModeStageClearCount(1, 1, 1));
+
+			int sent = Game.server.HttpReceived("/api/SingleModeStageAutoClear");
+			enter.OnClickAutoClear(5);
+			Assert.Equal(ST.Get("titleAutoClearNotAvailable"), Open(Game.Top<MessageBoxPanel>).Title);
+			Assert.Equal(sent, Game.server.HttpReceived("/api/SingleModeStageAutoClear"));
+		}
+	}
+}
