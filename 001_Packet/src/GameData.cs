@@ -40,6 +40,7 @@ public class GameData : Singleton<GameData>
 
 	public void Clear()
 	{
+		gameSettings = new GameSettings();
 		account = null;
 		character = null;
 		myCharacters = new List<CCharacter>();

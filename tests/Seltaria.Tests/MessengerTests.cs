@@ -76,8 +76,7 @@ namespace Seltaria.Tests
 					["rewardInfo"] = new JObject { ["id"] = "mr1", ["reward"] = new JObject { ["type"] = "money", ["param"] = new JArray(100) } },
 				},
 			});
-			Assert.True(Game.RunUntil(() => talks.Count > 0 && ((CMessengerTalkElem)talks[talks.Count - 1]).rewardInfo != null, 10),
-				"friend's message not shown: " + string.Join(" | ", Enumerable.Range(0, talks.Count).Select(i => ((CMessengerTalkElem)talks[i]).msg)));
+			Assert.True(Game.RunUntil(() => ((CMessengerTalkElem)talks[talks.Count - 1]).rewardInfo != null, 10), "friend's message not shown");
 			var gift = (CMessengerTalkElem)talks[talks.Count - 1];
 			Assert.Equal("A gift for you", gift.msg);
 			Assert.Equal(0, MessengerManager.GetNewMsgCntByFriendId(friend.id));
