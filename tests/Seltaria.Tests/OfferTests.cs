@@ -18,8 +18,16 @@ namespace Seltaria.Tests
 
 		static T Appeared<T>() where T : PanelContext
 		{
-			Assert.True(Game.RunUntil(() => Game.Top<T>() != null && Game.Top<T>().state == PanelState.Top, 10), typeof(T).Name + " not shown");
+			Assert.True(Game.RunUntil(() => Game.Top<T>() != null && Game.Top<T>().state == PanelState.Top, 10), typeof(T).Name + " not shown: " + Host.Program.Describe());
 			return Game.Top<T>();
+		}
+
+		// taps the reward panel's close area once the panel lets it be tapped (the reward animations lock it)
+		static void CloseReward()
+		{
+			SimpleRewardGetPanel panel = Appeared<SimpleRewardGetPanel>();
+			Assert.True(Game.RunUntil(() => Field<GameObject>(panel, "_clickAreaClose").activeSelf, 10), "reward panel stays locked");
+			panel.OnClickBack();
 		}
 
 		static void Confirm()
@@ -99,7 +107,7 @@ namespace Seltaria.Tests
 			Assert.True(GameData.Items.HaveItemByItemId("w_ub_02"));
 
 			int updates = Sent("LuckyBoxSlotUpdate");
-			Appeared<SimpleRewardGetPanel>().OnClickBack();
+			CloseReward();
 			Appeared<LuckyBoxShopPanel>();
 			panel.OnClickRefresh();
 			Confirm();
@@ -119,7 +127,7 @@ namespace Seltaria.Tests
 			Assert.Equal(3, items.Count);
 			PayFailsThenSucceeds(() => Row<AssetPurchaseBtnListItemContext>(items, 0).OnClickBtn(), "ShopItemPurchase", () => GameData.Account.gem == 1060);
 			Assert.Equal(11, GameData.Account.vipExp);
-			Appeared<SimpleRewardGetPanel>().OnClickBack();
+			CloseReward();
 
 			dialog = Appeared<AssetPurchaseDialog>();
 			dialog.OnClickMoneyTab();
@@ -145,7 +153,7 @@ namespace Seltaria.Tests
 			PayFailsThenSucceeds(() => { membership.OnClickStartMonthlyMembership(); Confirm(); }, "MembershipMonthlyStart", () => GameData.Account.IsMonthlyVipJoined());
 			Appeared<SimpleRewardGetPanel>();
 			Assert.Equal(1100, GameData.Account.gem);
-			Appeared<SimpleRewardGetPanel>().OnClickBack();
+			CloseReward();
 
 			Appeared<AssetPurchaseDialog>();
 			Assert.True(GameData.Account.IsMonthlyVipReceivable());
@@ -183,7 +191,7 @@ namespace Seltaria.Tests
 			PayFailsThenSucceeds(() => { dialog.OnClickPurchase(); Confirm(); }, "HotDealPurchase", () => GameData.Account.IsAlreadyPurchasedHotdeal(eventId));
 			Appeared<SimpleRewardGetPanel>();
 			Assert.True(GameData.Items.HaveItemByItemId("w_ft_02"));
-			Appeared<SimpleRewardGetPanel>().OnClickBack();
+			CloseReward();
 
 			Appeared<HotDealEventDialog>().OnClickPurchase();
 			Assert.Contains("AlreadyPurchasedHotdeal", Appeared<MessageBoxPanel>().Title);
@@ -200,12 +208,12 @@ namespace Seltaria.Tests
 			dialog.OnClickAchieveGiftRecv();
 			Appeared<SimpleRewardGetPanel>();
 			Assert.True(GameData.Account.IsVipAchieveRewardAlreadyGet(1));
-			Appeared<SimpleRewardGetPanel>().OnClickBack();
+			CloseReward();
 			Appeared<VipInfoDialog>().OnClickDailyGiftRecv();
 			Appeared<SimpleRewardGetPanel>();
 			Assert.False(GameData.Account.IsVipDailyRewardGettable());
 			Assert.Equal(1011, GameData.Account.gem);
-			Appeared<SimpleRewardGetPanel>().OnClickBack();
+			CloseReward();
 
 			int achieves = Sent("VipAchieveRewardGet");
 			int dailies = Sent("VipDailyRewardGet");
