@@ -33,6 +33,8 @@ namespace Seltaria.Tests
 			EngineLoop.resourcesPath = Host.Program.ResourcesFor(httpPort);
 			GameData.instance.Clear();
 			ForgetAssetBundles();
+			// a new run of the app has a new SDK: no answer of the last run's native library is still queued
+			typeof(Seltaria.SeltariaSDK).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		}
 
 		// a new run of the app holds no asset bundle in memory (ABManager's statics as at start; the disk cache is read again)

@@ -73,8 +73,11 @@ namespace Seltaria.Tests
 			int before = Sent(packet);
 			buy();
 			Assert.True(Game.RunUntil(() => Game.Top<MessageBoxPanel>() != null, 10), "unpaid purchase not reported");
-			Game.Top<MessageBoxPanel>().OnClickButton0();
-			Game.RunUntil(() => false, 0.5f);
+			while (Game.Top<MessageBoxPanel>() != null)
+			{
+				Game.Top<MessageBoxPanel>().OnClickButton0();
+				Game.RunUntil(() => false, 0.5f);
+			}
 			Assert.Equal(before, Sent(packet));
 			Assert.False(gained());
 

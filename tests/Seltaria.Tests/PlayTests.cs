@@ -56,9 +56,12 @@ namespace Seltaria.Tests
 			Game.Enter();
 			// the stage cleared, then played five times (FashionShowMyBagPanel.OnClickOK's packet)
 			new Packet.SingleModeStageClear(1, 1, 1, 3, null).Send();
-			for (int i = 0; i < 5; i++)
+			for (int i = 1; i <= 5; i++)
+			{
 				new Packet.SingleModeStageEnter(1, 1, 1, new List<string>()).Send();
-			Assert.True(Game.RunUntil(() => GameData.GetSingleModeStageClearCount(1, 1, 1) == 5, 10f), "stage not played out");
+				int plays = i;
+				Assert.True(Game.RunUntil(() => GameData.GetSingleModeStageClearCount(1, 1, 1) == plays, 10f), "stage not played out");
+			}
 			UI.Appear<SingleModeStageEnterDialog>(p => p.Init(1, 1, 1, false));
 			SingleModeStageEnterDialog enter = Open(Game.Top<SingleModeStageEnterDialog>);
 
