@@ -11,18 +11,6 @@ namespace Seltaria.Tests
 	// J34 family, J36 missions, J37 ranking, J38 collection, J39-J42 events: each through its panel's own handlers.
 	public class EventTests
 	{
-		// a panel's [SerializeField] (what the prefab wires)
-		static T Field<T>(object owner, string name)
-		{
-			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
-		}
-
-		static T Appeared<T>() where T : PanelContext
-		{
-			Assert.True(Game.RunUntil(() => Game.Top<T>() != null && Game.Top<T>().state == PanelState.Top, 10), typeof(T).Name + " not shown");
-			return Game.Top<T>();
-		}
-
 		// a modal picked from: gone, its closing callback run
 		static void Closed<T>() where T : PanelContext
 		{
@@ -32,7 +20,7 @@ namespace Seltaria.Tests
 
 		static void Confirm()
 		{
-			Appeared<MessageBoxPanel>().OnClickButton0();
+			Game.Appeared<MessageBoxPanel>().OnClickButton0();
 		}
 
 		static bool Sent(string packet, int before)
@@ -48,14 +36,14 @@ namespace Seltaria.Tests
 			Game.Enter();
 			int recommended = Game.server.HttpReceived("/api/FamilyRecommandListGet");
 			UI.Appear<FamilyPanel>();
-			FamilyPanel panel = Appeared<FamilyPanel>();
-			var families = Field<ListItemSource>(panel, "_recommandFamilyItems");
+			FamilyPanel panel = Game.Appeared<FamilyPanel>();
+			var families = Game.Field<ListItemSource>(panel, "_recommandFamilyItems");
 			Assert.True(Game.RunUntil(() => families.Count == 1, 10), "recommended list not shown");
 			Assert.True(Game.server.HttpReceived("/api/FamilyRecommandListGet") > recommended);
 
 			var row = (FamilyListItemContext.DataPrototype)families[0];
 			row.onClick(row.index);
-			FamilyDetailPanel detail = Appeared<FamilyDetailPanel>();
+			FamilyDetailPanel detail = Game.Appeared<FamilyDetailPanel>();
 			detail.OnClickJoin();
 			Assert.True(Game.RunUntil(() => GameData.Account.fId == "fam-open" && Game.Top<FamilyPanel>() != null, 10), "not joined");
 			Assert.Equal("fam-open", FamilyManager.GetFamily()._id);
@@ -66,26 +54,26 @@ namespace Seltaria.Tests
 			Assert.Null(FamilyManager.GetFamily());
 
 			panel.OnClickSearchRegion();
-			var regions = Field<ListItemSource>(Appeared<FamilyRegionSelectPanel>(), "items");
+			var regions = Game.Field<ListItemSource>(Game.Appeared<FamilyRegionSelectPanel>(), "items");
 			Assert.Equal(3, regions.Count);
 			var region = (FamilyRegionListItemContext.DataPrototype)regions[2];
 			region.onSelect(region.regionIdx);
 			Closed<FamilyRegionSelectPanel>();
-			Field<InputField>(panel, "_inputSearchFamilyName").text = "Roses";
-			Field<Toggle>(panel, "_toggleSearchPublic").isOn = true;
+			Game.Field<InputField>(panel, "_inputSearchFamilyName").text = "Roses";
+			Game.Field<Toggle>(panel, "_toggleSearchPublic").isOn = true;
 			panel.OnClickSearchFamily();
 			Assert.True(Game.RunUntil(() => families.Count == 1 && ((FamilyListItemContext.DataPrototype)families[0]).family.name == "Roses", 10), "search not shown");
 			Assert.Equal(1, ((FamilyListItemContext.DataPrototype)families[0]).family.regionIdx);
 
-			Field<FamilyTabBtnItemContext[]>(panel, "_tabBtns")[1].data.onClick();
-			Field<InputField>(panel, "_inputCreateFamilyName").text = "Lilies";
+			Game.Field<FamilyTabBtnItemContext[]>(panel, "_tabBtns")[1].data.onClick();
+			Game.Field<InputField>(panel, "_inputCreateFamilyName").text = "Lilies";
 			panel.OnClickSelectSymbol();
-			var symbols = Field<ListItemSource>(Appeared<FamilySymbolSelectPanel>(), "items");
+			var symbols = Game.Field<ListItemSource>(Game.Appeared<FamilySymbolSelectPanel>(), "items");
 			var symbol = (FamilySymbolListItemContext.DataPrototype)symbols[0];
 			symbol.onSelect(symbol.symbolName, null);
 			Closed<FamilySymbolSelectPanel>();
 			panel.OnClickCreateRegion();
-			region = (FamilyRegionListItemContext.DataPrototype)Field<ListItemSource>(Appeared<FamilyRegionSelectPanel>(), "items")[0];
+			region = (FamilyRegionListItemContext.DataPrototype)Game.Field<ListItemSource>(Game.Appeared<FamilyRegionSelectPanel>(), "items")[0];
 			region.onSelect(region.regionIdx);
 			Closed<FamilyRegionSelectPanel>();
 			int money = GameData.Account.money;
@@ -108,13 +96,13 @@ namespace Seltaria.Tests
 			new Packet.MissionUpdate().Send(r => updated = true);
 			Assert.True(Game.RunUntil(() => updated, 10), "no MissionUpdate");
 			UI.Appear<MissionPanel>(p => p.Init());
-			MissionPanel panel = Appeared<MissionPanel>();
-			Assert.Equal(1, Field<int>(panel, "currentTab"));
-			Assert.True(Field<Button>(panel, "_btnReceiveAll").interactable);
+			MissionPanel panel = Game.Appeared<MissionPanel>();
+			Assert.Equal(1, Game.Field<int>(panel, "currentTab"));
+			Assert.True(Game.Field<Button>(panel, "_btnReceiveAll").interactable);
 			int money = GameData.Account.money;
 
 			panel.OnClickReceiveAll();
-			Appeared<SimpleRewardGetPanel>();
+			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
 			Assert.Equal(MissionState.Completed, GameData.MissionInfo.GetMissionState("grow_01").state);
 			Assert.Equal(0, GameData.MissionInfo.GetAvailableMissionRewardCnt());
@@ -129,18 +117,18 @@ namespace Seltaria.Tests
 			Game.LoadAssetBundles();
 			int asked = Game.server.HttpReceived("/api/RankingGet");
 			UI.Appear<RankingPanel>();
-			RankingPanel panel = Appeared<RankingPanel>();
-			var rankers = Field<ListItemSource>(panel, "_rankingItems");
-			Button showClothes = Field<Button>(panel, "_btnShowClothes");
+			RankingPanel panel = Game.Appeared<RankingPanel>();
+			var rankers = Game.Field<ListItemSource>(panel, "_rankingItems");
+			Button showClothes = Game.Field<Button>(panel, "_btnShowClothes");
 			Assert.True(Game.RunUntil(() => rankers.Count == 1 && showClothes.gameObject.activeSelf, 10), "ranker not shown");
 			Assert.Equal(asked + 1, Game.server.HttpReceived("/api/RankingGet"));
 			var ranker = (RankingListItemContext.DataPrototype)rankers[0];
 			Assert.Equal("Ranker", ranker.name);
 			Assert.True(ranker.isSelect);
-			Assert.Contains("3", Field<Text>(panel, "_textMyRanking").text);
+			Assert.Contains("3", Game.Field<Text>(panel, "_textMyRanking").text);
 
 			panel.OnClickShowClothes();
-			var clothes = Field<ListItemSource>(Appeared<CostumeViewDialog>(), "items");
+			var clothes = Game.Field<ListItemSource>(Game.Appeared<CostumeViewDialog>(), "items");
 			Assert.Equal(new[] { "w_hr_01", "w_ft_01" }, Enumerable.Range(0, clothes.Count).Select(i => ((ShopListItemContext.DataPrototype)clothes[i]).stockId));
 		}
 
@@ -151,17 +139,17 @@ namespace Seltaria.Tests
 		{
 			Game.Enter();
 			UI.Appear<EventListDialog>();
-			var events = Field<ListItemSource>(Appeared<EventListDialog>(), "_items");
+			var events = Game.Field<ListItemSource>(Game.Appeared<EventListDialog>(), "_items");
 			var row = Enumerable.Range(0, events.Count).Select(i => (EventListItemContext.DataPrototype)events[i]).Single(e => e.eventId == "attend_01");
 			EventListItemContext.OpenEventPage(Def.eventDefinition.events[row.eventId], row.eventId, null);
-			AttendEventDialog board = Appeared<AttendEventDialog>();
-			Assert.Equal(7, Field<ListItemSource>(board, "_items").Count);
+			AttendEventDialog board = Game.Appeared<AttendEventDialog>();
+			Assert.Equal(7, Game.Field<ListItemSource>(board, "_items").Count);
 			Assert.True(board._receiveBtn.interactable);
 			int money = GameData.Account.money;
 			int sent = Game.server.HttpReceived("/api/EventRewardGet");
 
 			board.OnClickReceive();
-			Appeared<SimpleRewardGetPanel>();
+			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
 			Assert.Equal(1, GameData.EventInfo.GetCurrentEventAttendInfo().cnt);
 			Assert.False(GameData.EventInfo.IsAttendEventReceivable());

@@ -150,6 +150,19 @@ namespace Seltaria.Tests
 			return true;
 		}
 
+		// a panel's [SerializeField] (what the prefab wires)
+		public static T Field<T>(object owner, string name)
+		{
+			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+		}
+
+		// the panel of that type once it is on top and shown
+		public static T Appeared<T>() where T : PanelContext
+		{
+			Assert.True(RunUntil(() => Top<T>() != null && Top<T>().state == PanelState.Top, 10), typeof(T).Name + " not shown: " + Host.Program.Describe());
+			return Top<T>();
+		}
+
 		public static T Top<T>() where T : PanelContext
 		{
 			return UI.instance == null ? null : UI.GetTopPanelContext() as T;

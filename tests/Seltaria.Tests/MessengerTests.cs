@@ -21,17 +21,6 @@ namespace Seltaria.Tests
 			Resources.Load<GameObject>("Prefab/UIPanel/MessengerPanel").GetComponent<MessengerPanel>()._messengerTalk.gameObject.SetActive(false);
 		}
 
-		static T Field<T>(object owner, string name)
-		{
-			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
-		}
-
-		static T Appeared<T>() where T : PanelContext
-		{
-			Assert.True(Game.RunUntil(() => Game.Top<T>() != null && Game.Top<T>().state == PanelState.Top, 10), typeof(T).Name + " not shown");
-			return Game.Top<T>();
-		}
-
 		// a list's item as its grid would show it (the blank prefab has no grid): a blank item bound by the list's binder
 		static TItem Shown<TItem>(ListItemSource list, int index) where TItem : ListItemContext
 		{
@@ -52,15 +41,15 @@ namespace Seltaria.Tests
 			ShapeMessengerPrefab();
 
 			UI.instance.statusBar.OnClickMessenger();
-			MessengerPanel messenger = Appeared<MessengerPanel>();
+			MessengerPanel messenger = Game.Appeared<MessengerPanel>();
 			int gets = Game.server.HttpReceived("/api/MessengerGetMsg");
 			messenger.InitChatRoom(friend);
 			MessengerTalkPanel talk = messenger._messengerTalk;
 			Assert.True(Game.RunUntil(() => Game.server.HttpReceived("/api/MessengerGetMsg") == gets + 1 && talk.gameObject.activeSelf, 10), "talk not opened");
-			var talks = Field<ListItemSource>(talk, "_talkingList");
+			var talks = Game.Field<ListItemSource>(talk, "_talkingList");
 
 			int sent = Game.server.HttpReceived("/api/MessengerSendMsg");
-			Field<SolnetiaInputField>(talk, "_solnetiaInput").text = " Hello Bo ";
+			Game.Field<SolnetiaInputField>(talk, "_solnetiaInput").text = " Hello Bo ";
 			talk.OnSubmitTalk();
 			Assert.True(Game.RunUntil(() => Game.server.HttpReceived("/api/MessengerSendMsg") == sent + 1, 10), "message not sent");
 			var mine = (CMessengerTalkElem)talks[talks.Count - 1];
@@ -83,18 +72,18 @@ namespace Seltaria.Tests
 
 			int money = GameData.Account.money;
 			Shown<MessengerTalkListItemContext>(talks, talks.Count - 1)._rewardReceiveBtn.onClick.Invoke();
-			Appeared<SimpleRewardGetPanel>();
+			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(gift.rewardInfo.isReceived);
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
 			Assert.True(Game.RunUntil(() => Game.server.HttpReceived("/api/MessengerSendMsg") == sent + 2, 10), "no thanks sent");
 
 			talk.OnClickBlock();
-			Appeared<MessageBoxPanel>().OnClickButton0();
+			Game.Appeared<MessageBoxPanel>().OnClickButton0();
 			Assert.True(Game.RunUntil(() => messenger._messengerTab.gameObject.activeSelf && !talk.gameObject.activeSelf, 10), "talk not closed on block");
 
 			UI.Appear<SettingsDialog>();
-			Appeared<SettingsDialog>().OnClickViewBlockList();
-			var blocked = Field<ListItemSource>(Appeared<BlockMsgListDialog>(), "items");
+			Game.Appeared<SettingsDialog>().OnClickViewBlockList();
+			var blocked = Game.Field<ListItemSource>(Game.Appeared<BlockMsgListDialog>(), "items");
 			Assert.Equal(friend.id, ((BlockMsgUserListItemContext.DataPrototype)blocked[blocked.Count - 1]).friend.id);
 			int count = blocked.Count;
 			Shown<BlockMsgUserListItemContext>(blocked, count - 1).OnClickUnblock();
@@ -115,10 +104,10 @@ namespace Seltaria.Tests
 			ShapeMessengerPrefab();
 
 			UI.instance.statusBar.OnClickMessenger();
-			MessengerPanel messenger = Appeared<MessengerPanel>();
+			MessengerPanel messenger = Game.Appeared<MessengerPanel>();
 			messenger._messengerTab.OnClickMaster();
 			MessengerTalkPanel talk = messenger._messengerTalk;
-			var talks = Field<ListItemSource>(talk, "_talkingList");
+			var talks = Game.Field<ListItemSource>(talk, "_talkingList");
 			Assert.True(Game.RunUntil(() => talks.Count > 0, 10), "admin talk empty");
 			Assert.True(talk.isMessengerMasterMode);
 			var gift = (CMessengerTalkElem)talks[talks.Count - 1];

@@ -10,29 +10,17 @@ namespace Seltaria.Tests
 	// each through its panel's own handlers. Real-money purchases stay unpaid unless a test sets the SDK stand-in to pay.
 	public class OfferTests
 	{
-		// a panel's [SerializeField] (what the prefab wires)
-		static T Field<T>(object owner, string name)
-		{
-			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
-		}
-
-		static T Appeared<T>() where T : PanelContext
-		{
-			Assert.True(Game.RunUntil(() => Game.Top<T>() != null && Game.Top<T>().state == PanelState.Top, 10), typeof(T).Name + " not shown: " + Host.Program.Describe());
-			return Game.Top<T>();
-		}
-
 		// taps the reward panel's close area once the panel lets it be tapped (the reward animations lock it)
 		static void CloseReward()
 		{
-			SimpleRewardGetPanel panel = Appeared<SimpleRewardGetPanel>();
-			Assert.True(Game.RunUntil(() => Field<GameObject>(panel, "_clickAreaClose").activeSelf, 10), "reward panel stays locked");
+			SimpleRewardGetPanel panel = Game.Appeared<SimpleRewardGetPanel>();
+			Assert.True(Game.RunUntil(() => Game.Field<GameObject>(panel, "_clickAreaClose").activeSelf, 10), "reward panel stays locked");
 			panel.OnClickBack();
 		}
 
 		static void Confirm()
 		{
-			Appeared<MessageBoxPanel>().OnClickButton0();
+			Game.Appeared<MessageBoxPanel>().OnClickButton0();
 		}
 
 		static int Sent(string packet)
@@ -49,20 +37,6 @@ namespace Seltaria.Tests
 				colors.SetValue(row, new[] { Color.white, Color.gray });	// the row colours the prefab sets
 			list.FillContext(index, row);
 			return row;
-		}
-
-		// the asset bundles downloaded as LoginPanel.Process2 does (UrlGet, manifest, default bundles)
-		static void LoadAssetBundles()
-		{
-			string url = null;
-			new Packet.UrlGet().Send(data => url = HttpServer.GetAssetBundleURL(data.assetBundle));
-			Assert.True(Game.RunUntil(() => url != null, 10f), "no UrlGet reply");
-			ABManager.SetSourceAssetBundleURL(url);
-			ABLoadManifestOperation init = ABManager.Initialize();
-			Assert.True(Game.RunUntil(() => init.isDone, 10f), "no manifest");
-			ABLoadDefaultAssetBundlesOperation download = ABManager.DownloadDefaultAssetBundles();
-			download.isBlocked = false;
-			Assert.True(Game.RunUntil(() => download.isDone, 30f), "asset bundles not loaded");
 		}
 
 		// a purchase with real money: refused by the billing SDK (nothing sent to the game server, nothing gained),
@@ -99,19 +73,19 @@ namespace Seltaria.Tests
 		{
 			Game.Enter();
 			UI.Appear<LuckyBoxShopPanel>(null, null, null, true);
-			LuckyBoxShopPanel panel = Appeared<LuckyBoxShopPanel>();
+			LuckyBoxShopPanel panel = Game.Appeared<LuckyBoxShopPanel>();
 			Assert.True(Game.RunUntil(() => GameData.Character.luckyBoxSlots.HasValue, 10), "slots not got");
-			Assert.Equal(3, Field<ListItemSource>(panel, "_items").Count);
+			Assert.Equal(3, Game.Field<ListItemSource>(panel, "_items").Count);
 
 			panel.OnClickGachaPurchase();
-			Appeared<SimpleRewardGetPanel>();
+			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.Equal(2, GameData.Account.gachaTicket);
 			Assert.True(GameData.Character.luckyBoxSlots.Value.AlreadyGet(0));
 			Assert.True(GameData.Items.HaveItemByItemId("w_ub_02"));
 
 			int updates = Sent("LuckyBoxSlotUpdate");
 			CloseReward();
-			Appeared<LuckyBoxShopPanel>();
+			Game.Appeared<LuckyBoxShopPanel>();
 			panel.OnClickRefresh();
 			Confirm();
 			Assert.True(Game.RunUntil(() => Sent("LuckyBoxSlotUpdate") > updates && !GameData.Character.luckyBoxSlots.Value.AlreadyGet(0), 10), "not refreshed");
@@ -125,14 +99,14 @@ namespace Seltaria.Tests
 		{
 			Game.Enter();
 			UI.Appear<AssetPurchaseDialog>(p => p.Init(type: RewardType.gem));
-			AssetPurchaseDialog dialog = Appeared<AssetPurchaseDialog>();
-			var items = Field<ListItemSource>(dialog, "_items");
+			AssetPurchaseDialog dialog = Game.Appeared<AssetPurchaseDialog>();
+			var items = Game.Field<ListItemSource>(dialog, "_items");
 			Assert.Equal(3, items.Count);
 			PayFailsThenSucceeds(() => Row<AssetPurchaseBtnListItemContext>(items, 0).OnClickBtn(), "ShopItemPurchase", () => GameData.Account.gem == 1060);
 			Assert.Equal(11, GameData.Account.vipExp);
 			CloseReward();
 
-			dialog = Appeared<AssetPurchaseDialog>();
+			dialog = Game.Appeared<AssetPurchaseDialog>();
 			dialog.OnClickMoneyTab();
 			Assert.Equal(1, items.Count);
 			Row<AssetPurchaseBtnListItemContext>(items, 0).OnClickBtn();
@@ -140,7 +114,7 @@ namespace Seltaria.Tests
 			Assert.Equal(1050, GameData.Account.gem);
 
 			dialog.OnClickEnergyTab();
-			var energy = Field<ListItemSource>(Field<EnergyPurchaseContext>(dialog, "_energyPurchaseContext"), "_items");
+			var energy = Game.Field<ListItemSource>(Game.Field<EnergyPurchaseContext>(dialog, "_energyPurchaseContext"), "_items");
 			Assert.Equal(1, energy.Count);
 			Row<AssetPurchaseBtnListItemContext>(energy, 0).OnClickBtn();
 			Assert.True(Game.RunUntil(() => GameData.Account.gem == 1040, 10), "energy not bought");
@@ -152,13 +126,13 @@ namespace Seltaria.Tests
 		{
 			Game.Enter();
 			UI.Appear<AssetPurchaseDialog>(p => p.Init(type: RewardType.gem));
-			var membership = Field<MonthlyMembershipContext>(Appeared<AssetPurchaseDialog>(), "_monthlyMembership");
+			var membership = Game.Field<MonthlyMembershipContext>(Game.Appeared<AssetPurchaseDialog>(), "_monthlyMembership");
 			PayFailsThenSucceeds(() => { membership.OnClickStartMonthlyMembership(); Confirm(); }, "MembershipMonthlyStart", () => GameData.Account.IsMonthlyVipJoined());
-			Appeared<SimpleRewardGetPanel>();
+			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.Equal(1100, GameData.Account.gem);
 			CloseReward();
 
-			Appeared<AssetPurchaseDialog>();
+			Game.Appeared<AssetPurchaseDialog>();
 			Assert.True(GameData.Account.IsMonthlyVipReceivable());
 			membership.OnClickReceiveMonthlyMembershipReward();
 			Assert.True(Game.RunUntil(() => !GameData.Account.IsMonthlyVipReceivable(), 10), "daily gems not received");
@@ -170,15 +144,15 @@ namespace Seltaria.Tests
 		public void LevelupPackageJoinsWhenPaidAndGivesTheLevelReward()
 		{
 			Game.Enter();
-			LoadAssetBundles();
+			Game.LoadAssetBundles();
 			UI.Appear<LevelupPkgPanel>();
-			LevelupPkgPanel panel = Appeared<LevelupPkgPanel>();
+			LevelupPkgPanel panel = Game.Appeared<LevelupPkgPanel>();
 			PayFailsThenSucceeds(() => { panel.OnClickStartLevelupPkg(); Confirm(); }, "LevelupPkgStart", () => GameData.Account.IsLevelupPkgJoined());
 			Assert.True(GameData.Account.IsLevelupPkgReceivable(0));
 
-			var rewards = Field<ListItemSource>(panel, "items_reward");
+			var rewards = Game.Field<ListItemSource>(panel, "items_reward");
 			Row<LevelupPkgRewardListItemContext>(rewards, 0).OnClickGet();
-			Appeared<SimpleRewardGetPanel>();
+			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(GameData.Account.IsLevelupPkgRewardAlreadyGet(0));
 			Assert.Equal(1050, GameData.Account.gem);
 		}
@@ -190,14 +164,14 @@ namespace Seltaria.Tests
 			Game.Enter();
 			string eventId = Def.eventDefinition.GetAppliedQuizEventId(QuizEventType.hotdeal);
 			UI.Appear(Def.eventDefinition.events[eventId].scene);
-			HotDealEventDialog dialog = Appeared<HotDealEventDialog>();
+			HotDealEventDialog dialog = Game.Appeared<HotDealEventDialog>();
 			PayFailsThenSucceeds(() => { dialog.OnClickPurchase(); Confirm(); }, "HotDealPurchase", () => GameData.Account.IsAlreadyPurchasedHotdeal(eventId));
-			Appeared<SimpleRewardGetPanel>();
+			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(GameData.Items.HaveItemByItemId("w_ft_02"));
 			CloseReward();
 
-			Appeared<HotDealEventDialog>().OnClickPurchase();
-			Assert.Contains("AlreadyPurchasedHotdeal", Appeared<MessageBoxPanel>().Title);
+			Game.Appeared<HotDealEventDialog>().OnClickPurchase();
+			Assert.Contains("AlreadyPurchasedHotdeal", Game.Appeared<MessageBoxPanel>().Title);
 		}
 
 		// J22: the VIP level's achievement gift and today's daily gift are received once each
@@ -206,21 +180,21 @@ namespace Seltaria.Tests
 		{
 			Game.Enter();
 			UI.Appear<VipInfoDialog>(p => { p.Init(); });
-			VipInfoDialog dialog = Appeared<VipInfoDialog>();
+			VipInfoDialog dialog = Game.Appeared<VipInfoDialog>();
 
 			dialog.OnClickAchieveGiftRecv();
-			Appeared<SimpleRewardGetPanel>();
+			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(GameData.Account.IsVipAchieveRewardAlreadyGet(1));
 			CloseReward();
-			Appeared<VipInfoDialog>().OnClickDailyGiftRecv();
-			Appeared<SimpleRewardGetPanel>();
+			Game.Appeared<VipInfoDialog>().OnClickDailyGiftRecv();
+			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.False(GameData.Account.IsVipDailyRewardGettable());
 			Assert.Equal(1011, GameData.Account.gem);
 			CloseReward();
 
 			int achieves = Sent("VipAchieveRewardGet");
 			int dailies = Sent("VipDailyRewardGet");
-			Appeared<VipInfoDialog>().OnClickAchieveGiftRecv();
+			Game.Appeared<VipInfoDialog>().OnClickAchieveGiftRecv();
 			dialog.OnClickDailyGiftRecv();
 			Game.RunUntil(() => false, 0.5f);
 			Assert.Equal(achieves, Sent("VipAchieveRewardGet"));

@@ -13,11 +13,6 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(done, seconds), Host.Program.Describe());
 		}
 
-		static T Field<T>(object owner, string name)
-		{
-			return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(owner);
-		}
-
 		// the program started as Unity starts it: terms, guest log-in, the download, the account name,
 		// a new female character, its selection, and the main menu showing the character the server returned
 		[Fact]
@@ -36,15 +31,15 @@ namespace Seltaria.Tests
 
 			Until(() => Game.Top<StartStoryPanel>() != null);
 			StartStoryPanel story = Game.Top<StartStoryPanel>();
-			GameObject nameInput = Field<GameObject>(story, "_accountNameInputObj");
-			GameObject cover = Field<Image>(story, "_cover").gameObject;
+			GameObject nameInput = Game.Field<GameObject>(story, "_accountNameInputObj");
+			GameObject cover = Game.Field<Image>(story, "_cover").gameObject;
 			Until(() => !cover.activeSelf);
 			Until(() =>
 			{
 				story.OnClickNext();
 				return nameInput.activeSelf;
 			});
-			Field<InputField>(story, "_inputAccountName").text = "Player";
+			Game.Field<InputField>(story, "_inputAccountName").text = "Player";
 			story.OnClickAccountNameSet();
 			Until(() => Game.Top<CharacterSelectPanel>() != null);
 			Assert.Equal("Player", GameData.Account.name);
@@ -53,10 +48,10 @@ namespace Seltaria.Tests
 			Until(() => Game.Top<CharacterCreatePanel>() != null);
 			CharacterCreatePanel create = Game.Top<CharacterCreatePanel>();
 			// the face categories listed once the avatar is loaded
-			Until(() => Field<ListItemSource>(create, "items_category").Count > 0);
+			Until(() => Game.Field<ListItemSource>(create, "items_category").Count > 0);
 			create.OnClickSelectFace();
 			create.OnClickSelectDress();
-			Field<InputField>(create, "_inputCharacterName").text = "Alice";
+			Game.Field<InputField>(create, "_inputCharacterName").text = "Alice";
 			create.OnClickCreateCharacter();
 
 			// the main menu's lazy loads done (Init, the avatar, the event buttons, the notifications)
