@@ -10,12 +10,6 @@ namespace Seltaria.Tests
 	// (J10/J11/J14 run in DressRoomPanelBase panels that a blank prefab cannot yet show: see the report)
 	public class BagShopTests
 	{
-		static T Open<T>(Func<T> top) where T : PanelContext
-		{
-			Assert.True(Game.RunUntil(() => top() != null && top().state == PanelState.Top, 20f), typeof(T).Name + " not shown");
-			return top();
-		}
-
 		// row `index` of the panel's list holding TData, as its grid shows it: a blank row prefab bound by the panel's own Binder
 		static T Row<T, TData>(PanelContext panel, int index) where T : ListItemContext
 		{
@@ -30,12 +24,12 @@ namespace Seltaria.Tests
 		{
 			Game.Enter();
 			UI.Appear<MaterialBagPanel>();
-			MaterialBagPanel bag = Open(Game.Top<MaterialBagPanel>);
+			MaterialBagPanel bag = Game.Appeared<MaterialBagPanel>(20f);
 			int held = GameData.Materials.GetCnt("mat_01");
 			long money = GameData.Account.money;
 			Assert.True(held >= 2, "no material to sell");
 			Row<MaterialListItemContext, MaterialListItemContext.DataPrototype>(bag, 0).OnClick();
-			MaterialSellPanel sell = Open(Game.Top<MaterialSellPanel>);
+			MaterialSellPanel sell = Game.Appeared<MaterialSellPanel>(20f);
 			sell.OnClickPlus();
 			sell.OnClickSell();
 			Assert.True(Game.RunUntil(() => GameData.Materials.GetCnt("mat_01") == held - 2, 10f), "count not down");
@@ -48,13 +42,13 @@ namespace Seltaria.Tests
 			Game.Enter();
 			// MyBagPanel.OnClickStockItem on a hoped-for costume not held
 			UI.Appear<ItemAcquisitionPathDialog>((p) => p.Init("w_hr_02", GA.PathIntoShop.WorldTour, 0));
-			ItemAcquisitionPathDialog guide = Open(Game.Top<ItemAcquisitionPathDialog>);
+			ItemAcquisitionPathDialog guide = Game.Appeared<ItemAcquisitionPathDialog>(20f);
 			var stage = Row<ItemAcquisitionPathBtnListItemContext, ItemAcquisitionPathBtnListItemContext.DataPrototype>(guide, 0);
 			var shop = Row<ItemAcquisitionPathBtnListItemContext, ItemAcquisitionPathBtnListItemContext.DataPrototype>(guide, 1);
 			Assert.Equal(DropInfosDetailPrototype.DropType.costume, stage.data.dropInfo.dropType);
 			Assert.Equal(DropInfosDetailPrototype.DropType.shop_normal, shop.data.dropInfo.dropType);
 			stage.OnClickBtn();
-			Open(Game.Top<SingleModeStageEnterDialog>);
+			Game.Appeared<SingleModeStageEnterDialog>(20f);
 		}
 
 		[Fact]
@@ -63,7 +57,7 @@ namespace Seltaria.Tests
 			Game.Enter();
 			// ItemAcquisitionPathDialog's shop_make path
 			UI.Appear<CostumeMakePanel>((p) => p.Init("w_ub_02", GA.PathIntoShop.None));
-			CostumeMakePanel make = Open(Game.Top<CostumeMakePanel>);
+			CostumeMakePanel make = Game.Appeared<CostumeMakePanel>(20f);
 			Assert.False(GameData.Items.HaveItemByItemId("w_ub_02"));
 			long money = GameData.Account.money;
 			make.OnClickMake();

@@ -157,9 +157,9 @@ namespace Seltaria.Tests
 		}
 
 		// the panel of that type once it is on top and shown
-		public static T Appeared<T>() where T : PanelContext
+		public static T Appeared<T>(float seconds = 10f) where T : PanelContext
 		{
-			Assert.True(RunUntil(() => Top<T>() != null && Top<T>().state == PanelState.Top, 10), typeof(T).Name + " not shown: " + Host.Program.Describe());
+			Assert.True(RunUntil(() => Top<T>() != null && Top<T>().state == PanelState.Top, seconds), typeof(T).Name + " not shown: " + Host.Program.Describe());
 			return Top<T>();
 		}
 

@@ -8,12 +8,6 @@ namespace Seltaria.Tests
 	// J23-J26: world tour stages, auto-clear and clear-count reset, audition and contest, played through their panels
 	public class PlayTests
 	{
-		static T Open<T>(Func<T> top) where T : PanelContext
-		{
-			Assert.True(Game.RunUntil(() => top() != null && top().state == PanelState.Top, 20f), typeof(T).Name + " not shown");
-			return top();
-		}
-
 		// J23: the map opens stage 1-1, its story plays to the end, its start dresses for the show; the show's result
 		// handler clears the stage: the character's clear state follows the server and the next stage opens
 		[Fact]
@@ -24,15 +18,15 @@ namespace Seltaria.Tests
 			Game.Enter();
 			Game.LoadAssetBundles();
 			UI.Appear<CharacterSelectPanel>();
-			Open(Game.Top<CharacterSelectPanel>);
+			Game.Appeared<CharacterSelectPanel>(20f);
 			AsyncRequest<bool> made = MonoSingleton<AvatarManager>.instance.MakeGameAvatar();
 			Assert.True(Game.RunUntil(() => made.isDone, 10f), "no game avatar");
 			UI.Appear<SingleModePanel>();
-			SingleModePanel map = Open(Game.Top<SingleModePanel>);
+			SingleModePanel map = Game.Appeared<SingleModePanel>(20f);
 			Assert.False(GameData.Character.IsSingleModeStageEnterable(1, 1, 2));
 			map.OnClickStage(0);
-			Open(Game.Top<SingleModeStageEnterDialog>).OnClickEnter();
-			SingleModeStagePanel stage = Open(Game.Top<SingleModeStagePanel>);
+			Game.Appeared<SingleModeStageEnterDialog>(20f).OnClickEnter();
+			SingleModeStagePanel stage = Game.Appeared<SingleModeStagePanel>(20f);
 			Assert.True(Game.RunUntil(() => { stage.OnClickNext(); return !stage._btnNext.gameObject.activeSelf; }, 20f), "story not over");
 			stage.OnClickStart();
 			Assert.True(Game.RunUntil(() => Game.Top<FashionShowMyBagPanel>() != null, 10f), "no dress-up for the stage");
@@ -63,21 +57,21 @@ namespace Seltaria.Tests
 				Assert.True(Game.RunUntil(() => GameData.GetSingleModeStageClearCount(1, 1, 1) == plays, 10f), "stage not played out");
 			}
 			UI.Appear<SingleModeStageEnterDialog>(p => p.Init(1, 1, 1, false));
-			SingleModeStageEnterDialog enter = Open(Game.Top<SingleModeStageEnterDialog>);
+			SingleModeStageEnterDialog enter = Game.Appeared<SingleModeStageEnterDialog>(20f);
 
 			enter.OnClickEnter();
-			Open(Game.Top<MessageBoxPanel>).OnClickButton0();
-			Open(Game.Top<SingleModeClearCountResetDialog>).OnClickReset();
+			Game.Appeared<MessageBoxPanel>(20f).OnClickButton0();
+			Game.Appeared<SingleModeClearCountResetDialog>(20f).OnClickReset();
 			Assert.True(Game.RunUntil(() => GameData.GetSingleModeStageClearCount(1, 1, 1) == 0, 10f), "count not reset");
 			Assert.Equal(1, GameData.GetSingleModeStageClearCountResetCount(1, 1, 1));
 
-			Open(Game.Top<SingleModeStageEnterDialog>).OnClickAutoClear(1);
-			Open(Game.Top<SimpleRewardGetPanel>);
+			Game.Appeared<SingleModeStageEnterDialog>(20f).OnClickAutoClear(1);
+			Game.Appeared<SimpleRewardGetPanel>(20f);
 			Assert.Equal(1, GameData.GetSingleModeStageClearCount(1, 1, 1));
 
 			int sent = Game.server.HttpReceived("/api/SingleModeStageAutoClear");
 			enter.OnClickAutoClear(5);
-			Assert.Equal(ST.Get("titleAutoClearNotAvailable"), Open(Game.Top<MessageBoxPanel>).Title);
+			Assert.Equal(ST.Get("titleAutoClearNotAvailable"), Game.Appeared<MessageBoxPanel>(20f).Title);
 			Assert.Equal(sent, Game.server.HttpReceived("/api/SingleModeStageAutoClear"));
 		}
 	}
