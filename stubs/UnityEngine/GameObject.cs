@@ -195,7 +195,7 @@ namespace UnityEngine
 			return FindComponent(type) ?? BlankOnDemand(type);
 		}
 
-		Component FindComponent(Type type)
+		internal Component FindComponent(Type type)
 		{
 			foreach (Component c in m_Components)
 			{

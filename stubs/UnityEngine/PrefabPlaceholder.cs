@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -32,8 +33,20 @@ namespace UnityEngine
 
 		static void Fill(Component owner, int depth, List<Type> path)
 		{
+			Fill(owner, PrefabValues.Of(owner.GetType()), depth, path);
+		}
+
+		// the values the real prefab gives (PrefabValues) first, then blanks for the rest; then the parts the values shape
+		static void Fill(Component owner, Dictionary<string, JsonElement> given, int depth, List<Type> path)
+		{
+			JsonElement v;
 			foreach (FieldInfo f in SerializedFields.Of(owner.GetType()))
 			{
+				if (given.TryGetValue(f.Name, out v) && v.ValueKind != JsonValueKind.Object)
+				{
+					f.SetValue(owner, PrefabValues.Read(v, f.FieldType));
+					continue;
+				}
 				object value = f.GetValue(owner);
 				Type t = f.FieldType;
 				Type e = t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
@@ -59,6 +72,38 @@ namespace UnityEngine
 				}
 				if (ReferenceEquals(value, null) && CanBlank(t))
 					f.SetValue(owner, Blank(owner, t, f.Name, depth, path));
+			}
+			foreach (FieldInfo f in SerializedFields.Of(owner.GetType()))
+			{
+				if (given.TryGetValue(f.Name, out v) && v.ValueKind == JsonValueKind.Object)
+					Shape(Cloner.TransformOf((Object)f.GetValue(owner)).gameObject, v, depth, path);
+			}
+		}
+
+		// a blank part as the prefab has it: "active" its active state, "/a/b" a child under it (shaped in turn),
+		// any other name a component it carries (added if missing) with its fields' values
+		static void Shape(GameObject part, JsonElement shape, int depth, List<Type> path)
+		{
+			foreach (JsonProperty p in shape.EnumerateObject())
+			{
+				if (p.Name == "active")
+				{
+					part.SetActive(p.Value.GetBoolean());
+					continue;
+				}
+				if (p.Name.StartsWith("/"))
+				{
+					Transform t = part.transform;
+					foreach (string name in p.Name.Substring(1).Split('/'))
+						t = t.Find(name) ?? Child(t, name).transform;
+					Shape(t.gameObject, p.Value, depth, path);
+					continue;
+				}
+				Type type = PrefabValues.ComponentType(p.Name);
+				Component c = part.FindComponent(type) ?? part.AddComponent(type);
+				if (SerializedFields.IsEngineType(type))
+					continue;
+				Fill(c, PrefabValues.Add(new Dictionary<string, JsonElement>(), p.Value), depth + 1, path);
 			}
 		}
 

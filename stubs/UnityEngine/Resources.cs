@@ -49,13 +49,13 @@ namespace UnityEngine
 				if (type == typeof(TextAsset))
 					return null;
 				Type script = ScriptType(last);
-				return script == null ? null : Template(path, script);
+				return script == null ? null : Template(path, script, path.StartsWith("Prefab/"));
 			}
 			if (type == typeof(GameObject))
-				return Template(path, ScriptType(last));
+				return Template(path, ScriptType(last), true);
 			if (typeof(Component).IsAssignableFrom(type))
 			{
-				GameObject t = Template(path, ScriptType(last));
+				GameObject t = Template(path, ScriptType(last), path.StartsWith("Prefab/"));
 				Component c = t.GetComponent(type);
 				if (c == null && !type.IsAbstract)
 					c = t.AddComponent(type);
@@ -96,20 +96,21 @@ namespace UnityEngine
 			return null;
 		}
 
-		static GameObject Template(string path, Type script)
+		// lookedInto: a prefab that stands for a structure the game looks into (the UI's, under Prefab/, and any loaded as a
+		// GameObject, e.g. a bundle's background or button); a bundle's model, loaded as its script, does not
+		static GameObject Template(string path, Type script, bool lookedInto)
 		{
 			string key = "prefab|" + path;
 			Object o;
 			if (s_Loaded.TryGetValue(key, out o) && o != null)
 				return (GameObject)o;
-			// the UI's prefabs (under Prefab/) stand for a structure the game looks into; a bundle's model does not
-			GameObject go = PrefabPlaceholder.Build(path.Substring(path.LastIndexOf('/') + 1), script, path.StartsWith("Prefab/"));
+			GameObject go = PrefabPlaceholder.Build(path.Substring(path.LastIndexOf('/') + 1), script, lookedInto);
 			s_Loaded[key] = go;
 			return go;
 		}
 
 		// The MonoBehaviour type of that name, in any loaded assembly and namespace.
-		static Type ScriptType(string name)
+		internal static Type ScriptType(string name)
 		{
 			Type found;
 			if (s_ScriptTypes.TryGetValue(name, out found))

@@ -1,0 +1,69 @@
+// Stand-in for the Unity engine: the serialized values of the game's prefabs that a blank placeholder takes (Resources/prefabValues.txt).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+	// prefabValues.txt: by script type name, its fields' values. A string or number is a plain field's value, or for an object field
+	// the Resources path of the prefab it refers to; an object shapes the blank part the field holds (see PrefabPlaceholder.Shape).
+	internal static class PrefabValues
+	{
+		static readonly Dictionary<Type, Dictionary<string, JsonElement>> s_Cache = new Dictionary<Type, Dictionary<string, JsonElement>>();
+		static JsonElement s_File;
+		static string s_Path;
+
+		// the values given for a script's fields, its own over its base types'
+		internal static Dictionary<string, JsonElement> Of(Type script)
+		{
+			lock (s_Cache)
+			{
+				string path = Path.Combine(EngineLoop.resourcesPath, "prefabValues.txt");
+				if (s_Path != path)
+				{
+					s_Path = path;
+					s_Cache.Clear();
+					s_File = File.Exists(path) ? JsonDocument.Parse(File.ReadAllText(path)).RootElement : default(JsonElement);
+				}
+				Dictionary<string, JsonElement> result;
+				if (s_Cache.TryGetValue(script, out result))
+					return result;
+				result = new Dictionary<string, JsonElement>();
+				for (Type t = script; t != null && s_File.ValueKind == JsonValueKind.Object; t = t.BaseType)
+				{
+					JsonElement entry;
+					if (s_File.TryGetProperty(t.Name, out entry))
+						Add(result, entry);
+				}
+				s_Cache[script] = result;
+				return result;
+			}
+		}
+
+		// the fields of one entry, those already given kept
+		internal static Dictionary<string, JsonElement> Add(Dictionary<string, JsonElement> fields, JsonElement entry)
+		{
+			foreach (JsonProperty p in entry.EnumerateObject())
+			{
+				if (!fields.ContainsKey(p.Name))
+					fields[p.Name] = p.Value;
+			}
+			return fields;
+		}
+
+		// a field's value: an object field's refers to a prefab by its Resources path
+		internal static object Read(JsonElement value, Type type)
+		{
+			if (typeof(Object).IsAssignableFrom(type))
+				return Resources.Load(value.GetString(), type);
+			return value.Deserialize(type);
+		}
+
+		// an engine component type by its name, or a game script's
+		internal static Type ComponentType(string name)
+		{
+			return typeof(Object).Assembly.GetType("UnityEngine." + name) ?? Resources.ScriptType(name);
+		}
+	}
+}
