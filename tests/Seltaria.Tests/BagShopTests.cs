@@ -6,8 +6,7 @@ using Xunit;
 
 namespace Seltaria.Tests
 {
-	// J12 material sale, J13 acquisition guide, J15 item making, through their panels' own handlers
-	// (J10/J11/J14 run in DressRoomPanelBase panels that a blank prefab cannot yet show: see the report)
+	// J10 my bag, J12 material sale, J13 acquisition guide, J15 item making, through their panels' own handlers
 	public class BagShopTests
 	{
 		// row `index` of the panel's list holding TData, as its grid shows it: a blank row prefab bound by the panel's own Binder
@@ -17,6 +16,25 @@ namespace Seltaria.Tests
 			T row = ObjectPool.Spawn("Prefab/UIListItem/" + typeof(T).Name).GetComponent<T>();
 			source.FillContext(index, row);
 			return row;
+		}
+
+		// J10: the main menu's bag lists the categories and the held costumes as rows; wearing a costume from a row,
+		// then one of another category, sends DressChange with each
+		[Fact]
+		public void MyBagListsRowsAndSendsDressChangeForEachCostumeWorn()
+		{
+			Game.MainMenu().OnClickMyBag();
+			MyBagPanel bag = Game.Appeared<MyBagPanel>(20f);
+			Assert.NotEmpty(bag.GetComponentsInChildren<CategoryListItemContext>());
+			foreach (int category in new[] { 0, 1 })
+			{
+				bag.OnClickCategory(category);
+				DressRoomStockListItemContext row = bag.items.GetComponentsInChildren<DressRoomStockListItemContext>().First();
+				int sent = Game.server.HttpReceived("/api/DressChange");
+				row.OnClick();
+				Assert.True(Game.RunUntil(() => Game.server.HttpReceived("/api/DressChange") == sent + 1, 10f), "no DressChange");
+				Assert.Contains(GameData.Character.costumes, c => c.di == row.data.GetStockId());
+			}
 		}
 
 		[Fact]

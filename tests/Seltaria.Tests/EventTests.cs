@@ -149,7 +149,7 @@ namespace Seltaria.Tests
 			int sent = Game.server.HttpReceived("/api/EventRewardGet");
 
 			board.OnClickReceive();
-			Game.Appeared<SimpleRewardGetPanel>();
+			Assert.NotEmpty(Game.Appeared<SimpleRewardGetPanel>().GetComponentsInChildren<RewardListItemContext>());
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
 			Assert.Equal(1, GameData.EventInfo.GetCurrentEventAttendInfo().cnt);
 			Assert.False(GameData.EventInfo.IsAttendEventReceivable());

@@ -132,7 +132,6 @@ namespace Seltaria.Tests
 			Assert.Equal(1, MessengerManager.GetNewMsgCntByFriendId(stranger));
 
 			MessengerPanel messenger = null;
-			MessengerTests.ShapeMessengerPrefab();
 			UI.Appear<MessengerPanel>(null, null, p => messenger = p);
 			Assert.True(Game.RunUntil(() => messenger != null, 10), "messenger");
 			messenger.InitChatRoom(friend);

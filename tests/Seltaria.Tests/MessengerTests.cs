@@ -15,12 +15,6 @@ namespace Seltaria.Tests
 			TcpServer.Disconnect();
 		}
 
-		// the blank messenger prefab shaped as the real one is authored: the talk hidden until a talk is opened
-		internal static void ShapeMessengerPrefab()
-		{
-			Resources.Load<GameObject>("Prefab/UIPanel/MessengerPanel").GetComponent<MessengerPanel>()._messengerTalk.gameObject.SetActive(false);
-		}
-
 		// a list's item as its grid would show it (the blank prefab has no grid): a blank item bound by the list's binder
 		static TItem Shown<TItem>(ListItemSource list, int index) where TItem : ListItemContext
 		{
@@ -38,7 +32,6 @@ namespace Seltaria.Tests
 			Game.LoadAssetBundles();
 			var friend = new CFriend { id = "local:" + Guid.NewGuid().ToString("N"), name = "Bo" };
 			GameData.Followings.Add(friend);
-			ShapeMessengerPrefab();
 
 			UI.instance.statusBar.OnClickMessenger();
 			MessengerPanel messenger = Game.Appeared<MessengerPanel>();
@@ -101,7 +94,6 @@ namespace Seltaria.Tests
 			AsyncRequest<bool> refresh = CSeltariaGiftInventory.RefreshSeltariaGifts();
 			Assert.True(Game.RunUntil(() => refresh.isDone, 10), "gifts not got");
 			Assert.True(refresh.asset);
-			ShapeMessengerPrefab();
 
 			UI.instance.statusBar.OnClickMessenger();
 			MessengerPanel messenger = Game.Appeared<MessengerPanel>();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -32,6 +33,10 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => Game.Top<FashionShowMyBagPanel>() != null, 10f), "no dress-up for the stage");
 			FashionShowMyBagPanel bag = Game.Top<FashionShowMyBagPanel>();
 			Assert.Equal(1, bag.stageNum);
+			// a costume worn from the bag's rows dresses the stage's avatar
+			DressRoomStockListItemContext row = bag.items.GetComponentsInChildren<DressRoomStockListItemContext>().First();
+			row.OnClick();
+			Assert.True(Game.RunUntil(() => bag._singleAvatarContext.GetAvatar().GetCostumeList().Exists(c => c.di == row.data.GetStockId()), 10f), "not dressed");
 
 			// the show panel's OnClickShowResult with a three-star show
 			var stageDef = bag.stage;

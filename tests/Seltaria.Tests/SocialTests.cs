@@ -22,6 +22,15 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => GameData.RepresentPictorialIdx == 1 && Game.Top<PictorialSelectPanel>() == null, 10), "not made representative");
 		}
 
+		// J27: the main menu's studio lists one slot a storage place of the player's membership
+		[Fact]
+		public void StudioListsItsSlots()
+		{
+			Game.MainMenu().OnClickCF();
+			PictorialMainPanel studio = Game.Appeared<PictorialMainPanel>(20f);
+			Assert.True(Game.RunUntil(() => studio.GetComponentsInChildren<PictorialMyItemContext>().Length == GameData.PictorialStorageCnt, 10), "slots not listed");
+		}
+
 		// J33: the day's roulette pack is received once: the roulettes are counted and a second try is refused
 		[Fact]
 		public void DailyRoulettePackIsReceivedOnce()

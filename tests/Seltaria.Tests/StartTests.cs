@@ -60,6 +60,10 @@ namespace Seltaria.Tests
 			Assert.Equal("Alice", GameData.Character.name);
 			Assert.Equal(Gender.w, GameData.Character.gender);
 			Assert.Same(GameData.MyCharacters.Single(), GameData.Character);
+
+			// J07: the status bar's change-character button goes back to the character list
+			UI.instance.statusBar.OnClickChangeCharacter();
+			Until(() => Game.Top<CharacterSelectPanel>() != null && Game.Top<CharacterSelectPanel>().state == PanelState.Top);
 		}
 	}
 }
