@@ -1,3 +1,4 @@
+// A stand-in for the game server's real-time TCP link: pings, game-room replies, a contest room played against bots, family pushes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,6 +30,13 @@ namespace GameServer
 		private readonly List<Client> clients = new List<Client>();
 		private readonly Dictionary<string, int> received = new Dictionary<string, int>();
 		private volatile bool stopped;
+		// the player's contest of this hour: when it began and the best rank reached in it (-1: none yet)
+		private DateTime contestHour;
+		private int bestRank = -1;
+		private readonly object contestLock = new object();
+		// the family ranks, low to high (CFamily.FamilyAuthType), and the rank of each member the player let in or moved
+		private static readonly string[] Auths = { "member", "elder", "represent" };
+		private readonly Dictionary<string, int> familyAuths = new Dictionary<string, int>();
 
 		public TcpLink(Server server, int port)
 		{
@@ -88,6 +96,73 @@ namespace GameServer
 				{
 					client.Close();
 				}
+			}
+		}
+
+		// a join in a new contest hour starts the player's contest of that hour
+		private bool JoinContest()
+		{
+			lock (contestLock)
+			{
+				DateTime hour = DateTime.UtcNow.Date.AddHours(DateTime.UtcNow.Hour);
+				if (hour == contestHour)
+				{
+					return false;
+				}
+				contestHour = hour;
+				bestRank = -1;
+				return true;
+			}
+		}
+
+		// the player's best rank in the contest of this hour (-1: none yet), after a rank reached now (rank > 0)
+		private int BestRank(int rank = -1)
+		{
+			lock (contestLock)
+			{
+				if (rank > 0)
+				{
+					bestRank = bestRank > 0 ? Math.Min(bestRank, rank) : rank;
+				}
+				return bestRank;
+			}
+		}
+
+		// the SFamily* change a family packet makes, pushed to the player (the family's representative), filled from the request:
+		// an accepted join adds the member, a rank change moves the member one rank up or down, a kick removes the member
+		public void FamilyChange(string packetName, JObject request)
+		{
+			var values = (JObject)request.DeepClone();
+			string push = null;
+			lock (familyAuths)
+			{
+				string memberId = (string)request["memberId"];
+				switch (packetName)
+				{
+					case "FamilyJoinAccept":
+						if ((bool?)request["accept"] == true)
+						{
+							familyAuths[(string)request["joinMemberId"]] = 0;
+							push = "SFamilyJoinMember";
+						}
+						break;
+					case "FamilyMemberAuthChange":
+						int auth;
+						familyAuths.TryGetValue(memberId, out auth);
+						auth = Math.Max(0, Math.Min(Auths.Length - 1, auth + ((bool)request["up"] ? 1 : -1)));
+						familyAuths[memberId] = auth;
+						values["auth"] = Auths[auth];
+						push = "SFamilyChangeAuthMember";
+						break;
+					case "FamilyMemberKick":
+						familyAuths.Remove(memberId);
+						push = "SFamilyLeaveMember";
+						break;
+				}
+			}
+			if (push != null)
+			{
+				PushAll(push, (JObject)server.TcpTemplate(push, values));
 			}
 		}
 
@@ -177,6 +252,7 @@ namespace GameServer
 				{
 					case "CGameRoomJoin":
 						room?.Close();
+						values["newContest"] = link.JoinContest();
 						room = new ContestRoom(this, data);
 						room.AddValues(values);
 						break;
@@ -188,7 +264,7 @@ namespace GameServer
 						room?.AddValues(values);
 						break;
 					case "CContestDecisionMaking":
-						room?.Decide((int?)data["select"] ?? 0);
+						room?.Vote((int?)data["select"] ?? 0);
 						break;
 				}
 				if (Answered.Contains(name))
@@ -234,65 +310,63 @@ namespace GameServer
 			{
 				get { return link.server; }
 			}
+
+			public TcpLink Link
+			{
+				get { return link; }
+			}
 		}
 
-		// A contest room: the player and bots wearing what the player sent; a knockout of finalUserCnt players.
-		// Each CGameRoomLoadDone moves it on: players + loading, first round info, next round, decision making, result or end.
+		// A contest room for the player, the one real entrant: it waits roomWaitingSecs from its creation (and for the player's
+		// first CGameRoomLoadDone), fills the seats up to finalUserCnt with bots dressed from the costume definition, then plays
+		// a knockout: the first two of the queue meet, the winner goes to its end. Each CGameRoomLoadDone moves it on: first
+		// round info, next round, decision making (finalElectionDecisionMakingSecs), result, and after the last round the end.
 		private sealed class ContestRoom
 		{
-			private enum Phase { Joined, Loading, FirstRoundInfo, Walking, Deciding, Result, Ended }
+			private enum Phase { Waiting, Loading, FirstRoundInfo, Walking, Deciding, Result, Ended }
 
 			private readonly Client client;
+			private readonly JObject definition;
 			private readonly JArray players = new JArray();
 			private readonly JObject gameRoom;
+			private readonly List<string> queue = new List<string>();
 			private readonly List<string> losers = new List<string>();
-			private readonly int decisionSecs;
-			private Phase phase = Phase.Joined;
-			private int round;
+			private Phase phase = Phase.Waiting;
+			private bool waitingOver;
+			private bool waitingLoaded;
 			private string left;
 			private string right;
-			private Timer deadline;
+			private int? vote;
+			private Timer timer;
 
 			public ContestRoom(Client client, JObject join)
 			{
 				this.client = client;
-				JObject definition = client.Server.ContestDefinition();
-				int count = (int?)definition["finalUserCnt"] ?? 4;
-				decisionSecs = (int?)definition["finalElectionDecisionMakingSecs"] ?? 5;
-				for (int i = 0; i < count; i++)
+				definition = client.Server.ContestDefinition();
+				var values = new JObject
 				{
-					var values = new JObject
-					{
-						["index"] = i,
-						["isMe"] = i == 0,
-						["costumes"] = join["costumes"],
-						["tasteCatch"] = join["detailInfo"]?["tasteCatch"],
-					};
-					players.Add(client.Server.TcpTemplate(i == 0 ? "member_me" : "member_bot", values));
-				}
-				gameRoom = (JObject)client.Server.TcpTemplate("gameRoom", new JObject
-				{
-					["players"] = players,
-					["detailInfo"] = join["detailInfo"],
+					["costumes"] = join["costumes"],
 					["tasteCatch"] = join["detailInfo"]?["tasteCatch"],
-					["totalRound"] = count - 1,
-				});
-				left = Id(0);
-				right = Id(1);
-			}
-
-			private string Id(int index)
-			{
-				return (string)players[index]["ownerId"];
+					["prevMaxRank"] = client.Link.BestRank(),
+				};
+				players.Add(client.Server.TcpTemplate("member_me", values));
+				values["players"] = players;
+				values["detailInfo"] = join["detailInfo"];
+				values["totalRound"] = (int)definition["finalUserCnt"] - 1;
+				gameRoom = (JObject)client.Server.TcpTemplate("gameRoom", values);
+				timer = new Timer(_ => Start(true, false), null, (int)definition["roomWaitingSecs"] * 1000, Timeout.Infinite);
 			}
 
 			public void AddValues(JObject values)
 			{
 				values["gameRoom"] = gameRoom;
-				values["players"] = players;
-				values["currentRound"] = round;
-				values["currentMatchPlayer"] = new JArray(left, right);
-				values["nextSyncDtm"] = DateTime.UtcNow.AddSeconds(decisionSecs).ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+				values["currentMatchPlayer"] = left == null ? null : new JArray(left, right);
+				values["nextSyncDtm"] = Dtm(DateTime.UtcNow.AddSeconds((int)definition["finalElectionDecisionMakingSecs"]));
+			}
+
+			private static string Dtm(DateTime time)
+			{
+				return time.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
 			}
 
 			public void LoadDone()
@@ -301,62 +375,149 @@ namespace GameServer
 				{
 					switch (phase)
 					{
-						case Phase.Joined:
-							phase = Phase.Loading;
-							client.Push("SGameRoomSyncPlayers", new JObject { ["players"] = players });
-							client.Push("SGameRoomStartLoading", new JObject { ["gameRoom"] = gameRoom });
+						case Phase.Waiting:
+							Start(false, true);
 							break;
 						case Phase.Loading:
 							phase = Phase.FirstRoundInfo;
+							gameRoom["contestState"] = "AvatarLoadingDone";
 							client.Push("SGameRoomShowFirstRoundInfo", new JObject());
 							break;
 						case Phase.FirstRoundInfo:
 						case Phase.Result:
-							if (phase == Phase.Result && round >= players.Count - 1)
+							if (queue.Count == 1)
 							{
-								phase = Phase.Ended;
-								var ranks = new List<string> { left };
-								ranks.AddRange(Enumerable.Reverse(losers));
-								var maxRanks = new JObject();
-								for (int i = 0; i < ranks.Count; i++)
-								{
-									maxRanks[ranks[i]] = i + 1;
-								}
-								client.Push("SContestEndStage", new JObject { ["resultRankList"] = new JArray(ranks), ["maxRanks"] = maxRanks });
-								break;
+								EndStage();
 							}
-							phase = Phase.Walking;
-							round++;
-							client.Push("SContestNextRound", new JObject { ["npcChoiceMap"] = Choices(-1) });
+							else
+							{
+								NextRound();
+							}
 							break;
 						case Phase.Walking:
 							phase = Phase.Deciding;
-							DateTime end = DateTime.UtcNow.AddSeconds(decisionSecs);
-							client.Push("SContestStartDecisionMaking", new JObject { ["endDtm"] = end.ToString("yyyy-MM-ddTHH:mm:ss.fffZ") });
-							deadline = new Timer(_ => Decide(-1), null, decisionSecs * 1000, Timeout.Infinite);
+							gameRoom["contestState"] = "IngameDecisionMaking";
+							int secs = (int)definition["finalElectionDecisionMakingSecs"];
+							client.Push("SContestStartDecisionMaking", new JObject { ["endDtm"] = Dtm(DateTime.UtcNow.AddSeconds(secs)) });
+							timer = new Timer(_ => Decide(), null, secs * 1000, Timeout.Infinite);
 							break;
 					}
 				}
 			}
 
-			// the bots' votes: split evenly (an odd one out does not vote), so the player's own vote decides the round
-			private JObject Choices(int mine)
+			// once the waiting time is over and the player's room is up: the bots take the free seats and the avatars load
+			private void Start(bool over, bool loaded)
+			{
+				lock (this)
+				{
+					waitingOver |= over;
+					waitingLoaded |= loaded;
+					if (phase != Phase.Waiting || !waitingOver || !waitingLoaded)
+					{
+						return;
+					}
+					phase = Phase.Loading;
+					JObject me = (JObject)players[0];
+					string gender = (string)me["gender"];
+					JArray names = (JArray)Definition("contestST")["AINames"][gender];
+					for (int i = players.Count; i < (int)definition["finalUserCnt"]; i++)
+					{
+						players.Add(client.Server.TcpTemplate("member_bot", new JObject
+						{
+							["index"] = i,
+							["name"] = names[i % names.Count],
+							["choice"] = i % 2,
+							["costumes"] = Dress((JArray)me["costumesInGame"], gender, i),
+							["tasteCatch"] = me["tcKey"],
+						}));
+					}
+					JObject taste = (JObject)Definition("tasteCatchDefinition_" + gender)["tasteCatchs"][(string)me["tcKey"]];
+					foreach (JObject player in players)
+					{
+						player["finalScore"] = Score((JArray)player["costumesInGame"], taste);
+						queue.Add((string)player["ownerId"]);
+					}
+					gameRoom["players"] = players.DeepClone();
+					gameRoom["state"] = "Loading";
+					gameRoom["contestState"] = "AvatarLoading";
+					gameRoom["panelState"] = "FinalElection";
+					client.Push("SGameRoomStartLoading", new JObject { ["gameRoom"] = gameRoom });
+				}
+			}
+
+			private JObject Definition(string name)
+			{
+				return JObject.Parse(File.ReadAllText(Path.Combine(client.Server.dataDir, "definitions", name + ".json")));
+			}
+
+			// a bot's dress: for each of the player's costumes, one of the same type and gender from the costume definition, by the bot's index
+			private JArray Dress(JArray costumes, string gender, int index)
+			{
+				JObject all = (JObject)Definition("costumeDefinition")["costumes"];
+				var dress = new JArray();
+				foreach (JObject costume in costumes?.OfType<JObject>() ?? Enumerable.Empty<JObject>())
+				{
+					JToken worn = all[(string)costume["di"] ?? ""];
+					List<JProperty> same = all.Properties().Where(p => worn != null && (string)p.Value["type"] == (string)worn["type"] && (string)p.Value["gender"] == gender).ToList();
+					dress.Add(same.Count == 0 ? costume.DeepClone() : new JObject { ["type"] = costume["type"], ["di"] = same[index % same.Count].Name });
+				}
+				return dress;
+			}
+
+			// the contest score: the costumes' stats the taste catch counts, times the definition's scoreStat
+			private float Score(JArray costumes, JObject taste)
+			{
+				JObject all = (JObject)Definition("costumeDefinition")["costumes"];
+				var counted = new HashSet<string>((taste?["statScore"] ?? new JArray()).Select(s => (string)s));
+				float sum = costumes.Select(c => all[(string)c["di"] ?? ""]).Where(c => c != null)
+					.SelectMany(c => c["stats"] ?? new JArray()).Where(s => counted.Contains((string)s["stat"])).Sum(s => (float)s["val"]);
+				return sum * ((float?)definition["scoreStat"] ?? 1);
+			}
+
+			private void NextRound()
+			{
+				phase = Phase.Walking;
+				left = queue[0];
+				right = queue[1];
+				vote = null;
+				gameRoom["currentRound"] = (int)gameRoom["currentRound"] + 1;
+				gameRoom["contestState"] = "IngameAvatarCutScene";
+				client.Push("SContestNextRound", new JObject { ["npcChoiceMap"] = BotChoices() });
+			}
+
+			// the bots' votes: the two on stage vote for themselves, the others for the higher score (a tie for the left)
+			private JObject BotChoices()
 			{
 				var choices = new JObject();
-				List<string> bots = players.Where(p => (bool)p["isBot"]).Select(p => (string)p["ownerId"]).ToList();
-				for (int i = 0; i < bots.Count - bots.Count % 2; i++)
+				float leftScore = Score(left);
+				float rightScore = Score(right);
+				foreach (JObject player in players.Where(p => (bool)p["isBot"]))
 				{
-					choices[bots[i]] = i % 2;
-				}
-				if (mine >= 0)
-				{
-					choices[Id(0)] = mine;
+					string id = (string)player["ownerId"];
+					choices[id] = id == left ? 0 : id == right ? 1 : leftScore >= rightScore ? 0 : 1;
 				}
 				return choices;
 			}
 
-			// the result of the round: the side with more votes wins (a tie goes right, as the client reads it)
-			public void Decide(int select)
+			private float Score(string id)
+			{
+				return (float)players.First(p => (string)p["ownerId"] == id)["finalScore"];
+			}
+
+			// CContestDecisionMaking: the player's vote, counted at the end of the decision time (the last one given)
+			public void Vote(int select)
+			{
+				lock (this)
+				{
+					if (phase == Phase.Deciding)
+					{
+						vote = select;
+					}
+				}
+			}
+
+			// the end of the decision time: the side with more votes wins (a tie goes right, as the client reads it)
+			private void Decide()
 			{
 				lock (this)
 				{
@@ -364,23 +525,49 @@ namespace GameServer
 					{
 						return;
 					}
-					deadline?.Dispose();
 					phase = Phase.Result;
-					JObject choices = Choices(select);
+					gameRoom["contestState"] = "IngameDecisionMakingResult";
+					JObject choices = BotChoices();
+					if (vote != null)
+					{
+						choices[(string)players[0]["ownerId"]] = vote.Value;
+					}
 					int leftVotes = choices.Properties().Count(p => (int)p.Value == 0);
 					string winner = leftVotes > choices.Count - leftVotes ? left : right;
+					queue.RemoveRange(0, 2);
+					queue.Add(winner);
 					losers.Add(winner == left ? right : left);
-					left = winner;
-					right = round < players.Count - 1 ? Id(round + 1) : null;
-					var next = right == null ? new JArray() : new JArray(left, right);
+					var next = queue.Count > 1 ? new JArray(queue[0], queue[1]) : new JArray(winner, losers.Last());
 					client.Push("SContestDecisionMakingResult", new JObject { ["choiceMap"] = choices, ["nextPlayerIds"] = next });
 				}
 			}
 
+			// the order: the last winner, then the losers from the last round back; the ranks as the game gives them
+			// (1, 2, 3 for the semi-finals, 5 below), each player's best one with the player's earlier ones of this contest hour
+			private void EndStage()
+			{
+				phase = Phase.Ended;
+				gameRoom["contestState"] = "EndStage";
+				var order = new List<string> { queue[0] };
+				order.AddRange(Enumerable.Reverse(losers));
+				var maxRanks = new JObject();
+				for (int i = 0; i < order.Count; i++)
+				{
+					int rank = i < 2 ? i + 1 : i < 4 ? 3 : 5;
+					int prev = (int)players.First(p => (string)p["ownerId"] == order[i])["prevMaxRank"];
+					maxRanks[order[i]] = prev > 0 ? Math.Min(prev, rank) : rank;
+				}
+				client.Link.BestRank((int)maxRanks[(string)players[0]["ownerId"]]);
+				client.Push("SContestEndStage", new JObject { ["resultRankList"] = new JArray(order), ["maxRanks"] = maxRanks });
+			}
+
 			public void Close()
 			{
-				deadline?.Dispose();
-				phase = Phase.Ended;
+				lock (this)
+				{
+					timer?.Dispose();
+					phase = Phase.Ended;
+				}
 			}
 		}
 	}

@@ -15,6 +15,75 @@ namespace Seltaria.Tests
 		{
 			TcpServer.Disconnect();
 			ContestGameData.OnChatRecvEvent = null;
+			ContestGameData.OnStartContestLoadingEvent = null;
+			ContestGameData.OnGameRoomShowFirstRoundInfoEvent = null;
+			ContestGameData.OnNextRoundEvent = null;
+			ContestGameData.OnStartDecisionMakingEvent = null;
+			ContestGameData.OnDecisionMakingResultEvent = null;
+			ContestGameData.OnEndStageEvent = null;
+		}
+
+		// J26: the room waits roomWaitingSecs, fills up with bots and plays a knockout, moved on by CGameRoomLoadDone as
+		// ContestFinalElectionPanel sends it; each round is won by the side with more votes (the player's among them),
+		// and the end ranks the last winner first
+		[Fact]
+		public void AContestRunsRoundByRoundToTheRanksItsVotesGive()
+		{
+			Game.LogIn();
+			Game.Connect(new CCharacter { id = "c1", name = "Alice", gender = Gender.w });
+			ContestGameData.instance.LoadCurrentContestInfo(Util.SyncUtcNow);
+			CContestDefinition definition = Def.contestDefinition;
+			IContestProcessor contest = new NormalContestProcessor(null);
+			string me = GameData.Account.id;
+			var queue = new List<string>();
+			var pushes = new List<string>();
+			List<string> ranks = null;
+			DateTime loadingDtm = DateTime.MinValue;
+			ContestGameData.OnStartContestLoadingEvent = room =>
+			{
+				loadingDtm = Util.SyncUtcNow;
+				queue.AddRange(room.players.Select(p => p.ownerId));
+				contest.OnGameRoomLoadDone();
+			};
+			ContestGameData.OnGameRoomShowFirstRoundInfoEvent = () => contest.OnGameRoomLoadDone();
+			ContestGameData.OnNextRoundEvent = npcChoices =>
+			{
+				pushes.Add("round");
+				contest.OnGameRoomLoadDone();
+			};
+			ContestGameData.OnStartDecisionMakingEvent = endDtm =>
+			{
+				Assert.InRange((endDtm - Util.SyncUtcNow).TotalSeconds, definition.finalElectionDecisionMakingSecs - 1, definition.finalElectionDecisionMakingSecs);
+				contest.OnDecisionMaking(queue[0] == me ? 0 : 1);
+				contest.OnDecisionMaking(queue[1] == me ? 1 : 0);
+			};
+			ContestGameData.OnDecisionMakingResultEvent = (choices, next) =>
+			{
+				Assert.Equal(queue[1] == me ? 1 : 0, choices[me]);
+				int left = choices.Values.Count(c => c == 0);
+				string winner = left > choices.Count - left ? queue[0] : queue[1];
+				string loser = winner == queue[0] ? queue[1] : queue[0];
+				queue.Add(winner);
+				queue.RemoveRange(0, 2);
+				Assert.Equal(queue.Count > 1 ? queue.Take(2) : new[] { winner, loser }, next);
+				contest.OnGameRoomLoadDone();
+			};
+			ContestGameData.OnEndStageEvent = (order, maxRanks) => ranks = order;
+			Tcp.CGameRoomJoin.ReceiveData joined = null;
+			var costumes = Def.costumeDefinition.initSelectDresses.Select(id => new CostumeInfo { di = id }).ToList();
+
+			new Tcp.CGameRoomJoin("room1", ContestGameData.instance.Proto, costumes).Send(r => joined = r);
+			Assert.True(Game.RunUntil(() => joined != null, 10), "joined");
+			Assert.Equal(CContestGameRoom.State.Waiting, joined.gameRoom.state);
+			Assert.Equal(new[] { me }, joined.gameRoom.players.Select(p => p.ownerId));
+			contest.OnGameRoomLoadDone();
+			Assert.True(Game.RunUntil(() => ranks != null, 60), "no end of the stage after " + string.Join(", ", pushes));
+
+			Assert.True(loadingDtm >= joined.gameRoom.createdDtm.AddSeconds(definition.roomWaitingSecs), "loaded before the waiting time");
+			Assert.Equal(definition.finalUserCnt - 1, pushes.Count);
+			Assert.Equal(queue[0], ranks[0]);
+			Assert.Equal(definition.finalUserCnt, ranks.Distinct().Count());
+			Assert.Contains(me, ranks);
 		}
 
 		[Fact]
