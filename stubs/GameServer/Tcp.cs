@@ -427,14 +427,14 @@ namespace GameServer
 							["index"] = i,
 							["name"] = names[i % names.Count],
 							["choice"] = i % 2,
-							["costumes"] = Dress((JArray)me["costumesInGame"], gender, i),
+							["costumes"] = Dress(me["costumesInGame"] as JArray ?? new JArray(), gender, i),
 							["tasteCatch"] = me["tcKey"],
 						}));
 					}
 					JObject taste = (JObject)Definition("tasteCatchDefinition_" + gender)["tasteCatchs"][(string)me["tcKey"]];
 					foreach (JObject player in players)
 					{
-						player["finalScore"] = Score((JArray)player["costumesInGame"], taste);
+						player["finalScore"] = Score(player["costumesInGame"] as JArray ?? new JArray(), taste);
 						queue.Add((string)player["ownerId"]);
 					}
 					gameRoom["players"] = players.DeepClone();
@@ -455,7 +455,7 @@ namespace GameServer
 			{
 				JObject all = (JObject)Definition("costumeDefinition")["costumes"];
 				var dress = new JArray();
-				foreach (JObject costume in costumes?.OfType<JObject>() ?? Enumerable.Empty<JObject>())
+				foreach (JObject costume in costumes.OfType<JObject>())
 				{
 					JToken worn = all[(string)costume["di"] ?? ""];
 					List<JProperty> same = all.Properties().Where(p => worn != null && (string)p.Value["type"] == (string)worn["type"] && (string)p.Value["gender"] == gender).ToList();
