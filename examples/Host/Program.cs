@@ -1,8 +1,16 @@
 // Plays Unity's part and no more: starts the stand-in game server on free loopback ports, points
 // Resources/defaultInfo at it, builds the Main scene (MainScene and the UI root), runs frames, and
 // reads the player's taps from standard input, one command a line:
-//   panels                 the panel stack, bottom to top, and the texts the top panel shows
+//   panels                 the panel stack, bottom to top, the texts the top panel shows, its list rows as
+//                          Type[N] (N counts the active rows of that type), the status bar when shown, the
+//                          tutorial balloon and the last short notice
 //   call Method [args...]  calls a method of the top panel by name (a button's handler)
+//   call Type.Method [args...]     the same on the active component of that type under the top panel, else
+//                          anywhere in the scene (StatusBar, TutorialManager, NotiManager, a panel's widget)
+//   call Type[N].Method [args...]  the same on the N-th one (from 0), e.g. a list row as `panels` numbers it;
+//                          a row's handler passes the row's own data, as a tap does
+//   click Name[N]          clicks the active Button or Toggle of that object name (a prefab's name, a
+//                          field's name on a blank prefab): the listeners the code added run, a Toggle flips
 //   type field text...     sets the text of an input field of the top panel (field or object name)
 //   wait seconds           runs frames for that long
 //   quit
@@ -16,6 +24,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host
@@ -119,13 +128,17 @@ namespace Host
 					RunFor(float.Parse(words[1]));
 					return Describe();
 				case "call":
-					Call(top, words[1], words.Skip(2).ToArray());
+					int dot = words[1].LastIndexOf('.');
+					Call(dot < 0 ? top : Find(top, words[1].Substring(0, dot), c => c.GetType().Name), words[1].Substring(dot + 1), words.Skip(2).ToArray());
+					break;
+				case "click":
+					((IPointerClickHandler)Find(top, words[1], c => c is IPointerClickHandler ? c.gameObject.name.Replace("(Clone)", "") : null)).OnPointerClick(new PointerEventData(null));
 					break;
 				case "type":
 					FindInput(top, words[1]).text = string.Join(" ", words.Skip(2));
 					break;
 				default:
-					return "commands: panels, call Method [args...], type field text..., wait seconds, quit";
+					return "commands: panels, call [Type[N].]Method [args...], click Name[N], type field text..., wait seconds, quit";
 			}
 			RunFor(2f);
 			return Describe();
@@ -149,6 +162,19 @@ namespace Host
 				((MonoBehaviour)target).StartCoroutine(routine);
 		}
 
+		// the N-th active component whose key is `Name` in "Name[N]" (N from 0, default 0): under the top panel, else in the whole scene
+		static Component Find(Component top, string spec, Func<Component, string> key)
+		{
+			string[] parts = spec.TrimEnd(']').Split('[');
+			int index = parts.Length > 1 ? int.Parse(parts[1]) : 0;
+			Component[] found = top == null ? new Component[0] : top.GetComponentsInChildren<Component>().Where(c => key(c) == parts[0]).ToArray();
+			if (found.Length == 0)
+				found = UnityEngine.Object.FindObjectsOfType<Component>().Where(c => key(c) == parts[0]).ToArray();
+			if (index >= found.Length)
+				throw new ArgumentException("no active " + spec);
+			return found[index];
+		}
+
 		static InputField FindInput(Component panel, string name)
 		{
 			FieldInfo field = panel.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
@@ -165,13 +191,28 @@ namespace Host
 			PanelContext top = stack.Count > 0 ? UI.GetTopPanelContext() : null;
 			if (top != null)
 			{
-				foreach (Text text in top.GetComponentsInChildren<Text>())
-				{
-					if (!string.IsNullOrEmpty(text.text))
-						lines.Add("  " + text.gameObject.name + ": " + text.text);
-				}
+				ListItemContext[] rows = top.GetComponentsInChildren<ListItemContext>();
+				HashSet<Text> inRows = new HashSet<Text>(rows.SelectMany(r => r.GetComponentsInChildren<Text>()));
+				lines.AddRange(Texts(top.GetComponentsInChildren<Text>().Where(t => !inRows.Contains(t))).Select(t => "  " + t));
+				foreach (ListItemContext row in rows)
+					lines.Add("  " + row.GetType().Name + "[" + rows.Where(r => r.GetType() == row.GetType()).ToList().IndexOf(row) + "]: " + string.Join("; ", Texts(row.GetComponentsInChildren<Text>())));
+			}
+			if (UI.instance != null && UI.instance.statusBar.gameObject.activeInHierarchy)
+				lines.Add("  status bar: " + string.Join("; ", Texts(UI.instance.statusBar.GetComponentsInChildren<Text>())));
+			foreach (TutorialManager tutorial in UnityEngine.Object.FindObjectsOfType<TutorialManager>())
+				lines.AddRange(Texts(tutorial.GetComponentsInChildren<Text>()).Select(t => "  tutorial " + t));
+			if (OverlayIconManager.Instance != null)
+			{
+				GameObject notice = (GameObject)typeof(OverlayIconManager).GetField("_simpleNoticeObj", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(OverlayIconManager.Instance);
+				lines.AddRange(notice.GetComponentsInChildren<Text>(true).Where(t => !string.IsNullOrEmpty(t.text)).Select(t => "  last notice: " + t.text));
 			}
 			return string.Join(Environment.NewLine, lines);
+		}
+
+		// "object name: text" of each text that shows something
+		static IEnumerable<string> Texts(IEnumerable<Text> texts)
+		{
+			return texts.Where(t => !string.IsNullOrEmpty(t.text)).Select(t => t.gameObject.name + ": " + t.text);
 		}
 
 		public static int FreePort()
