@@ -1,0 +1,40 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Seltaria.Tests
+{
+	// J09: the main menu and its status bar, as the player first sees them.
+	public class MainMenuTests : IDisposable
+	{
+		public void Dispose()
+		{
+			TcpServer.Disconnect();
+		}
+
+		// J09/J20: the level-up package's event button, which the menu spawns and wires itself, opens the package
+		[Fact]
+		public void LevelupPackageEventButtonOpensThePackage()
+		{
+			MainMenuPanel menu = Game.MainMenu();
+			Button button = menu.GetComponentsInChildren<Button>().Single(b => b.gameObject.name.StartsWith("levelupPkgBtn@it"));
+			button.OnPointerClick(null);
+			Game.Appeared<LevelupPkgPanel>();
+		}
+
+		// SSyncInformation: the account's assets pushed by the server are taken and shown on the status bar
+		[Fact]
+		public void PushedAssetsShowOnTheStatusBar()
+		{
+			Game.MainMenu();
+			int money = GameData.Account.money + 500;
+			JObject account = JObject.Parse(JsonMapper.Serialize(GameData.Account));
+			account["money"] = money;
+			Game.server.TcpPush("SSyncInformation", new JObject { ["account"] = account });
+			Assert.True(Game.RunUntil(() => GameData.Account.money == money, 10), "assets not synced");
+			Assert.Equal(string.Format(ST.Get("format_digitGrouping"), money), UI.instance.statusBar._labelMoney.text);
+		}
+	}
+}
