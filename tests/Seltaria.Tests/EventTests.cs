@@ -86,6 +86,34 @@ namespace Seltaria.Tests
 			Assert.Equal(CFamily.FamilyAuthType.represent, FamilyManager.GetFamilyMemberAuthTypeById(GameData.Account.id));
 		}
 	
+		// J35: another member's boast in the family chat is celebrated from its row: FamilySendCelebrate sent, its reward given
+		[Fact]
+		public void AMembersBoastIsCelebratedFromItsChatRow()
+		{
+			Game.Enter();
+			Game.server.TcpPush("SFamilyJoinMemberAccept", new Newtonsoft.Json.Linq.JObject { ["familyId"] = "f1" });
+			Assert.True(Game.RunUntil(() => FamilyManager.GetFamily() != null, 10), "family info not got");
+			string other = "local:" + Guid.NewGuid().ToString("N");
+			Game.server.TcpPush("SFamilyJoinMember", Newtonsoft.Json.Linq.JObject.FromObject(new { newMember = new { aId = other }, detailInfo = new { id = other, name = "Bo", authType = "member" } }));
+			Assert.True(Game.RunUntil(() => FamilyManager.GetFamilyMemberById(other) != null, 10), "member not joined");
+			// the boast as FamilyGetMsg's reply adds it
+			var boast = new CFamilyBoastElement { type = BoastType.pictorial, celebrateIds = new List<string>(), pUrl = Game.apiUrl + "/none.png" };
+			FamilyManager.AddChatElem(new CFamilyTalkElement(CFamilyTalkElement.FamilyTalkElementType.Boast, JsonMapper.Serialize(boast), other));
+
+			UI.Appear<FamilyPanel>();
+			var chat = Game.Field<ListItemSource>(Game.Appeared<FamilyPanel>(), "_chatItems");
+			Assert.True(Game.RunUntil(() => chat.Count == 1, 10), "boast not in the chat");
+			var row = ObjectPool.Spawn("Prefab/UIListItem/FamilyTalkListItemContext").GetComponent<FamilyTalkListItemContext>();
+			chat.FillContext(0, row);
+			row.OnClickCelebrate();
+			int money = GameData.Account.money;
+			int sent = Game.server.HttpReceived("/api/FamilySendCelebrate");
+			Game.Appeared<CelebratePictorialPanel>().OnClickCelebrate();
+			Game.Appeared<SimpleRewardGetPanel>();
+			Assert.Equal(sent + 1, Game.server.HttpReceived("/api/FamilySendCelebrate"));
+			Assert.Equal(money + 100, GameData.Account.money);
+		}
+
 		// J36: progress from the server (MissionUpdate) opens the panel on the tab holding a reward;
 		// receive-all gets it, applies it, and the mission is then completed
 		[Fact]
