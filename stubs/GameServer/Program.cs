@@ -504,7 +504,7 @@ namespace GameServer
 			foreach (string file in Directory.GetFiles(DataPath("definitions"), "*.json").OrderBy(f => f, StringComparer.Ordinal))
 			{
 				string name = Path.GetFileNameWithoutExtension(file);
-				string json = JToken.Parse(File.ReadAllText(file)).ToString(Formatting.None);
+				string json = Fill(JToken.Parse(File.ReadAllText(file)), Values(new JObject())).ToString(Formatting.None);	// a table may name the day ($today)
 				byte[] bytes = Encoding.UTF8.GetBytes(json);
 				int crc = (int)Crc32(bytes);
 				if (wanted.Contains(name) || (have[name] != null && (int)have[name] != crc))

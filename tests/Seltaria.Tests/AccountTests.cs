@@ -39,8 +39,11 @@ namespace Seltaria.Tests
 			tapLogin(Game.Top<LoginPanel>());
 		}
 
+		// logged in: the login notice in force closed as a player closes it, then "touch to start" shows
 		static void UntilLoggedIn()
 		{
+			Until(() => Game.Top<NoticeDialog>() != null, 60f);
+			Game.Top<NoticeDialog>().OnClickBack();
 			Until(() => Game.Top<LoginPanel>() != null && Game.Top<LoginPanel>().ClickNoticeVisible, 60f);
 		}
 
@@ -87,13 +90,10 @@ namespace Seltaria.Tests
 				login.OnClickGuestLogin();
 				Confirm("GuestLoginConfirm");
 			});
-			// the definitions asked again after sign-in (with UrlGet); to them, before the login answer, two notices in force now
+			// the definitions asked again after sign-in (with UrlGet); to them, before the login answer, a second notice in force now
 			Until(() => Game.server.HttpReceived("/api/UrlGet") > urls && Def.AllDataReady() && !Def.isBusy() && Game.server.HttpReceived("/api/Login") == logins, 60f);
 			DateTime now = Util.SyncUtcNow;
-			foreach (string id in new[] { "n1", "n2" })
-			{
-				Def.noticeDefinition.notices.Add(new CNoticeDefinition.NoticePrototype { id = id, startDate = now.AddDays(-1), endDate = now.AddDays(1), imgUrl = Game.apiUrl + "/none.png", linkUrl = "http://127.0.0.1/notice", priority = id == "n1" ? 1 : 2 });
-			}
+			Def.noticeDefinition.notices.Add(new CNoticeDefinition.NoticePrototype { id = "n2", startDate = now.AddDays(-1), endDate = now.AddDays(1), imgUrl = Game.apiUrl + "/none.png", linkUrl = "http://127.0.0.1/notice", priority = 2 });
 			Until(() => Game.Top<NoticeDialog>() != null, 60f);
 			NoticeDialog dialog = Game.Top<NoticeDialog>();
 			Part<UGUICheckbox>(dialog, "_checkDontShow1Day").Value = true;

@@ -23,6 +23,22 @@ namespace Seltaria.Tests
 			Game.Appeared<MessageBoxPanel>().OnClickButton0();
 		}
 
+		// the event's banner in the event list, tapped as EventListItemContext.OnClick does
+		static void OpenFromEventList(string eventId)
+		{
+			UI.Appear<EventListDialog>();
+			var events = Game.Field<ListItemSource>(Game.Appeared<EventListDialog>(), "_items");
+			var row = Enumerable.Range(0, events.Count).Select(i => (EventListItemContext.DataPrototype)events[i]).Single(e => e.eventId == eventId);
+			EventListItemContext.OpenEventPage(Def.eventDefinition.events[row.eventId], row.eventId, null);
+		}
+
+		// the panel of that type on top (its opening may still be under way)
+		static T Opened<T>() where T : PanelContext
+		{
+			Assert.True(Game.RunUntil(() => Game.Top<T>() != null, 10), typeof(T).Name + " not opened: " + Host.Program.Describe());
+			return Game.Top<T>();
+		}
+
 		static bool Sent(string packet, int before)
 		{
 			return Game.RunUntil(() => Game.server.HttpReceived("/api/" + packet) > before, 10);
@@ -138,10 +154,7 @@ namespace Seltaria.Tests
 		public void AttendanceEventFromTheEventListGivesTodaysRewardOnce()
 		{
 			Game.Enter();
-			UI.Appear<EventListDialog>();
-			var events = Game.Field<ListItemSource>(Game.Appeared<EventListDialog>(), "_items");
-			var row = Enumerable.Range(0, events.Count).Select(i => (EventListItemContext.DataPrototype)events[i]).Single(e => e.eventId == "attend_01");
-			EventListItemContext.OpenEventPage(Def.eventDefinition.events[row.eventId], row.eventId, null);
+			OpenFromEventList("attend_01");
 			AttendEventDialog board = Game.Appeared<AttendEventDialog>();
 			Assert.Equal(7, Game.Field<ListItemSource>(board, "_items").Count);
 			Assert.True(board._receiveBtn.interactable);
@@ -157,6 +170,124 @@ namespace Seltaria.Tests
 			board.OnClickReceive();
 			Game.RunUntil(() => false, 0.3f);
 			Assert.Equal(sent + 1, Game.server.HttpReceived("/api/EventRewardGet"));
+		}
+
+		// J39: the login-reward event's promotion, from its banner, gives the first day's reward once (EventRewardGet)
+		[Fact]
+		public void LoginEventFromItsBannerGivesTheDaysReward()
+		{
+			Game.Enter();
+			OpenFromEventList("login_01");
+			EventPopupPanel popup = Opened<EventPopupPanel>();
+			Assert.True(GameData.EventInfo.IsEventRewardReceivable("login_01"));
+			int money = GameData.Account.money;
+
+			popup.OnClickReward();
+			Game.Appeared<SimpleRewardGetPanel>();
+			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
+			Assert.Equal(1, GameData.EventInfo.GetLoginEventInfo("login_01").cnt);
+		}
+
+		// J40: the gem-fever event shows today's fever and refuses the gem reward before enough gems are spent
+		[Fact]
+		public void GemFeverEventRefusesItsRewardBeforeGemsAreSpent()
+		{
+			Game.Enter();
+			OpenFromEventList("fever_01");
+			BrandNewSetEventPanel panel = Opened<BrandNewSetEventPanel>();
+			Assert.Equal("Gem fever", Game.Field<Text>(panel, "_eventTitle").text);
+			Assert.Equal("Materials x2", Game.Field<Text>(panel, "_feverTypeDesc").text);
+			Assert.False(Game.Field<Button>(panel, "_btnGetGachaTicket").interactable);
+			int sent = Game.server.HttpReceived("/api/BrandNewSetEventRewardGet");
+
+			panel.OnClickGetGachaTicket();
+			Game.RunUntil(() => false, 0.3f);
+			Assert.Equal(sent, Game.server.HttpReceived("/api/BrandNewSetEventRewardGet"));
+		}
+
+		// J41: the drop event shows its token prices and the day's combines, and refuses a box without the tokens for it
+		[Fact]
+		public void DropEventRefusesABoxWithoutItsTokens()
+		{
+			Game.Enter();
+			OpenFromEventList("drop_01");
+			DropEventMainPanel panel = Opened<DropEventMainPanel>();
+			Assert.Equal("x 2", Game.Field<Text>(panel, "_labelPurchaseTokenCnt2").text);
+			Assert.Equal("3/3", Game.Field<Text>(panel, "_labelRemainCombCnt").text);
+			Assert.Equal("-10", Game.Field<Text>(panel, "_labelCombCost").text);
+			int sent = Game.server.HttpReceived("/api/DropEventBoxPurchase");
+
+			panel.OnClickPurchase(0);
+			Game.RunUntil(() => false, 0.3f);
+			Assert.Equal(sent, Game.server.HttpReceived("/api/DropEventBoxPurchase"));
+		}
+
+		// J43: the couple show offers a partner of the other gender with the day's tickets
+		[Fact]
+		public void CoupleEventOffersAPartnerOfTheOtherGender()
+		{
+			Game.Enter();
+			Game.LoadAssetBundles();
+			OpenFromEventList("couple_01");
+			CoupleFashionShowEventMainPanel panel = Opened<CoupleFashionShowEventMainPanel>();
+			Assert.Equal("Couple show", Game.Field<Text>(panel, "_labelTitle").text);
+			Assert.Equal("3", Game.Field<Text>(panel, "_ticketCntText").text);
+		}
+
+		// J44: the survey takes one answer a question (none: refused), sends them and gives its reward; the event is then done
+		[Fact]
+		public void ResearchSurveySendsItsAnswersAndGivesItsReward()
+		{
+			Game.Enter();
+			OpenFromEventList("cbtResearch");
+			CbtResearchDialog dialog = Game.Appeared<CbtResearchDialog>();
+			var answers = Game.Field<ListItemSource>(dialog, "_items");
+			Assert.Equal(3, answers.Count);
+			dialog.OnClickNext();
+			Confirm();
+			OfferTests.Row<ResearchAnswerListItemContext>(answers, 0).OnClick();
+			dialog.OnClickNext();
+			Assert.Equal(2, answers.Count);
+			OfferTests.Row<ResearchAnswerListItemContext>(answers, 1).OnClick();
+			int money = GameData.Account.money;
+			int sent = Game.server.HttpReceived("/api/ResearchAnswerSend");
+
+			dialog.OnClickComplete();
+			Closed<CbtResearchDialog>();
+			Assert.Equal(money + 100, GameData.Account.money);
+			Assert.True(GameData.EventInfo.IsCompleted(QuizEventType.research, "cbtResearch"));
+			Assert.Equal(sent + 1, Game.server.HttpReceived("/api/ResearchAnswerSend"));
+		}
+
+		// J36: a daily mission's shortcut opens the screen where it is done (stageClear: the world tour)
+		[Fact]
+		public void MissionShortcutOpensTheWorldTour()
+		{
+			Game.Enter();
+			UI.Appear<MissionPanel>(p => p.Init());
+			MissionPanel panel = Game.Appeared<MissionPanel>();
+			panel.OnClickTabEditor(0);
+			var daily = Game.Field<ListItemSource>(panel, "_dailyMissions");
+			Assert.Equal(1, daily.Count);
+
+			OfferTests.Row<MissionListItemContext>(daily, 0).OnClickGo();
+			Opened<SingleModePanel>();
+		}
+
+		// J38: the collection lists the player's gender's group with its sets done; a tap opens the group
+		[Fact]
+		public void CollectionListsAGroupAndOpensIt()
+		{
+			Game.Enter();
+			UI.Appear<CollectionPanel>();
+			var groups = Game.Appeared<CollectionPanel>().items;
+			Assert.Equal(1, groups.Count);
+			var group = OfferTests.Row<CollectionGroupItemContext>(groups, 0);
+			Assert.Equal("Basics", Game.Field<Text>(group, "_name").text);
+			Assert.Equal("1/1", Game.Field<Text>(group, "_progress").text);
+
+			group.OnClick();
+			Opened<CollectionViewPanel>();
 		}
 }
 }

@@ -64,6 +64,23 @@ namespace Seltaria.Tests
 			Assert.Equal(tickets, GameData.Account.gachaTicket);
 		}
 
+		// J52: the first tutorial starts on a new player's main menu with its balloon; tapped, it is done (TutorialDone)
+		[Fact]
+		public void FirstTutorialShowsItsBalloonAndIsDoneWhenTapped()
+		{
+			Game.MainMenu();
+			TutorialManager tutorial = TutorialManager.Instance;
+			var balloon = tutorial.transform.Find("Message").GetComponent<UnityEngine.UI.Text>();
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon");
+			Assert.Equal("Start", tutorial.CurrentRunningTutorial.Name);
+			Assert.Equal("Welcome to Seltaria, Alice!", balloon.text);
+			int done = Game.server.HttpReceived("/api/TutorialDone");
+
+			tutorial.OnClickMessage();
+			Assert.True(Game.RunUntil(() => tutorial.CurrentRunningTutorial == null && Game.server.HttpReceived("/api/TutorialDone") == done + 1, 10), "TutorialDone not sent");
+			Assert.True(GameData.Account.CheckTutorialDone("Start"));
+		}
+
 		// J34: the pushes join the player (accept), add and remove members (leave), and drop the player's family (kick)
 		[Fact]
 		public void FamilyPushesChangeTheMembersAndThePlayersFamily()

@@ -29,7 +29,7 @@ namespace Seltaria.Tests
 		}
 
 		// the row a list's grid would spawn for index, filled by the list's binder
-		static T Row<T>(ListItemSource list, int index) where T : ListItemContext
+		internal static T Row<T>(ListItemSource list, int index) where T : ListItemContext
 		{
 			var row = ObjectPool.Spawn("Prefab/UIListItem/" + typeof(T).Name).GetComponent<T>();
 			FieldInfo colors = typeof(T).GetField("_colors", BindingFlags.Instance | BindingFlags.NonPublic);

@@ -86,6 +86,9 @@ namespace Seltaria.Tests
 			Game.Reset();
 			LogInAsGuest(StartToLoginButtons());
 			Assert.True(Game.RunUntil(() => Def.AllDataReady(), 30), "definitions");
+			// the login answered, its notice closed
+			Assert.True(Game.RunUntil(() => Game.Top<NoticeDialog>() != null, 30), Panels());
+			Game.Top<NoticeDialog>().OnClickBack();
 			// as LoginPanel.OnReceiveLogin does once the game server accepted the login
 			PhoneInterface.billingProvider.InitBilling();
 			try
