@@ -224,7 +224,9 @@ namespace GameServer
 					return new JObject { ["errorCode"] = 2, ["errorMessage"] = "session expired", ["now"] = now, ["data"] = null };
 				}
 				Before(packetName, request);
-				data = packetName == "DefinitionGet" ? DefinitionChanges(request) : Fill(JToken.Parse(File.ReadAllText(template)), Values(request));
+				Dictionary<string, JToken> values = Values(request);
+				Players.AddValues(DataPath("players.json"), packetName, request, values);	// the other players a friend, messenger or family packet draws from
+				data = packetName == "DefinitionGet" ? DefinitionChanges(request) : Fill(JToken.Parse(File.ReadAllText(template)), values);
 				After(packetName, request, data);
 			}
 			return new JObject { ["errorCode"] = 0, ["errorMessage"] = null, ["now"] = now, ["data"] = data };

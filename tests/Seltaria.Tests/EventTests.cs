@@ -44,7 +44,7 @@ namespace Seltaria.Tests
 			return Game.RunUntil(() => Game.server.HttpReceived("/api/" + packet) > before, 10);
 		}
 
-		// J34: the recommended family is joined from its detail panel and left again (the account's fId follows);
+		// J34, J35: the recommended family is joined from its detail panel, where a member's boast comes in the chat, and left again (the account's fId follows);
 		// a search by region finds families; a family is created from the create tab at its price
 		[Fact]
 		public void FamilyIsJoinedLeftSearchedAndCreated()
@@ -63,6 +63,11 @@ namespace Seltaria.Tests
 			detail.OnClickJoin();
 			Assert.True(Game.RunUntil(() => GameData.Account.fId == "fam-open" && Game.Top<FamilyPanel>() != null, 10), "not joined");
 			Assert.Equal("fam-open", FamilyManager.GetFamily()._id);
+			bool chat = false;
+			FamilyManager.RecieveChatList(() => chat = true);
+			Assert.True(Game.RunUntil(() => chat, 10), "no chat got");
+			Assert.Equal(CFamilyTalkElement.FamilyTalkElementType.Boast, FamilyManager.GetLastChatElem().type);
+			Assert.Equal("local:rose", FamilyManager.GetLastChatElem().sender);
 
 			panel.OnClickLeave();
 			Confirm();

@@ -92,6 +92,35 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => count == 0, 10), "still blocked on the server");
 		}
 
+		// J30: the players the server keeps are recommended, and the friend search finds one by part of her name; her talk brings her message
+		// with a gift, and she is followed by her name
+		[Fact]
+		public void SearchFindsAKeptPlayerWhoseTalkBringsAGift()
+		{
+			Game.Enter();
+			Game.LoadAssetBundles();
+			ShapeMessengerPrefab();
+			UI.instance.statusBar.OnClickMessenger();
+			MessengerPanel messenger = Game.Appeared<MessengerPanel>();
+			MessengerTabPanel tab = messenger._messengerTab;
+			tab.OnClickTab(3);
+			var found = Game.Field<ListItemSource>(tab, "friendSearchList");
+			Assert.True(Game.RunUntil(() => found.Count == 2, 10), "the kept players not recommended");
+			Game.Field<UnityEngine.UI.InputField>(tab, "_friendSearchInput").text = "ros";
+			tab.OnClickFriendSearch();
+			Assert.True(Game.RunUntil(() => found.Count == 1, 10), "no player found");
+			var rose = (CFriend)found[0];
+			Assert.Equal("Rose", rose.name);
+
+			messenger.InitChatRoom(rose);
+			MessengerTalkPanel talk = messenger._messengerTalk;
+			var talks = Game.Field<ListItemSource>(talk, "_talkingList");
+			Assert.True(Game.RunUntil(() => talks.Count > 0 && ((CMessengerTalkElem)talks[talks.Count - 1]).rewardInfo != null, 10), "no gift in her talk");
+			Assert.True(((CMessengerTalkElem)talks[talks.Count - 1]).IsRewardReceivable());
+			talk.OnClickAddFriend();
+			Assert.True(Game.RunUntil(() => GameData.Followings.Any(f => f.id == rose.id && f.name == "Rose"), 10), "not followed");
+		}
+
 		// J51: the gifts waiting in the SDK, got as the login screen gets them, are shown in the admin's talk with their rewards
 		[Fact]
 		public void SdkGiftsAreShownInTheAdminTalk()

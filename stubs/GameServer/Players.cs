@@ -1,0 +1,62 @@
+// Stand-in for the game server's other players: the few kept in data/players.json, whom the friend search and
+// recommendation, the friend info, the messenger's messages and the family's boasts draw from.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	public static class Players
+	{
+		// what an account was handed once (a player's messages, a family member's boast): "accountId|kind|playerId"
+		private static readonly HashSet<string> delivered = new HashSet<string>();
+
+		// the values a friend, messenger or family template names ($players, $player, $playerMsgs, $boasts), from the players and the request
+		public static void AddValues(string file, string packetName, JObject request, IDictionary<string, JToken> values)
+		{
+			JArray players = File.Exists(file) ? (JArray)JObject.Parse(File.ReadAllText(file))["players"] : new JArray();
+			string accountId = (string)values["accountId"];
+			switch (packetName)
+			{
+				case "FriendSearch":
+					string text = (string)request["friendName"] ?? "";
+					values["players"] = new JArray(players.Where(p => text.Length > 0 && ((string)p["name"]).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).Select(Friend));
+					break;
+				case "FriendRecommendGet":
+					values["players"] = new JArray(players.Select(Friend));
+					break;
+				case "FriendFollowing":
+					values["player"] = FriendById(players, (string)request["friendAccountId"]);
+					break;
+				case "FriendInfoGet":
+					values["players"] = new JArray(((request["friendAccountIds"] as JArray) ?? new JArray()).Select(id => FriendById(players, (string)id)));
+					break;
+				case "MessengerGetMsg":
+					JToken sender = players.FirstOrDefault(p => (string)p["id"] == (string)request["friendId"]);
+					values["playerMsgs"] = sender != null && delivered.Add(accountId + "|msgs|" + sender["id"]) ? sender["msgs"] : new JArray();
+					break;
+				case "FamilyGetMsg":
+					values["boasts"] = new JArray(players
+						.Where(p => p["boast"].HasValues && (string)p["fId"] == (string)request["familyId"] && delivered.Add(accountId + "|boast|" + p["id"]))
+						.Select(p => new JObject { ["type"] = "Boast", ["msg"] = p["boast"].ToString(Formatting.None), ["sender"] = p["id"], ["time"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }.ToString(Formatting.None)));
+					break;
+			}
+		}
+
+		// a player as the game's CFriend
+		private static JObject Friend(JToken player)
+		{
+			return new JObject { ["id"] = player["id"], ["name"] = player["name"], ["exp"] = player["exp"], ["statusMsg"] = player["statusMsg"] };
+		}
+
+		// the player of that id, or one known by the id only
+		private static JObject FriendById(JArray players, string id)
+		{
+			JToken player = players.FirstOrDefault(p => (string)p["id"] == id);
+			return player != null ? Friend(player) : new JObject { ["id"] = id, ["name"] = id };
+		}
+	}
+}
