@@ -13,7 +13,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(done, seconds), Host.Program.Describe());
 		}
 
-		// the program started as Unity starts it: terms, guest log-in, the download, the account name,
+		// the program started as Unity starts it: terms, guest log-in, the download, the login notice, the account name,
 		// a new female character, its selection, and the main menu showing the character the server returned
 		[Fact]
 		public void GuestReachesMainMenuWithNewCharacter()
@@ -26,6 +26,9 @@ namespace Seltaria.Tests
 			Game.Top<LoginPanel>().OnClickGuestLogin();
 			Until(() => Game.Top<MessageBoxPanel>() != null);
 			Game.Top<MessageBoxPanel>().OnClickButton0();
+			// the login notice closed
+			Until(() => Game.Top<NoticeDialog>() != null, 60f);
+			Game.Top<NoticeDialog>().OnClickBack();
 			Until(() => Game.Top<LoginPanel>() != null && Game.Top<LoginPanel>().ClickNoticeVisible, 60f);
 			Game.Top<LoginPanel>().OnClickStart();
 
