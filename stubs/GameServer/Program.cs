@@ -224,7 +224,9 @@ namespace GameServer
 					return new JObject { ["errorCode"] = 2, ["errorMessage"] = "session expired", ["now"] = now, ["data"] = null };
 				}
 				Before(packetName, request);
-				data = packetName == "DefinitionGet" ? DefinitionChanges(request) : Fill(JToken.Parse(File.ReadAllText(template)), Values(request));
+				Dictionary<string, JToken> values = Values(request);
+				Players.AddValues(DataPath("players.json"), packetName, request, values);	// the other players a friend, messenger or family packet draws from
+				data = packetName == "DefinitionGet" ? DefinitionChanges(request) : Fill(JToken.Parse(File.ReadAllText(template)), values);
 				After(packetName, request, data);
 			}
 			return new JObject { ["errorCode"] = 0, ["errorMessage"] = null, ["now"] = now, ["data"] = data };
@@ -507,7 +509,7 @@ namespace GameServer
 			foreach (string file in Directory.GetFiles(DataPath("definitions"), "*.json").OrderBy(f => f, StringComparer.Ordinal))
 			{
 				string name = Path.GetFileNameWithoutExtension(file);
-				string json = JToken.Parse(File.ReadAllText(file)).ToString(Formatting.None);
+				string json = Fill(JToken.Parse(File.ReadAllText(file)), Values(new JObject())).ToString(Formatting.None);	// a table may name the day ($today)
 				byte[] bytes = Encoding.UTF8.GetBytes(json);
 				int crc = (int)Crc32(bytes);
 				if (wanted.Contains(name) || (have[name] != null && (int)have[name] != crc))
