@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 // A collection set in the collection view: its name and completion, arrows to the sets above and below,
-// and dragging over it turns the set's avatar.
+// dragging over it turns the set's avatar, and a completed set's reward is claimed from it.
 public class CollectionListItemContext : ListItemContext, IDragHandler
 {
 	public class DataPrototype
@@ -33,6 +33,8 @@ public class CollectionListItemContext : ListItemContext, IDragHandler
 	GameObject _upBtn;
 	[SerializeField]
 	GameObject _downBtn;
+	[SerializeField]
+	Button _btnGetReward;
 
 	public int idx;
 	public Action<int, float> onAvatarRotateHandler;	// (index, drag as a fraction of the screen width / 100)
@@ -52,6 +54,7 @@ public class CollectionListItemContext : ListItemContext, IDragHandler
 			_completed.SetActive(set.costumeIds.TrueForAll(id => GameData.Items.HaveItemByItemId(id)));
 			_upBtn.SetActive(!_data.isFirst);
 			_downBtn.SetActive(!_data.isLast);
+			_btnGetReward.gameObject.SetActive(GameData.Character.IsCostumeSetRewardReceivable(_data.setId));
 		}
 	}
 
@@ -68,5 +71,16 @@ public class CollectionListItemContext : ListItemContext, IDragHandler
 	public void OnClickDown()
 	{
 		_data.onClickDown.CallIfNotNull();
+	}
+
+	// a completed set's reward, once: the request marks the set as rewarded, the reward panel gives what the server sends
+	public void OnClickGetReward()
+	{
+		if (!GameData.Character.IsCostumeSetRewardReceivable(_data.setId))
+		{
+			return;
+		}
+		_btnGetReward.gameObject.SetActive(false);
+		new Packet.CostumeSetRewardRequest(_data.setId).Send(r => UI.Appear<SimpleRewardGetPanel>(p => p.Init(r.rewards, RewardFromType.Event)));
 	}
 }

@@ -33,7 +33,7 @@ public class ContestGameData
 
 	public string CurrentTasteCatchKey
 	{
-		get { return Proto.tasteCatch; }
+		get { return Proto == null ? null : Proto.tasteCatch; }
 	}
 
 	public string CurrentTasteCatchGender

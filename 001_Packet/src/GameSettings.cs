@@ -56,6 +56,17 @@ public class GameSettings
 		}).Send();
 	}
 
+	// once logged in: the push choices of a terms dialog shown in this run are forced onto the settings and the SDK
+	public void ApplyTermsIfForced()
+	{
+		if (TermsDialog.ForceSet)
+		{
+			TermsDialog.ForceSet = false;
+			AlarmEnable = TermsDialog.PushAlarmEnabled;
+			NightAlarmEnable = TermsDialog.NightPushAlarmEnabled;
+		}
+	}
+
 	public bool AlarmEnable
 	{
 		get { return alarmEnable; }

@@ -204,10 +204,14 @@ public class PanelStackController
 				}
 			}
 		}
-		yield return top.UncoverStart(top.IsActive());
+		bool wasActive = top.IsActive();
+		yield return top.UncoverStart(wasActive);
 		UpdateDimmer();
 		UI.UpdateStatusBarState();
-		yield return top.InitLazyLoadStart(false);
+		if (!wasActive)
+		{
+			yield return top.InitLazyLoadStart(false);
+		}
 		top.UncoverFinish(fromOpaqueFullScreen);
 	}
 

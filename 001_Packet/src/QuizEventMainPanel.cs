@@ -31,6 +31,12 @@ public class QuizEventMainPanel : PanelContext
 
     public override bool IsLogicalMasterPanel() { return true; }
 
+    protected override void OnAppearStart()
+    {
+        base.OnAppearStart();
+        Init(Def.eventDefinition.GetAppliedQuizEventId(QuizEventType.quiz));
+    }
+
     protected override void OnUncoverStart(bool fromOpaqueFullScreen)
     {
         base.OnUncoverStart(fromOpaqueFullScreen);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-// The messenger's roulette dialog: shows the roulette's rewards, rolls it on the server and hands on the reward won.
+// The messenger's roulette dialog: shows the roulette's rewards, rolls it on the server, shows the reward won and hands it on.
 public class RouletteContext : MonoBehaviour
 {
 	[SerializeField]
@@ -65,6 +65,7 @@ public class RouletteContext : MonoBehaviour
 		{
 			_slotWon[i].SetActive(i == data.choosedRouletteResult);
 		}
+		UI.Appear<SimpleRewardGetPanel>(p => p.Init(new List<CReward> { data.reward }, RewardFromType.Messenger));
 		onReceive.CallIfNotNull(data.reward);
 	}
 

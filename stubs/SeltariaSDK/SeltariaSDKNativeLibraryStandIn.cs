@@ -17,12 +17,16 @@ namespace Seltaria.Internal
 		// Set only by a test's own call: purchases are paid. Left false, every purchase fails (unpaid).
 		public static bool payPurchases;
 
+		// an unregistered user is kept this long, while a log-in may cancel the unregister
+		private const int unregisterPendingSecs = 7 * 24 * 3600;
+
 		// what the SDK keeps on the device
 		private class State
 		{
 			public int loginUid;
 			public AuthType loginType;
 			public Dictionary<AuthType, int> uids = new Dictionary<AuthType, int>();
+			public Dictionary<int, long> unregistered = new Dictionary<int, long>();	// uid -> time of the unregister (ms)
 			public bool termsAgreed;
 			public bool pushEnabled = true;
 			public bool nightPushAllowed;
@@ -82,9 +86,9 @@ namespace Seltaria.Internal
 			});
 		}
 
-		private void Fail(CSCallback failure, object errorCode, string errorMsg)
+		private void Fail(CSCallback failure, object errorCode, string errorMsg, object otherInfos = null)
 		{
-			Answer(failure, new { errorCode = errorCode, errorMsg = errorMsg, otherInfos = new { } });
+			Answer(failure, new { errorCode = errorCode, errorMsg = errorMsg, otherInfos = otherInfos ?? new { } });
 		}
 
 		private static long NowMs()
@@ -139,8 +143,9 @@ namespace Seltaria.Internal
 			return new { uid = state.loginUid, timestamp = (int)(NowMs() / 1000), authToken = Guid.NewGuid().ToString("N"), otherInfos = otherInfos };
 		}
 
-		// each auth type keeps its own local user id on this machine
-		private void LogIn(string auth, CSCallback success, CSCallback failure)
+		// each auth type keeps its own local user id on this machine; a user unregistered in the last
+		// unregisterPendingSecs is refused with -130 (status, timeleft) unless the log-in cancels the unregister
+		private void LogIn(string auth, bool cancelUnregister, CSCallback success, CSCallback failure)
 		{
 			AuthType type = AuthTypeOf(auth);
 			if (type == AuthType.none)
@@ -150,6 +155,21 @@ namespace Seltaria.Internal
 			}
 			State state = Load();
 			int uid;
+			long unregisteredAt;
+			if (state.uids.TryGetValue(type, out uid) && state.unregistered.TryGetValue(uid, out unregisteredAt))
+			{
+				long timeleft = unregisterPendingSecs - (NowMs() - unregisteredAt) / 1000;
+				if (timeleft > 0 && !cancelUnregister)
+				{
+					Fail(failure, -130, "unregistering user", new { status = "unregistering", timeleft = timeleft });
+					return;
+				}
+				state.unregistered.Remove(uid);
+				if (timeleft <= 0)
+				{
+					state.uids.Remove(type);
+				}
+			}
 			if (!state.uids.TryGetValue(type, out uid))
 			{
 				uid = new System.Random().Next(100000, int.MaxValue);
@@ -181,12 +201,12 @@ namespace Seltaria.Internal
 		void SeltariaSDKNativeLibrary.Login(bool enableAutoLogin, string auth, CSCallback success, CSCallback failure)
 		{
 			// the game always passes false; the login is kept either way, as TryAutoLogin needs it
-			LogIn(auth, success, failure);
+			LogIn(auth, false, success, failure);
 		}
 
 		void SeltariaSDKNativeLibrary.LoginCancelUnregister(string auth, CSCallback success, CSCallback failure)
 		{
-			LogIn(auth, success, failure);
+			LogIn(auth, true, success, failure);
 		}
 
 		void SeltariaSDKNativeLibrary.AddAuth(string auth, CSCallback success, CSCallback failure)
@@ -238,7 +258,7 @@ namespace Seltaria.Internal
 				Fail(failure, -124, "not logged in");
 				return;
 			}
-			state.uids.Remove(state.loginType);
+			state.unregistered[state.loginUid] = NowMs();
 			ClearLogin(state);
 			Save(state);
 			Answer(success, new { });

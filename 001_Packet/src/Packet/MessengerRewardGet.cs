@@ -11,8 +11,14 @@ namespace Packet
 			})
 		{ }
 
+		// a Seltaria gift granted here is consumed in the SDK, so that the next log-in does not offer it again
 		protected override void OnResponse(ReceiveData data)
 		{
+			int seltariaId = ((SendData)data.__sendData).seltariaId;
+			if (seltariaId > 0)
+			{
+				Seltaria.SeltariaSDK.Instance.ConsumeGift(seltariaId, () => CSeltariaGiftInventory.RefreshSeltariaGifts(), (errorCode, errorMsg, otherInfos) => AuthProvider.OnSDKFailure(errorCode, errorMsg, otherInfos));
+			}
 		}
 
 		public class SendData : SendDataBase

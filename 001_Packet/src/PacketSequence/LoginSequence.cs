@@ -13,6 +13,7 @@ namespace PacketSequence
 				Session session = MonoSingleton<Session>.instance;
 				session.sessionId = loginData.sessionId;
 				session.isLoggedIn = true;
+				GameData.GameSettings.ApplyTermsIfForced();
 
 				new Packet.FollowListGet().Send(followData => onSuccess.CallIfNotNull(loginData), onError);
 			}, onError);
