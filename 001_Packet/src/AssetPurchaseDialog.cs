@@ -79,6 +79,6 @@ public class AssetPurchaseDialog : ModalPanel
 			PhoneInterface.billingProvider.RequestBilling(stockName);
 			return;
 		}
-		EnergyPurchaseContext.PurchaseShopItem(stockName, type, RefreshList);
+		EnergyPurchaseContext.PurchaseShopItem(stockName, type, icon, RefreshList);
 	}
 }

@@ -28,7 +28,7 @@ public class EnergyPurchaseContext : MonoBehaviour
 
 	private void OnClickItem(string stockName, int amount, GameObject icon)
 	{
-		PurchaseShopItem(stockName, RewardType.energy, onPurchaseDone);
+		PurchaseShopItem(stockName, RewardType.energy, icon, onPurchaseDone);
 	}
 
 	public static bool IsShopItemOf(ShopItemPrototype item, RewardType type)
@@ -36,8 +36,9 @@ public class EnergyPurchaseContext : MonoBehaviour
 		return item.productType.ToString() == type.ToString();
 	}
 
-	// buys a shop item (money, energy) with its price currency
-	public static void PurchaseShopItem(string stockName, RewardType type, Action onDone)
+	// buys a shop item (money, energy) with its price currency: the server's energy is taken, and what was bought
+	// flies from the item's icon to the status bar (the animation the packet reserved)
+	public static void PurchaseShopItem(string stockName, RewardType type, GameObject icon, Action onDone)
 	{
 		var item = Def.stockDefinition_c.shopItems[stockName];
 		int repurchaseCnt = GameData.Account.GetShopItemRepurchaseCnt(stockName);
@@ -47,6 +48,15 @@ public class EnergyPurchaseContext : MonoBehaviour
 
 		new Packet.ShopItemPurchase("shopItems", stockName, type).Send(r =>
 		{
+			if (r.energy != null)
+			{
+				GameData.Account.energy.lastUpdate = r.energy.lastUpdate;
+				GameData.Account.energy.value = r.energy.value;
+			}
+			foreach (var reward in r.rewards)
+			{
+				UI.instance.effectCanvas.StartAnimation(reward, icon);
+			}
 			OverlayIconManager.Instance.ShowSimpleNoticeST("PurchaseComplete");
 			onDone.CallIfNotNull();
 		});

@@ -116,8 +116,13 @@ namespace Seltaria.Tests
 			dialog.OnClickEnergyTab();
 			var energy = Game.Field<ListItemSource>(Game.Field<EnergyPurchaseContext>(dialog, "_energyPurchaseContext"), "_items");
 			Assert.Equal(1, energy.Count);
+			int before = GameData.Account.energy.value;
 			Row<AssetPurchaseBtnListItemContext>(energy, 0).OnClickBtn();
 			Assert.True(Game.RunUntil(() => GameData.Account.gem == 1040, 10), "energy not bought");
+			Assert.True(GameData.Account.energy.value > before);
+			// the status bar is under the dialog: the bought energy rolls up on the effect canvas's copy of it
+			UnityEngine.UI.Text shown = Game.Field<UnityEngine.UI.Text>(UI.instance.effectCanvas, "_labelEnergy");
+			Assert.True(Game.RunUntil(() => shown.text.StartsWith(GameData.Account.energy.value + " /"), 10), shown.text);
 		}
 
 		// J19: the monthly membership starts only after a paid purchase; its daily gems are then received once

@@ -51,6 +51,13 @@ namespace Seltaria.Tests
 			Until(() => Game.Field<ListItemSource>(create, "items_category").Count > 0);
 			create.OnClickSelectFace();
 			create.OnClickSelectDress();
+			// no name yet: the message box over the panel leaves its avatar as it was
+			LayeredAvatar avatar = Game.Field<AvatarContext>(create, "_avatarContext").GetAvatar(0);
+			create.OnClickCreateCharacter();
+			Game.Appeared<MessageBoxPanel>().OnClickButton0();
+			Until(() => Game.Top<CharacterCreatePanel>() == create && create.state == PanelState.Top);
+			Assert.NotNull(avatar);
+			Assert.Same(avatar, Game.Field<AvatarContext>(create, "_avatarContext").GetAvatar(0));
 			Game.Field<InputField>(create, "_inputCharacterName").text = "Alice";
 			create.OnClickCreateCharacter();
 
