@@ -28,10 +28,10 @@ namespace Seltaria.Tests
 			Game.Top<MessageBoxPanel>().OnClickButton0();
 		}
 
-		// the Main scene, terms agreed, logged in through the login panel's button until "touch to start" shows
-		static void LogInAt(Action<LoginPanel> tapLogin)
+		// the Main scene (on the given player folder, else a new one), terms agreed, logged in through the login panel's button until "touch to start" shows
+		static void LogInAt(Action<LoginPanel> tapLogin, string dataFolder = null)
 		{
-			Game.Start();
+			Game.Start(dataFolder);
 			Until(() => Game.Top<TermsDialog>() != null);
 			Game.Top<TermsDialog>().OnCheckedAgreeAll(true);
 			Game.Top<TermsDialog>().OnClickOK();
@@ -245,6 +245,29 @@ namespace Seltaria.Tests
 			Until(() => Game.Top<LoginPanel>() != null);
 			Assert.Null(TcpServer.conn);
 			Assert.Empty(GameData.MyCharacters);
+		}
+
+		// J03: a Kakao log-in right after leaving is refused by the SDK as a pending unregister; the player confirms
+		// cancelling it and is logged in as the same user. J02: the terms agreed in full turned the SDK's push flags on
+		[Fact]
+		public void KakaoLogin_RightAfterLeaving_OffersToCancelTheUnregister()
+		{
+			LogInAt(login => login.OnClickKakaoLogin());
+			UntilLoggedIn();
+			Assert.True(SeltariaSDK.Instance.PushServiceEnabled);
+			Assert.True(SeltariaSDK.Instance.AllowedNightPush);
+			int uid = SeltariaSDK.Instance.LoggedInUserId;
+			UI.Appear<SettingsDialog>();
+			Until(() => Game.Top<SettingsDialog>() != null);
+			Game.Top<SettingsDialog>().OnClickLeave();
+			Confirm("ConfirmUnregister");
+			Confirm("UnregisterSuccess");
+			Until(() => EngineLoop.quitRequested);
+
+			LogInAt(login => login.OnClickKakaoLogin(), Environment.GetEnvironmentVariable("SELTARIA_DATA"));
+			Confirm("UnregisteredUser");
+			UntilLoggedIn();
+			Assert.Equal(uid, SeltariaSDK.Instance.LoggedInUserId);
 		}
 
 		// J50: entering with a character schedules the start-event notification; with push switched off in the settings it is not set again

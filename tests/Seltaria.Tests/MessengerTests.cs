@@ -92,7 +92,8 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => count == 0, 10), "still blocked on the server");
 		}
 
-		// J51: the gifts waiting in the SDK, got as the login screen gets them, are shown in the admin's talk with their rewards
+		// J51: the gifts waiting in the SDK, got as the login screen gets them, are shown in the admin's talk with their rewards;
+		// a claimed gift is consumed in the SDK, so the gifts got at the next log-in no longer hold it
 		[Fact]
 		public void SdkGiftsAreShownInTheAdminTalk()
 		{
@@ -115,6 +116,11 @@ namespace Seltaria.Tests
 			Assert.Equal(5001, gift.rewardInfo.seltariaId);
 			Assert.Equal(RewardType.gem, gift.rewardInfo.reward.type);
 			Assert.True(gift.IsRewardReceivable());
+
+			Shown<MessengerTalkListItemContext>(talks, talks.Count - 1)._rewardReceiveBtn.onClick.Invoke();
+			Game.Appeared<SimpleRewardGetPanel>();
+			Assert.True(gift.rewardInfo.isReceived);
+			Assert.True(Game.RunUntil(() => !GameData.SeltariaGiftInventory.HasSeltariaGiftById(5001), 10), "gift still offered");
 		}
 	}
 }
