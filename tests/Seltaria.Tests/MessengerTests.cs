@@ -29,14 +29,10 @@ namespace Seltaria.Tests
 			return item;
 		}
 
-		// J29: from the status bar's messenger button a talk with a friend is opened; the player's message is sent,
-		// the friend's pushed message is shown, its reward taken, and the friend blocked then unblocked from the settings
-		[Fact]
-		public void TalkWithAFriendSendsReceivesRewardsAndBlocks()
+		// the main menu, a followed friend, and the talk with them opened from the status bar's messenger button
+		static MessengerTalkPanel OpenTalk(CFriend friend)
 		{
-			Game.Enter();
-			Game.LoadAssetBundles();
-			var friend = new CFriend { id = "local:" + Guid.NewGuid().ToString("N"), name = "Bo" };
+			Game.MainMenu();
 			GameData.Followings.Add(friend);
 			ShapeMessengerPrefab();
 
@@ -46,6 +42,33 @@ namespace Seltaria.Tests
 			messenger.InitChatRoom(friend);
 			MessengerTalkPanel talk = messenger._messengerTalk;
 			Assert.True(Game.RunUntil(() => Game.server.HttpReceived("/api/MessengerGetMsg") == gets + 1 && talk.gameObject.activeSelf, 10), "talk not opened");
+			return talk;
+		}
+
+		// the friend's message with a reward, pushed on the real-time link, until the talk shows it; returns it
+		static CMessengerTalkElem PushReward(CFriend friend, ListItemSource talks, string msg, JObject reward)
+		{
+			Game.server.TcpPush("SMessengerMsgReach", new JObject
+			{
+				["sender"] = friend.id,
+				["talkElem"] = new JObject
+				{
+					["speaker"] = friend.id, ["msg"] = msg, ["time"] = Util.GetCurrentJavascriptTimestamp(),
+					["rewardInfo"] = new JObject { ["id"] = Guid.NewGuid().ToString("N"), ["reward"] = reward },
+				},
+			});
+			Assert.True(Game.RunUntil(() => talks.Count > 0 && ((CMessengerTalkElem)talks[talks.Count - 1]).rewardInfo != null, 10), "friend's message not shown");
+			return (CMessengerTalkElem)talks[talks.Count - 1];
+		}
+
+		// J29: from the status bar's messenger button a talk with a friend is opened; the player's message is sent,
+		// the friend's pushed message is shown, its reward taken, and the friend blocked then unblocked from the settings
+		[Fact]
+		public void TalkWithAFriendSendsReceivesRewardsAndBlocks()
+		{
+			var friend = new CFriend { id = "local:" + Guid.NewGuid().ToString("N"), name = "Bo" };
+			MessengerTalkPanel talk = OpenTalk(friend);
+			MessengerPanel messenger = Game.Top<MessengerPanel>();
 			var talks = Game.Field<ListItemSource>(talk, "_talkingList");
 
 			int sent = Game.server.HttpReceived("/api/MessengerSendMsg");
@@ -56,17 +79,7 @@ namespace Seltaria.Tests
 			Assert.Equal("Hello Bo", mine.msg);
 			Assert.True(mine.IsMe());
 
-			Game.server.TcpPush("SMessengerMsgReach", new JObject
-			{
-				["sender"] = friend.id,
-				["talkElem"] = new JObject
-				{
-					["speaker"] = friend.id, ["msg"] = "A gift for you", ["time"] = Util.GetCurrentJavascriptTimestamp(),
-					["rewardInfo"] = new JObject { ["id"] = "mr1", ["reward"] = new JObject { ["type"] = "money", ["param"] = new JArray(100) } },
-				},
-			});
-			Assert.True(Game.RunUntil(() => ((CMessengerTalkElem)talks[talks.Count - 1]).rewardInfo != null, 10), "friend's message not shown");
-			var gift = (CMessengerTalkElem)talks[talks.Count - 1];
+			var gift = PushReward(friend, talks, "A gift for you", new JObject { ["type"] = "money", ["param"] = new JArray(100) });
 			Assert.Equal("A gift for you", gift.msg);
 			Assert.Equal(0, MessengerManager.GetNewMsgCntByFriendId(friend.id));
 
@@ -90,6 +103,24 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => blocked.Count == count - 1, 10), "not unblocked");
 			new Packet.MessengerBlockListGet().Send(d => count = d.blockList.Count(f => f.id == friend.id));
 			Assert.True(Game.RunUntil(() => count == 0, 10), "still blocked on the server");
+		}
+
+		// J33: a friend's roulette is rolled from the talk; the roulette marks the slot won, shows the reward and gives it
+		[Fact]
+		public void FriendsRouletteIsRolledAndShowsTheRewardWon()
+		{
+			var friend = new CFriend { id = "local:" + Guid.NewGuid().ToString("N"), name = "Bo" };
+			MessengerTalkPanel talk = OpenTalk(friend);
+			var talks = Game.Field<ListItemSource>(talk, "_talkingList");
+			var roulette = PushReward(friend, talks, "Spin it", new JObject { ["type"] = "roulette", ["param"] = new JArray("bronze") });
+
+			int money = GameData.Account.money;
+			Shown<MessengerTalkListItemContext>(talks, talks.Count - 1)._rewardReceiveBtn.onClick.Invoke();
+			Assert.True(talk._dialogRoulettePanel.gameObject.activeSelf);
+			talk._dialogRoulettePanel.OnClickRoll();
+			Game.Appeared<SimpleRewardGetPanel>();
+			Assert.True(roulette.rewardInfo.isReceived);
+			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
 		}
 
 		// J51: the gifts waiting in the SDK, got as the login screen gets them, are shown in the admin's talk with their rewards;
