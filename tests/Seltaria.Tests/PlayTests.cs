@@ -74,5 +74,17 @@ namespace Seltaria.Tests
 			Assert.Equal(ST.Get("titleAutoClearNotAvailable"), Game.Appeared<MessageBoxPanel>(20f).Title);
 			Assert.Equal(sent, Game.server.HttpReceived("/api/SingleModeStageAutoClear"));
 		}
+
+		// J26: the contest main panel opens from the main menu and loads the contest in force, its taste-catch read
+		// before any contest was loaded (the panel's NPCs need the contest texts of the asset bundle, issue 16)
+		[Fact]
+		public void ContestMainPanelLoadsTheContestInForce()
+		{
+			MainMenuPanel menu = Game.MainMenu();
+			ContestGameData.instance.Proto = null;	// as at a new start of the app
+			menu.OnClickContest();
+			Assert.True(Game.RunUntil(() => ContestGameData.instance.Proto != null, 20f), "no contest loaded");
+			Assert.Same(Def.contestDefinition.GetCurrentAppliedContestInfo(GameData.Account.GetCurrentCotestInfo().appliedDtm), ContestGameData.instance.Proto);
+		}
 	}
 }
