@@ -28,6 +28,27 @@ namespace Seltaria.Tests
 			return Game.RunUntil(() => Game.server.HttpReceived("/api/" + packet) > before, 10);
 		}
 
+		// J38: the row of a completed set claims its reward once: the request is sent and the reward shown; a second tap sends nothing
+		[Fact]
+		public void CompletedCollectionSetRewardIsClaimedOnce()
+		{
+			Game.Enter();
+			// a set of costumes the new character owns (the stand-in's collection table holds no set yet)
+			List<string> owned = Def.costumeDefinition.initSelectDresses.Where(id => GameData.Items.HaveItemByItemId(id)).ToList();
+			Assert.NotEmpty(owned);
+			Def.collectionDefinition.setList["set_test"] = new CollectionSetPrototype { groupId = "g1", gender = GameData.Character.gender, costumeIds = owned };
+			var row = ObjectPool.Spawn("Prefab/UIListItem/CollectionListItemContext").GetComponent<CollectionListItemContext>();
+			row.data = new CollectionListItemContext.DataPrototype("set_test", true, true, null, null);
+
+			int before = Game.server.HttpReceived("/api/CostumeSetRewardRequest");
+			row.OnClickGetReward();
+			Game.Appeared<SimpleRewardGetPanel>();
+			row.OnClickGetReward();
+			Game.RunUntil(() => false, 0.5f);
+			Assert.Equal(before + 1, Game.server.HttpReceived("/api/CostumeSetRewardRequest"));
+			Assert.False(GameData.Character.IsCostumeSetRewardReceivable("set_test"));
+		}
+
 		// J34: the recommended family is joined from its detail panel and left again (the account's fId follows);
 		// a search by region finds families; a family is created from the create tab at its price
 		[Fact]
