@@ -44,6 +44,17 @@ namespace Seltaria.Tests
 			Until(() => Game.Top<LoginPanel>() != null && Game.Top<LoginPanel>().ClickNoticeVisible, 60f);
 		}
 
+		// a Kakao user leaves (unregisters) from the settings, until the app quits
+		static void LeaveFromSettings()
+		{
+			UI.Appear<SettingsDialog>();
+			Until(() => Game.Top<SettingsDialog>() != null);
+			Game.Top<SettingsDialog>().OnClickLeave();
+			Confirm("ConfirmUnregister");
+			Confirm("UnregisterSuccess");
+			Until(() => EngineLoop.quitRequested);
+		}
+
 		static void LogInAsGuest()
 		{
 			LogInAt(login =>
@@ -230,12 +241,7 @@ namespace Seltaria.Tests
 		{
 			LogInAt(login => login.OnClickKakaoLogin());
 			UntilLoggedIn();
-			UI.Appear<SettingsDialog>();
-			Until(() => Game.Top<SettingsDialog>() != null);
-			Game.Top<SettingsDialog>().OnClickLeave();
-			Confirm("ConfirmUnregister");
-			Confirm("UnregisterSuccess");
-			Until(() => EngineLoop.quitRequested);
+			LeaveFromSettings();
 			Assert.Equal(0, SeltariaSDK.Instance.LoggedInUserId);
 			Assert.False(SeltariaSDK.Instance.TermsAgreed);
 
@@ -257,12 +263,7 @@ namespace Seltaria.Tests
 			Assert.True(SeltariaSDK.Instance.PushServiceEnabled);
 			Assert.True(SeltariaSDK.Instance.AllowedNightPush);
 			int uid = SeltariaSDK.Instance.LoggedInUserId;
-			UI.Appear<SettingsDialog>();
-			Until(() => Game.Top<SettingsDialog>() != null);
-			Game.Top<SettingsDialog>().OnClickLeave();
-			Confirm("ConfirmUnregister");
-			Confirm("UnregisterSuccess");
-			Until(() => EngineLoop.quitRequested);
+			LeaveFromSettings();
 
 			LogInAt(login => login.OnClickKakaoLogin(), Environment.GetEnvironmentVariable("SELTARIA_DATA"));
 			Confirm("UnregisteredUser");
