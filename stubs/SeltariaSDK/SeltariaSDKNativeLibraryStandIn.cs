@@ -164,10 +164,13 @@ namespace Seltaria.Internal
 					Fail(failure, -130, "unregistering user", new { status = "unregistering", timeleft = timeleft });
 					return;
 				}
-				state.unregistered.Remove(uid);
-				if (timeleft <= 0)
+				if (timeleft > 0)
 				{
-					state.uids.Remove(type);
+					state.unregistered.Remove(uid);
+				}
+				else
+				{
+					state.uids.Remove(type);	// deleted: a new user below
 				}
 			}
 			if (!state.uids.TryGetValue(type, out uid))
