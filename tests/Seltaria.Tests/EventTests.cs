@@ -44,9 +44,6 @@ namespace Seltaria.Tests
 			return Game.RunUntil(() => Game.server.HttpReceived("/api/" + packet) > before, 10);
 		}
 
-<<<<<<< HEAD
-		// J34, J35: the recommended family is joined from its detail panel, where a member's boast comes in the chat, and left again (the account's fId follows);
-=======
 		// J38: the row of a completed set claims its reward once: the request is sent and the reward shown; a second tap sends nothing
 		[Fact]
 		public void CompletedCollectionSetRewardIsClaimedOnce()
@@ -68,8 +65,7 @@ namespace Seltaria.Tests
 			Assert.False(GameData.Character.IsCostumeSetRewardReceivable("set_test"));
 		}
 
-		// J34: the recommended family is joined from its detail panel and left again (the account's fId follows);
->>>>>>> issue17
+		// J34, J35: the recommended family is joined from its detail panel, where a member's boast comes in the chat, and left again (the account's fId follows);
 		// a search by region finds families; a family is created from the create tab at its price
 		[Fact]
 		public void FamilyIsJoinedLeftSearchedAndCreated()
