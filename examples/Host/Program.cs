@@ -25,7 +25,7 @@ namespace Host
 		public static void Main(string[] args)
 		{
 			int httpPort = FreePort();
-			using (GameServer.Server server = GameServer.Server.Start(httpPort, FreePort()))
+			using (GameServer.Server server = GameServer.Server.Start(httpPort, FreePort(), null, Path.Combine(Application.persistentDataPath, "gameserver.json")))
 			{
 				EngineLoop.resourcesPath = ResourcesFor(httpPort);
 				StartMainScene();

@@ -62,21 +62,28 @@ namespace GameServer
 			["singleResetCounts"] = new JObject(),  // characterId -> {stagePK: clear-count resets}
 			["msgs"] = new JObject(),       // sender -> [CMessengerTalkElem] pushed to the player, until MessengerGetMsg reads them
 			["blocked"] = new JArray(),     // [CFriend] the player blocked in the messenger
+			["account"] = null,             // the CAccount the first Login gave, with its assets as the packets moved them
 		};
 		private int nextId = 1;
+		private readonly string stateFile;
+		private readonly Ledger ledger;
 
-		private Server(int httpPort, int tcpPort, string dataDir)
+		private Server(int httpPort, int tcpPort, string dataDir, string stateFile)
 		{
 			this.httpPort = httpPort;
 			this.tcpPort = tcpPort;
 			this.dataDir = dataDir;
+			this.stateFile = stateFile;
 			tcp = new TcpLink(this, tcpPort);
+			ledger = new Ledger(this, state);
+			Load();
 		}
 
 		// Starts the server in this process on the given loopback ports (tcpPort 0: httpPort + 1); Dispose or Stop ends it.
-		public static Server Start(int httpPort, int tcpPort = 0, string dataDir = null)
+		// stateFile: where the state is kept between runs (none: it lasts as long as the server)
+		public static Server Start(int httpPort, int tcpPort = 0, string dataDir = null, string stateFile = null)
 		{
-			var server = new Server(httpPort, tcpPort > 0 ? tcpPort : httpPort + 1, dataDir ?? Path.Combine(AppContext.BaseDirectory, "data"));
+			var server = new Server(httpPort, tcpPort > 0 ? tcpPort : httpPort + 1, dataDir ?? Path.Combine(AppContext.BaseDirectory, "data"), stateFile);
 			server.http.Prefixes.Add("http://127.0.0.1:" + httpPort + "/");
 			server.http.Start();
 			server.tcp.Start();
@@ -205,6 +212,43 @@ namespace GameServer
 			return Path.Combine(new[] { dataDir }.Concat(parts).ToArray());
 		}
 
+		// a definition table the server serves (data/definitions/{name}.json)
+		internal JObject Definition(string name)
+		{
+			return JObject.Parse(File.ReadAllText(DataPath("definitions", name + ".json")));
+		}
+
+		// a new id in the ObjectId form the game reads dates from: 8 hex digits of the UTC seconds, then 16 of a counter
+		internal string NewId()
+		{
+			return DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString("x8") + (nextId++).ToString("x16");
+		}
+
+		// the state of the last run, when a state file was given and holds one
+		private void Load()
+		{
+			if (stateFile == null || !File.Exists(stateFile))
+			{
+				return;
+			}
+			JObject kept = JObject.Parse(File.ReadAllText(stateFile));
+			foreach (JProperty p in ((JObject)kept["state"]).Properties())
+			{
+				state[p.Name] = p.Value;
+			}
+			state["sessionId"] = null;
+			nextId = (int)kept["nextId"];
+		}
+
+		private void Save()
+		{
+			if (stateFile != null)
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(stateFile)));
+				File.WriteAllText(stateFile, new JObject { ["state"] = state, ["nextId"] = nextId }.ToString());
+			}
+		}
+
 		// {"errorCode":0,"errorMessage":null,"now":ms,"data":{...}} for one HTTP packet;
 		// a packet other than Login carrying another session id than the last Login gave is answered AuthorizeFail (2)
 		public JObject Answer(string packetName, string requestJson, string sessionId = null)
@@ -223,9 +267,22 @@ namespace GameServer
 				{
 					return new JObject { ["errorCode"] = 2, ["errorMessage"] = "session expired", ["now"] = now, ["data"] = null };
 				}
-				Before(packetName, request);
-				data = packetName == "DefinitionGet" ? DefinitionChanges(request) : Fill(JToken.Parse(File.ReadAllText(template)), Values(request));
-				After(packetName, request, data);
+				// a packet the real server would refuse leaves the state as it was
+				var was = (JObject)state.DeepClone();
+				try
+				{
+					Before(packetName, request);
+					data = packetName == "DefinitionGet" ? DefinitionChanges(request) : Fill(JToken.Parse(File.ReadAllText(template)), Values(request));
+					ledger.Apply(packetName, request, data);
+					After(packetName, request, data);
+				}
+				catch (Refusal refusal)
+				{
+					state.RemoveAll();
+					was.Properties().ToList().ForEach(p => state.Add(p.Name, p.Value));
+					return new JObject { ["errorCode"] = refusal.errorCode, ["errorMessage"] = refusal.Message, ["now"] = now, ["data"] = null };
+				}
+				Save();
 			}
 			return new JObject { ["errorCode"] = 0, ["errorMessage"] = null, ["now"] = now, ["data"] = data };
 		}
@@ -277,6 +334,7 @@ namespace GameServer
 						state["characterId"] = null;
 						state["msgs"] = new JObject();
 						state["blocked"] = new JArray();
+						state["account"] = null;
 					}
 					state["sessionId"] = Guid.NewGuid().ToString("N");
 					break;
@@ -342,7 +400,7 @@ namespace GameServer
 				var items = new JArray();
 				foreach (JToken costume in (request["costumeIds"] as JArray) ?? new JArray())
 				{
-					items.Add(new JObject { ["id"] = "it" + nextId++, ["characterId"] = characterId, ["itemId"] = costume, ["cnt"] = 1 });
+					items.Add(new JObject { ["id"] = NewId(), ["characterId"] = characterId, ["itemId"] = costume, ["cnt"] = 1 });
 				}
 				// what a new character starts with beside its dresses (data/newCharacter.json: items, materials)
 				string start = DataPath("newCharacter.json");
@@ -350,11 +408,11 @@ namespace GameServer
 				var materials = new JArray();
 				foreach (JObject item in (given["items"] as JArray) ?? new JArray())
 				{
-					items.Add(new JObject(item) { ["id"] = "it" + nextId++, ["characterId"] = characterId });
+					items.Add(new JObject(item) { ["id"] = NewId(), ["characterId"] = characterId });
 				}
 				foreach (JObject material in (given["materials"] as JArray) ?? new JArray())
 				{
-					materials.Add(new JObject(material) { ["id"] = "mt" + nextId++, ["characterId"] = characterId });
+					materials.Add(new JObject(material) { ["id"] = NewId(), ["characterId"] = characterId });
 				}
 				state["items"][characterId] = items;
 				state["materials"][characterId] = materials;
@@ -421,7 +479,7 @@ namespace GameServer
 				}
 				else
 				{
-					bag.Add(reward["item"] is JObject item ? item.DeepClone() : new JObject { ["id"] = "it" + nextId++, ["characterId"] = characterId, [key] = param[0], ["cnt"] = param.Count > 1 ? (int)param[1] : 1 });
+					bag.Add(reward["item"] is JObject item ? item.DeepClone() : new JObject { ["id"] = NewId(), ["characterId"] = characterId, [key] = param[0], ["cnt"] = param.Count > 1 ? (int)param[1] : 1 });
 				}
 			}
 		}

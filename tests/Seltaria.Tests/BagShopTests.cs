@@ -33,7 +33,7 @@ namespace Seltaria.Tests
 			sell.OnClickPlus();
 			sell.OnClickSell();
 			Assert.True(Game.RunUntil(() => GameData.Materials.GetCnt("mat_01") == held - 2, 10f), "count not down");
-			Assert.True(GameData.Account.money > money, "no money for the sale");
+			Assert.Equal(money + 2 * Def.costumeMaterialDefinition.materials["mat_01"].sellPrice, GameData.Account.money);
 		}
 
 		[Fact]
@@ -60,9 +60,44 @@ namespace Seltaria.Tests
 			CostumeMakePanel make = Game.Appeared<CostumeMakePanel>(20f);
 			Assert.False(GameData.Items.HaveItemByItemId("w_ub_02"));
 			long money = GameData.Account.money;
+			int held = GameData.Materials.GetCnt("mat_01");
 			make.OnClickMake();
 			Assert.True(Game.RunUntil(() => GameData.Items.HaveItemByItemId("w_ub_02"), 10f), "costume not made");
-			Assert.Equal(money - 100, GameData.Account.money);
+			var recipe = (MakingStockPrototype)Def.stockDefinition.GetStockInfo("w_ub_02");
+			Assert.Equal(money - recipe.price.actual, GameData.Account.money);
+			Assert.Equal(held - recipe.materials[0].qty, GameData.Materials.GetCnt("mat_01"));
+		}
+
+		// J14: a cart of two costumes, bought as DesignShopPanel sends it when the cart closes, costs the sum of their prices
+		[Fact]
+		public void CartOfTwoCostumesCostsTheirSum()
+		{
+			Game.Enter();
+			var stocks = new Dictionary<string, StockPrototypeBase> { ["w_hr_02"] = Def.stockDefinition.GetStockInfo("w_hr_02"), ["w_ft_02"] = Def.stockDefinition.GetStockInfo("w_ft_02") };
+			long money = GameData.Account.money;
+			List<CReward> bought = null;
+			UI.Appear<CartPanel>(p => p.Init(stocks), p => new Packet.ItemPurchase(p.purchaseItemIds, false).Send(r => bought = r.rewards));
+			Game.Appeared<CartPanel>(20f).OnClickPurchase();
+			Assert.True(Game.RunUntil(() => bought != null, 10f), "costumes not bought");
+			Assert.Equal(stocks.Keys, bought.Select(r => r.GetCostumeId()));
+			Assert.Equal(money - stocks.Values.Sum(s => s.price.actual), GameData.Account.money);
+		}
+
+		// J11: DyeConfirmPanel charges the dyeCost of the costume's type and grade and the server keeps the palette
+		[Fact]
+		public void DyeChargesTheCostumesDyeCost()
+		{
+			Game.Enter();
+			CItem top = GameData.Items.GetItemByItemId("w_ub_01");
+			var dye = new Dictionary<string, List<DyeConsumeInfo>> { [top.id] = new List<DyeConsumeInfo> { new DyeConsumeInfo { slotId = 0, paletteName = "red" } } };
+			long money = GameData.Account.money;
+			bool dyed = false;
+			UI.Appear<DyeConfirmPanel>(p => p.Init(dye, r => dyed = true));
+			Game.Appeared<DyeConfirmPanel>(20f).OnClickDye();
+			Assert.True(Game.RunUntil(() => dyed, 10f), "not dyed");
+			CostumePrototype costume = top.GetCostumePrototype();
+			Assert.Equal(money - Def.costumeDefinition.dyeCost[costume.type].costs[costume.grade - 1], GameData.Account.money);
+			Assert.Equal("red", GameData.Items.GetItemById(top.id).palettes["0"]);
 		}
 	}
 }

@@ -120,6 +120,25 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => GameData.Account.gem == 1040, 10), "energy not bought");
 		}
 
+		// J18: the server sells money for gems while the gems cover the price, then refuses, and nothing moves
+		[Fact]
+		public void MoneyForGemsIsRefusedWhenTheGemsAreShort()
+		{
+			Game.Enter();
+			int price = (int)Def.stockDefinition_c.shopItems["money1"].price.actual;
+			int gem = GameData.Account.gem;
+			int bought = 0;
+			ErrorCode refused = ErrorCode.None;
+			while (refused == ErrorCode.None)
+			{
+				int answers = bought;
+				new Packet.ShopItemPurchase("shopItems", "money1").Send(r => bought++, (ec, em) => { refused = ec; return true; });
+				Assert.True(Game.RunUntil(() => bought > answers || refused != ErrorCode.None, 10), "no answer");
+			}
+			Assert.Equal(gem / price, bought);
+			Assert.Equal(gem % price, GameData.Account.gem);
+		}
+
 		// J19: the monthly membership starts only after a paid purchase; its daily gems are then received once
 		[Fact]
 		public void MonthlyMembershipStartsWhenPaidAndGivesTheDailyGems()

@@ -50,12 +50,15 @@ namespace Seltaria.Tests
 			Game.Enter();
 			// the stage cleared, then played five times (FashionShowMyBagPanel.OnClickOK's packet)
 			new Packet.SingleModeStageClear(1, 1, 1, 3, null).Send();
+			int energy = GameData.Account.energy.UpdateValueLastUpdateTime().value;
 			for (int i = 1; i <= 5; i++)
 			{
 				new Packet.SingleModeStageEnter(1, 1, 1, new List<string>()).Send();
 				int plays = i;
 				Assert.True(Game.RunUntil(() => GameData.GetSingleModeStageClearCount(1, 1, 1) == plays, 10f), "stage not played out");
 			}
+			// each play took the stage's energy cost
+			Assert.Equal(energy - 5 * Def.generalDefinition.energy.energyCostSingleMode, GameData.Account.energy.value);
 			UI.Appear<SingleModeStageEnterDialog>(p => p.Init(1, 1, 1, false));
 			SingleModeStageEnterDialog enter = Game.Appeared<SingleModeStageEnterDialog>(20f);
 

@@ -22,6 +22,18 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => GameData.RepresentPictorialIdx == 1 && Game.Top<PictorialSelectPanel>() == null, 10), "not made representative");
 		}
 
+		// J28: an appraisal done takes the appraisal's energy cost
+		[Fact]
+		public void AppraisalTakesItsEnergyCost()
+		{
+			Game.Enter();
+			int energy = GameData.Account.energy.UpdateValueLastUpdateTime().value;
+			bool done = false;
+			new Packet.PictorialAppraisalDone(new System.Collections.Generic.List<PictorialBaseInfo>(), new System.Collections.Generic.List<bool>(), false).Send(r => done = true);
+			Assert.True(Game.RunUntil(() => done, 10), "no answer");
+			Assert.Equal(energy - Def.generalDefinition.energy.energyCostPictorialAppraisal, GameData.Account.energy.value);
+		}
+
 		// J33: the day's roulette pack is received once: the roulettes are counted and a second try is refused
 		[Fact]
 		public void DailyRoulettePackIsReceivedOnce()

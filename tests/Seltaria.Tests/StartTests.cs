@@ -61,5 +61,24 @@ namespace Seltaria.Tests
 			Assert.Equal(Gender.w, GameData.Character.gender);
 			Assert.Same(GameData.MyCharacters.Single(), GameData.Character);
 		}
+
+		// J07: the app run again on the player's folder logs in by itself and selects from the character made before
+		[Fact]
+		public void ReturningPlayerSelectsTheCharacterMadeBefore()
+		{
+			Game.Enter();
+			bool named = false;
+			new Packet.AccountNameSet("Player").Send(r => named = true);
+			Until(() => named);
+			Game.Start(System.Environment.GetEnvironmentVariable("SELTARIA_DATA"));
+			// (Game.Enter named no account and logged in past the terms)
+			Until(() => Game.Top<TermsDialog>() != null);
+			Game.Top<TermsDialog>().OnCheckedAgreeAll(true);
+			Game.Top<TermsDialog>().OnClickOK();
+			Until(() => Game.Top<LoginPanel>() != null && Game.Top<LoginPanel>().ClickNoticeVisible, 60f);
+			Game.Top<LoginPanel>().OnClickStart();
+			Until(() => Game.Top<CharacterSelectPanel>() != null);
+			Assert.Equal("Alice", GameData.MyCharacters.Single().name);
+		}
 	}
 }
