@@ -66,16 +66,100 @@ namespace GameServer
 				case "PictorialAppraisalDone":
 					data["energy"] = (bool?)request["forTutorial"] == true ? Energy() : UseEnergy("energyCostPictorialAppraisal");
 					break;
+				case "LevelupPkgStart":
+					account["mLevelupPkgInfo"] = new JObject { ["status"] = new JArray(server.Definition("stockDefinition_c")["levelupPkg"].Select(slot => false)) };
+					data["mLevelupPkgInfo"] = account["mLevelupPkgInfo"].DeepClone();
+					break;
+				case "LevelupPkgRewardGet":
+					LevelupPkgRewardGet(request, data);
+					break;
+				case "FamilyCreate":
+					FamilyCreate(data);
+					break;
+				case "FamilyInfoGet":
+					// a family the player made is answered as kept, with them its represent; in another they are a member
+					JToken family = state["families"][(string)request["familyId"]];
+					if (family != null)
+					{
+						data["family"] = family.DeepClone();
+					}
+					data["memberMap"][(string)state["accountId"]]["authType"] = family != null ? "represent" : "member";
+					break;
+				case "RankingGet":
+					// the player's own place among the rows, when they are ranked
+					var rows = ((JArray)data["rankingData"]).ToList();
+					int mine = rows.FindIndex(row => (string)row["basicInfo"]["accountId"] == (string)state["accountId"]);
+					data["myRankDelta"] = mine < 0 ? null : rows[mine]["basicInfo"]["rankDelta"].DeepClone();
+					data["endRank"] = rows.Count;
+					break;
 				default:
 					Template(data);
 					break;
 			}
 		}
 
-		// another packet's template: its assetDeltaInfo moves the kept account, its amtInfo is what the account then holds
+		// a new family of the player alone, for the familyDefinition's create cost; kept for FamilyInfoGet
+		private void FamilyCreate(JToken data)
+		{
+			JObject delta = Delta();
+			JToken cost = server.Definition("familyDefinition")["cost"]["create"];
+			Move(delta, (string)cost["currency"], -Price(cost));
+			var family = (JObject)data["newfamily"];
+			family["_id"] = server.NewId();
+			family["members"] = new JArray(new JObject { ["aId"] = state["accountId"] });
+			family["memberCnt"] = 1;
+			account["fId"] = family["_id"];
+			var families = (JObject)state["families"];
+			families[(string)family["_id"]] = family.DeepClone();
+			data["assetDeltaInfo"] = delta;
+		}
+
+		// a slot's rewards of the level-up package, once, for a player who bought it (LevelupPkgStart)
+		private void LevelupPkgRewardGet(JObject request, JToken data)
+		{
+			int slot = (int)request["slotIdx"];
+			JArray status = account["mLevelupPkgInfo"]?["status"] as JArray;
+			if (status == null || slot < 0 || slot >= status.Count || (bool)status[slot])
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no level-up package reward " + slot);
+			}
+			status[slot] = true;
+			var rewards = (JArray)server.Definition("stockDefinition_c")["levelupPkg"][slot]["rewards"];
+			Give(rewards);
+			data["mLevelupPkgInfo"] = account["mLevelupPkgInfo"].DeepClone();
+			data["rewards"] = rewards;
+		}
+
+		// rewards the client applies itself (CReward.ApplyReward): the account's assets and energy kept the same
+		private void Give(JArray rewards)
+		{
+			foreach (JToken reward in rewards)
+			{
+				string type = (string)reward["type"];
+				if (type == "energy")
+				{
+					AddEnergy((int)reward["param"][0]);
+				}
+				else if (account[type] != null && account[type].Type == JTokenType.Integer)
+				{
+					account[type] = (int)account[type] + (int)reward["param"][0];
+				}
+			}
+		}
+
+		// another packet's template: the items it gives get new ids; its assetDeltaInfo moves the kept account, its amtInfo
+		// is what the account then holds
 		private void Template(JToken data)
 		{
-			if (account == null || !(data is JObject) || !(data["assetDeltaInfo"]?["deltaInfo"] is JObject given))
+			if (account == null || !(data is JObject))
+			{
+				return;
+			}
+			foreach (JObject item in data.SelectTokens("$..item").OfType<JObject>().Where(i => i["itemId"] != null))
+			{
+				item["id"] = server.NewId();
+			}
+			if (!(data["assetDeltaInfo"]?["deltaInfo"] is JObject given))
 			{
 				return;
 			}
@@ -193,8 +277,8 @@ namespace GameServer
 				throw new Refusal(Refusal.NotEnough, "not enough " + materialId);
 			}
 			int price = (int)server.Definition("costumeMaterialDefinition")["materials"][materialId]["sellPrice"] * cnt;
-			account["money"] = (int)account["money"] + price;
 			data["reward"] = new JObject { ["type"] = "money", ["param"] = new JArray(price) };
+			Give(new JArray(data["reward"]));
 		}
 
 		// each costume's palettes set by slot, for the dyeCost of its type and grade

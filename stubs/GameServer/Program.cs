@@ -63,6 +63,7 @@ namespace GameServer
 			["msgs"] = new JObject(),       // sender -> [CMessengerTalkElem] pushed to the player, until MessengerGetMsg reads them
 			["blocked"] = new JArray(),     // [CFriend] the player blocked in the messenger
 			["account"] = null,             // the CAccount the first Login gave, with its assets as the packets moved them
+			["families"] = new JObject(),   // familyId -> CFamily the player made
 		};
 		private int nextId = 1;
 		private readonly string stateFile;
@@ -335,6 +336,7 @@ namespace GameServer
 						state["msgs"] = new JObject();
 						state["blocked"] = new JArray();
 						state["account"] = null;
+						state["families"] = new JObject();
 					}
 					state["sessionId"] = Guid.NewGuid().ToString("N");
 					break;

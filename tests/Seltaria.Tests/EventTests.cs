@@ -108,7 +108,7 @@ namespace Seltaria.Tests
 			Assert.Equal(0, GameData.MissionInfo.GetAvailableMissionRewardCnt());
 		}
 
-		// J37: the ranking asked on open lists the ranker, shows my rank and the first ranker in her clothes;
+		// J37: the ranking asked on open lists the ranker, shows my rank (none) and the first ranker in her clothes;
 		// show-clothes lists what she wears
 		[Fact]
 		public void RankingListsRankersAndShowsARankersClothes()
@@ -125,7 +125,8 @@ namespace Seltaria.Tests
 			var ranker = (RankingListItemContext.DataPrototype)rankers[0];
 			Assert.Equal("Ranker", ranker.name);
 			Assert.True(ranker.isSelect);
-			Assert.Contains("3", Game.Field<Text>(panel, "_textMyRanking").text);
+			// a new player is not among the ranked rows: no rank of theirs
+			Assert.Equal(string.Format(ST.Get("formatMyRanking"), "-"), Game.Field<Text>(panel, "_textMyRanking").text);
 
 			panel.OnClickShowClothes();
 			var clothes = Game.Field<ListItemSource>(Game.Appeared<CostumeViewDialog>(), "items");
