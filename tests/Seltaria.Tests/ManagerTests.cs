@@ -90,7 +90,8 @@ namespace Seltaria.Tests
 
 			Game.server.TcpPush("SFamilyChangeAuthMember", new JObject { ["changedMemberId"] = other, ["auth"] = "represent" });
 			Assert.True(Game.RunUntil(() => FamilyManager.GetFamilyMemberAuthTypeById(other) == CFamily.FamilyAuthType.represent, 10), "auth changed");
-			Assert.Equal(CFamily.FamilyAuthType.elder, FamilyManager.GetFamilyMemberAuthTypeById(me));
+			// the player joined f1 as a member (it is not theirs to represent): the hand-over leaves them so
+			Assert.Equal(CFamily.FamilyAuthType.member, FamilyManager.GetFamilyMemberAuthTypeById(me));
 
 			Game.server.TcpPush("SFamilyLeaveMember", new JObject { ["leaveMemberId"] = other });
 			Assert.True(Game.RunUntil(() => FamilyManager.GetFamilyMemberById(other) == null, 10), "member left");
