@@ -12,6 +12,7 @@ namespace GameServer
 	{
 		private readonly Server server;
 		private readonly JObject state;
+		private readonly Random random = new Random();
 
 		public Ledger(Server server, JObject state)
 		{
@@ -63,9 +64,6 @@ namespace GameServer
 				case "SingleModeClearCountCharge":
 					SingleModeClearCountCharge(request, data);
 					break;
-				case "PictorialAppraisalDone":
-					data["energy"] = (bool?)request["forTutorial"] == true ? Energy() : UseEnergy("energyCostPictorialAppraisal");
-					break;
 				case "LevelupPkgStart":
 					account["mLevelupPkgInfo"] = new JObject { ["status"] = new JArray(server.Definition("stockDefinition_c")["levelupPkg"].Select(slot => false)) };
 					data["mLevelupPkgInfo"] = account["mLevelupPkgInfo"].DeepClone();
@@ -92,10 +90,448 @@ namespace GameServer
 					data["myRankDelta"] = mine < 0 ? null : rows[mine]["basicInfo"]["rankDelta"].DeepClone();
 					data["endRank"] = rows.Count;
 					break;
+				case "AuditionPlayCntGet":
+					AuditionPlayCntGet(request, data);
+					break;
+				case "AuditionEnter":
+					AuditionEnter(request, data);
+					break;
+				case "AuditionClear":
+					AuditionClear(request, data);
+					break;
+				case "AuditionRankRefresh":
+					data["rank"] = AuditionRank((string)request["adId"], characterId);
+					data["totalUserCnt"] = Board((string)request["adId"]).Count;
+					break;
+				case "AuditionPlayCntReset":
+					AuditionPlayCntReset(request, data);
+					break;
+				case "PictorialSend":
+					PictorialSend(request, data);
+					break;
+				case "PictorialSetRepresent":
+					account["pictorialInfo"] = data["pictorialInfo"].DeepClone();
+					break;
+				case "PictorialMyListGet":
+					// the photos kept for the player, by slot
+					data["pictorialInfo"] = account["pictorialInfo"]?.DeepClone() ?? new JObject { ["representIdx"] = -1 };
+					data["pictorialUrls"] = new JObject(((JObject)state["pictorials"]).Properties().Select(p => new JProperty(p.Name, PhotoUrl((string)state["accountId"], p.Name))));
+					break;
+				case "PictorialAppraisalDone":
+					PictorialAppraisalDone(request, data);
+					break;
+				case "PictorialAppraisedHistoryGet":
+					// the appraisals kept, each with its assessor's name
+					data["appraisedHistory"] = state["appraisals"].DeepClone();
+					data["nameMap"] = new JObject { [(string)state["accountId"]] = state["accountName"] };
+					break;
+				case "KakaoShareRewardGet":
+					KakaoShareRewardGet(request, data);
+					break;
+				case "FriendRouletteGet":
+					FriendRouletteGet(data);
+					break;
+				case "FriendRoulettePresent":
+					FriendRoulettePresent(request, data);
+					break;
+				case "MessengerRewardGet":
+					MessengerRewardGet(request, data);
+					break;
+				case "EventRewardGet":
+					EventRewardGet(request, data);
+					break;
+				case "CharacterSelect":
+					data["eventInfos"] = new JArray(((JObject)state["events"]).Properties().Select(p => p.Value.DeepClone()));
+					break;
+				case "MissionUpdate":
+					MissionUpdate(data);
+					break;
+				case "MissionRewardGetAll":
+					var missions = (JObject)server.Definition("missionDefinition")["missions"];
+					MissionRewards(missions.Properties().Where(m => (string)m.Value["tab"] == (string)request["tab"]).Select(m => m.Name), data);
+					break;
+				case "LuckyBoxSlotUpdate":
+					Template(data);
+					state["luckyBoxes"][characterId] = data["luckyBoxSlots"].DeepClone();
+					break;
+				case "LuckyBoxShopItemPurchase":
+					LuckyBoxShopItemPurchase(data);
+					break;
 				default:
 					Template(data);
 					break;
 			}
+		}
+
+		// the plays of each character in the audition of its gender (AuditionEnter counts them)
+		private void AuditionPlayCntGet(JObject request, JToken data)
+		{
+			var counts = new JObject();
+			foreach (string id in (request["characterIds"] as JArray) ?? new JArray())
+			{
+				JToken character = state["characters"].FirstOrDefault(c => (string)c["id"] == id);
+				string adId = (string)request["adId_" + (character?["gender"] ?? "w")];
+				if (adId != null && state["auditionPlays"][adId]?[id] != null)
+				{
+					counts[id] = state["auditionPlays"][adId][id];
+				}
+			}
+			data["playCntMap"] = counts;
+		}
+
+		// one more play of the auditionDefinition's playCnt; the other entrants are those of the audition's board that are not
+		// the player's, five at most, the board filled up with new ones dressed from the costume definition
+		private void AuditionEnter(JObject request, JToken data)
+		{
+			string adId = (string)request["adId"];
+			JObject definition = server.Definition("auditionDefinition");
+			var plays = (JObject)(state["auditionPlays"][adId] ?? (state["auditionPlays"][adId] = new JObject()));
+			int played = (int?)plays[characterId] ?? 0;
+			if (played >= (int)definition["playCnt"])
+			{
+				throw new Refusal(Refusal.NotEnough, "no audition play left");
+			}
+			plays[characterId] = played + 1;
+			JObject board = Board(adId);
+			var mine = new HashSet<string>(state["characters"].Select(c => (string)c["id"]));
+			var others = board.Properties().Where(p => !mine.Contains(p.Name)).OrderBy(p => random.Next()).Take(5).Select(p => p.Value["costumes"]).ToList();
+			while (others.Count < 5)
+			{
+				JArray costumes = Outfit();
+				int score = costumes.Sum(id => server.Definition("costumeDefinition")["costumes"][(string)id]["stats"].Sum(stat => (int)stat["val"]));
+				board["rival" + board.Count] = new JObject { ["score"] = score, ["costumes"] = costumes };
+				others.Add(costumes);
+			}
+			data["otherCostumesList"] = new JArray(others.Select(c => c.DeepClone()));
+		}
+
+		// a costume of each type of the selected character's gender, drawn at random (an entrant of the stand-in's own)
+		private JArray Outfit()
+		{
+			var costumes = ((JObject)server.Definition("costumeDefinition")["costumes"]).Properties()
+				.Where(c => (string)c.Value["gender"] == (string)state["gender"] && (string)c.Value["type"] != "face");
+			return new JArray(costumes.GroupBy(c => (string)c.Value["type"]).Select(type => type.ElementAt(random.Next(type.Count())).Name));
+		}
+
+		// the play's score added to the character's entry; its rank among the entrants of the audition
+		private void AuditionClear(JObject request, JToken data)
+		{
+			string adId = (string)request["adId"];
+			JObject board = Board(adId);
+			int score = ((int?)board[characterId]?["score"] ?? 0) + (int)request["score"];
+			board[characterId] = new JObject { ["score"] = score, ["costumes"] = request["costumeIds"] };
+			data["rank"] = AuditionRank(adId, characterId);
+			data["totalCnt"] = board.Count;
+		}
+
+		// 1 + the entrants scoring more than the character; -1 when it has not entered
+		private int AuditionRank(string adId, string entrant)
+		{
+			JObject board = Board(adId);
+			if (board[entrant] == null)
+			{
+				return -1;
+			}
+			return 1 + board.Properties().Count(p => (int)p.Value["score"] > (int)board[entrant]["score"]);
+		}
+
+		private JObject Board(string adId)
+		{
+			return (JObject)(state["auditions"][adId] ?? (state["auditions"][adId] = new JObject()));
+		}
+
+		// the character's plays back to none, for the auditionDefinition's reset cost in gems, once they are used up
+		private void AuditionPlayCntReset(JObject request, JToken data)
+		{
+			JObject definition = server.Definition("auditionDefinition");
+			JToken plays = state["auditionPlays"][(string)request["adId"]];
+			if (plays == null || ((int?)plays[(string)request["characterId"]] ?? 0) < (int)definition["playCnt"])
+			{
+				throw new Refusal(Refusal.RewardNotExist, "audition plays left");
+			}
+			JObject delta = Delta();
+			Move(delta, "gem", -(int)definition["cost"]["reset"]);
+			plays[(string)request["characterId"]] = 0;
+			data["assetDeltaInfo"] = delta;
+		}
+
+		// the photo kept in its slot, for the pictorialDefinition's tickets a shot
+		private void PictorialSend(JObject request, JToken data)
+		{
+			int tickets = (int)account["ptTicket"] - (int)server.Definition("pictorialDefinition")["ptTicketCountForTakeShoot"];
+			if (tickets < 0)
+			{
+				throw new Refusal(Refusal.NotEnough, "no pictorial ticket");
+			}
+			account["ptTicket"] = tickets;
+			string index = (string)request["index"];
+			state["pictorials"][index] = new JObject { ["gender"] = request["gender"], ["jpg"] = request["encodedJPG"] };
+			data["ptTicket"] = tickets;
+			data["ptUrl"] = PhotoUrl((string)state["accountId"], index);
+		}
+
+		private string PhotoUrl(string accountId, string index)
+		{
+			return "http://127.0.0.1:" + server.httpPort + "/pictorial/" + Uri.EscapeDataString(accountId) + "/" + index + ".jpg";
+		}
+
+		// the photo of /pictorial/{accountId}/{index}.jpg: the player's kept one; one of another player (the stand-in keeps
+		// none of theirs) is a blank image; null when the player has none in that slot
+		public byte[] Photo(string accountId, string index)
+		{
+			if (accountId != (string)state["accountId"])
+			{
+				return Convert.FromBase64String(BlankPhoto);
+			}
+			JToken photo = state["pictorials"][index];
+			return photo == null ? null : Convert.FromBase64String((string)photo["jpg"]);
+		}
+
+		// a 1x1 PNG
+		private const string BlankPhoto = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8/5+hHgAHggJ/PchI7wAAAABJRU5ErkJggg==";
+
+		// the appraisal's energy and the pictorialDefinition's appraisal rewards; the appraisal is kept for the history
+		private void PictorialAppraisalDone(JObject request, JToken data)
+		{
+			bool tutorial = (bool?)request["forTutorial"] == true;
+			data["energy"] = tutorial ? Energy() : UseEnergy("energyCostPictorialAppraisal");
+			var rewards = (JArray)(server.Definition("pictorialDefinition")["rewards"]?["appraisal"] ?? new JArray());
+			Give(rewards);
+			data["rewards"] = rewards;
+			if (!tutorial)
+			{
+				((JArray)state["appraisals"]).Add(new JObject
+				{
+					["id"] = server.NewId(),
+					["assessor"] = state["accountId"],
+					["participants"] = new JArray(((JArray)request["infos"] ?? new JArray()).Select(info => new JObject { ["accountId"] = info["accountId"], ["gender"] = info["gender"], ["index"] = info["index"] })),
+				});
+			}
+		}
+
+		// a share counted in the generalDefinition's daily quota of its kind and its wait for the same friend; the
+		// rewardDefinition's share reward of the day while its dayLimit is not reached
+		private void KakaoShareRewardGet(JObject request, JToken data)
+		{
+			string kind = ((string)request["type"]).ToLowerInvariant();
+			JToken limits = server.Definition("generalDefinition")["kakaoMsgQuota"];
+			string name = char.ToUpperInvariant(kind[0]) + kind.Substring(1);
+			var quota = (JObject)state["kakaoSendQuota"];
+			var info = (JObject)(quota[kind + "Info"] as JObject ?? (quota[kind + "Info"] = new JObject { ["sendMap"] = new JObject() }));
+			string friend = (string)request["kakaoId"] ?? "";
+			JToken last = info["sendMap"][friend];
+			if (Counted(info["cnt"]) >= (int)limits["daily" + name + "Quota"])
+			{
+				throw new Refusal(Refusal.NotEnough, "daily kakao quota used");
+			}
+			if (last != null && Time(last).AddMinutes((int)limits["same" + name + "QuotaMin"]) > DateTime.UtcNow)
+			{
+				throw new Refusal(Refusal.NotEnough, "sent to " + friend + " a short while ago");
+			}
+			info["sendMap"][friend] = Now();
+			info["cnt"] = Daily(info["cnt"]);
+			var shares = (JArray)server.Definition("rewardDefinition")["rewardByKakaoShare"];
+			JToken share = shares[DateTime.UtcNow.DayOfYear % shares.Count];
+			data["reward"] = null;
+			if (Counted(account["kakaoShareCntInfo"]) < (int)share["dayLimit"])
+			{
+				account["kakaoShareCntInfo"] = Daily(account["kakaoShareCntInfo"]);
+				data["reward"] = share["reward"];
+				Give(new JArray(share["reward"]));
+			}
+			data["kakaoShareCntInfo"] = account["kakaoShareCntInfo"]?.DeepClone();
+			data["kakaoSendQuota"] = quota.DeepClone();
+		}
+
+		// a DailyInitValue one more than counted today
+		private JObject Daily(JToken counted)
+		{
+			return new JObject { ["value"] = Counted(counted) + 1, ["lastDtm"] = Now(), ["dailyInitHour"] = null };
+		}
+
+		// a DailyInitValue's count today (DailyInitValue.GetCurrentValue: none when last counted on an earlier day)
+		private int Counted(JToken counted)
+		{
+			return counted == null || Day(Time(counted["lastDtm"])) != Day(DateTime.UtcNow) ? 0 : (int)counted["value"];
+		}
+
+		// the KST day of a UTC time, a day starting at the generalDefinition's dailyInitHour (Util.GetDayDiffBasedOnZeroKST)
+		private DateTime Day(DateTime utc)
+		{
+			return Kst(utc).AddHours(-(int)server.Definition("generalDefinition")["dailyInitHour"]).Date;
+		}
+
+		// the server's local (KST) time of a UTC time, as Util.GetServerLocalDateTime
+		private static DateTime Kst(DateTime utc)
+		{
+			return utc.AddMinutes(9 * 60);
+		}
+
+		// the template's roulettes added to the player's, once a day
+		private void FriendRouletteGet(JToken data)
+		{
+			var info = (JObject)(account["rouletteInfo"] ?? (account["rouletteInfo"] = new JObject { ["roulettes"] = new JObject() }));
+			if (info["lastGetDtm"] != null && Day(Time(info["lastGetDtm"])) == Day(DateTime.UtcNow))
+			{
+				throw new Refusal(Refusal.RewardNotExist, "roulettes got today");
+			}
+			var roulettes = (JObject)(info["roulettes"] ?? (info["roulettes"] = new JObject()));
+			foreach (JToken reward in (JArray)data["rewards"])
+			{
+				roulettes[(string)reward["param"][0]] = ((int?)roulettes[(string)reward["param"][0]] ?? 0) + (int)reward["param"][1];
+			}
+			info["lastGetDtm"] = Now();
+			info["sendableDtmMap"] = info["sendableDtmMap"] ?? new JObject();
+			data["rouletteInfo"] = info.DeepClone();
+		}
+
+		// one of the player's roulettes to a friend, who can be sent another from the next day's start
+		// (CRouletteInventory.GetNextRouletteAvailableTime: the generalDefinition's dailyInitHour)
+		private void FriendRoulettePresent(JObject request, JToken data)
+		{
+			string rId = (string)request["rId"];
+			string friend = (string)request["toAccountId"];
+			JObject info = account["rouletteInfo"] as JObject;
+			int have = (int?)info?["roulettes"]?[rId] ?? 0;
+			JToken sendable = info?["sendableDtmMap"]?[friend];
+			if (have < 1)
+			{
+				throw new Refusal(Refusal.NotEnough, "no roulette " + rId);
+			}
+			if (sendable != null && Time(sendable) > DateTime.UtcNow)
+			{
+				throw new Refusal(Refusal.NotEnough, "sent to " + friend + " today");
+			}
+			info["roulettes"][rId] = have - 1;
+			var map = (JObject)(info["sendableDtmMap"] as JObject ?? (info["sendableDtmMap"] = new JObject()));
+			int hour = (int)server.Definition("generalDefinition")["dailyInitHour"];
+			DateTime next = Day(DateTime.UtcNow).AddDays(1).AddHours(hour).AddMinutes(-9 * 60);
+			map[friend] = next.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture);
+			data["rouletteInfo"] = info.DeepClone();
+		}
+
+		// the reward of a message the server delivered (its rewardInfo), or of an SDK gift, once
+		private void MessengerRewardGet(JObject request, JToken data)
+		{
+			string id = (string)request["messengerRewardId"];
+			var given = (JObject)state["messengerRewards"];
+			JToken reward = given[id] ?? server.Gift((int?)request["seltariaId"] ?? 0);
+			if (reward == null || ((JArray)state["claimed"]).Any(c => (string)c == id))
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no reward " + id);
+			}
+			((JArray)state["claimed"]).Add(id);
+			given.Remove(id);
+			Give(new JArray(reward));
+			data["reward"] = reward.DeepClone();
+		}
+
+		// rewards of the messages a reply delivers, kept to be claimed
+		public void Deliver(JToken messages)
+		{
+			foreach (JToken info in messages.SelectTokens("$..rewardInfo").Where(i => i is JObject && i["reward"] is JObject))
+			{
+				// CMessengerRewardInfo.GetIdForReceiveReward
+				string id = ((int?)info["seltariaId"] ?? 0) < 1 ? (string)info["id"] : (string)info["seltariaId"];
+				state["messengerRewards"][id] = info["reward"].DeepClone();
+			}
+		}
+
+		// the attendance event's slot of the table for the days attended (rolling over), once a day
+		private void EventRewardGet(JObject request, JToken data)
+		{
+			if ((string)request["type"] != "attend")
+			{
+				Template(data);
+				return;
+			}
+			string eventId = (string)request["eventId"];
+			JArray table = server.Definition("eventDefinition")["attendReward"]?[eventId]?["table"] as JArray;
+			JObject attended = state["events"][eventId] as JObject;
+			if (table == null || (attended != null && Day(Time(attended["lastRecvDtm"])) == Day(DateTime.UtcNow)))
+			{
+				throw new Refusal(Refusal.RewardNotExist, "attendance received today");
+			}
+			int cnt = attended == null ? 0 : int.Parse((string)attended["cnt"]);
+			JToken slot = table[cnt % table.Count];
+			var reward = new JObject { ["type"] = slot["type"], ["param"] = slot["param"] };
+			Give(new JArray(reward));
+			attended = new JObject { ["id"] = attended?["id"] ?? server.NewId(), ["type"] = "attend", ["eventId"] = eventId, ["cnt"] = (cnt + 1).ToString(), ["lastRecvDtm"] = Now() };
+			state["events"][eventId] = attended;
+			data["rewards"] = new JArray(reward);
+			data["eventInfos"] = new JArray(attended.DeepClone());
+			data["rewardIdx"] = cnt % table.Count;
+		}
+
+		// the progress the template reports, kept with the rewards received so far
+		private void MissionUpdate(JToken data)
+		{
+			var kept = (JObject)state["missions"];
+			foreach (JProperty mission in ((JObject)data["missionInfo"]["map"]).Properties())
+			{
+				var progress = (JObject)(kept[mission.Name] ?? (kept[mission.Name] = new JObject { ["rewardCnt"] = 0 }));
+				progress["val"] = Math.Max((int?)progress["val"] ?? 0, (int)mission.Value["val"]);
+			}
+			data["missionInfo"] = new JObject { ["map"] = kept.DeepClone() };
+		}
+
+		// the rewards of the missions' phases their progress reached and not yet received; refused when there are none
+		private void MissionRewards(IEnumerable<string> keys, JToken data)
+		{
+			var missions = (JObject)server.Definition("missionDefinition")["missions"];
+			var rewards = new JArray();
+			foreach (string key in keys)
+			{
+				JObject progress = state["missions"][key] as JObject;
+				var phases = (JArray)missions[key]?["phases"];
+				while (progress != null && phases != null && (int)progress["rewardCnt"] < phases.Count && (int)progress["val"] >= (int)phases[(int)progress["rewardCnt"]]["mParam"])
+				{
+					foreach (JToken reward in phases[(int)progress["rewardCnt"]]["rewards"])
+					{
+						rewards.Add(reward.DeepClone());
+					}
+					progress["rewardCnt"] = (int)progress["rewardCnt"] + 1;
+				}
+			}
+			if (rewards.Count == 0)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no mission reward");
+			}
+			Give(rewards);
+			data["rewards"] = rewards;
+			data["missionInfo"] = new JObject { ["map"] = state["missions"].DeepClone() };
+		}
+
+		// one gacha ticket draws, at random, one of the kept slots not yet got
+		private void LuckyBoxShopItemPurchase(JToken data)
+		{
+			JToken box = state["luckyBoxes"][characterId];
+			var got = (JArray)box?["getIdxs"] ?? new JArray();
+			List<int> left = box == null ? new List<int>() : Enumerable.Range(0, box["slots"].Count()).Where(i => !got.Any(g => (int)g == i)).ToList();
+			if (left.Count == 0)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no lucky box slot left");
+			}
+			JObject delta = Delta();
+			Move(delta, "gachaTicket", -1);
+			int drawn = left[random.Next(left.Count)];
+			got.Add(drawn);
+			box["getIdxs"] = got;
+			var reward = (JObject)box["slots"][drawn].DeepClone();
+			if (reward["item"] is JObject item)
+			{
+				item["id"] = server.NewId();
+				item["characterId"] = characterId;
+			}
+			Give(new JArray(reward));
+			data["newItems"] = new JArray(reward);
+			data["getIdxs"] = got.DeepClone();
+			data["assetDeltaInfo"] = delta;
+		}
+
+		private static string Now()
+		{
+			return DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture);
 		}
 
 		// a new family of the player alone, for the familyDefinition's create cost; kept for FamilyInfoGet
@@ -184,6 +620,8 @@ namespace GameServer
 			kept["name"] = data["account"]["name"];
 			kept["energy"] = Energy();
 			data["account"] = kept;
+			data["missionInfo"] = new JObject { ["map"] = state["missions"].DeepClone() };
+			data["kakaoSendQuota"] = state["kakaoSendQuota"].DeepClone();
 		}
 
 		// shopItems: bought with their price currency; iapProducts: paid through billing, the gems and VIP exp given

@@ -48,23 +48,40 @@ namespace GameServer
 		private readonly System.Collections.Concurrent.ConcurrentDictionary<string, int> httpReceived = new System.Collections.Concurrent.ConcurrentDictionary<string, int>();
 
 		// what the jobs need kept between requests
-		private readonly JObject state = new JObject
+		private readonly JObject state = Fresh();
+
+		// the state of a new player
+		private static JObject Fresh()
 		{
-			["accountId"] = "local:1",
-			["accountName"] = "",
-			["sessionId"] = null,
-			["characters"] = new JArray(),
-			["items"] = new JObject(),      // characterId -> [CItem]
-			["materials"] = new JObject(),  // characterId -> [CMaterial]
-			["characterId"] = null,
-			["gender"] = "w",
-			["singleClearCounts"] = new JObject(),  // characterId -> {stagePK: clears}
-			["singleResetCounts"] = new JObject(),  // characterId -> {stagePK: clear-count resets}
-			["msgs"] = new JObject(),       // sender -> [CMessengerTalkElem] pushed to the player, until MessengerGetMsg reads them
-			["blocked"] = new JArray(),     // [CFriend] the player blocked in the messenger
-			["account"] = null,             // the CAccount the first Login gave, with its assets as the packets moved them
-			["families"] = new JObject(),   // familyId -> CFamily the player made
-		};
+			return new JObject
+			{
+				["accountId"] = "local:1",
+				["accountName"] = "",
+				["sessionId"] = null,
+				["characters"] = new JArray(),
+				["items"] = new JObject(),      // characterId -> [CItem]
+				["materials"] = new JObject(),  // characterId -> [CMaterial]
+				["characterId"] = null,
+				["gender"] = "w",
+				["singleClearCounts"] = new JObject(),  // characterId -> {stagePK: clears}
+				["singleResetCounts"] = new JObject(),  // characterId -> {stagePK: clear-count resets}
+				["msgs"] = new JObject(),       // sender -> [CMessengerTalkElem] pushed to the player, until MessengerGetMsg reads them
+				["blocked"] = new JArray(),     // [CFriend] the player blocked in the messenger
+				["account"] = null,             // the CAccount the first Login gave, with its assets as the packets moved them
+				["families"] = new JObject(),   // familyId -> CFamily the player made
+				["auditions"] = new JObject(),  // adId -> {characterId or rival id: {score, costumes}}
+				["auditionPlays"] = new JObject(),  // adId -> {characterId: plays}
+				["pictorials"] = new JObject(), // slot index -> {gender, jpg} the player's photos
+				["appraisals"] = new JArray(),  // [CPictorialAppraisal] the player made
+				["kakaoSendQuota"] = new JObject(), // CKakaoSendQuota
+				["messengerRewards"] = new JObject(),  // reward id -> CReward of a message delivered, until claimed
+				["claimed"] = new JArray(),     // reward ids claimed
+				["events"] = new JObject(),     // eventId -> SEventInfo
+				["missions"] = new JObject(),   // missionKey -> {val, rewardCnt}
+				["luckyBoxes"] = new JObject(), // characterId -> LuckyBoxSlots
+			};
+		}
+
 		private int nextId = 1;
 		private readonly string stateFile;
 		private readonly Ledger ledger;
@@ -128,6 +145,7 @@ namespace GameServer
 				{
 					var unread = (JArray)(state["msgs"][(string)data["sender"]] ?? (state["msgs"][(string)data["sender"]] = new JArray()));
 					unread.Add(data["talkElem"].DeepClone());
+					ledger.Deliver(data);
 				}
 			}
 			tcp.PushAll(name, data);
@@ -173,6 +191,21 @@ namespace GameServer
 					string text = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
 					body = Encoding.UTF8.GetBytes(Answer(path.Substring(5), text, context.Request.Headers["X-Session"]).ToString(Formatting.None));
 				}
+				else if (path.StartsWith("/pictorial/") && path.Split('/').Length == 4)
+				{
+					// /pictorial/{accountId}/{index}.jpg
+					string[] parts = path.Split('/');
+					lock (stateLock)
+					{
+						body = ledger.Photo(Uri.UnescapeDataString(parts[2]), Path.GetFileNameWithoutExtension(parts[3]));
+					}
+					type = "image/jpeg";
+					if (body == null)
+					{
+						status = 404;
+						body = Encoding.UTF8.GetBytes("not found");
+					}
+				}
 				else if (path.StartsWith("/asset_bundle/"))
 				{
 					body = AssetBundleFile(Uri.UnescapeDataString(path.Substring("/asset_bundle/".Length)));
@@ -217,6 +250,18 @@ namespace GameServer
 		internal JObject Definition(string name)
 		{
 			return JObject.Parse(File.ReadAllText(DataPath("definitions", name + ".json")));
+		}
+
+		// the reward of the SDK's gift or coupon of that serial number (the SDK stand-in's sdkdata.json beside the program)
+		internal JToken Gift(int sn)
+		{
+			string file = Path.Combine(AppContext.BaseDirectory, "sdkdata.json");
+			if (sn < 1 || !File.Exists(file))
+			{
+				return null;
+			}
+			JObject sdk = JObject.Parse(File.ReadAllText(file));
+			return sdk["gifts"].Concat(((JObject)sdk["coupons"]).Properties().Select(p => p.Value)).FirstOrDefault(g => (int)g["sn"] == sn)?["reward"];
 		}
 
 		// a new id in the ObjectId form the game reads dates from: 8 hex digits of the UTC seconds, then 16 of a counter
@@ -327,16 +372,9 @@ namespace GameServer
 				case "Login":
 					if (request["accountId"] != null && (string)request["accountId"] != (string)state["accountId"])
 					{
+						state.RemoveAll();
+						Fresh().Properties().ToList().ForEach(p => state.Add(p.Name, p.Value));
 						state["accountId"] = request["accountId"];
-						state["accountName"] = "";
-						state["characters"] = new JArray();
-						state["items"] = new JObject();
-						state["materials"] = new JObject();
-						state["characterId"] = null;
-						state["msgs"] = new JObject();
-						state["blocked"] = new JArray();
-						state["account"] = null;
-						state["families"] = new JObject();
 					}
 					state["sessionId"] = Guid.NewGuid().ToString("N");
 					break;
@@ -435,6 +473,10 @@ namespace GameServer
 				data["msgs"] = unread;
 				((JObject)state["msgs"]).Remove((string)request["friendId"]);
 			}
+			if (packetName == "MessengerGetMsg")
+			{
+				ledger.Deliver(data);
+			}
 			if (packetName == "MessengerBlockUser")
 			{
 				((JArray)state["blocked"]).Add(new JObject { ["id"] = request["accountId"] });
@@ -458,7 +500,7 @@ namespace GameServer
 				return;
 			}
 			// rewards of costumes and materials go into the bag (CReward: type, param [id, cnt], item)
-			foreach (JToken reward in data.SelectTokens("$..rewards[*]").Concat(data.SelectTokens("$..rewards[*][*]")).ToList())
+			foreach (JToken reward in data.SelectTokens("$..rewards[*]").Concat(data.SelectTokens("$..rewards[*][*]")).Concat(data.SelectTokens("$..newItems[*]")).ToList())
 			{
 				if (!(reward is JObject))
 				{

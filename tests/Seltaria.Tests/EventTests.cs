@@ -106,6 +106,10 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
 			Assert.Equal(MissionState.Completed, GameData.MissionInfo.GetMissionState("grow_01").state);
 			Assert.Equal(0, GameData.MissionInfo.GetAvailableMissionRewardCnt());
+			// nothing left to receive: refused
+			ErrorCode refused = ErrorCode.None;
+			new Packet.MissionRewardGetAll(CMissionDefinition.MissionTabType.grow).Send(r => { }, (ec, em) => { refused = ec; return true; });
+			Assert.True(Game.RunUntil(() => refused == ErrorCode.RewardNotExist, 10), "received twice");
 		}
 
 		// J37: the ranking asked on open lists the ranker, shows my rank (none) and the first ranker in her clothes;

@@ -62,7 +62,7 @@ namespace Seltaria.Tests
 				["talkElem"] = new JObject
 				{
 					["speaker"] = friend.id, ["msg"] = "A gift for you", ["time"] = Util.GetCurrentJavascriptTimestamp(),
-					["rewardInfo"] = new JObject { ["id"] = "mr1", ["reward"] = new JObject { ["type"] = "money", ["param"] = new JArray(100) } },
+					["rewardInfo"] = new JObject { ["id"] = "mr1", ["reward"] = new JObject { ["type"] = "money", ["param"] = new JArray(250) } },
 				},
 			});
 			Assert.True(Game.RunUntil(() => ((CMessengerTalkElem)talks[talks.Count - 1]).rewardInfo != null, 10), "friend's message not shown");
@@ -74,8 +74,12 @@ namespace Seltaria.Tests
 			Shown<MessengerTalkListItemContext>(talks, talks.Count - 1)._rewardReceiveBtn.onClick.Invoke();
 			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(gift.rewardInfo.isReceived);
-			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
+			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 250, 10), "reward not applied");
 			Assert.True(Game.RunUntil(() => Game.server.HttpReceived("/api/MessengerSendMsg") == sent + 2, 10), "no thanks sent");
+			// the message's reward is claimed once
+			ErrorCode again = ErrorCode.None;
+			new Packet.MessengerRewardGet("mr1", gift.rewardInfo).Send(r => { }, (ec, em) => { again = ec; return true; });
+			Assert.True(Game.RunUntil(() => again == ErrorCode.RewardNotExist, 10), "claimed twice");
 
 			talk.OnClickBlock();
 			Game.Appeared<MessageBoxPanel>().OnClickButton0();
@@ -115,6 +119,11 @@ namespace Seltaria.Tests
 			Assert.Equal(5001, gift.rewardInfo.seltariaId);
 			Assert.Equal(RewardType.gem, gift.rewardInfo.reward.type);
 			Assert.True(gift.IsRewardReceivable());
+			// claimed, the gift gives its own reward
+			CReward got = null;
+			new Packet.MessengerRewardGet(gift.rewardInfo.GetIdForReceiveReward(), gift.rewardInfo).Send(r => got = r.reward);
+			Assert.True(Game.RunUntil(() => got != null, 10), "gift not claimed");
+			Assert.Equal(gift.rewardInfo.reward.param, got.param);
 		}
 	}
 }

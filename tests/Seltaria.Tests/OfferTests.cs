@@ -80,15 +80,17 @@ namespace Seltaria.Tests
 			panel.OnClickGachaPurchase();
 			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.Equal(2, GameData.Account.gachaTicket);
-			Assert.True(GameData.Character.luckyBoxSlots.Value.AlreadyGet(0));
-			Assert.True(GameData.Items.HaveItemByItemId("w_ub_02"));
+			// the slot drawn is got, and what it holds is given
+			int drawn = GameData.Character.luckyBoxSlots.Value.getIdxs[0];
+			CReward slot = GameData.Character.luckyBoxSlots.Value.slots[drawn];
+			Assert.True(slot.type != RewardType.costume || GameData.Items.HaveItemByItemId((string)slot.param[0]));
 
 			int updates = Sent("LuckyBoxSlotUpdate");
 			CloseReward();
 			Game.Appeared<LuckyBoxShopPanel>();
 			panel.OnClickRefresh();
 			Confirm();
-			Assert.True(Game.RunUntil(() => Sent("LuckyBoxSlotUpdate") > updates && !GameData.Character.luckyBoxSlots.Value.AlreadyGet(0), 10), "not refreshed");
+			Assert.True(Game.RunUntil(() => Sent("LuckyBoxSlotUpdate") > updates && !GameData.Character.luckyBoxSlots.Value.AlreadyGet(drawn), 10), "not refreshed");
 			Assert.Equal(0, GameData.Account.GetLuckyBoxFreeRefreshCnt());
 		}
 

@@ -77,5 +77,37 @@ namespace Seltaria.Tests
 			Assert.Equal(ST.Get("titleAutoClearNotAvailable"), Game.Appeared<MessageBoxPanel>(20f).Title);
 			Assert.Equal(sent, Game.server.HttpReceived("/api/SingleModeStageAutoClear"));
 		}
+
+		// J25: each entry (AuditionMyBagPanel's packet) counts a play and faces five other entrants; a play's score places the
+		// character among them; the definition's plays used up, the next entry is refused
+		[Fact]
+		public void AuditionPlaysAreCountedAndRanked()
+		{
+			Game.Enter();
+			string adId = Def.auditionDefinition.GetCurrentAuditionId(Gender.w);
+			var ids = new List<string> { GameData.Character.id };
+			for (int i = 1; i <= Def.auditionDefinition.playCnt; i++)
+			{
+				Packet.AuditionEnter.ReceiveData entered = null;
+				new Packet.AuditionEnter(adId, new List<string>(), new List<string>()).Send(r => entered = r);
+				Assert.True(Game.RunUntil(() => entered != null, 10f), "not entered");
+				Assert.Equal(5, entered.otherCostumesList.Count);
+				int plays = i;
+				new Packet.AuditionPlayCntGet(ids, adId, null).Send();
+				Assert.True(Game.RunUntil(() => GameData.AuditionPlayCntMap != null && GameData.AuditionPlayCntMap.GetValueOrDefault(ids[0]) == plays, 10f), "plays not counted");
+			}
+			Packet.AuditionClear.ReceiveData low = null, high = null;
+			new Packet.AuditionClear(adId, 0, new List<string>()).Send(r => low = r);
+			Assert.True(Game.RunUntil(() => low != null, 10f), "no clear");
+			Assert.Equal(6, low.totalCnt);
+			new Packet.AuditionClear(adId, 1000000, new List<string>()).Send(r => high = r);
+			Assert.True(Game.RunUntil(() => high != null, 10f), "no clear");
+			Assert.Equal(1, high.rank);
+			Assert.True(low.rank > high.rank);
+
+			ErrorCode refused = ErrorCode.None;
+			new Packet.AuditionEnter(adId, new List<string>(), new List<string>()).Send(r => { }, (ec, em) => { refused = ec; return true; });
+			Assert.True(Game.RunUntil(() => refused != ErrorCode.None, 10f), "a play past the count was not refused");
+		}
 	}
 }
