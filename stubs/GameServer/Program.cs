@@ -48,35 +48,60 @@ namespace GameServer
 		private readonly System.Collections.Concurrent.ConcurrentDictionary<string, int> httpReceived = new System.Collections.Concurrent.ConcurrentDictionary<string, int>();
 
 		// what the jobs need kept between requests
-		private readonly JObject state = new JObject
-		{
-			["accountId"] = "local:1",
-			["accountName"] = "",
-			["sessionId"] = null,
-			["characters"] = new JArray(),
-			["items"] = new JObject(),      // characterId -> [CItem]
-			["materials"] = new JObject(),  // characterId -> [CMaterial]
-			["characterId"] = null,
-			["gender"] = "w",
-			["singleClearCounts"] = new JObject(),  // characterId -> {stagePK: clears}
-			["singleResetCounts"] = new JObject(),  // characterId -> {stagePK: clear-count resets}
-			["msgs"] = new JObject(),       // sender -> [CMessengerTalkElem] pushed to the player, until MessengerGetMsg reads them
-			["blocked"] = new JArray(),     // [CFriend] the player blocked in the messenger
-		};
-		private int nextId = 1;
+		private readonly JObject state = Fresh();
 
-		private Server(int httpPort, int tcpPort, string dataDir)
+		// the state of a new player
+		private static JObject Fresh()
+		{
+			return new JObject
+			{
+				["accountId"] = "local:1",
+				["accountName"] = "",
+				["sessionId"] = null,
+				["characters"] = new JArray(),
+				["items"] = new JObject(),      // characterId -> [CItem]
+				["materials"] = new JObject(),  // characterId -> [CMaterial]
+				["characterId"] = null,
+				["gender"] = "w",
+				["singleClearCounts"] = new JObject(),  // characterId -> {stagePK: clears}
+				["singleResetCounts"] = new JObject(),  // characterId -> {stagePK: clear-count resets}
+				["msgs"] = new JObject(),       // sender -> [CMessengerTalkElem] pushed to the player, until MessengerGetMsg reads them
+				["blocked"] = new JArray(),     // [CFriend] the player blocked in the messenger
+				["account"] = null,             // the CAccount the first Login gave, with its assets as the packets moved them
+				["families"] = new JObject(),   // familyId -> CFamily the player made
+				["auditions"] = new JObject(),  // adId -> {characterId or rival id: {score, costumes}}
+				["auditionPlays"] = new JObject(),  // adId -> {characterId: plays}
+				["pictorials"] = new JObject(), // slot index -> {gender, jpg} the player's photos
+				["appraisals"] = new JArray(),  // [CPictorialAppraisal] the player made
+				["kakaoSendQuota"] = new JObject(), // CKakaoSendQuota
+				["messengerRewards"] = new JObject(),  // reward id -> CReward of a message delivered, until claimed
+				["claimed"] = new JArray(),     // reward ids claimed
+				["events"] = new JObject(),     // eventId -> SEventInfo
+				["missions"] = new JObject(),   // missionKey -> {val, rewardCnt}
+				["luckyBoxes"] = new JObject(), // characterId -> LuckyBoxSlots
+			};
+		}
+
+		private int nextId = 1;
+		private readonly string stateFile;
+		private readonly Ledger ledger;
+
+		private Server(int httpPort, int tcpPort, string dataDir, string stateFile)
 		{
 			this.httpPort = httpPort;
 			this.tcpPort = tcpPort;
 			this.dataDir = dataDir;
+			this.stateFile = stateFile;
 			tcp = new TcpLink(this, tcpPort);
+			ledger = new Ledger(this, state);
+			Load();
 		}
 
 		// Starts the server in this process on the given loopback ports (tcpPort 0: httpPort + 1); Dispose or Stop ends it.
-		public static Server Start(int httpPort, int tcpPort = 0, string dataDir = null)
+		// stateFile: where the state is kept between runs (none: it lasts as long as the server)
+		public static Server Start(int httpPort, int tcpPort = 0, string dataDir = null, string stateFile = null)
 		{
-			var server = new Server(httpPort, tcpPort > 0 ? tcpPort : httpPort + 1, dataDir ?? Path.Combine(AppContext.BaseDirectory, "data"));
+			var server = new Server(httpPort, tcpPort > 0 ? tcpPort : httpPort + 1, dataDir ?? Path.Combine(AppContext.BaseDirectory, "data"), stateFile);
 			server.http.Prefixes.Add("http://127.0.0.1:" + httpPort + "/");
 			server.http.Start();
 			server.tcp.Start();
@@ -120,6 +145,7 @@ namespace GameServer
 				{
 					var unread = (JArray)(state["msgs"][(string)data["sender"]] ?? (state["msgs"][(string)data["sender"]] = new JArray()));
 					unread.Add(data["talkElem"].DeepClone());
+					ledger.Deliver(data);
 				}
 			}
 			tcp.PushAll(name, data);
@@ -165,6 +191,21 @@ namespace GameServer
 					string text = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
 					body = Encoding.UTF8.GetBytes(Answer(path.Substring(5), text, context.Request.Headers["X-Session"]).ToString(Formatting.None));
 				}
+				else if (path.StartsWith("/pictorial/") && path.Split('/').Length == 4)
+				{
+					// /pictorial/{accountId}/{index}.jpg
+					string[] parts = path.Split('/');
+					lock (stateLock)
+					{
+						body = ledger.Photo(Uri.UnescapeDataString(parts[2]), Path.GetFileNameWithoutExtension(parts[3]));
+					}
+					type = "image/jpeg";
+					if (body == null)
+					{
+						status = 404;
+						body = Encoding.UTF8.GetBytes("not found");
+					}
+				}
 				else if (path.StartsWith("/asset_bundle/"))
 				{
 					body = AssetBundleFile(Uri.UnescapeDataString(path.Substring("/asset_bundle/".Length)));
@@ -205,6 +246,55 @@ namespace GameServer
 			return Path.Combine(new[] { dataDir }.Concat(parts).ToArray());
 		}
 
+		// a definition table the server serves (data/definitions/{name}.json)
+		internal JObject Definition(string name)
+		{
+			return JObject.Parse(File.ReadAllText(DataPath("definitions", name + ".json")));
+		}
+
+		// the reward of the SDK's gift or coupon of that serial number (the SDK stand-in's sdkdata.json beside the program)
+		internal JToken Gift(int sn)
+		{
+			string file = Path.Combine(AppContext.BaseDirectory, "sdkdata.json");
+			if (sn < 1 || !File.Exists(file))
+			{
+				return null;
+			}
+			JObject sdk = JObject.Parse(File.ReadAllText(file));
+			return sdk["gifts"].Concat(((JObject)sdk["coupons"]).Properties().Select(p => p.Value)).FirstOrDefault(g => (int)g["sn"] == sn)?["reward"];
+		}
+
+		// a new id in the ObjectId form the game reads dates from: 8 hex digits of the UTC seconds, then 16 of a counter
+		internal string NewId()
+		{
+			return DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString("x8") + (nextId++).ToString("x16");
+		}
+
+		// the state of the last run, when a state file was given and holds one
+		private void Load()
+		{
+			if (stateFile == null || !File.Exists(stateFile))
+			{
+				return;
+			}
+			JObject kept = JObject.Parse(File.ReadAllText(stateFile));
+			foreach (JProperty p in ((JObject)kept["state"]).Properties())
+			{
+				state[p.Name] = p.Value;
+			}
+			state["sessionId"] = null;
+			nextId = (int)kept["nextId"];
+		}
+
+		private void Save()
+		{
+			if (stateFile != null)
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(stateFile)));
+				File.WriteAllText(stateFile, new JObject { ["state"] = state, ["nextId"] = nextId }.ToString());
+			}
+		}
+
 		// {"errorCode":0,"errorMessage":null,"now":ms,"data":{...}} for one HTTP packet;
 		// a packet other than Login carrying another session id than the last Login gave is answered AuthorizeFail (2)
 		public JObject Answer(string packetName, string requestJson, string sessionId = null)
@@ -223,11 +313,24 @@ namespace GameServer
 				{
 					return new JObject { ["errorCode"] = 2, ["errorMessage"] = "session expired", ["now"] = now, ["data"] = null };
 				}
-				Before(packetName, request);
-				Dictionary<string, JToken> values = Values(request);
-				Players.AddValues(DataPath("players.json"), packetName, request, values);	// the other players a friend, messenger or family packet draws from
-				data = packetName == "DefinitionGet" ? DefinitionChanges(request) : Fill(JToken.Parse(File.ReadAllText(template)), values);
-				After(packetName, request, data);
+				// a packet the real server would refuse leaves the state as it was
+				var was = (JObject)state.DeepClone();
+				try
+				{
+					Before(packetName, request);
+					Dictionary<string, JToken> values = Values(request);
+					Players.AddValues(DataPath("players.json"), packetName, request, values);	// the other players a friend, messenger or family packet draws from
+					data = packetName == "DefinitionGet" ? DefinitionChanges(request) : Fill(JToken.Parse(File.ReadAllText(template)), values);
+					ledger.Apply(packetName, request, data);
+					After(packetName, request, data);
+				}
+				catch (Refusal refusal)
+				{
+					state.RemoveAll();
+					was.Properties().ToList().ForEach(p => state.Add(p.Name, p.Value));
+					return new JObject { ["errorCode"] = refusal.errorCode, ["errorMessage"] = refusal.Message, ["now"] = now, ["data"] = null };
+				}
+				Save();
 			}
 			return new JObject { ["errorCode"] = 0, ["errorMessage"] = null, ["now"] = now, ["data"] = data };
 		}
@@ -271,14 +374,9 @@ namespace GameServer
 				case "Login":
 					if (request["accountId"] != null && (string)request["accountId"] != (string)state["accountId"])
 					{
+						state.RemoveAll();
+						Fresh().Properties().ToList().ForEach(p => state.Add(p.Name, p.Value));
 						state["accountId"] = request["accountId"];
-						state["accountName"] = "";
-						state["characters"] = new JArray();
-						state["items"] = new JObject();
-						state["materials"] = new JObject();
-						state["characterId"] = null;
-						state["msgs"] = new JObject();
-						state["blocked"] = new JArray();
 					}
 					state["sessionId"] = Guid.NewGuid().ToString("N");
 					break;
@@ -347,7 +445,7 @@ namespace GameServer
 				var items = new JArray();
 				foreach (JToken costume in (request["costumeIds"] as JArray) ?? new JArray())
 				{
-					items.Add(new JObject { ["id"] = "it" + nextId++, ["characterId"] = characterId, ["itemId"] = costume, ["cnt"] = 1 });
+					items.Add(new JObject { ["id"] = NewId(), ["characterId"] = characterId, ["itemId"] = costume, ["cnt"] = 1 });
 				}
 				// what a new character starts with beside its dresses (data/newCharacter.json: items, materials)
 				string start = DataPath("newCharacter.json");
@@ -355,11 +453,11 @@ namespace GameServer
 				var materials = new JArray();
 				foreach (JObject item in (given["items"] as JArray) ?? new JArray())
 				{
-					items.Add(new JObject(item) { ["id"] = "it" + nextId++, ["characterId"] = characterId });
+					items.Add(new JObject(item) { ["id"] = NewId(), ["characterId"] = characterId });
 				}
 				foreach (JObject material in (given["materials"] as JArray) ?? new JArray())
 				{
-					materials.Add(new JObject(material) { ["id"] = "mt" + nextId++, ["characterId"] = characterId });
+					materials.Add(new JObject(material) { ["id"] = NewId(), ["characterId"] = characterId });
 				}
 				state["items"][characterId] = items;
 				state["materials"][characterId] = materials;
@@ -379,6 +477,10 @@ namespace GameServer
 			{
 				data["msgs"] = unread;
 				((JObject)state["msgs"]).Remove((string)request["friendId"]);
+			}
+			if (packetName == "MessengerGetMsg")
+			{
+				ledger.Deliver(data);
 			}
 			if (packetName == "MessengerBlockUser")
 			{
@@ -403,7 +505,7 @@ namespace GameServer
 				return;
 			}
 			// rewards of costumes and materials go into the bag (CReward: type, param [id, cnt], item)
-			foreach (JToken reward in data.SelectTokens("$..rewards[*]").Concat(data.SelectTokens("$..rewards[*][*]")).ToList())
+			foreach (JToken reward in data.SelectTokens("$..rewards[*]").Concat(data.SelectTokens("$..rewards[*][*]")).Concat(data.SelectTokens("$..newItems[*]")).ToList())
 			{
 				if (!(reward is JObject))
 				{
@@ -426,7 +528,7 @@ namespace GameServer
 				}
 				else
 				{
-					bag.Add(reward["item"] is JObject item ? item.DeepClone() : new JObject { ["id"] = "it" + nextId++, ["characterId"] = characterId, [key] = param[0], ["cnt"] = param.Count > 1 ? (int)param[1] : 1 });
+					bag.Add(reward["item"] is JObject item ? item.DeepClone() : new JObject { ["id"] = NewId(), ["characterId"] = characterId, [key] = param[0], ["cnt"] = param.Count > 1 ? (int)param[1] : 1 });
 				}
 			}
 		}

@@ -176,9 +176,13 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
 			Assert.Equal(MissionState.Completed, GameData.MissionInfo.GetMissionState("grow_01").state);
 			Assert.Equal(0, GameData.MissionInfo.GetAvailableMissionRewardCnt());
+			// nothing left to receive: refused
+			ErrorCode refused = ErrorCode.None;
+			new Packet.MissionRewardGetAll(CMissionDefinition.MissionTabType.grow).Send(r => { }, (ec, em) => { refused = ec; return true; });
+			Assert.True(Game.RunUntil(() => refused == ErrorCode.RewardNotExist, 10), "received twice");
 		}
 
-		// J37: the ranking asked on open lists the ranker, shows my rank and the first ranker in her clothes;
+		// J37: the ranking asked on open lists the ranker, shows my rank (none) and the first ranker in her clothes;
 		// show-clothes lists what she wears
 		[Fact]
 		public void RankingListsRankersAndShowsARankersClothes()
@@ -195,7 +199,8 @@ namespace Seltaria.Tests
 			var ranker = (RankingListItemContext.DataPrototype)rankers[0];
 			Assert.Equal("Ranker", ranker.name);
 			Assert.True(ranker.isSelect);
-			Assert.Contains("3", Game.Field<Text>(panel, "_textMyRanking").text);
+			// a new player is not among the ranked rows: no rank of theirs
+			Assert.Equal(string.Format(ST.Get("formatMyRanking"), "-"), Game.Field<Text>(panel, "_textMyRanking").text);
 
 			panel.OnClickShowClothes();
 			var clothes = Game.Field<ListItemSource>(Game.Appeared<CostumeViewDialog>(), "items");

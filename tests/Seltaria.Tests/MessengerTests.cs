@@ -72,7 +72,7 @@ namespace Seltaria.Tests
 			Assert.Equal("Hello Bo", mine.msg);
 			Assert.True(mine.IsMe());
 
-			var gift = PushReward(friend, talks, "A gift for you", new JObject { ["type"] = "money", ["param"] = new JArray(100) });
+			var gift = PushReward(friend, talks, "A gift for you", new JObject { ["type"] = "money", ["param"] = new JArray(250) });
 			Assert.Equal("A gift for you", gift.msg);
 			Assert.Equal(0, MessengerManager.GetNewMsgCntByFriendId(friend.id));
 
@@ -80,8 +80,12 @@ namespace Seltaria.Tests
 			Shown<MessengerTalkListItemContext>(talks, talks.Count - 1)._rewardReceiveBtn.onClick.Invoke();
 			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(gift.rewardInfo.isReceived);
-			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
+			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 250, 10), "reward not applied");
 			Assert.True(Game.RunUntil(() => Game.server.HttpReceived("/api/MessengerSendMsg") == sent + 2, 10), "no thanks sent");
+			// the message's reward is claimed once
+			ErrorCode again = ErrorCode.None;
+			new Packet.MessengerRewardGet(gift.rewardInfo.GetIdForReceiveReward(), gift.rewardInfo).Send(r => { }, (ec, em) => { again = ec; return true; });
+			Assert.True(Game.RunUntil(() => again == ErrorCode.RewardNotExist, 10), "claimed twice");
 
 			talk.OnClickBlock();
 			Game.Appeared<MessageBoxPanel>().OnClickButton0();
@@ -168,9 +172,12 @@ namespace Seltaria.Tests
 			Assert.Equal(RewardType.gem, gift.rewardInfo.reward.type);
 			Assert.True(gift.IsRewardReceivable());
 
+			// claimed, the gift gives its own reward and is consumed
+			int gem = GameData.Account.gem;
 			Shown<MessengerTalkListItemContext>(talks, talks.Count - 1)._rewardReceiveBtn.onClick.Invoke();
 			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(gift.rewardInfo.isReceived);
+			Assert.True(Game.RunUntil(() => GameData.Account.gem == gem + Convert.ToInt32(gift.rewardInfo.reward.param[0]), 10), "gift's own reward not given");
 			Assert.True(Game.RunUntil(() => !GameData.SeltariaGiftInventory.HasSeltariaGiftById(5001), 10), "gift still offered");
 		}
 	}

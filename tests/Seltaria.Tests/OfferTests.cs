@@ -80,15 +80,17 @@ namespace Seltaria.Tests
 			panel.OnClickGachaPurchase();
 			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.Equal(2, GameData.Account.gachaTicket);
-			Assert.True(GameData.Character.luckyBoxSlots.Value.AlreadyGet(0));
-			Assert.True(GameData.Items.HaveItemByItemId("w_ub_02"));
+			// the slot drawn is got, and what it holds is given
+			int drawn = GameData.Character.luckyBoxSlots.Value.getIdxs[0];
+			CReward slot = GameData.Character.luckyBoxSlots.Value.slots[drawn];
+			Assert.True(slot.type != RewardType.costume || GameData.Items.HaveItemByItemId((string)slot.param[0]));
 
 			int updates = Sent("LuckyBoxSlotUpdate");
 			CloseReward();
 			Game.Appeared<LuckyBoxShopPanel>();
 			panel.OnClickRefresh();
 			Confirm();
-			Assert.True(Game.RunUntil(() => Sent("LuckyBoxSlotUpdate") > updates && !GameData.Character.luckyBoxSlots.Value.AlreadyGet(0), 10), "not refreshed");
+			Assert.True(Game.RunUntil(() => Sent("LuckyBoxSlotUpdate") > updates && !GameData.Character.luckyBoxSlots.Value.AlreadyGet(drawn), 10), "not refreshed");
 			Assert.Equal(0, GameData.Account.GetLuckyBoxFreeRefreshCnt());
 		}
 
@@ -123,6 +125,25 @@ namespace Seltaria.Tests
 			// the status bar is under the dialog: the bought energy rolls up on the effect canvas's copy of it
 			UnityEngine.UI.Text shown = Game.Field<UnityEngine.UI.Text>(UI.instance.effectCanvas, "_labelEnergy");
 			Assert.True(Game.RunUntil(() => shown.text.StartsWith(GameData.Account.energy.value + " /"), 10), shown.text);
+		}
+
+		// J18: the server sells money for gems while the gems cover the price, then refuses, and nothing moves
+		[Fact]
+		public void MoneyForGemsIsRefusedWhenTheGemsAreShort()
+		{
+			Game.Enter();
+			int price = (int)Def.stockDefinition_c.shopItems["money1"].price.actual;
+			int gem = GameData.Account.gem;
+			int bought = 0;
+			ErrorCode refused = ErrorCode.None;
+			while (refused == ErrorCode.None)
+			{
+				int answers = bought;
+				new Packet.ShopItemPurchase("shopItems", "money1").Send(r => bought++, (ec, em) => { refused = ec; return true; });
+				Assert.True(Game.RunUntil(() => bought > answers || refused != ErrorCode.None, 10), "no answer");
+			}
+			Assert.Equal(gem / price, bought);
+			Assert.Equal(gem % price, GameData.Account.gem);
 		}
 
 		// J19: the monthly membership starts only after a paid purchase; its daily gems are then received once

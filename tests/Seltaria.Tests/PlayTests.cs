@@ -55,12 +55,15 @@ namespace Seltaria.Tests
 			Game.Enter();
 			// the stage cleared, then played five times (FashionShowMyBagPanel.OnClickOK's packet)
 			new Packet.SingleModeStageClear(1, 1, 1, 3, null).Send();
+			int energy = GameData.Account.energy.UpdateValueLastUpdateTime().value;
 			for (int i = 1; i <= 5; i++)
 			{
 				new Packet.SingleModeStageEnter(1, 1, 1, new List<string>()).Send();
 				int plays = i;
 				Assert.True(Game.RunUntil(() => GameData.GetSingleModeStageClearCount(1, 1, 1) == plays, 10f), "stage not played out");
 			}
+			// each play took the stage's energy cost
+			Assert.Equal(energy - 5 * Def.generalDefinition.energy.energyCostSingleMode, GameData.Account.energy.value);
 			UI.Appear<SingleModeStageEnterDialog>(p => p.Init(1, 1, 1, false));
 			SingleModeStageEnterDialog enter = Game.Appeared<SingleModeStageEnterDialog>(20f);
 
@@ -90,6 +93,38 @@ namespace Seltaria.Tests
 			menu.OnClickContest();
 			Assert.True(Game.RunUntil(() => ContestGameData.instance.Proto != null, 20f), "no contest loaded");
 			Assert.Same(Def.contestDefinition.GetCurrentAppliedContestInfo(GameData.Account.GetCurrentCotestInfo().appliedDtm), ContestGameData.instance.Proto);
+		}
+
+		// J25: each entry (AuditionMyBagPanel's packet) counts a play and faces five other entrants; a play's score places the
+		// character among them; the definition's plays used up, the next entry is refused
+		[Fact]
+		public void AuditionPlaysAreCountedAndRanked()
+		{
+			Game.Enter();
+			string adId = Def.auditionDefinition.GetCurrentAuditionId(Gender.w);
+			var ids = new List<string> { GameData.Character.id };
+			for (int i = 1; i <= Def.auditionDefinition.playCnt; i++)
+			{
+				Packet.AuditionEnter.ReceiveData entered = null;
+				new Packet.AuditionEnter(adId, new List<string>(), new List<string>()).Send(r => entered = r);
+				Assert.True(Game.RunUntil(() => entered != null, 10f), "not entered");
+				Assert.Equal(5, entered.otherCostumesList.Count);
+				int plays = i;
+				new Packet.AuditionPlayCntGet(ids, adId, null).Send();
+				Assert.True(Game.RunUntil(() => GameData.AuditionPlayCntMap != null && GameData.AuditionPlayCntMap.GetValueOrDefault(ids[0]) == plays, 10f), "plays not counted");
+			}
+			Packet.AuditionClear.ReceiveData low = null, high = null;
+			new Packet.AuditionClear(adId, 0, new List<string>()).Send(r => low = r);
+			Assert.True(Game.RunUntil(() => low != null, 10f), "no clear");
+			Assert.Equal(6, low.totalCnt);
+			new Packet.AuditionClear(adId, 1000000, new List<string>()).Send(r => high = r);
+			Assert.True(Game.RunUntil(() => high != null, 10f), "no clear");
+			Assert.Equal(1, high.rank);
+			Assert.True(low.rank > high.rank);
+
+			ErrorCode refused = ErrorCode.None;
+			new Packet.AuditionEnter(adId, new List<string>(), new List<string>()).Send(r => { }, (ec, em) => { refused = ec; return true; });
+			Assert.True(Game.RunUntil(() => refused != ErrorCode.None, 10f), "a play past the count was not refused");
 		}
 	}
 }
