@@ -78,6 +78,12 @@ namespace UnityEngine
 				if (given.TryGetValue(f.Name, out v) && v.ValueKind == JsonValueKind.Object)
 					Shape(Cloner.TransformOf((Object)f.GetValue(owner)).gameObject, v, depth, path);
 			}
+			// "/a/b": a child of the script's own object
+			foreach (KeyValuePair<string, JsonElement> p in given)
+			{
+				if (p.Key.StartsWith("/"))
+					ShapeChildren(owner.transform, p.Key.Substring(1).Split('/'), 0, p.Value, depth, path);
+			}
 		}
 
 		// a blank part as the prefab has it: "active" its active state, "/a/b" a child under it (shaped in turn),
@@ -93,10 +99,7 @@ namespace UnityEngine
 				}
 				if (p.Name.StartsWith("/"))
 				{
-					Transform t = part.transform;
-					foreach (string name in p.Name.Substring(1).Split('/'))
-						t = t.Find(name) ?? Child(t, name).transform;
-					Shape(t.gameObject, p.Value, depth, path);
+					ShapeChildren(part.transform, p.Name.Substring(1).Split('/'), 0, p.Value, depth, path);
 					continue;
 				}
 				Type type = PrefabValues.ComponentType(p.Name);
@@ -104,6 +107,23 @@ namespace UnityEngine
 				if (SerializedFields.IsEngineType(type))
 					continue;
 				Fill(c, PrefabValues.Add(new Dictionary<string, JsonElement>(), p.Value), depth + 1, path);
+			}
+		}
+
+		// the children a path names from names[i] on (made if missing), each shaped; "a*3" names a0, a1 and a2 (a row of like parts)
+		static void ShapeChildren(Transform parent, string[] names, int i, JsonElement shape, int depth, List<Type> path)
+		{
+			if (i == names.Length)
+			{
+				Shape(parent.gameObject, shape, depth, path);
+				return;
+			}
+			string[] nameCount = names[i].Split('*');
+			int count = nameCount.Length > 1 ? int.Parse(nameCount[1]) : 1;
+			for (int n = 0; n < count; n++)
+			{
+				string name = nameCount.Length > 1 ? nameCount[0] + n : nameCount[0];
+				ShapeChildren(parent.Find(name) ?? Child(parent, name).transform, names, i + 1, shape, depth, path);
 			}
 		}
 

@@ -13,6 +13,8 @@ namespace UnityEngine
 		static readonly Dictionary<Type, Dictionary<string, JsonElement>> s_Cache = new Dictionary<Type, Dictionary<string, JsonElement>>();
 		static JsonElement s_File;
 		static string s_Path;
+		// the engine's structs (Vector3...) keep their values in fields
+		static readonly JsonSerializerOptions s_Options = new JsonSerializerOptions { IncludeFields = true };
 
 		// the values given for a script's fields, its own over its base types'
 		internal static Dictionary<string, JsonElement> Of(Type script)
@@ -57,7 +59,7 @@ namespace UnityEngine
 		{
 			if (typeof(Object).IsAssignableFrom(type))
 				return Resources.Load(value.GetString(), type);
-			return value.Deserialize(type);
+			return value.Deserialize(type, s_Options);
 		}
 
 		// an engine component type by its name, or a game script's

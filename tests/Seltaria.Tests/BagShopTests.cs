@@ -46,7 +46,7 @@ namespace Seltaria.Tests
 			int held = GameData.Materials.GetCnt("mat_01");
 			long money = GameData.Account.money;
 			Assert.True(held >= 2, "no material to sell");
-			Row<MaterialListItemContext, MaterialListItemContext.DataPrototype>(bag, 0).OnClick();
+			bag.GetComponentsInChildren<MaterialListItemContext>().First().OnClick();
 			MaterialSellPanel sell = Game.Appeared<MaterialSellPanel>(20f);
 			sell.OnClickPlus();
 			sell.OnClickSell();
@@ -76,6 +76,7 @@ namespace Seltaria.Tests
 			// ItemAcquisitionPathDialog's shop_make path
 			UI.Appear<CostumeMakePanel>((p) => p.Init("w_ub_02", GA.PathIntoShop.None));
 			CostumeMakePanel make = Game.Appeared<CostumeMakePanel>(20f);
+			Assert.NotEmpty(make.GetComponentsInChildren<DressRoomStockListItemContext>());
 			Assert.False(GameData.Items.HaveItemByItemId("w_ub_02"));
 			long money = GameData.Account.money;
 			make.OnClickMake();

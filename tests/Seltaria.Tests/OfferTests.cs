@@ -1,12 +1,13 @@
 using System;
-using System.Reflection;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using SdkStandIn = Seltaria.Internal.SeltariaSDKNativeLibraryStandIn;
 
 namespace Seltaria.Tests
 {
-	// J16, J18-J22: lucky box, the in-app store, monthly VIP, level-up package, hot deal, VIP rewards,
+	// J16-J22: lucky box, special box, the in-app store, monthly VIP, level-up package, hot deal, VIP rewards,
 	// each through its panel's own handlers. Real-money purchases stay unpaid unless a test sets the SDK stand-in to pay.
 	public class OfferTests
 	{
@@ -28,15 +29,10 @@ namespace Seltaria.Tests
 			return Game.server.HttpReceived("/api/" + packet);
 		}
 
-		// the row a list's grid would spawn for index, filled by the list's binder
+		// the row the list's grid spawned for index, bound by the list's binder
 		static T Row<T>(ListItemSource list, int index) where T : ListItemContext
 		{
-			var row = ObjectPool.Spawn("Prefab/UIListItem/" + typeof(T).Name).GetComponent<T>();
-			FieldInfo colors = typeof(T).GetField("_colors", BindingFlags.Instance | BindingFlags.NonPublic);
-			if (colors != null)
-				colors.SetValue(row, new[] { Color.white, Color.gray });	// the row colours the prefab sets
-			list.FillContext(index, row);
-			return row;
+			return list.GetComponentsInChildren<T>()[index];
 		}
 
 		// a purchase with real money: refused by the billing SDK (nothing sent to the game server, nothing gained),
@@ -90,6 +86,22 @@ namespace Seltaria.Tests
 			Confirm();
 			Assert.True(Game.RunUntil(() => Sent("LuckyBoxSlotUpdate") > updates && !GameData.Character.luckyBoxSlots.Value.AlreadyGet(0), 10), "not refreshed");
 			Assert.Equal(0, GameData.Account.GetLuckyBoxFreeRefreshCnt());
+		}
+
+		// J17: the special box lists the new sets; a voucher buys the set shown for the gender chosen
+		[Fact]
+		public void SpecialBoxBuysTheSetShownWithAVoucher()
+		{
+			Game.Enter();
+			Game.LoadAssetBundles();
+			UI.Appear<SpecialBoxPanel>();
+			SpecialBoxPanel box = Game.Appeared<SpecialBoxPanel>(20f);
+			Assert.NotEmpty(box.GetComponentsInChildren<NewBrandListItemContext>());
+			int vouchers = GameData.Account.sBoxVoucher;
+			box.OnClickPurchase("w");
+			Game.Appeared<SimpleRewardGetPanel>();
+			Assert.Equal(vouchers - 1, GameData.Account.sBoxVoucher);
+			Assert.True(GameData.Items.HaveItemByItemId("w_lbub_02"));
 		}
 
 		// J18: gems are bought through billing (unpaid: nothing; paid: ShopItemPurchase adds them);
@@ -162,9 +174,16 @@ namespace Seltaria.Tests
 		public void HotDealIsBoughtWhenPaidAndOnlyOnce()
 		{
 			Game.Enter();
+			Game.LoadAssetBundles();
 			string eventId = Def.eventDefinition.GetAppliedQuizEventId(QuizEventType.hotdeal);
 			UI.Appear(Def.eventDefinition.events[eventId].scene);
 			HotDealEventDialog dialog = Game.Appeared<HotDealEventDialog>();
+			// the preview shows one decoration for each costume of the deal
+			dialog.OnClickPreview();
+			Transform decos = Game.Field<Transform>(Game.Appeared<CostumePreviewPanel>(), "_decoGrid");
+			Assert.Equal(Game.Field<List<CReward>>(dialog, "costumeRewards").Count, decos.Cast<Transform>().Count(deco => deco.gameObject.activeSelf));
+			UI.Disappear(Game.Top<CostumePreviewPanel>());
+			dialog = Game.Appeared<HotDealEventDialog>();
 			PayFailsThenSucceeds(() => { dialog.OnClickPurchase(); Confirm(); }, "HotDealPurchase", () => GameData.Account.IsAlreadyPurchasedHotdeal(eventId));
 			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(GameData.Items.HaveItemByItemId("w_ft_02"));

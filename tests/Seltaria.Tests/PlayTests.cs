@@ -44,6 +44,9 @@ namespace Seltaria.Tests
 				() => 100, score => stageDef.clear_cond[2]).OnClickShowResult(bag);
 			Assert.True(Game.RunUntil(() => Game.Top<SingleModeStageResultPanel>() != null, 10f), "no result");
 			Assert.Equal(3, GameData.Character.GetSingleModeGetScore(1, 1, 1));
+			// the result shows the three stars one after another
+			Transform stars = Game.Field<UIStageStars>(Game.Top<SingleModeStageResultPanel>(), "_scoreStars").transform;
+			Assert.True(Game.RunUntil(() => stars.Cast<Transform>().Count(star => star.gameObject.activeSelf) == 3, 10f), "stars not shown");
 			Assert.True(GameData.Character.IsSingleModeStageEnterable(1, 1, 2));
 		}
 
