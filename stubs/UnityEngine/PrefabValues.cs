@@ -6,8 +6,9 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-	// prefabValues.txt: by script type name, its fields' values. A string or number is a plain field's value, or for an object field
-	// the Resources path of the prefab it refers to; an object shapes the blank part the field holds (see PrefabPlaceholder.Shape).
+	// prefabValues.txt: by script type name, its fields' values. A string, number or array is a plain field's value, or for an object field
+	// the Resources path of the prefab it refers to; an object shapes the blank part the field holds (see PrefabPlaceholder.Shape);
+	// a name "/a/b" shapes a child of the script's own object.
 	internal static class PrefabValues
 	{
 		static readonly Dictionary<Type, Dictionary<string, JsonElement>> s_Cache = new Dictionary<Type, Dictionary<string, JsonElement>>();
