@@ -6,13 +6,16 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-	// prefabValues.txt: by script type name, its fields' values. A string or number is a plain field's value, or for an object field
-	// the Resources path of the prefab it refers to; an object shapes the blank part the field holds (see PrefabPlaceholder.Shape).
+	// prefabValues.txt: by script type name, its fields' values. A string, number or array is a plain field's value, or for an object field
+	// the Resources path of the prefab it refers to; an object shapes the blank part the field holds (see PrefabPlaceholder.Shape);
+	// a name "/a/b" shapes a child of the script's own object.
 	internal static class PrefabValues
 	{
 		static readonly Dictionary<Type, Dictionary<string, JsonElement>> s_Cache = new Dictionary<Type, Dictionary<string, JsonElement>>();
 		static JsonElement s_File;
 		static string s_Path;
+		// the engine's structs (Vector3...) keep their values in fields
+		static readonly JsonSerializerOptions s_Options = new JsonSerializerOptions { IncludeFields = true };
 
 		// the values given for a script's fields, its own over its base types'
 		internal static Dictionary<string, JsonElement> Of(Type script)
@@ -57,7 +60,7 @@ namespace UnityEngine
 		{
 			if (typeof(Object).IsAssignableFrom(type))
 				return Resources.Load(value.GetString(), type);
-			return value.Deserialize(type);
+			return value.Deserialize(type, s_Options);
 		}
 
 		// an engine component type by its name, or a game script's
