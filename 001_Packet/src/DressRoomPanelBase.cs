@@ -187,6 +187,7 @@ public abstract class DressRoomPanelBase : PanelContext, IAvatarVisibleControlla
 		if (_avatarCameraRectHolder != null) {
 			_avatarCameraRectHolder.target = _singleAvatarContext.avatarCamera;
 		}
+		targetCamera = _singleAvatarContext.avatarCamera.GetComponent<TargetCamera>();
 		if (items_category != null)
 			items_category.Binder = delegate(int index, ListItemContext gameObject, object dataObject) {
 				var context = gameObject as CategoryListItemContext;
