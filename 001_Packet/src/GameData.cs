@@ -67,6 +67,7 @@ public class GameData : Singleton<GameData>
 		myRanking = -1;
 		myAvatarIconUrl = null;
 		contentsStartTime = DateTime.UtcNow;
+		FamilyManager.LeaveFamily();
 	}
 
 	#region data

@@ -1,5 +1,6 @@
 // Stand-in for the game server's rules of the player's assets: what a packet takes and gives (money, gem, tickets,
-// energy and its timer, items and materials), computed from the kept state, the request and the definitions served.
+// energy and its timer, items and materials; the family the player made, its members and their ranks), computed from the
+// kept state, the request and the definitions served.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,6 +14,8 @@ namespace GameServer
 		private readonly Server server;
 		private readonly JObject state;
 		private readonly Random random = new Random();
+		// the family ranks, low to high (CFamily.FamilyAuthType)
+		private static readonly string[] FamilyAuths = { "member", "elder", "represent" };
 
 		public Ledger(Server server, JObject state)
 		{
@@ -75,13 +78,12 @@ namespace GameServer
 					FamilyCreate(data);
 					break;
 				case "FamilyInfoGet":
-					// a family the player made is answered as kept, with them its represent; in another they are a member
-					JToken family = state["families"][(string)request["familyId"]];
-					if (family != null)
-					{
-						data["family"] = family.DeepClone();
-					}
-					data["memberMap"][(string)state["accountId"]]["authType"] = family != null ? "represent" : "member";
+					FamilyInfoGet(request, data);
+					break;
+				case "FamilyJoinAccept":
+				case "FamilyMemberAuthChange":
+				case "FamilyMemberKick":
+					FamilyMemberChange(packetName, request);
 					break;
 				case "RankingGet":
 					// the player's own place among the rows, when they are ranked
@@ -542,12 +544,80 @@ namespace GameServer
 			Move(delta, (string)cost["currency"], -Price(cost));
 			var family = (JObject)data["newfamily"];
 			family["_id"] = server.NewId();
-			family["members"] = new JArray(new JObject { ["aId"] = state["accountId"] });
+			family["members"] = new JArray(new JObject { ["aId"] = state["accountId"], ["authType"] = "represent" });
 			family["memberCnt"] = 1;
 			account["fId"] = family["_id"];
 			var families = (JObject)state["families"];
 			families[(string)family["_id"]] = family.DeepClone();
 			data["assetDeltaInfo"] = delta;
+		}
+
+		// a family the player made is answered as kept, each member with their kept rank (the others as the join push names them);
+		// in another the player is a member
+		private void FamilyInfoGet(JObject request, JToken data)
+		{
+			string me = (string)state["accountId"];
+			var memberMap = (JObject)data["memberMap"];
+			JToken family = state["families"][(string)request["familyId"]];
+			if (family == null)
+			{
+				memberMap[me]["authType"] = "member";
+				return;
+			}
+			data["family"] = family.DeepClone();
+			JToken mine = memberMap[me];
+			memberMap.RemoveAll();
+			foreach (JToken member in family["members"])
+			{
+				string id = (string)member["aId"];
+				JToken detail = id == me ? mine : server.TcpTemplate("SFamilyJoinMember", new JObject { ["joinMemberId"] = id })["detailInfo"];
+				detail["authType"] = member["authType"];
+				memberMap[id] = detail;
+			}
+		}
+
+		// what the representative does to a member of the family the player made, kept there and pushed on the real-time link:
+		// an accepted join adds the member, a rank change moves them one rank (a new represent makes the former one an elder),
+		// a kick removes them; another family, or no such member, is left as it was
+		private void FamilyMemberChange(string packetName, JObject request)
+		{
+			JToken family = state["families"][(string)request["familyId"]];
+			var members = (JArray)family?["members"];
+			string memberId = (string)(request["memberId"] ?? request["joinMemberId"]);
+			JToken member = members?.FirstOrDefault(m => (string)m["aId"] == memberId);
+			if (family == null || (member == null) != (packetName == "FamilyJoinAccept"))
+			{
+				return;
+			}
+			var values = (JObject)request.DeepClone();
+			string push;
+			switch (packetName)
+			{
+				case "FamilyJoinAccept":
+					if ((bool?)request["accept"] != true)
+					{
+						return;
+					}
+					members.Add(new JObject { ["aId"] = memberId, ["authType"] = FamilyAuths[0] });
+					push = "SFamilyJoinMember";
+					break;
+				case "FamilyMemberAuthChange":
+					int auth = Array.IndexOf(FamilyAuths, (string)member["authType"]) + ((bool)request["up"] ? 1 : -1);
+					auth = Math.Max(0, Math.Min(FamilyAuths.Length - 1, auth));
+					if (auth == FamilyAuths.Length - 1)
+					{
+						members.Where(m => (string)m["authType"] == FamilyAuths[auth]).ToList().ForEach(m => m["authType"] = FamilyAuths[auth - 1]);
+					}
+					member["authType"] = values["auth"] = FamilyAuths[auth];
+					push = "SFamilyChangeAuthMember";
+					break;
+				default:
+					member.Remove();
+					push = "SFamilyLeaveMember";
+					break;
+			}
+			family["memberCnt"] = members.Count;
+			server.TcpPush(push, (JObject)server.TcpTemplate(push, values));
 		}
 
 		// a slot's rewards of the level-up package, once, for a player who bought it (LevelupPkgStart)

@@ -435,9 +435,6 @@ namespace GameServer
 		// the state a reply leaves: characters created, items and materials received
 		private void After(string packetName, JObject request, JToken data)
 		{
-			// a family change reaches the family by a push on the real-time link (Tcp.cs)
-			tcp.FamilyChange(packetName, request);
-
 			string characterId = (string)state["characterId"];
 			if (packetName == "CharacterCreate" && data["character"] is JObject character)
 			{

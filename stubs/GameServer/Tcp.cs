@@ -1,4 +1,4 @@
-// A stand-in for the game server's real-time TCP link: pings, game-room replies, a contest room played against bots, family pushes.
+// A stand-in for the game server's real-time TCP link: pings, game-room replies, a contest room played against bots; pushes (the family's from the Ledger).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,9 +34,6 @@ namespace GameServer
 		private DateTime contestHour;
 		private int bestRank = -1;
 		private readonly object contestLock = new object();
-		// the family ranks, low to high (CFamily.FamilyAuthType), and the rank of each member the player let in or moved
-		private static readonly string[] Auths = { "member", "elder", "represent" };
-		private readonly Dictionary<string, int> familyAuths = new Dictionary<string, int>();
 
 		public TcpLink(Server server, int port)
 		{
@@ -125,44 +122,6 @@ namespace GameServer
 					bestRank = bestRank > 0 ? Math.Min(bestRank, rank) : rank;
 				}
 				return bestRank;
-			}
-		}
-
-		// the SFamily* change a family packet makes, pushed to the player (the family's representative), filled from the request:
-		// an accepted join adds the member, a rank change moves the member one rank up or down, a kick removes the member
-		public void FamilyChange(string packetName, JObject request)
-		{
-			var values = (JObject)request.DeepClone();
-			string push = null;
-			lock (familyAuths)
-			{
-				string memberId = (string)request["memberId"];
-				switch (packetName)
-				{
-					case "FamilyJoinAccept":
-						if ((bool?)request["accept"] == true)
-						{
-							familyAuths[(string)request["joinMemberId"]] = 0;
-							push = "SFamilyJoinMember";
-						}
-						break;
-					case "FamilyMemberAuthChange":
-						int auth;
-						familyAuths.TryGetValue(memberId, out auth);
-						auth = Math.Max(0, Math.Min(Auths.Length - 1, auth + ((bool)request["up"] ? 1 : -1)));
-						familyAuths[memberId] = auth;
-						values["auth"] = Auths[auth];
-						push = "SFamilyChangeAuthMember";
-						break;
-					case "FamilyMemberKick":
-						familyAuths.Remove(memberId);
-						push = "SFamilyLeaveMember";
-						break;
-				}
-			}
-			if (push != null)
-			{
-				PushAll(push, (JObject)server.TcpTemplate(push, values));
 			}
 		}
 

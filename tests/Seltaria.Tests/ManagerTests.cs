@@ -123,7 +123,7 @@ namespace Seltaria.Tests
 			Assert.Null(FamilyManager.GetFamilyMemberById(me));
 		}
 
-		// J34: what the representative does to a member comes back as the family's push: an accepted join adds the member
+		// J34: what the representative (the player, who made the family) does to a member comes back as the family's push: an accepted join adds the member
 		// (a refused one nobody), a rank change moves the member one rank (a new representative makes the player an elder),
 		// a kick removes the member
 		[Fact]
@@ -134,25 +134,27 @@ namespace Seltaria.Tests
 			string me = GameData.Account.id;
 			string other = "local:" + Guid.NewGuid().ToString("N");
 			bool refused = false;
-			GameData.Account.fId = "f1";
-			new Packet.FamilyInfoGet("f1").Send(d => FamilyManager.SetMyFamilyInfo(d.family, d.memberMap));
-			Assert.True(Game.RunUntil(() => FamilyManager.GetFamily() != null, 10), "family info got");
+			string family = null;
+			new Packet.FamilyCreate("Lilies", true, 0, "family_symbol_01").Send(d => family = GameData.Account.fId = d.newfamily._id);
+			Assert.True(Game.RunUntil(() => family != null, 10), "family made");
+			new Packet.FamilyInfoGet(family).Send(d => FamilyManager.SetMyFamilyInfo(d.family, d.memberMap));
+			Assert.True(Game.RunUntil(() => FamilyManager.GetFamily()?._id == family, 10), "family info got");
 
-			new Packet.FamilyJoinAccept("f1", other, false).Send(r => refused = true);
+			new Packet.FamilyJoinAccept(family, other, false).Send(r => refused = true);
 			Assert.True(Game.RunUntil(() => refused, 10), "refusal answered");
 			Game.RunUntil(() => false, 0.5f);
 			Assert.Null(FamilyManager.GetFamilyMemberById(other));
-			new Packet.FamilyJoinAccept("f1", other, true).Send();
+			new Packet.FamilyJoinAccept(family, other, true).Send();
 			Assert.True(Game.RunUntil(() => FamilyManager.GetFamilyMemberById(other) != null, 10), "member joined");
 			Assert.Equal(new[] { me, other }, FamilyManager.GetFamily().members.Select(m => m.aId));
 
-			new Packet.FamilyMemberAuthChange("f1", other, true).Send();
+			new Packet.FamilyMemberAuthChange(family, other, true).Send();
 			Assert.True(Game.RunUntil(() => FamilyManager.GetFamilyMemberAuthTypeById(other) == CFamily.FamilyAuthType.elder, 10), "made an elder");
-			new Packet.FamilyMemberAuthChange("f1", other, true).Send();
+			new Packet.FamilyMemberAuthChange(family, other, true).Send();
 			Assert.True(Game.RunUntil(() => FamilyManager.GetFamilyMemberAuthTypeById(other) == CFamily.FamilyAuthType.represent, 10), "made the representative");
 			Assert.Equal(CFamily.FamilyAuthType.elder, FamilyManager.GetFamilyMemberAuthTypeById(me));
 
-			new Packet.FamilyMemberKick("f1", other).Send();
+			new Packet.FamilyMemberKick(family, other).Send();
 			Assert.True(Game.RunUntil(() => FamilyManager.GetFamilyMemberById(other) == null, 10), "member kicked");
 			Assert.Equal(1, FamilyManager.GetFamily().memberCnt);
 		}

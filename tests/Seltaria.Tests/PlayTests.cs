@@ -33,6 +33,9 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => Game.Top<FashionShowMyBagPanel>() != null, 10f), "no dress-up for the stage");
 			FashionShowMyBagPanel bag = Game.Top<FashionShowMyBagPanel>();
 			Assert.Equal(1, bag.stageNum);
+			// the stage's wished and recommended items come first (a tap on one not had offers where to get it): the bag's own costumes
+			var categories = Game.Field<ListItemSource>(bag, "items_category");
+			bag.OnClickCategory(Enumerable.Range(0, categories.Count).First(i => !new[] { "hope", "recommend", "prev" }.Contains(((CategoryListItemContext.DataPrototype)categories[i]).category)));
 			// a costume worn from the bag's rows dresses the stage's avatar
 			DressRoomStockListItemContext row = bag.items.GetComponentsInChildren<DressRoomStockListItemContext>().First();
 			row.OnClick();

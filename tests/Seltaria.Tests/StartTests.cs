@@ -13,6 +13,15 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(done, seconds), Host.Program.Describe());
 		}
 
+		// the login notice (one is in force in the stand-in data) closed, then LoginPanel's "tap to start"
+		static void StartPastTheLoginNotice()
+		{
+			Until(() => Game.Top<NoticeDialog>() != null, 60f);
+			Game.Top<NoticeDialog>().OnClickBack();
+			Until(() => Game.Top<LoginPanel>() != null && Game.Top<LoginPanel>().ClickNoticeVisible, 60f);
+			Game.Top<LoginPanel>().OnClickStart();
+		}
+
 		// the program started as Unity starts it: terms, guest log-in, the download, the login notice, the account name,
 		// a new female character, its selection, and the main menu showing the character the server returned
 		[Fact]
@@ -26,11 +35,7 @@ namespace Seltaria.Tests
 			Game.Top<LoginPanel>().OnClickGuestLogin();
 			Until(() => Game.Top<MessageBoxPanel>() != null);
 			Game.Top<MessageBoxPanel>().OnClickButton0();
-			// the login notice closed
-			Until(() => Game.Top<NoticeDialog>() != null, 60f);
-			Game.Top<NoticeDialog>().OnClickBack();
-			Until(() => Game.Top<LoginPanel>() != null && Game.Top<LoginPanel>().ClickNoticeVisible, 60f);
-			Game.Top<LoginPanel>().OnClickStart();
+			StartPastTheLoginNotice();
 
 			Until(() => Game.Top<StartStoryPanel>() != null);
 			StartStoryPanel story = Game.Top<StartStoryPanel>();
@@ -89,8 +94,7 @@ namespace Seltaria.Tests
 			Until(() => Game.Top<TermsDialog>() != null);
 			Game.Top<TermsDialog>().OnCheckedAgreeAll(true);
 			Game.Top<TermsDialog>().OnClickOK();
-			Until(() => Game.Top<LoginPanel>() != null && Game.Top<LoginPanel>().ClickNoticeVisible, 60f);
-			Game.Top<LoginPanel>().OnClickStart();
+			StartPastTheLoginNotice();
 			Until(() => Game.Top<CharacterSelectPanel>() != null);
 			Assert.Equal("Alice", GameData.MyCharacters.Single().name);
 		}
