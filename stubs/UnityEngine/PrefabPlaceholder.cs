@@ -18,6 +18,8 @@ namespace UnityEngine
 			go.UseRectTransform();
 			if (script != null)
 				Fill(go.AddComponent(script), 0, new List<Type> { script });
+			else if (PrefabValues.Named(name).ValueKind == JsonValueKind.Object)
+				Shape(go, PrefabValues.Named(name), 0, new List<Type>());
 			return go;
 		}
 

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
 	// prefabValues.txt: by script type name, its fields' values. A string, number or array is a plain field's value, or for an object field
 	// the Resources path of the prefab it refers to; an object shapes the blank part the field holds (see PrefabPlaceholder.Shape);
-	// a name "/a/b" shapes a child of the script's own object.
+	// a name "/a/b" shapes a child of the script's own object. A prefab without a script (e.g. a bundle's) is shaped by its name's entry.
 	internal static class PrefabValues
 	{
 		static readonly Dictionary<Type, Dictionary<string, JsonElement>> s_Cache = new Dictionary<Type, Dictionary<string, JsonElement>>();
@@ -22,13 +22,7 @@ namespace UnityEngine
 		{
 			lock (s_Cache)
 			{
-				string path = Path.Combine(EngineLoop.resourcesPath, "prefabValues.txt");
-				if (s_Path != path)
-				{
-					s_Path = path;
-					s_Cache.Clear();
-					s_File = File.Exists(path) ? JsonDocument.Parse(File.ReadAllText(path)).RootElement : default(JsonElement);
-				}
+				Load();
 				Dictionary<string, JsonElement> result;
 				if (s_Cache.TryGetValue(script, out result))
 					return result;
@@ -42,6 +36,28 @@ namespace UnityEngine
 				s_Cache[script] = result;
 				return result;
 			}
+		}
+
+		// the shape of a prefab that carries no script (e.g. a bundle's), given by its name
+		internal static JsonElement Named(string prefab)
+		{
+			lock (s_Cache)
+			{
+				JsonElement entry;
+				return Load().ValueKind == JsonValueKind.Object && s_File.TryGetProperty(prefab, out entry) ? entry : default(JsonElement);
+			}
+		}
+
+		static JsonElement Load()
+		{
+			string path = Path.Combine(EngineLoop.resourcesPath, "prefabValues.txt");
+			if (s_Path != path)
+			{
+				s_Path = path;
+				s_Cache.Clear();
+				s_File = File.Exists(path) ? JsonDocument.Parse(File.ReadAllText(path)).RootElement : default(JsonElement);
+			}
+			return s_File;
 		}
 
 		// the fields of one entry, those already given kept
