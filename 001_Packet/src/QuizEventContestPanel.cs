@@ -259,19 +259,19 @@ public class QuizEventContestPanel : PanelContext, IAvatarVisibleControllable
 			SingleModeDirectingPrototype singleModeDirectingPrototype = Def.GetSingleModeDefinition(gender).directing[key];
 			Dictionary<string, EmotionAnimationClipInfo> animInfoMap = animInfoMapByGender[gender];
 			NpcAniPrototype npcAniPrototype = npcDefinition.npcAnis[contestDefinition.anim.winningAnim];
-			npcAniPrototype.GetAnimSequence(out holder, ref animInfoMap, "winning");
+			npcAniPrototype.GetAnimSequence(out holder, ref animInfoMap, "winning", true);
 			npcAniPrototype = npcDefinition.npcAnis[contestDefinition.anim.losingAnim];
-			npcAniPrototype.GetAnimSequence(out holder, ref animInfoMap, "losing");
+			npcAniPrototype.GetAnimSequence(out holder, ref animInfoMap, "losing", true);
 			npcAniPrototype = npcDefinition.npcAnis[contestDefinition.anim.winnerCeremonyAnim];
-			npcAniPrototype.GetAnimSequence(out holder, ref animInfoMap, "winnerCeremony");
+			npcAniPrototype.GetAnimSequence(out holder, ref animInfoMap, "winnerCeremony", true);
 			npcAniPrototype = npcDefinition.npcAnis[contestDefinition.anim.resultHappyAnim];
-			npcAniPrototype.GetAnimSequence(out holder, ref animInfoMap, "resultHappy");
+			npcAniPrototype.GetAnimSequence(out holder, ref animInfoMap, "resultHappy", true);
 			npcAniPrototype = npcDefinition.npcAnis[contestDefinition.anim.resultSadAnim];
-			npcAniPrototype.GetAnimSequence(out holder, ref animInfoMap, "resultSad");
+			npcAniPrototype.GetAnimSequence(out holder, ref animInfoMap, "resultSad", true);
 			npcAniPrototype = npcDefinition.npcAnis[tasteCatchStagePrototype.npcAnis[0]];
-			npcAniPrototype.GetAnimSequence(out holder, ref animInfoMap, "action0");
+			npcAniPrototype.GetAnimSequence(out holder, ref animInfoMap, "action0", true);
 			npcAniPrototype = npcDefinition.npcAnis[tasteCatchStagePrototype.npcAnis[1]];
-			npcAniPrototype.GetAnimSequence(out holder, ref animInfoMap, "action1");
+			npcAniPrototype.GetAnimSequence(out holder, ref animInfoMap, "action1", true);
 			LoadAnimByName(animInfoMap, "walk", singleModeDirectingPrototype.contestAni + "_Loop");
 			LoadAnimByName(animInfoMap, "stop", singleModeDirectingPrototype.contestAni);
 		}

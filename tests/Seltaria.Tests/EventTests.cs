@@ -348,5 +348,52 @@ namespace Seltaria.Tests
 			group.OnClick();
 			Opened<CollectionViewPanel>();
 		}
+
+		// J42: the quiz event shows its boxes' token prices and the day's tickets, and refuses a box without the tokens for it
+		[Fact]
+		public void QuizEventRefusesABoxWithoutItsTokens()
+		{
+			Game.Enter();
+			Game.LoadAssetBundles();
+			OpenFromEventList("quiz_01");
+			QuizEventMainPanel panel = Opened<QuizEventMainPanel>();
+			Assert.Equal("x 10", Game.Field<Text>(panel, "_labelPurchaseTokenCnt1").text);
+			Assert.Equal("3", Game.Field<Text>(panel, "_ticketCntText").text);
+			int sent = Game.server.HttpReceived("/api/QuizEventBoxPurchase");
+
+			panel.OnClickPurchase(0);
+			Game.RunUntil(() => false, 0.3f);
+			Assert.Equal(sent, Game.server.HttpReceived("/api/QuizEventBoxPurchase"));
+		}
+
+		// J45: the enquete shows two looks at a time, the one not picked replaced by the next; after the eighth look
+		// the last pick is sent (EnqueteSelect) and the main panel then waits for the result
+		[Fact]
+		public void EnqueteSendsTheLookPickedLast()
+		{
+			Game.Enter();
+			Game.LoadAssetBundles();
+			UI.Appear<EnqueteMainPanel>();
+			Opened<EnqueteMainPanel>().OnClickStart();
+			EnqueteSelectPanel select = Opened<EnqueteSelectPanel>();
+			var choice = Game.Field<ContestTasteCatchChoiceAnswerObj>(select, "_choiceAnswerObj");
+			Text step = Game.Field<Text>(select, "_stepText");
+			Func<int, bool> offered = n => Game.RunUntil(() => step.text == n + "/7" && Game.Field<bool>(choice, "dragAvailable"), 10);
+			int sent = Game.server.HttpReceived("/api/EnqueteSelect");
+			// the left look kept six times (looks 2..7 come in on the right), then the right one, look 7, picked
+			for (int i = 1; i < 7; i++)
+			{
+				Assert.True(offered(i), "look " + i + " not offered");
+				choice.OnClickLeft();
+			}
+			Assert.True(offered(7), "last look not offered");
+			choice.OnClickRight();
+			Assert.True(Sent("EnqueteSelect", sent), "no EnqueteSelect");
+			Assert.Equal(7, GameData.Account.selectedEnqueteIdx);
+
+			select.OnClickFinishClose();
+			Text helper = Game.Field<Text>(Opened<EnqueteMainPanel>(), "_ellyHelperText");
+			Assert.True(Game.RunUntil(() => helper.text == ST.Get("EnqueteHelp_WaitResult"), 10), "not waiting for the result: " + helper.text);
+		}
 }
 }
