@@ -1,5 +1,5 @@
 // Stand-in for the game server's other players: the few kept in data/players.json, whom the friend search and
-// recommendation, the friend info, the messenger's messages and the family's boasts draw from.
+// recommendation, the friend info, the messenger's messages, the family search and recommendation and the family's boasts draw from.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,12 +38,29 @@ namespace GameServer
 					JToken sender = players.FirstOrDefault(p => (string)p["id"] == (string)request["friendId"]);
 					values["playerMsgs"] = sender != null && delivered.Add(accountId + "|msgs|" + sender["id"]) ? sender["msgs"] : new JArray();
 					break;
+				case "FamilyRecommandListGet":
+					int maxMembers = (int)JObject.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(file), "definitions", "familyDefinition.json")))["maxMemberCnt"];
+					values["families"] = new JArray(Families(file).Where(f => (bool)f["p"] && (int)f["memberCnt"] < maxMembers));
+					break;
+				case "FamilySearch":
+					// pOption: 0 any, 1 public, 2 private; regionIdx -1 any
+					string name = (string)request["searchStr"] ?? "";
+					int region = (int?)request["regionIdx"] ?? -1, pOption = (int?)request["pOption"] ?? 0;
+					values["families"] = new JArray(Families(file).Where(f => ((string)f["name"]).IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0
+						&& (region < 0 || (int)f["regionIdx"] == region) && (pOption == 0 || (bool)f["p"] == (pOption == 1))));
+					break;
 				case "FamilyGetMsg":
 					values["boasts"] = new JArray(players
 						.Where(p => p["boast"].HasValues && (string)p["fId"] == (string)request["familyId"] && delivered.Add(accountId + "|boast|" + p["id"]))
 						.Select(p => new JObject { ["type"] = "Boast", ["msg"] = p["boast"].ToString(Formatting.None), ["sender"] = p["id"], ["time"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }.ToString(Formatting.None)));
 					break;
 			}
+		}
+
+		// the other players' families (CFamily)
+		private static IEnumerable<JToken> Families(string file)
+		{
+			return File.Exists(file) ? (JArray)JObject.Parse(File.ReadAllText(file))["families"] ?? new JArray() : new JArray();
 		}
 
 		// a player as the game's CFriend

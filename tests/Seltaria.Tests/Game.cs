@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
@@ -86,7 +87,8 @@ namespace Seltaria.Tests
 			LogIn();
 			if (GameData.MyCharacters.Count == 0)
 			{
-				new Packet.CharacterCreate("Alice", "w", Def.costumeDefinition.initSelectDresses, new System.Collections.Generic.List<CostumeInfo>()).Send();
+				// wearing the face and the first starter outfit
+				new Packet.CharacterCreate("Alice", "w", Def.costumeDefinition.initSelectDresses.Where(id => id.StartsWith("w_") && id.EndsWith("_01")).ToList(), new System.Collections.Generic.List<CostumeInfo>()).Send();
 				Assert.True(RunUntil(() => GameData.MyCharacters.Count > 0, 10f), "no character created");
 			}
 			bool selected = false;
