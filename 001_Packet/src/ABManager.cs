@@ -227,7 +227,7 @@ public static class ABManager
 	}
 
 	// one asset: its Unity type (default TextAsset when it has text, else GameObject), a text asset's text,
-	// a texture's size, the clips an animation model carries, the other components a prefab carries
+	// a texture's size, the clips an animation model carries (their length in seconds and root motion forward in m/s), the other components a prefab carries
 	private class AssetEntry
 	{
 		public string type;
@@ -235,6 +235,8 @@ public static class ABManager
 		public int width = 4;
 		public int height = 4;
 		public List<string> clips;
+		public float length;
+		public float speed;
 		public List<string> components;
 		public Dictionary<string, string> fields;	// a prefab's serialized values on its main component (e.g. an avatar's gender)
 	}
@@ -355,7 +357,7 @@ public static class ABManager
 				{
 					foreach (string clip in entry.clips)
 					{
-						holder.animationClips.Add(new AnimationClip { name = clip });
+						holder.animationClips.Add(new AnimationClip { name = clip, length = entry.length, averageSpeed = new Vector3(0f, 0f, entry.speed) });
 					}
 				}
 			}

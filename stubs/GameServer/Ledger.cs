@@ -862,6 +862,12 @@ namespace GameServer
 			return (JObject)energy.DeepClone();
 		}
 
+		// a contest's entry (CGameRoomJoin on the real-time link): its energy taken
+		internal JObject ContestEnergy()
+		{
+			return UseEnergy("energyCostContest");
+		}
+
 		// the energy with count more (over the max if so bought)
 		private JObject AddEnergy(int count)
 		{

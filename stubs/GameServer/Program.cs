@@ -690,6 +690,17 @@ namespace GameServer
 			return File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
 		}
 
+		// for the TCP link: the energy left after a contest's entry, kept (a Refusal when short)
+		internal JObject TakeContestEnergy()
+		{
+			lock (stateLock)
+			{
+				JObject energy = ledger.ContestEnergy();
+				Save();
+				return energy;
+			}
+		}
+
 		// for the TCP link: the template data/tcp/{name}.json filled with the given values and the state
 		internal JToken TcpTemplate(string name, JObject values)
 		{

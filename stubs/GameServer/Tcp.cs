@@ -248,9 +248,19 @@ namespace GameServer
 				}
 				JObject data = (message["data"] as JObject) ?? new JObject();
 				var values = (JObject)data.DeepClone();
+				Refusal refusal = null;
 				switch (name)
 				{
 					case "CGameRoomJoin":
+						try
+						{
+							values["energy"] = link.server.TakeContestEnergy();
+						}
+						catch (Refusal refused)
+						{
+							refusal = refused;
+							break;
+						}
 						room?.Close();
 						values["newContest"] = link.JoinContest();
 						room = new ContestRoom(this, data);
@@ -273,9 +283,9 @@ namespace GameServer
 					{
 						["name"] = name,
 						["seq"] = message["seq"],
-						["errorCode"] = 0,
-						["errorMessage"] = null,
-						["data"] = link.server.TcpTemplate(name, values) ?? new JObject(),
+						["errorCode"] = refusal?.errorCode ?? 0,
+						["errorMessage"] = refusal?.Message,
+						["data"] = refusal != null ? null : link.server.TcpTemplate(name, values) ?? new JObject(),
 					};
 					Write(reply);
 				}
@@ -351,10 +361,21 @@ namespace GameServer
 				};
 				players.Add(client.Server.TcpTemplate("member_me", values));
 				values["players"] = players;
-				values["detailInfo"] = join["detailInfo"];
+				// each gender's contest in force, the player's the one joined
+				var detailInfos = new JObject { ["w"] = InForce("w"), ["m"] = InForce("m") };
+				detailInfos[(string)players[0]["gender"]] = join["detailInfo"];
+				values["detailInfos"] = detailInfos;
 				values["totalRound"] = (int)definition["finalUserCnt"] - 1;
 				gameRoom = (JObject)client.Server.TcpTemplate("gameRoom", values);
 				timer = new Timer(_ => Start(true, false), null, (int)definition["roomWaitingSecs"] * 1000, Timeout.Infinite);
+			}
+
+			// the detail of a gender's contest schedule in force, for this hour (as CContestDefinition.GetCurrentAppliedContestInfo picks it)
+			private JToken InForce(string gender)
+			{
+				DateTime now = DateTime.UtcNow;
+				JToken schedule = Definition("contestDefinition_" + gender)["schedules"].Last(s => (DateTime)s["dateFrom"] <= now && now < (DateTime)s["dateTo"]);
+				return schedule["details"][now.Hour % schedule["details"].Count()];
 			}
 
 			public void AddValues(JObject values)

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: AnimationClip (+AnimationEvent); length and events are stored, nothing plays.
+// Stand-in for the Unity engine: AnimationClip (+AnimationEvent); length, root motion speed and events are stored (Animator plays them).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -21,6 +21,8 @@ namespace UnityEngine
 		public float frameRate { get; set; } = 60f;
 		public bool legacy { get; set; }
 		public bool isLooping { get; set; }
+		// the root motion's speed, in the object's own space (set as the model is imported)
+		public Vector3 averageSpeed { get; set; }
 
 		public AnimationEvent[] events
 		{

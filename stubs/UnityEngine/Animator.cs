@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: Animator (+AnimatorStateInfo); parameters and the current state are stored, nothing animates.
+// Stand-in for the Unity engine: Animator (+AnimatorStateInfo); parameters and the current state are stored; the base layer's clip
+// (from the override controller) plays its time and root motion, nothing else animates.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -6,6 +7,7 @@ namespace UnityEngine
 	public struct AnimatorStateInfo
 	{
 		internal string stateName;
+		internal AnimationClip clip;
 
 		public int fullPathHash { get; internal set; }
 		public int shortNameHash { get; internal set; }
@@ -38,7 +40,9 @@ namespace UnityEngine
 
 		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 		public Avatar avatar { get; set; }
-		public bool applyRootMotion { get; set; }
+		// on, as on a model's imported Animator
+		public bool applyRootMotion { get; set; } = true;
+		bool m_Registered;
 		public float speed { get; set; } = 1f;
 		public bool isHuman { get { return avatar != null; } }
 		public int layerCount { get { return 1; } }
@@ -68,6 +72,9 @@ namespace UnityEngine
 			info.shortNameHash = StringToHash(shortName);
 			info.normalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
 			info.speed = 1f;
+			AnimatorOverrideController overrides = runtimeAnimatorController as AnimatorOverrideController;
+			info.clip = overrides == null ? null : overrides[shortName];
+			info.length = info.clip == null ? 0f : info.clip.length;
 			states[layer] = info;
 		}
 
@@ -202,8 +209,31 @@ namespace UnityEngine
 		{
 		}
 
+		internal override void HierarchyActivated()
+		{
+			if (!m_Registered)
+			{
+				m_Registered = true;
+				EngineLoop.Register(this);
+			}
+		}
+
+		// the base layer's clip plays on: its time runs, and while it plays (a looping one always) its root motion moves the object
 		public void Update(float deltaTime)
 		{
+			AnimatorStateInfo info;
+			if (!states.TryGetValue(0, out info) || info.clip == null || info.length <= 0f)
+			{
+				return;
+			}
+			float step = deltaTime * speed;
+			float played = info.clip.isLooping ? step : Mathf.Clamp(info.length * (1f - info.normalizedTime), 0f, step);
+			info.normalizedTime += step / info.length;
+			states[0] = info;
+			if (applyRootMotion && played > 0f)
+			{
+				transform.localPosition += transform.localRotation * (info.clip.averageSpeed * played);
+			}
 		}
 	}
 }

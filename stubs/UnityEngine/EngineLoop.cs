@@ -16,6 +16,7 @@ namespace UnityEngine
 		internal static bool s_InEndOfFrame;
 		static readonly List<GameObject> s_GameObjects = new List<GameObject>();
 		static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
+		static readonly List<Animator> s_Animators = new List<Animator>();
 		static readonly List<KeyValuePair<Object, float>> s_Destroys = new List<KeyValuePair<Object, float>>();
 		static readonly Queue<Action> s_Posted = new Queue<Action>();
 		static bool s_QuitSent;
@@ -68,6 +69,11 @@ namespace UnityEngine
 			}
 			foreach (Coroutine c in s_Coroutines.ToArray())
 				c.Tick(false);
+			foreach (Animator a in s_Animators.ToArray())
+			{
+				if (!a.m_Destroyed && a.isActiveAndEnabled)
+					a.Update(Time.deltaTime);
+			}
 			foreach (MonoBehaviour b in behaviours)
 			{
 				if (b.m_Started && b.m_Messages.LateUpdate != null && b.IsRunning)
@@ -96,6 +102,7 @@ namespace UnityEngine
 			RunDestroys();
 			s_Coroutines.RemoveAll(c => c.m_Done);
 			s_Behaviours.RemoveAll(b => b.m_Destroyed);
+			s_Animators.RemoveAll(a => a.m_Destroyed);
 			s_GameObjects.RemoveAll(g => g.m_Destroyed);
 		}
 
@@ -137,6 +144,7 @@ namespace UnityEngine
 				s_Posted.Clear();
 			s_GameObjects.Clear();
 			s_Behaviours.Clear();
+			s_Animators.Clear();
 			s_Coroutines.Clear();
 			s_Destroys.Clear();
 			s_InEndOfFrame = false;
@@ -160,6 +168,11 @@ namespace UnityEngine
 		internal static void Register(MonoBehaviour b)
 		{
 			s_Behaviours.Add(b);
+		}
+
+		internal static void Register(Animator a)
+		{
+			s_Animators.Add(a);
 		}
 
 		internal static IEnumerable<GameObject> AllGameObjects()
