@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Seltaria.Tests
@@ -86,16 +87,46 @@ namespace Seltaria.Tests
 			Assert.Equal(sent, Game.server.HttpReceived("/api/SingleModeStageAutoClear"));
 		}
 
-		// J26: the contest main panel opens from the main menu and loads the contest in force, its taste-catch read
-		// before any contest was loaded (the panel's NPCs need the contest texts of the asset bundle, issue 16)
+		// J26: the contest main panel opens from the main menu and loads the contest in force, its taste-catch read before any
+		// contest was loaded; dressed in the bag, the player joins, votes in each round and reaches the result: the entry's energy
+		// taken, the rank's reward given, and the main panel shows the rank as the contest's best
 		[Fact]
-		public void ContestMainPanelLoadsTheContestInForce()
+		public void AContestRunsFromItsMainPanelToItsResult()
 		{
 			MainMenuPanel menu = Game.MainMenu();
 			ContestGameData.instance.Proto = null;	// as at a new start of the app
 			menu.OnClickContest();
-			Assert.True(Game.RunUntil(() => ContestGameData.instance.Proto != null, 20f), "no contest loaded");
+			ContestMainPanel main = Game.Appeared<ContestMainPanel>(20f);
 			Assert.Same(Def.contestDefinition.GetCurrentAppliedContestInfo(GameData.Account.GetCurrentCotestInfo().appliedDtm), ContestGameData.instance.Proto);
+			main.OnClickPrepareBtn();
+			ContestMyBagPanel bag = Game.Appeared<ContestMyBagPanel>(20f);
+			for (int i = 0; i < Game.Field<ListItemSource>(bag, "items_category").Count; i++)
+			{
+				bag.OnClickCategory(i);
+				bag.OnClickStockItem(0);
+			}
+			int energy = GameData.Account.energy.UpdateValueLastUpdateTime().value;
+			int money = GameData.Account.money;
+			bag.OnClickContestParticipation();
+
+			ContestFinalElectionPanel show = Game.Appeared<ContestFinalElectionPanel>(20f);
+			var choice = Game.Field<ContestTasteCatchChoiceAnswerObj>(show, "_choiceAnswerObj");
+			Assert.True(Game.RunUntil(() =>
+			{
+				if (choice.isActiveAndEnabled)
+				{
+					choice.OnClickLeft();
+				}
+				return show._contestFinishBtn.gameObject.activeInHierarchy;
+			}, 120f), "no result");
+			Assert.Equal(energy - Def.generalDefinition.energy.energyCostContest, GameData.Account.energy.value);
+			int rank = GameData.Account.contestInfo.maxRank;
+			show.OnClickContestFinish();
+			int reward = Def.contestDefinition.rewards[ContestGameData.instance.Proto.ingameRew][rank - 1][0].GetPureAmount();
+			Assert.True(Game.RunUntil(() => GameData.Account.money == money + reward, 10f), "no reward");
+			show.OnClickRewardPopupOk();
+			Assert.True(Game.RunUntil(() => Game.Top<ContestMainPanel>() == main && main.state == PanelState.Top, 20f), "not back");
+			Assert.Equal(string.Format(ST.Get("formatContestMyMaxRank"), rank), Game.Field<Text>(main, "_textMaxRank").text);
 		}
 
 		// J25: each entry (AuditionMyBagPanel's packet) counts a play and faces five other entrants; a play's score places the
