@@ -862,10 +862,39 @@ namespace GameServer
 			return (JObject)energy.DeepClone();
 		}
 
-		// a contest's entry (CGameRoomJoin on the real-time link): its energy taken
-		internal JObject ContestEnergy()
+		// a contest's entry (CGameRoomJoin on the real-time link): its energy taken; the first entry of an hour starts the
+		// account's contest of that hour (contestInfo, then sent to the client)
+		internal JObject ContestJoin()
 		{
-			return UseEnergy("energyCostContest");
+			var joined = new JObject { ["energy"] = UseEnergy("energyCostContest") };
+			DateTime now = DateTime.UtcNow;
+			if (Time(account["contestInfo"]["appliedDtm"]) < now.Date.AddHours(now.Hour))
+			{
+				account["contestInfo"] = new JObject
+				{
+					["appliedDtm"] = now.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture),
+					["maxRank"] = -1,
+					["isReceived"] = new JArray(false, false, false),
+					["getBonusReward"] = false,
+				};
+				joined["contestInfo"] = account["contestInfo"].DeepClone();
+			}
+			joined["maxRank"] = account["contestInfo"]["maxRank"];
+			return joined;
+		}
+
+		// a contest's end (SContestEndStage): the rank kept as the contest's best, and the definition's reward of that rank given,
+		// as the client applies it (none past the ranks rewarded)
+		internal JToken ContestEnd(string ingameRew, int rank)
+		{
+			JToken info = account["contestInfo"];
+			info["maxRank"] = (int)info["maxRank"] > 0 ? Math.Min((int)info["maxRank"], rank) : rank;
+			var ranks = (JArray)server.ContestDefinition()["rewards"][ingameRew];
+			if (rank <= ranks.Count)
+			{
+				Give((JArray)ranks[rank - 1]);
+			}
+			return null;
 		}
 
 		// the energy with count more (over the max if so bought)

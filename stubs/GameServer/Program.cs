@@ -690,14 +690,14 @@ namespace GameServer
 			return File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
 		}
 
-		// for the TCP link: the energy left after a contest's entry, kept (a Refusal when short)
-		internal JObject TakeContestEnergy()
+		// for the TCP link: a rule of the ledger applied to the kept state, then saved (a Refusal leaves it unsaved)
+		internal JToken Keep(Func<Ledger, JToken> rule)
 		{
 			lock (stateLock)
 			{
-				JObject energy = ledger.ContestEnergy();
+				JToken result = rule(ledger);
 				Save();
-				return energy;
+				return result;
 			}
 		}
 

@@ -30,10 +30,6 @@ namespace GameServer
 		private readonly List<Client> clients = new List<Client>();
 		private readonly Dictionary<string, int> received = new Dictionary<string, int>();
 		private volatile bool stopped;
-		// the player's contest of this hour: when it began and the best rank reached in it (-1: none yet)
-		private DateTime contestHour;
-		private int bestRank = -1;
-		private readonly object contestLock = new object();
 		// the family ranks, low to high (CFamily.FamilyAuthType), and the rank of each member the player let in or moved
 		private static readonly string[] Auths = { "member", "elder", "represent" };
 		private readonly Dictionary<string, int> familyAuths = new Dictionary<string, int>();
@@ -96,35 +92,6 @@ namespace GameServer
 				{
 					client.Close();
 				}
-			}
-		}
-
-		// a join in a new contest hour starts the player's contest of that hour
-		private bool JoinContest()
-		{
-			lock (contestLock)
-			{
-				DateTime hour = DateTime.UtcNow.Date.AddHours(DateTime.UtcNow.Hour);
-				if (hour == contestHour)
-				{
-					return false;
-				}
-				contestHour = hour;
-				bestRank = -1;
-				return true;
-			}
-		}
-
-		// the player's best rank in the contest of this hour (-1: none yet), after a rank reached now (rank > 0)
-		private int BestRank(int rank = -1)
-		{
-			lock (contestLock)
-			{
-				if (rank > 0)
-				{
-					bestRank = bestRank > 0 ? Math.Min(bestRank, rank) : rank;
-				}
-				return bestRank;
 			}
 		}
 
@@ -252,9 +219,10 @@ namespace GameServer
 				switch (name)
 				{
 					case "CGameRoomJoin":
+						JToken joined;
 						try
 						{
-							values["energy"] = link.server.TakeContestEnergy();
+							joined = link.server.Keep(ledger => ledger.ContestJoin());
 						}
 						catch (Refusal refused)
 						{
@@ -262,8 +230,9 @@ namespace GameServer
 							break;
 						}
 						room?.Close();
-						values["newContest"] = link.JoinContest();
-						room = new ContestRoom(this, data);
+						values["energy"] = joined["energy"];
+						values["contestInfo"] = joined["contestInfo"];
+						room = new ContestRoom(this, data, (int)joined["maxRank"]);
 						room.AddValues(values);
 						break;
 					case "CGameRoomLeave":
@@ -320,11 +289,6 @@ namespace GameServer
 			{
 				get { return link.server; }
 			}
-
-			public TcpLink Link
-			{
-				get { return link; }
-			}
 		}
 
 		// A contest room for the player, the one real entrant: it waits roomWaitingSecs from its creation (and for the player's
@@ -349,7 +313,7 @@ namespace GameServer
 			private int? vote;
 			private Timer timer;
 
-			public ContestRoom(Client client, JObject join)
+			public ContestRoom(Client client, JObject join, int prevMaxRank)
 			{
 				this.client = client;
 				definition = client.Server.ContestDefinition();
@@ -357,7 +321,7 @@ namespace GameServer
 				{
 					["costumes"] = join["costumes"],
 					["tasteCatch"] = join["detailInfo"]?["tasteCatch"],
-					["prevMaxRank"] = client.Link.BestRank(),
+					["prevMaxRank"] = prevMaxRank,
 				};
 				players.Add(client.Server.TcpTemplate("member_me", values));
 				values["players"] = players;
@@ -574,12 +538,20 @@ namespace GameServer
 				var maxRanks = new JObject();
 				for (int i = 0; i < order.Count; i++)
 				{
-					int rank = i < 2 ? i + 1 : i < 4 ? 3 : 5;
+					int rank = Rank(i);
 					int prev = (int)players.First(p => (string)p["ownerId"] == order[i])["prevMaxRank"];
 					maxRanks[order[i]] = prev > 0 ? Math.Min(prev, rank) : rank;
 				}
-				client.Link.BestRank((int)maxRanks[(string)players[0]["ownerId"]]);
+				// the player's rank of this stage kept, and its reward given
+				int myRank = Rank(order.IndexOf((string)players[0]["ownerId"]));
+				client.Server.Keep(ledger => ledger.ContestEnd((string)gameRoom["detailInfos"][(string)players[0]["gender"]]["ingameRew"], myRank));
 				client.Push("SContestEndStage", new JObject { ["resultRankList"] = new JArray(order), ["maxRanks"] = maxRanks });
+			}
+
+			// the rank of the place-th (from 0) of the order
+			private static int Rank(int place)
+			{
+				return place < 2 ? place + 1 : place < 4 ? 3 : 5;
 			}
 
 			public void Close()
