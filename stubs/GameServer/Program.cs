@@ -687,6 +687,17 @@ namespace GameServer
 			return File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
 		}
 
+		// for the TCP link: a rule of the ledger applied to the kept state, then saved (a Refusal leaves it unsaved)
+		internal JToken Keep(Func<Ledger, JToken> rule)
+		{
+			lock (stateLock)
+			{
+				JToken result = rule(ledger);
+				Save();
+				return result;
+			}
+		}
+
 		// for the TCP link: the template data/tcp/{name}.json filled with the given values and the state
 		internal JToken TcpTemplate(string name, JObject values)
 		{

@@ -30,10 +30,6 @@ namespace GameServer
 		private readonly List<Client> clients = new List<Client>();
 		private readonly Dictionary<string, int> received = new Dictionary<string, int>();
 		private volatile bool stopped;
-		// the player's contest of this hour: when it began and the best rank reached in it (-1: none yet)
-		private DateTime contestHour;
-		private int bestRank = -1;
-		private readonly object contestLock = new object();
 
 		public TcpLink(Server server, int port)
 		{
@@ -93,35 +89,6 @@ namespace GameServer
 				{
 					client.Close();
 				}
-			}
-		}
-
-		// a join in a new contest hour starts the player's contest of that hour
-		private bool JoinContest()
-		{
-			lock (contestLock)
-			{
-				DateTime hour = DateTime.UtcNow.Date.AddHours(DateTime.UtcNow.Hour);
-				if (hour == contestHour)
-				{
-					return false;
-				}
-				contestHour = hour;
-				bestRank = -1;
-				return true;
-			}
-		}
-
-		// the player's best rank in the contest of this hour (-1: none yet), after a rank reached now (rank > 0)
-		private int BestRank(int rank = -1)
-		{
-			lock (contestLock)
-			{
-				if (rank > 0)
-				{
-					bestRank = bestRank > 0 ? Math.Min(bestRank, rank) : rank;
-				}
-				return bestRank;
 			}
 		}
 
@@ -207,12 +174,24 @@ namespace GameServer
 				}
 				JObject data = (message["data"] as JObject) ?? new JObject();
 				var values = (JObject)data.DeepClone();
+				Refusal refusal = null;
 				switch (name)
 				{
 					case "CGameRoomJoin":
+						JToken joined;
+						try
+						{
+							joined = link.server.Keep(ledger => ledger.ContestJoin());
+						}
+						catch (Refusal refused)
+						{
+							refusal = refused;
+							break;
+						}
 						room?.Close();
-						values["newContest"] = link.JoinContest();
-						room = new ContestRoom(this, data);
+						values["energy"] = joined["energy"];
+						values["contestInfo"] = joined["contestInfo"];
+						room = new ContestRoom(this, data, (int)joined["maxRank"]);
 						room.AddValues(values);
 						break;
 					case "CGameRoomLeave":
@@ -232,9 +211,9 @@ namespace GameServer
 					{
 						["name"] = name,
 						["seq"] = message["seq"],
-						["errorCode"] = 0,
-						["errorMessage"] = null,
-						["data"] = link.server.TcpTemplate(name, values) ?? new JObject(),
+						["errorCode"] = refusal?.errorCode ?? 0,
+						["errorMessage"] = refusal?.Message,
+						["data"] = refusal != null ? null : link.server.TcpTemplate(name, values) ?? new JObject(),
 					};
 					Write(reply);
 				}
@@ -269,11 +248,6 @@ namespace GameServer
 			{
 				get { return link.server; }
 			}
-
-			public TcpLink Link
-			{
-				get { return link; }
-			}
 		}
 
 		// A contest room for the player, the one real entrant: it waits roomWaitingSecs from its creation (and for the player's
@@ -298,7 +272,7 @@ namespace GameServer
 			private int? vote;
 			private Timer timer;
 
-			public ContestRoom(Client client, JObject join)
+			public ContestRoom(Client client, JObject join, int prevMaxRank)
 			{
 				this.client = client;
 				definition = client.Server.ContestDefinition();
@@ -306,14 +280,25 @@ namespace GameServer
 				{
 					["costumes"] = join["costumes"],
 					["tasteCatch"] = join["detailInfo"]?["tasteCatch"],
-					["prevMaxRank"] = client.Link.BestRank(),
+					["prevMaxRank"] = prevMaxRank,
 				};
 				players.Add(client.Server.TcpTemplate("member_me", values));
 				values["players"] = players;
-				values["detailInfo"] = join["detailInfo"];
+				// each gender's contest in force, the player's the one joined
+				var detailInfos = new JObject { ["w"] = InForce("w"), ["m"] = InForce("m") };
+				detailInfos[(string)players[0]["gender"]] = join["detailInfo"];
+				values["detailInfos"] = detailInfos;
 				values["totalRound"] = (int)definition["finalUserCnt"] - 1;
 				gameRoom = (JObject)client.Server.TcpTemplate("gameRoom", values);
 				timer = new Timer(_ => Start(true, false), null, (int)definition["roomWaitingSecs"] * 1000, Timeout.Infinite);
+			}
+
+			// the detail of a gender's contest schedule in force, for this hour (as CContestDefinition.GetCurrentAppliedContestInfo picks it)
+			private JToken InForce(string gender)
+			{
+				DateTime now = DateTime.UtcNow;
+				JToken schedule = Definition("contestDefinition_" + gender)["schedules"].Last(s => (DateTime)s["dateFrom"] <= now && now < (DateTime)s["dateTo"]);
+				return schedule["details"][now.Hour % schedule["details"].Count()];
 			}
 
 			public void AddValues(JObject values)
@@ -512,12 +497,20 @@ namespace GameServer
 				var maxRanks = new JObject();
 				for (int i = 0; i < order.Count; i++)
 				{
-					int rank = i < 2 ? i + 1 : i < 4 ? 3 : 5;
+					int rank = Rank(i);
 					int prev = (int)players.First(p => (string)p["ownerId"] == order[i])["prevMaxRank"];
 					maxRanks[order[i]] = prev > 0 ? Math.Min(prev, rank) : rank;
 				}
-				client.Link.BestRank((int)maxRanks[(string)players[0]["ownerId"]]);
+				// the player's rank of this stage kept, and its reward given
+				int myRank = Rank(order.IndexOf((string)players[0]["ownerId"]));
+				client.Server.Keep(ledger => ledger.ContestEnd((string)gameRoom["detailInfos"][(string)players[0]["gender"]]["ingameRew"], myRank));
 				client.Push("SContestEndStage", new JObject { ["resultRankList"] = new JArray(order), ["maxRanks"] = maxRanks });
+			}
+
+			// the rank of the place-th (from 0) of the order
+			private static int Rank(int place)
+			{
+				return place < 2 ? place + 1 : place < 4 ? 3 : 5;
 			}
 
 			public void Close()
