@@ -78,8 +78,9 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => families.Count == 1, 10), "recommended list not shown");
 			Assert.True(Game.server.HttpReceived("/api/FamilyRecommandListGet") > recommended);
 
-			var row = (FamilyListItemContext.DataPrototype)families[0];
-			row.onClick(row.index);
+			FamilyListItemContext row = null;
+			Assert.True(Game.RunUntil(() => (row = panel.GetComponentsInChildren<FamilyListItemContext>().FirstOrDefault()) != null, 10), "no recommended family row");
+			row.OnClick();
 			FamilyDetailPanel detail = Game.Appeared<FamilyDetailPanel>();
 			detail.OnClickJoin();
 			Assert.True(Game.RunUntil(() => GameData.Account.fId == "fam-open" && Game.Top<FamilyPanel>() != null, 10), "not joined");

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Seltaria.Tests
 {
-	// J27 pictorial studio, J28 appraisal, J32 Kakao share, J33 friend roulette, J34 family join.
+	// J27 pictorial studio, J28 appraisal, J32 Kakao share, J33 friend roulette.
 	public class SocialTests
 	{
 		// J27: a photo slot is made the profile's representative one from its select panel, which then closes
@@ -82,20 +82,6 @@ namespace Seltaria.Tests
 			ErrorCode refused = ErrorCode.None;
 			new Packet.KakaoShareRewardGet(CKakaoSendQuota.KakaoMsgType.Msg, SNSShareDialog.ShareReason.Pictorial, "88000002").Send(r => { }, (ec, em) => { refused = ec; return true; });
 			Assert.True(Game.RunUntil(() => refused != ErrorCode.None, 10), "same friend not refused");
-		}
-
-		// J34: a player in no family sees the recommended families as rows; one tapped shows its detail, whose join
-		// makes the player a member of it
-		[Fact]
-		public void ARecommendedFamilyIsJoinedFromItsRow()
-		{
-			Game.MainMenu().OnClickFamily();
-			FamilyPanel panel = Game.Appeared<FamilyPanel>(20f);
-			FamilyListItemContext row = null;
-			Assert.True(Game.RunUntil(() => (row = panel.GetComponentsInChildren<FamilyListItemContext>().FirstOrDefault()) != null, 10), "no recommended family");
-			row.OnClick();
-			Game.Appeared<FamilyDetailPanel>(20f).OnClickJoin();
-			Assert.True(Game.RunUntil(() => FamilyManager.IsJoinFamily(), 10), "not joined");
 		}
 
 		// J33: the day's roulette pack is received once: the roulettes are counted and a second try is refused
