@@ -78,7 +78,18 @@ namespace UnityEngine
 				if (given.TryGetValue(f.Name, out v) && v.ValueKind == JsonValueKind.Object)
 					Shape(Cloner.TransformOf((Object)f.GetValue(owner)).gameObject, v, depth, path);
 			}
-			// "/a/b": a child of the script's own object
+			ShapeOwnChildren(owner, given, depth, path);
+		}
+
+		// a bundle's model is not filled, but gets the children its values name (e.g. the bones the game finds by path)
+		internal static void ShapeOwnChildren(Component owner)
+		{
+			ShapeOwnChildren(owner, PrefabValues.Of(owner.GetType()), 0, new List<Type> { owner.GetType() });
+		}
+
+		// "/a/b": a child of the script's own object
+		static void ShapeOwnChildren(Component owner, Dictionary<string, JsonElement> given, int depth, List<Type> path)
+		{
 			foreach (KeyValuePair<string, JsonElement> p in given)
 			{
 				if (p.Key.StartsWith("/"))

@@ -58,7 +58,10 @@ namespace UnityEngine
 				GameObject t = Template(path, ScriptType(last), path.StartsWith("Prefab/"));
 				Component c = t.GetComponent(type);
 				if (c == null && !type.IsAbstract)
+				{
 					c = t.AddComponent(type);
+					PrefabPlaceholder.ShapeOwnChildren(c);
+				}
 				return c;
 			}
 			if (typeof(Object).IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null)

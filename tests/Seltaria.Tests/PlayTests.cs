@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Seltaria.Tests
@@ -33,18 +34,24 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => Game.Top<FashionShowMyBagPanel>() != null, 10f), "no dress-up for the stage");
 			FashionShowMyBagPanel bag = Game.Top<FashionShowMyBagPanel>();
 			Assert.Equal(1, bag.stageNum);
-			// the stage's wished and recommended items come first (a tap on one not had offers where to get it): the bag's own costumes
+			// the stage's wished and recommended items come first (a tap on one not had offers where to get it): the bag's own costumes,
+			// a costume of each part worn from the bag's rows dresses the stage's avatar
 			var categories = Game.Field<ListItemSource>(bag, "items_category");
-			bag.OnClickCategory(Enumerable.Range(0, categories.Count).First(i => !new[] { "hope", "recommend", "prev" }.Contains(((CategoryListItemContext.DataPrototype)categories[i]).category)));
-			// a costume worn from the bag's rows dresses the stage's avatar
-			DressRoomStockListItemContext row = bag.items.GetComponentsInChildren<DressRoomStockListItemContext>().First();
-			row.OnClick();
-			Assert.True(Game.RunUntil(() => bag._singleAvatarContext.GetAvatar().GetCostumeList().Exists(c => c.di == row.data.GetStockId()), 10f), "not dressed");
+			foreach (int category in Enumerable.Range(0, categories.Count).Where(i => !new[] { "hope", "recommend", "prev" }.Contains(((CategoryListItemContext.DataPrototype)categories[i]).category)))
+			{
+				bag.OnClickCategory(category);
+				DressRoomStockListItemContext row = bag.items.GetComponentsInChildren<DressRoomStockListItemContext>().First();
+				row.OnClick();
+				Assert.True(Game.RunUntil(() => bag._singleAvatarContext.GetAvatar().GetCostumeList().Exists(c => c.di == row.data.GetStockId()), 10f), "not dressed");
+			}
 
-			// the show panel's OnClickShowResult with a three-star show
-			var stageDef = bag.stage;
-			new SingleModeStageOnStartHandler(stageDef, 1, 1, 1, GameData.Character.costumes, Def.tasteCatchDefinition.tasteCatchs[stageDef.fs.tc[0]],
-				() => 100, score => stageDef.clear_cond[2]).OnClickShowResult(bag);
+			// the show takes the stage's energy, plays (the photo time's notes missed) and offers its result
+			int energy = GameData.Account.energy.UpdateValueLastUpdateTime().value;
+			bag.OnClickOK();
+			SingleShowCasePanel show = Game.Appeared<SingleShowCasePanel>(20f);
+			Assert.Equal(energy - Def.generalDefinition.energy.energyCostSingleMode, GameData.Account.energy.value);
+			Assert.True(Game.RunUntil(() => Game.Field<Button>(Game.Field<SingleFashionShowScoreContext>(show, "scoreContext"), "_btnShowResult").gameObject.activeSelf, 60f), "show not over");
+			show.OnClickShowResult();
 			Assert.True(Game.RunUntil(() => Game.Top<SingleModeStageResultPanel>() != null, 10f), "no result");
 			Assert.Equal(3, GameData.Character.GetSingleModeGetScore(1, 1, 1));
 			// the result shows the three stars one after another
