@@ -46,6 +46,22 @@ namespace GameServer
 			}
 		}
 
+		// the kept players of the family a FamilyInfoGet answers are its members (the first its representative), at the level their exp reaches
+		public static void AddMembers(string file, JObject expDefinition, string packetName, JToken data)
+		{
+			JToken family = data?["family"];
+			if (packetName != "FamilyInfoGet" || family == null || !File.Exists(file))
+				return;
+			var members = (JArray)family["members"];
+			foreach (JToken player in JObject.Parse(File.ReadAllText(file))["players"].Where(p => (string)p["fId"] == (string)family["_id"]))
+			{
+				members.Add(new JObject { ["aId"] = player["id"] });
+				int lev = expDefinition["levTable"].Select((exp, i) => (int)exp <= (int)player["exp"] ? i : 0).Max();
+				data["memberMap"][(string)player["id"]] = new JObject { ["id"] = player["id"], ["name"] = player["name"], ["lev"] = lev, ["aUrl"] = null, ["authType"] = members.Count == 2 ? "represent" : "member" };
+			}
+			family["memberCnt"] = members.Count;
+		}
+
 		// a player as the game's CFriend
 		private static JObject Friend(JToken player)
 		{

@@ -322,6 +322,7 @@ namespace GameServer
 					Players.AddValues(DataPath("players.json"), packetName, request, values);	// the other players a friend, messenger or family packet draws from
 					data = packetName == "DefinitionGet" ? DefinitionChanges(request) : Fill(JToken.Parse(File.ReadAllText(template)), values);
 					ledger.Apply(packetName, request, data);
+					Players.AddMembers(DataPath("players.json"), Definition("expDefinition"), packetName, data);	// a joined family's kept members
 					After(packetName, request, data);
 				}
 				catch (Refusal refusal)

@@ -110,9 +110,9 @@ namespace Seltaria.Tests
 			Game.Field<FamilyTabBtnItemContext[]>(panel, "_tabBtns")[1].data.onClick();
 			Game.Field<InputField>(panel, "_inputCreateFamilyName").text = "Lilies";
 			panel.OnClickSelectSymbol();
-			var symbols = Game.Field<ListItemSource>(Game.Appeared<FamilySymbolSelectPanel>(), "items");
-			var symbol = (FamilySymbolListItemContext.DataPrototype)symbols[0];
-			symbol.onSelect(symbol.symbolName, null);
+			FamilySymbolSelectPanel symbols = Game.Appeared<FamilySymbolSelectPanel>();
+			Assert.True(Game.RunUntil(() => symbols.GetComponentsInChildren<FamilySymbolListItemContext>().Length == 1, 10), "no symbol row");
+			symbols.GetComponentsInChildren<FamilySymbolListItemContext>()[0].OnClick();
 			Closed<FamilySymbolSelectPanel>();
 			panel.OnClickCreateRegion();
 			region = (FamilyRegionListItemContext.DataPrototype)Game.Field<ListItemSource>(Game.Appeared<FamilyRegionSelectPanel>(), "items")[0];

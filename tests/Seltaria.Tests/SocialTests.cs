@@ -85,7 +85,7 @@ namespace Seltaria.Tests
 		}
 
 		// J34: a player in no family sees the recommended families as rows; one tapped shows its detail, whose join
-		// makes the player a member of it
+		// makes the player a member of it; a member's boast in its chat is a row whose celebrate opens the boast (J35)
 		[Fact]
 		public void ARecommendedFamilyIsJoinedFromItsRow()
 		{
@@ -96,6 +96,10 @@ namespace Seltaria.Tests
 			row.OnClick();
 			Game.Appeared<FamilyDetailPanel>(20f).OnClickJoin();
 			Assert.True(Game.RunUntil(() => FamilyManager.IsJoinFamily(), 10), "not joined");
+			FamilyTalkListItemContext boast = null;
+			Assert.True(Game.RunUntil(() => (boast = panel.GetComponentsInChildren<FamilyTalkListItemContext>().FirstOrDefault(t => t.data?.member != null)) != null, 10), "no boast row");
+			boast.OnClickCelebrate();
+			Game.Appeared<CelebrateContestPanel>(20f);
 		}
 
 		// J33: the day's roulette pack is received once: the roulettes are counted and a second try is refused
