@@ -71,6 +71,7 @@ namespace Seltaria.Tests
 		public void FamilyIsJoinedLeftSearchedAndCreated()
 		{
 			Game.Enter();
+			Game.LoadAssetBundles();
 			int recommended = Game.server.HttpReceived("/api/FamilyRecommandListGet");
 			UI.Appear<FamilyPanel>();
 			FamilyPanel panel = Game.Appeared<FamilyPanel>();
@@ -90,6 +91,11 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => chat, 10), "no chat got");
 			Assert.Equal(CFamilyTalkElement.FamilyTalkElementType.Boast, FamilyManager.GetLastChatElem().type);
 			Assert.Equal("local:rose", FamilyManager.GetLastChatElem().sender);
+			// the member's boast is a row of the chat whose celebrate opens the boast
+			FamilyTalkListItemContext boast = null;
+			Assert.True(Game.RunUntil(() => (boast = panel.GetComponentsInChildren<FamilyTalkListItemContext>().FirstOrDefault(t => t.data?.member != null)) != null, 10), "no boast row");
+			boast.OnClickCelebrate();
+			Game.Appeared<CelebrateContestPanel>(20f).OnClickBack();
 
 			panel.OnClickLeave();
 			Confirm();
@@ -111,9 +117,9 @@ namespace Seltaria.Tests
 			Game.Field<FamilyTabBtnItemContext[]>(panel, "_tabBtns")[1].data.onClick();
 			Game.Field<InputField>(panel, "_inputCreateFamilyName").text = "Lilies";
 			panel.OnClickSelectSymbol();
-			var symbols = Game.Field<ListItemSource>(Game.Appeared<FamilySymbolSelectPanel>(), "items");
-			var symbol = (FamilySymbolListItemContext.DataPrototype)symbols[0];
-			symbol.onSelect(symbol.symbolName, null);
+			FamilySymbolSelectPanel symbols = Game.Appeared<FamilySymbolSelectPanel>();
+			Assert.True(Game.RunUntil(() => symbols.GetComponentsInChildren<FamilySymbolListItemContext>().Length == 1, 10), "no symbol row");
+			symbols.GetComponentsInChildren<FamilySymbolListItemContext>()[0].OnClick();
 			Closed<FamilySymbolSelectPanel>();
 			panel.OnClickCreateRegion();
 			region = (FamilyRegionListItemContext.DataPrototype)Game.Field<ListItemSource>(Game.Appeared<FamilyRegionSelectPanel>(), "items")[0];
