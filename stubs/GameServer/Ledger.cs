@@ -159,10 +159,54 @@ namespace GameServer
 				case "LuckyBoxShopItemPurchase":
 					LuckyBoxShopItemPurchase(data);
 					break;
+				case "RouletteRewardGet":
+					RouletteRewardGet(request, data);
+					break;
+				case "CostumeSetRewardRequest":
+					CostumeSetRewardRequest(request, data);
+					break;
 				default:
 					Template(data);
 					break;
 			}
+		}
+
+		// a roll of the roulette the player is rewarded for sending, or of one a message holds (then claimed): a slot of the
+		// rouletteDefinition's rewards drawn at random, what it gives kept
+		private void RouletteRewardGet(JObject request, JToken data)
+		{
+			string messageId = (string)request["messengerRewardId"];
+			JToken held = messageId == null ? null : state["messengerRewards"][messageId];
+			string rId = messageId == null ? (string)request["rIdForSendReward"] : (string)held?["param"]?[0];
+			var rewards = server.Definition("rouletteDefinition")["roulettes"][rId ?? ""]?["rewards"] as JArray;
+			if (rewards == null || rewards.Count == 0)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no roulette " + rId);
+			}
+			if (held != null)
+			{
+				((JObject)state["messengerRewards"]).Remove(messageId);
+				((JArray)state["claimed"]).Add(messageId);
+			}
+			int slot = random.Next(rewards.Count);
+			Give(new JArray(rewards[slot].DeepClone()));
+			data["choosedRouletteResult"] = slot;
+			data["reward"] = rewards[slot].DeepClone();
+		}
+
+		// a completed set's rewards (its collectionDefinition entry), once a character: the claim kept with the character
+		private void CostumeSetRewardRequest(JObject request, JToken data)
+		{
+			string setId = (string)request["setId"];
+			var claims = state["characters"].FirstOrDefault(c => (string)c["id"] == characterId)?["getSetRewardList"] as JArray;
+			var rewards = server.Definition("collectionDefinition")["setList"][setId ?? ""]?["rewards"] as JArray;
+			if (claims == null || rewards == null || claims.Any(c => (string)c == setId))
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no set reward " + setId);
+			}
+			claims.Add(setId);
+			Give(rewards);
+			data["rewards"] = rewards;
 		}
 
 		// the plays of each character in the audition of its gender (AuditionEnter counts them)

@@ -49,20 +49,25 @@ namespace Seltaria.Tests
 		public void CompletedCollectionSetRewardIsClaimedOnce()
 		{
 			Game.Enter();
-			// a set of costumes the new character owns (the stand-in's collection table holds no set yet)
-			List<string> owned = Def.costumeDefinition.initSelectDresses.Where(id => GameData.Items.HaveItemByItemId(id)).ToList();
-			Assert.NotEmpty(owned);
-			Def.collectionDefinition.setList["set_test"] = new CollectionSetPrototype { groupId = "g1", gender = GameData.Character.gender, costumeIds = owned };
+			// the collection's set of the character's gender, whose costumes the new character starts with
+			string setId = Def.collectionDefinition.setList.First(s => s.Value.gender == GameData.Character.gender).Key;
+			Assert.True(GameData.Character.IsCostumeSetRewardReceivable(setId));
 			var row = ObjectPool.Spawn("Prefab/UIListItem/CollectionListItemContext").GetComponent<CollectionListItemContext>();
-			row.data = new CollectionListItemContext.DataPrototype("set_test", true, true, null, null);
+			row.data = new CollectionListItemContext.DataPrototype(setId, true, true, null, null);
 
 			int before = Game.server.HttpReceived("/api/CostumeSetRewardRequest");
+			int gem = GameData.Account.gem;
 			row.OnClickGetReward();
 			Game.Appeared<SimpleRewardGetPanel>();
 			row.OnClickGetReward();
 			Game.RunUntil(() => false, 0.5f);
 			Assert.Equal(before + 1, Game.server.HttpReceived("/api/CostumeSetRewardRequest"));
-			Assert.False(GameData.Character.IsCostumeSetRewardReceivable("set_test"));
+			Assert.False(GameData.Character.IsCostumeSetRewardReceivable(setId));
+			// the set's reward given; the claim kept, so the server refuses another
+			Assert.True(gem < GameData.Account.gem);
+			ErrorCode refused = 0;
+			new Packet.CostumeSetRewardRequest(setId).Send(null, (code, message) => { refused = code; return true; });
+			Assert.True(Game.RunUntil(() => refused == ErrorCode.RewardNotExist, 10), "claimed twice");
 		}
 
 		// J34, J35: the recommended family is joined from its detail panel, where a member's boast comes in the chat, and left again (the account's fId follows);
