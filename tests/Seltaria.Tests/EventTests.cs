@@ -44,6 +44,15 @@ namespace Seltaria.Tests
 			return Game.RunUntil(() => Game.server.HttpReceived("/api/" + packet) > before, 10);
 		}
 
+		// a tap that the game refuses itself: no request of the packet is sent
+		static void NothingSent(string packet, Action tap)
+		{
+			int before = Game.server.HttpReceived("/api/" + packet);
+			tap();
+			Game.RunUntil(() => false, 0.3f);
+			Assert.Equal(before, Game.server.HttpReceived("/api/" + packet));
+		}
+
 		// J38: the row of a completed set claims its reward once: the request is sent and the reward shown; a second tap sends nothing
 		[Fact]
 		public void CompletedCollectionSetRewardIsClaimedOnce()
@@ -269,11 +278,7 @@ namespace Seltaria.Tests
 			Assert.Equal("Gem fever", Game.Field<Text>(panel, "_eventTitle").text);
 			Assert.Equal("Materials x2", Game.Field<Text>(panel, "_feverTypeDesc").text);
 			Assert.False(Game.Field<Button>(panel, "_btnGetGachaTicket").interactable);
-			int sent = Game.server.HttpReceived("/api/BrandNewSetEventRewardGet");
-
-			panel.OnClickGetGachaTicket();
-			Game.RunUntil(() => false, 0.3f);
-			Assert.Equal(sent, Game.server.HttpReceived("/api/BrandNewSetEventRewardGet"));
+			NothingSent("BrandNewSetEventRewardGet", () => panel.OnClickGetGachaTicket());
 		}
 
 		// J41: the drop event shows its token prices and the day's combines, and refuses a box without the tokens for it
@@ -286,11 +291,7 @@ namespace Seltaria.Tests
 			Assert.Equal("x 2", Game.Field<Text>(panel, "_labelPurchaseTokenCnt2").text);
 			Assert.Equal("3/3", Game.Field<Text>(panel, "_labelRemainCombCnt").text);
 			Assert.Equal("-10", Game.Field<Text>(panel, "_labelCombCost").text);
-			int sent = Game.server.HttpReceived("/api/DropEventBoxPurchase");
-
-			panel.OnClickPurchase(0);
-			Game.RunUntil(() => false, 0.3f);
-			Assert.Equal(sent, Game.server.HttpReceived("/api/DropEventBoxPurchase"));
+			NothingSent("DropEventBoxPurchase", () => panel.OnClickPurchase(0));
 		}
 
 		// J43: the couple show offers a partner of the other gender with the day's tickets
@@ -371,11 +372,7 @@ namespace Seltaria.Tests
 			QuizEventMainPanel panel = Opened<QuizEventMainPanel>();
 			Assert.Equal("x 10", Game.Field<Text>(panel, "_labelPurchaseTokenCnt1").text);
 			Assert.Equal("3", Game.Field<Text>(panel, "_ticketCntText").text);
-			int sent = Game.server.HttpReceived("/api/QuizEventBoxPurchase");
-
-			panel.OnClickPurchase(0);
-			Game.RunUntil(() => false, 0.3f);
-			Assert.Equal(sent, Game.server.HttpReceived("/api/QuizEventBoxPurchase"));
+			NothingSent("QuizEventBoxPurchase", () => panel.OnClickPurchase(0));
 		}
 
 		// J45: the enquete shows two looks at a time, the one not picked replaced by the next; after the eighth look
