@@ -153,8 +153,7 @@ namespace GameServer
 					MissionRewards(missions.Properties().Where(m => (string)m.Value["tab"] == (string)request["tab"]).Select(m => m.Name), data);
 					break;
 				case "LuckyBoxSlotUpdate":
-					Template(data);
-					state["luckyBoxes"][characterId] = data["luckyBoxSlots"].DeepClone();
+					LuckyBoxSlotUpdate(data);
 					break;
 				case "LuckyBoxShopItemPurchase":
 					LuckyBoxShopItemPurchase(data);
@@ -548,7 +547,34 @@ namespace GameServer
 			data["missionInfo"] = new JObject { ["map"] = state["missions"].DeepClone() };
 		}
 
-		// one gacha ticket draws, at random, one of the kept slots not yet got
+		// new slots, kept: a costume of each gacha bundle of the stockDefinition's row for the chapters the character cleared,
+		// drawn by the bundle's probs
+		private void LuckyBoxSlotUpdate(JToken data)
+		{
+			Template(data);
+			JObject stocks = server.Definition("stockDefinition_" + state["gender"]);
+			var rows = (JArray)stocks["gachaSlots"];
+			var row = (JArray)rows[Math.Min(ClearedChapters(), rows.Count - 1)];
+			data["luckyBoxSlots"]["slots"] = new JArray(row.Select(bundle => Costume((string)Draw((JArray)stocks["gachaBundles"][(string)bundle])["costumeId"])));
+			state["luckyBoxes"][characterId] = data["luckyBoxSlots"].DeepClone();
+		}
+
+		// an entry drawn at random, each as likely as its prob
+		private JToken Draw(JArray entries)
+		{
+			int roll = random.Next(entries.Sum(e => (int)e["prob"]));
+			return entries.First(e => (roll -= (int)e["prob"]) < 0);
+		}
+
+		// the single mode's chapters of which the character has cleared every stage
+		private int ClearedChapters()
+		{
+			JToken scores = state["characters"].First(c => (string)c["id"] == characterId)["singleModeScoreMap"];
+			var stages = ((JObject)server.Definition("singleModeDefinition_" + state["gender"])["stages"]).Properties();
+			return stages.GroupBy(stage => int.Parse(stage.Name) / 10000).Count(chapter => chapter.All(stage => scores?[stage.Name] != null));
+		}
+
+		// a gacha ticket, or without one the luckyBox shop item's price in gems, draws at random one of the kept slots not yet got
 		private void LuckyBoxShopItemPurchase(JToken data)
 		{
 			JToken box = state["luckyBoxes"][characterId];
@@ -559,7 +585,14 @@ namespace GameServer
 				throw new Refusal(Refusal.RewardNotExist, "no lucky box slot left");
 			}
 			JObject delta = Delta();
-			Move(delta, "gachaTicket", -1);
+			if ((int?)account["gachaTicket"] > 0)
+			{
+				Move(delta, "gachaTicket", -1);
+			}
+			else
+			{
+				Move(delta, "gem", -Price(server.Definition("stockDefinition_c")["shopItems"]["luckyBox"]["price"]));
+			}
 			int drawn = left[random.Next(left.Count)];
 			got.Add(drawn);
 			box["getIdxs"] = got;

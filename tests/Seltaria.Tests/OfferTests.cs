@@ -63,7 +63,8 @@ namespace Seltaria.Tests
 			}
 		}
 
-		// J16: the slots come on opening; a ticket draws one slot into the bag; a free refresh renews the slots
+		// J16: the slots come on opening, a costume of each gacha bundle; a ticket draws one slot into the bag; a free refresh
+		// renews the slots; without a ticket the box's gem price is taken
 		[Fact]
 		public void LuckyBoxDrawsASlotWithATicketAndRefreshes()
 		{
@@ -71,7 +72,9 @@ namespace Seltaria.Tests
 			UI.Appear<LuckyBoxShopPanel>(null, null, null, true);
 			LuckyBoxShopPanel panel = Game.Appeared<LuckyBoxShopPanel>();
 			Assert.True(Game.RunUntil(() => GameData.Character.luckyBoxSlots.HasValue, 10), "slots not got");
-			Assert.Equal(3, Game.Field<ListItemSource>(panel, "_items").Count);
+			List<string> bundles = Def.stockDefinition.gachaSlots[0];
+			Assert.Equal(bundles.Count, Game.Field<ListItemSource>(panel, "_items").Count);
+			Assert.All(bundles, (bundle, i) => Assert.Contains(Def.stockDefinition.gachaBundles[bundle], b => b.costumeId == GameData.Character.luckyBoxSlots.Value.slots[i].GetCostumeId()));
 
 			panel.OnClickGachaPurchase();
 			Game.Appeared<SimpleRewardGetPanel>();
@@ -88,6 +91,15 @@ namespace Seltaria.Tests
 			Confirm();
 			Assert.True(Game.RunUntil(() => Sent("LuckyBoxSlotUpdate") > updates && !GameData.Character.luckyBoxSlots.Value.AlreadyGet(drawn), 10), "not refreshed");
 			Assert.Equal(0, GameData.Account.GetLuckyBoxFreeRefreshCnt());
+			// the tickets left drawn, then one draw for the box's gems
+			int gem = GameData.Account.gem;
+			for (int ticket = GameData.Account.gachaTicket; ticket >= 0; ticket--)
+			{
+				panel.OnClickGachaPurchase();
+				CloseReward();
+				Game.Appeared<LuckyBoxShopPanel>();
+			}
+			Assert.Equal(gem - Def.stockDefinition_c.shopItems["luckyBox"].price.actual, GameData.Account.gem);
 		}
 
 		// J17: the special box lists the new sets; a voucher buys the set shown for the gender chosen

@@ -31,18 +31,22 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => studio.GetComponentsInChildren<PictorialMyItemContext>().Length == GameData.PictorialStorageCnt, 10), "slots not listed");
 		}
 
-		// J28: an appraisal done takes the appraisal's energy cost
+		// J28: an appraisal done takes the appraisal's energy cost and gives the definition's appraisal reward
 		[Fact]
 		public void AppraisalTakesItsEnergyCost()
 		{
 			Game.Enter();
 			int energy = GameData.Account.energy.UpdateValueLastUpdateTime().value;
-			bool done = false;
-			new Packet.PictorialAppraisalDone(new System.Collections.Generic.List<PictorialBaseInfo>(), new System.Collections.Generic.List<bool>(), false).Send(r => done = true);
-			Assert.True(Game.RunUntil(() => done, 10), "no answer");
+			int money = GameData.Account.money;
+			Packet.PictorialAppraisalDone.ReceiveData appraised = null;
+			new Packet.PictorialAppraisalDone(new System.Collections.Generic.List<PictorialBaseInfo>(), new System.Collections.Generic.List<bool>(), false).Send(r => appraised = r);
+			Assert.True(Game.RunUntil(() => appraised != null, 10), "no answer");
 			Assert.Equal(energy - Def.generalDefinition.energy.energyCostPictorialAppraisal, GameData.Account.energy.value);
+			// the reward applied as the rank panel shows it
+			UI.Appear<SimpleRewardGetPanel>(p => p.Init(appraised.rewards, RewardFromType.PictorialHistory));
+			Assert.True(Game.RunUntil(() => GameData.Account.money == money + Def.pictorialDefinition.rewards["appraisal"].Single().GetPureAmount(), 10), "reward not applied");
 			// the appraisal is kept in the history
-			done = false;
+			bool done = false;
 			new Packet.PictorialAppraisedHistoryGet().Send(r => done = true);
 			Assert.True(Game.RunUntil(() => done, 10), "no history");
 			Assert.Equal(GameData.Account.id, GameData.PictorialAppraisedHistory.Single().assessor);
