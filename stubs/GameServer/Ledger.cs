@@ -153,7 +153,7 @@ namespace GameServer
 					MissionRewards(missions.Properties().Where(m => (string)m.Value["tab"] == (string)request["tab"]).Select(m => m.Name), data);
 					break;
 				case "LuckyBoxSlotUpdate":
-					LuckyBoxSlotUpdate(data);
+					LuckyBoxSlotUpdate(request, data);
 					break;
 				case "LuckyBoxShopItemPurchase":
 					LuckyBoxShopItemPurchase(data);
@@ -548,10 +548,28 @@ namespace GameServer
 		}
 
 		// new slots, kept: a costume of each gacha bundle of the stockDefinition's row for the chapters the character cleared,
-		// drawn by the bundle's probs
-		private void LuckyBoxSlotUpdate(JToken data)
+		// drawn by the bundle's probs; a forced refresh uses one of the VIP level's free refreshes of the day, else takes the
+		// gachaRefreshCosts gems of the day's paid refreshes so far
+		private void LuckyBoxSlotUpdate(JObject request, JToken data)
 		{
 			Template(data);
+			if ((bool)request["force"])
+			{
+				if ((int)VipReward()["luckyBoxFreeRefresh"] > Counted(account["luckyBoxFreeRefreshUseInfo"]))
+				{
+					account["luckyBoxFreeRefreshUseInfo"] = Daily(account["luckyBoxFreeRefreshUseInfo"]);
+				}
+				else
+				{
+					var costs = (JArray)server.Definition("stockDefinition_c")["gachaRefreshCosts"];
+					JObject delta = Delta();
+					Move(delta, "gem", -(int)costs[Math.Min(Counted(account["repurchaseInfos"]["luckyBoxRefresh"]), costs.Count - 1)]);
+					account["repurchaseInfos"]["luckyBoxRefresh"] = Daily(account["repurchaseInfos"]["luckyBoxRefresh"]);
+					data["assetDeltaInfo"] = delta;
+				}
+			}
+			data["luckyBoxFreeRefreshUseInfo"] = account["luckyBoxFreeRefreshUseInfo"]?.DeepClone();
+			data["repurchaseInfos"] = account["repurchaseInfos"].DeepClone();
 			JObject stocks = server.Definition("stockDefinition_" + state["gender"]);
 			var rows = (JArray)stocks["gachaSlots"];
 			var row = (JArray)rows[Math.Min(ClearedChapters(), rows.Count - 1)];

@@ -64,7 +64,7 @@ namespace Seltaria.Tests
 		}
 
 		// J16: the slots come on opening, a costume of each gacha bundle; a ticket draws one slot into the bag; a free refresh
-		// renews the slots; without a ticket the box's gem price is taken
+		// renews the slots; without a ticket the box's gem price is taken, and a refresh past the free ones its gems
 		[Fact]
 		public void LuckyBoxDrawsASlotWithATicketAndRefreshes()
 		{
@@ -100,6 +100,11 @@ namespace Seltaria.Tests
 				Game.Appeared<LuckyBoxShopPanel>();
 			}
 			Assert.Equal(gem - Def.stockDefinition_c.shopItems["luckyBox"].price.actual, GameData.Account.gem);
+			// with no free refresh left, a refresh takes the day's refresh cost in gems
+			gem = GameData.Account.gem;
+			panel.OnClickRefresh();
+			Confirm();
+			Assert.True(Game.RunUntil(() => GameData.Account.gem == gem - Def.stockDefinition_c.GetGachaRefreshCost(0), 10), "refresh not paid");
 		}
 
 		// J17: the special box lists the new sets; a voucher buys the set shown for the gender chosen
