@@ -175,7 +175,7 @@ public class CelebrateContestPanel : PanelContext, IAvatarVisibleControllable
 
         var holder = AvatarDataHolder.Make(boastInfo.cGender, boastInfo.cCostumes, "stand", false);
 
-        yield return _avatarContext.AddAvatar(holder);
+        yield return _avatarContext.AddAvatar(holder, false);
     }
 
     protected override IEnumerator OnLazyLoadDone()

@@ -11,13 +11,17 @@ namespace UnityEngine
 	{
 		// An inactive template named `name` carrying `script` (if any); its empty object fields, and its empty arrays and lists of objects, get blank children.
 		// `blankOnDemand`: a part the game looks up and the blank lacks (a child by name, a component) is made blank then.
-		internal static GameObject Build(string name, Type script, bool blankOnDemand)
+		// `made` gets the template before its parts are filled, so that a part referring to the prefab itself (a row's panel
+		// whose list spawns that row) gets the one being built.
+		internal static GameObject Build(string name, Type script, bool blankOnDemand, Action<GameObject> made)
 		{
 			GameObject go = new GameObject(name, true);
 			go.m_Placeholder = blankOnDemand;
 			go.UseRectTransform();
-			if (script != null)
-				Fill(go.AddComponent(script), 0, new List<Type> { script });
+			Component own = script != null ? go.AddComponent(script) : null;
+			made(go);
+			if (own != null)
+				Fill(own, 0, new List<Type> { script });
 			else if (PrefabValues.Named(name).ValueKind == JsonValueKind.Object)
 				Shape(go, PrefabValues.Named(name), 0, new List<Type>());
 			return go;

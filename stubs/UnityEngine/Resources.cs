@@ -107,9 +107,7 @@ namespace UnityEngine
 			Object o;
 			if (s_Loaded.TryGetValue(key, out o) && o != null)
 				return (GameObject)o;
-			GameObject go = PrefabPlaceholder.Build(path.Substring(path.LastIndexOf('/') + 1), script, lookedInto);
-			s_Loaded[key] = go;
-			return go;
+			return PrefabPlaceholder.Build(path.Substring(path.LastIndexOf('/') + 1), script, lookedInto, made => s_Loaded[key] = made);
 		}
 
 		// The MonoBehaviour type of that name, in any loaded assembly and namespace.

@@ -109,7 +109,11 @@ namespace Seltaria.Tests
 			FamilyTalkListItemContext boast = null;
 			Assert.True(Game.RunUntil(() => (boast = panel.GetComponentsInChildren<FamilyTalkListItemContext>().FirstOrDefault(t => t.data?.member != null)) != null, 10), "no boast row");
 			boast.OnClickCelebrate();
-			Game.Appeared<CelebrateContestPanel>(20f).OnClickBack();
+			CelebrateContestPanel celebrate = Game.Appeared<CelebrateContestPanel>(20f);
+			// the ceremony's walk, from the back of the stage, plays on to the stop
+			Transform walker = celebrate._avatarContext.GetAvatar(0).transform;
+			Assert.True(Game.RunUntil(() => walker.localPosition.z < -6f, 5) && Game.RunUntil(() => walker.localPosition.z > -1f, 10), "the ceremony's walk not played");
+			celebrate.OnClickBack();
 
 			panel.OnClickLeave();
 			Confirm();

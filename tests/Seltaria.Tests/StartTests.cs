@@ -59,13 +59,15 @@ namespace Seltaria.Tests
 			Until(() => Game.Field<ListItemSource>(create, "items_category").Count > 0);
 			create.OnClickSelectFace();
 			create.OnClickSelectDress();
-			// no name yet: the message box over the panel leaves its avatar as it was
+			create.OnClickDressToggle(true);
+			// no name yet: the message box over the panel leaves its stage and avatar as they were
 			LayeredAvatar avatar = Game.Field<AvatarContext>(create, "_avatarContext").GetAvatar(0);
 			create.OnClickCreateCharacter();
 			Game.Appeared<MessageBoxPanel>().OnClickButton0();
 			Until(() => Game.Top<CharacterCreatePanel>() == create && create.state == PanelState.Top);
 			Assert.NotNull(avatar);
 			Assert.Same(avatar, Game.Field<AvatarContext>(create, "_avatarContext").GetAvatar(0));
+			Assert.Equal(1, Game.Field<int>(create, "_stageNum"));
 			Game.Field<InputField>(create, "_inputCharacterName").text = "Alice";
 			create.OnClickCreateCharacter();
 
