@@ -374,7 +374,7 @@ public class QuizEventContestPanel : PanelContext, IAvatarVisibleControllable
 			AvatarDataHolder avatarDataHolder = GetAvatarDataHolder(member);
 			holders.Add(avatarDataHolder);
 		}
-		yield return _avatarContext.AddAvatar(holders);
+		yield return _avatarContext.AddAvatar(holders, false);
 	}
 
 	private IEnumerator ProcessChoice()

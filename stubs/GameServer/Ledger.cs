@@ -142,6 +142,9 @@ namespace GameServer
 				case "EventRewardGet":
 					EventRewardGet(request, data);
 					break;
+				case "QuizEventSelect":
+					QuizEventSelect(request, data);
+					break;
 				case "CharacterSelect":
 					data["eventInfos"] = new JArray(((JObject)state["events"]).Properties().Select(p => p.Value.DeepClone()));
 					break;
@@ -506,6 +509,22 @@ namespace GameServer
 			data["rewards"] = new JArray(reward);
 			data["eventInfos"] = new JArray(attended.DeepClone());
 			data["rewardIdx"] = cnt % table.Count;
+		}
+
+		// a quiz answer uses one of the day's tickets and adds the quiz's successGetPt or failGetPt to the event's points
+		private void QuizEventSelect(JObject request, JToken data)
+		{
+			string eventId = (string)request["eventId"];
+			JToken quiz = server.Definition("eventDefinition")["quizRewards"][eventId];
+			JObject kept = state["events"][eventId] as JObject ?? new JObject { ["id"] = server.NewId(), ["type"] = "quiz", ["eventId"] = eventId, ["cnt"] = "0" };
+			if (Counted(kept["ticketUseInfo"]) >= (int)quiz["dayGetTicket"])
+			{
+				throw new Refusal(Refusal.NotEnough, "no quiz ticket left today");
+			}
+			kept["ticketUseInfo"] = Daily(kept["ticketUseInfo"]);
+			kept["cnt"] = (int.Parse((string)kept["cnt"]) + (int)quiz[(bool)request["success"] ? "successGetPt" : "failGetPt"]).ToString();
+			state["events"][eventId] = kept;
+			data["eventInfos"] = new JArray(kept.DeepClone());
 		}
 
 		// the progress the template reports, kept with the rewards received so far

@@ -366,7 +366,8 @@ namespace Seltaria.Tests
 			Opened<CollectionViewPanel>();
 		}
 
-		// J42: the quiz event shows its boxes' token prices and the day's tickets, and refuses a box without the tokens for it
+		// J42: the quiz event shows its boxes' token prices and the day's tickets, refuses a box without the tokens for it,
+		// and its contest quiz counts an answer
 		[Fact]
 		public void QuizEventRefusesABoxWithoutItsTokens()
 		{
@@ -377,6 +378,16 @@ namespace Seltaria.Tests
 			Assert.Equal("x 10", Game.Field<Text>(panel, "_labelPurchaseTokenCnt1").text);
 			Assert.Equal("3", Game.Field<Text>(panel, "_ticketCntText").text);
 			NothingSent("QuizEventBoxPurchase", () => panel.OnClickPurchase(0));
+
+			// the contest quiz: the two looks walk in, and an answer uses a ticket and gives the points of a right or wrong answer
+			panel.OnClickStart();
+			QuizEventContestPanel quiz = Opened<QuizEventContestPanel>();
+			var choice = Game.Field<ContestTasteCatchChoiceAnswerObj>(quiz, "_choiceAnswerObj");
+			Assert.True(Game.RunUntil(() => Game.Field<bool>(choice, "dragAvailable"), 20), "the looks not posed");
+			choice.OnClickLeft();
+			Assert.True(Game.RunUntil(() => GameData.EventInfo.GetCurrentQuizEventInfo("quiz_01").GetTicket() == 2, 10), "no ticket used");
+			var rewards = Def.eventDefinition.quizRewards["quiz_01"];
+			Assert.Equal(Game.Field<bool>(quiz, "leftWin") ? rewards.successGetPt : rewards.failGetPt, GameData.EventInfo.GetCurrentQuizEventInfo("quiz_01").cnt);
 		}
 
 		// J45: the enquete shows two looks at a time, the one not picked replaced by the next; after the eighth look
