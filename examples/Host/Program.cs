@@ -1,6 +1,6 @@
 // Plays Unity's part and no more: starts the stand-in game server on free loopback ports, points
-// Resources/defaultInfo at it, builds the Main scene (MainScene and the UI root), runs frames, and
-// reads the player's taps from standard input, one command a line:
+// Resources/defaultInfo at it, builds the Splash scene (SplashScene, whose load of "Main" builds the Main scene:
+// MainScene and the UI root), runs frames, and reads the player's taps from standard input, one command a line:
 //   panels                 the panel stack, bottom to top, the texts the top panel shows, its list rows as
 //                          Type[N] (N counts the active rows of that type), the status bar when shown, the
 //                          tutorial balloon and the last short notice
@@ -25,6 +25,7 @@ using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace Host
@@ -37,8 +38,9 @@ namespace Host
 			using (GameServer.Server server = GameServer.Server.Start(httpPort, FreePort(), null, Path.Combine(Application.persistentDataPath, "gameserver.json")))
 			{
 				EngineLoop.resourcesPath = ResourcesFor(httpPort);
-				StartMainScene();
-				RunFor(3f);
+				StartSplashScene();
+				// the splash (its CI fade and 1.7 s wait), then the Main scene's start
+				RunFor(5f);
 				Console.WriteLine(Describe());
 				string line;
 				while (!EngineLoop.quitRequested && (line = Console.ReadLine()) != null)
@@ -73,6 +75,21 @@ namespace Host
 			}
 			File.WriteAllText(Path.Combine(target, "defaultInfo.txt"), "{\"cdnUrl\":\"http://127.0.0.1:" + httpPort + "/download/config.txt\"}");
 			return target;
+		}
+
+		// the Splash scene, Unity's first: SplashScene with its camera and CI sprites; the scene it loads, "Main", is built by StartMainScene
+		public static void StartSplashScene()
+		{
+			SceneManager.sceneLoaded += (scene, mode) =>
+			{
+				if (scene.name == "Main")
+					StartMainScene();
+			};
+			SplashScene splash = new GameObject("Splash").AddComponent<SplashScene>();
+			Camera cam = new GameObject("Camera").AddComponent<Camera>();
+			SpriteRenderer[] cis = { new GameObject("CI").AddComponent<SpriteRenderer>(), new GameObject("CI_Seltaria").AddComponent<SpriteRenderer>() };
+			typeof(SplashScene).GetField("cam", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(splash, cam);
+			typeof(SplashScene).GetField("CIs", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(splash, cis);
 		}
 
 		// the Main scene: the MainScene object and the UI root with the parts the scene wires into it

@@ -1,4 +1,6 @@
-// Stand-in for the Unity engine: Handheld (+FullScreenMovieControlMode, FullScreenMovieScalingMode); movies and vibration do nothing.
+// Stand-in for the Unity engine: Handheld (+FullScreenMovieControlMode, FullScreenMovieScalingMode); a movie prints that it plays, vibration does nothing.
+using System;
+
 namespace UnityEngine
 {
 	public enum FullScreenMovieControlMode
@@ -19,24 +21,26 @@ namespace UnityEngine
 
 	public static class Handheld
 	{
+		// Prints the movie the screen would play, with its controls and scaling.
 		public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode)
 		{
+			Console.WriteLine("movie " + path + " plays full screen (controls " + controlMode + ", scaling " + scalingMode + ")");
 			return true;
 		}
 
 		public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode)
 		{
-			return true;
+			return PlayFullScreenMovie(path, bgColor, controlMode, FullScreenMovieScalingMode.AspectFit);
 		}
 
 		public static bool PlayFullScreenMovie(string path, Color bgColor)
 		{
-			return true;
+			return PlayFullScreenMovie(path, bgColor, FullScreenMovieControlMode.Full);
 		}
 
 		public static bool PlayFullScreenMovie(string path)
 		{
-			return true;
+			return PlayFullScreenMovie(path, Color.black);
 		}
 
 		public static void Vibrate()

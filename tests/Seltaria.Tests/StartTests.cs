@@ -22,6 +22,19 @@ namespace Seltaria.Tests
 			Game.Top<LoginPanel>().OnClickStart();
 		}
 
+		// J01: Unity's first scene, Splash, plays its movie and loads "Main", whose start shows the terms over LoginPanel
+		[Fact]
+		public void SplashSceneLoadsMainUpToTheTerms()
+		{
+			Game.Reset();
+			Host.Program.StartSplashScene();
+			SplashScene splash = Object.FindObjectOfType<SplashScene>();
+			Until(() => Game.Top<TermsDialog>() != null, 20f);
+			Assert.Equal("Main", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+			Assert.True(splash == null);
+			Assert.Equal(new[] { "TermsDialog", "LoginPanel" }, UI.GetAllPanelContextsInStack().Select(p => p.GetType().Name));
+		}
+
 		// the program started as Unity starts it: terms, guest log-in, the download, the login notice, the account name,
 		// a new female character, its selection, and the main menu showing the character the server returned
 		[Fact]

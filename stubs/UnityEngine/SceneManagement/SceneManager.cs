@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UnityEngine.SceneManagement (the active scene's name; a load clears the old scene's objects and tells sceneLoaded).
+// Stand-in for the Unity engine: UnityEngine.SceneManagement (the active scene's name, Splash first; a load clears the old scene's objects and tells sceneLoaded).
 using System;
 using UnityEngine.Events;
 
@@ -27,7 +27,7 @@ namespace UnityEngine.SceneManagement
 
 	public static class SceneManager
 	{
-		const string FirstScene = "Main";
+		const string FirstScene = "Splash";
 		static string s_Active = FirstScene;
 		static string s_PendingName;
 		static AsyncOperation s_Pending;
@@ -92,6 +92,7 @@ namespace UnityEngine.SceneManagement
 			s_Active = FirstScene;
 			s_Pending = null;
 			s_PendingName = null;
+			sceneLoaded = null;
 		}
 	}
 }
