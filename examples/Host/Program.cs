@@ -10,7 +10,8 @@
 //   call Type[N].Method [args...]  the same on the N-th one (from 0), e.g. a list row as `panels` numbers it;
 //                          a row's handler passes the row's own data, as a tap does
 //   click Name[N]          clicks the active Button or Toggle of that object name (a prefab's name, a
-//                          field's name on a blank prefab): the listeners the code added run, a Toggle flips
+//                          field's name on a blank prefab), else the first one inside the object of that name
+//                          (a check box): the listeners the code added and the prefab's run, a Toggle flips
 //   type field text...     sets the text of an input field of the top panel (field or object name)
 //   wait seconds           runs frames for that long
 //   quit
@@ -94,6 +95,7 @@ namespace Host
 			ui.effectCanvas = Spawn<EffectCanvas>(root);
 			Spawn<OverlayIconManager>(root);
 			Spawn<AdminNoticeManager>(root);
+			Spawn<GlobalEffectManager>(root);
 			root.SetActive(true);
 		}
 
@@ -132,7 +134,7 @@ namespace Host
 					Call(dot < 0 ? top : Find(top, words[1].Substring(0, dot), c => c.GetType().Name), words[1].Substring(dot + 1), words.Skip(2).ToArray());
 					break;
 				case "click":
-					((IPointerClickHandler)Find(top, words[1], c => c is IPointerClickHandler ? c.gameObject.name.Replace("(Clone)", "") : null)).OnPointerClick(new PointerEventData(null));
+					Clickable(top, words[1]).OnPointerClick(new PointerEventData(null));
 					break;
 				case "type":
 					FindInput(top, words[1]).text = string.Join(" ", words.Skip(2));
@@ -173,6 +175,20 @@ namespace Host
 			if (index >= found.Length)
 				throw new ArgumentException("no active " + spec);
 			return found[index];
+		}
+
+		// the active Button or Toggle of that object name, else the first one inside the object of that name (e.g. a check box's button)
+		static IPointerClickHandler Clickable(Component top, string spec)
+		{
+			Func<Component, string> name = c => c.gameObject.name.Replace("(Clone)", "");
+			try
+			{
+				return (IPointerClickHandler)Find(top, spec, c => c is IPointerClickHandler ? name(c) : null);
+			}
+			catch (ArgumentException)
+			{
+				return Find(top, spec, c => c is Transform ? name(c) : null).GetComponentsInChildren<Component>().OfType<IPointerClickHandler>().First();
+			}
 		}
 
 		static InputField FindInput(Component panel, string name)

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using UnityEngine.Events;
 
 namespace UnityEngine
 {
@@ -119,7 +120,8 @@ namespace UnityEngine
 						continue;
 					Type ft = f.FieldType;
 					bool plain = ft.IsValueType || ft == typeof(string) || typeof(Object).IsAssignableFrom(ft)
-						|| (ft.IsArray && (ft.GetElementType().IsValueType || typeof(Object).IsAssignableFrom(ft.GetElementType())));
+						|| (ft.IsArray && (ft.GetElementType().IsValueType || typeof(Object).IsAssignableFrom(ft.GetElementType())))
+						|| typeof(UnityEventBase).IsAssignableFrom(ft);
 					if (plain)
 						f.SetValue(dst, SerializedFields.Copy(f.GetValue(src), map, 0));
 				}

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Text.Json;
+using UnityEngine.Events;
 
 namespace UnityEngine
 {
@@ -23,7 +24,7 @@ namespace UnityEngine
 			if (own != null)
 				Fill(own, 0, new List<Type> { script });
 			else if (PrefabValues.Named(name).ValueKind == JsonValueKind.Object)
-				Shape(go, PrefabValues.Named(name), 0, new List<Type>());
+				Shape(go, PrefabValues.Named(name), null, 0, new List<Type>());
 			return go;
 		}
 
@@ -43,23 +44,26 @@ namespace UnityEngine
 		}
 
 		// the values the real prefab gives (PrefabValues) first, then blanks for the rest; then the parts the values shape
+		// (an array of shapes shapes the elements of an array or list of objects, one each)
 		static void Fill(Component owner, Dictionary<string, JsonElement> given, int depth, List<Type> path)
 		{
 			JsonElement v;
 			foreach (FieldInfo f in SerializedFields.Of(owner.GetType()))
 			{
-				if (given.TryGetValue(f.Name, out v) && v.ValueKind != JsonValueKind.Object)
-				{
-					f.SetValue(owner, PrefabValues.Read(v, f.FieldType));
-					continue;
-				}
 				object value = f.GetValue(owner);
 				Type t = f.FieldType;
-				Type e = t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+				Type e = ElementType(t);
+				bool shapes = given.TryGetValue(f.Name, out v) && Shapes(v, e);
+				if (v.ValueKind != JsonValueKind.Undefined && !shapes && !typeof(UnityEventBase).IsAssignableFrom(t))
+				{
+					f.SetValue(owner, PrefabValues.Read(v, t));
+					continue;
+				}
 				if (e != null && value is IList items && items.Count == 0 && CanBlank(e))
 				{
-					IList filled = t.IsArray ? Array.CreateInstance(e, ListCount) : items;
-					for (int i = 0; i < ListCount; i++)
+					int count = shapes ? v.GetArrayLength() : ListCount;
+					IList filled = t.IsArray ? Array.CreateInstance(e, count) : items;
+					for (int i = 0; i < count; i++)
 					{
 						Object blank = Blank(owner, e, f.Name + i, depth, path);
 						if (t.IsArray)
@@ -81,10 +85,30 @@ namespace UnityEngine
 			}
 			foreach (FieldInfo f in SerializedFields.Of(owner.GetType()))
 			{
-				if (given.TryGetValue(f.Name, out v) && v.ValueKind == JsonValueKind.Object)
-					Shape(Cloner.TransformOf((Object)f.GetValue(owner)).gameObject, v, depth, path);
+				if (!given.TryGetValue(f.Name, out v))
+					continue;
+				if (v.ValueKind == JsonValueKind.Object)
+					Shape(Cloner.TransformOf((Object)f.GetValue(owner)).gameObject, v, owner, depth, path);
+				else if (Shapes(v, ElementType(f.FieldType)))
+				{
+					IList parts = (IList)f.GetValue(owner);
+					for (int i = 0; i < parts.Count; i++)
+						Shape(Cloner.TransformOf((Object)parts[i]).gameObject, v[i], owner, depth, path);
+				}
 			}
 			ShapeOwnChildren(owner, given, depth, path);
+		}
+
+		// the element type of an array or list, else null
+		static Type ElementType(Type t)
+		{
+			return t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+		}
+
+		// a value shaping the part a field holds: an object, or for an array or list of objects (element type e) an array of them
+		static bool Shapes(JsonElement v, Type e)
+		{
+			return v.ValueKind == JsonValueKind.Object || (v.ValueKind == JsonValueKind.Array && e != null && CanBlank(e) && v.GetArrayLength() > 0 && v[0].ValueKind == JsonValueKind.Object);
 		}
 
 		// a bundle's model is not filled, but gets the children its values name (e.g. the bones the game finds by path)
@@ -99,13 +123,14 @@ namespace UnityEngine
 			foreach (KeyValuePair<string, JsonElement> p in given)
 			{
 				if (p.Key.StartsWith("/"))
-					ShapeChildren(owner.transform, p.Key.Substring(1).Split('/'), 0, p.Value, depth, path);
+					ShapeChildren(owner.transform, p.Key.Substring(1).Split('/'), 0, p.Value, owner, depth, path);
 			}
 		}
 
-		// a blank part as the prefab has it: "active" its active state, "/a/b" a child under it (shaped in turn),
-		// any other name a component it carries (added if missing) with its fields' values
-		static void Shape(GameObject part, JsonElement shape, int depth, List<Type> path)
+		// a blank part of the script's prefab as the prefab has it: "active" its active state, "/a/b" a child under it (shaped in turn),
+		// any other name a component it carries (added if missing) with its fields' values; an event's value names the
+		// handler of the script that the event calls (e.g. a Toggle's "onValueChanged": "OnClickFaceToggle")
+		static void Shape(GameObject part, JsonElement shape, Component script, int depth, List<Type> path)
 		{
 			foreach (JsonProperty p in shape.EnumerateObject())
 			{
@@ -116,23 +141,36 @@ namespace UnityEngine
 				}
 				if (p.Name.StartsWith("/"))
 				{
-					ShapeChildren(part.transform, p.Name.Substring(1).Split('/'), 0, p.Value, depth, path);
+					ShapeChildren(part.transform, p.Name.Substring(1).Split('/'), 0, p.Value, script, depth, path);
 					continue;
 				}
 				Type type = PrefabValues.ComponentType(p.Name);
 				Component c = part.FindComponent(type) ?? part.AddComponent(type);
+				Listen(c, p.Value, script);
 				if (SerializedFields.IsEngineType(type))
 					continue;
 				Fill(c, PrefabValues.Add(new Dictionary<string, JsonElement>(), p.Value), depth + 1, path);
 			}
 		}
 
+		// the listeners the values give a component's events (a field or property of that name): the script's handlers they name
+		static void Listen(Component c, JsonElement values, Component script)
+		{
+			foreach (JsonProperty p in values.EnumerateObject())
+			{
+				FieldInfo f = c.GetType().GetField(p.Name);
+				PropertyInfo e = f == null ? c.GetType().GetProperty(p.Name) : null;
+				if ((f != null ? f.GetValue(c) : e != null ? e.GetValue(c) : null) is UnityEventBase listened)
+					listened.AddPersistentListener(script, p.Value.GetString());
+			}
+		}
+
 		// the children a path names from names[i] on (made if missing), each shaped; "a*3" names a0, a1 and a2 (a row of like parts)
-		static void ShapeChildren(Transform parent, string[] names, int i, JsonElement shape, int depth, List<Type> path)
+		static void ShapeChildren(Transform parent, string[] names, int i, JsonElement shape, Component script, int depth, List<Type> path)
 		{
 			if (i == names.Length)
 			{
-				Shape(parent.gameObject, shape, depth, path);
+				Shape(parent.gameObject, shape, script, depth, path);
 				return;
 			}
 			string[] nameCount = names[i].Split('*');
@@ -140,7 +178,7 @@ namespace UnityEngine
 			for (int n = 0; n < count; n++)
 			{
 				string name = nameCount.Length > 1 ? nameCount[0] + n : nameCount[0];
-				ShapeChildren(parent.Find(name) ?? Child(parent, name).transform, names, i + 1, shape, depth, path);
+				ShapeChildren(parent.Find(name) ?? Child(parent, name).transform, names, i + 1, shape, script, depth, path);
 			}
 		}
 

@@ -7,8 +7,9 @@ using System.Text.Json;
 namespace UnityEngine
 {
 	// prefabValues.txt: by script type name, its fields' values. A string, number or array is a plain field's value, or for an object field
-	// the Resources path of the prefab it refers to; an object shapes the blank part the field holds (see PrefabPlaceholder.Shape);
-	// a name "/a/b" shapes a child of the script's own object. A prefab without a script (e.g. a bundle's) is shaped by its name's entry.
+	// the Resources path of the prefab it refers to (null: none, a part the code sets itself); an object shapes the blank part the field
+	// holds, an array of objects each part an array field holds (see PrefabPlaceholder.Shape: a part's events name the script's handlers
+	// the prefab's listeners call); a name "/a/b" shapes a child of the script's own object. A prefab without a script (e.g. a bundle's) is shaped by its name's entry.
 	internal static class PrefabValues
 	{
 		static readonly Dictionary<Type, Dictionary<string, JsonElement>> s_Cache = new Dictionary<Type, Dictionary<string, JsonElement>>();
@@ -71,9 +72,11 @@ namespace UnityEngine
 			return fields;
 		}
 
-		// a field's value: an object field's refers to a prefab by its Resources path
+		// a field's value: an object field's refers to a prefab by its Resources path, or is null (a part the code sets itself)
 		internal static object Read(JsonElement value, Type type)
 		{
+			if (value.ValueKind == JsonValueKind.Null)
+				return null;
 			if (typeof(Object).IsAssignableFrom(type))
 				return Resources.Load(value.GetString(), type);
 			return value.Deserialize(type, s_Options);

@@ -136,7 +136,7 @@ namespace UnityEngine
 				return copy;
 			}
 			if (value is UnityEventBase)
-				return Activator.CreateInstance(t, true);
+				return ((UnityEventBase)value).CopyPersistent(map);
 			if (IsSerializableClass(t) && depth < 7)
 			{
 				object copy = Activator.CreateInstance(t, true);

@@ -21,6 +21,12 @@ namespace Seltaria.Tests
 			return (T)panel.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(panel);
 		}
 
+		// a tap on the panel's check box `name` (its button)
+		static void Tap(Component panel, string name)
+		{
+			Part<UnityEngine.UI.Button>(Part<UGUICheckbox>(panel, name), "_button").OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+		}
+
 		// waits for the message box ShowMessageBoxST(key) opens, then taps its first button
 		static void Confirm(string key)
 		{
@@ -181,7 +187,8 @@ namespace Seltaria.Tests
 			Assert.Equal("frame1", GameData.FrameId);
 		}
 
-		// J48: the toggles change the settings and the SDK's push flags, are kept in PlayerPrefs, and closing sends them
+		// J48: the check boxes tapped and the slider moved change the settings and the SDK's push flags, are kept in PlayerPrefs,
+		// and closing sends them
 		[Fact]
 		public void Settings_Toggled_SavedAndSentOnClose()
 		{
@@ -189,21 +196,22 @@ namespace Seltaria.Tests
 			UI.Appear<SettingsDialog>();
 			Until(() => Game.Top<SettingsDialog>() != null);
 			SettingsDialog settings = Game.Top<SettingsDialog>();
-			settings.OnCheckAlarmEnable(false);
-			settings.OnCheckBlockMsgWithoutFriend(true);
+			bool alarm = GameData.GameSettings.AlarmEnable;
+			Tap(settings, "_checkAlarmEnable");
+			Tap(settings, "_checkBlockMsgWithoutFriend");
 			KakaoPicStatus kpic = GameData.GameSettings.KakaoPictureOption;
 			settings.OnClickKpicSts();
 			settings.OnClickTab(1);
-			settings.OnChangeBGMVolume(0.3f);
+			Part<UnityEngine.UI.Slider>(settings, "_BGMSlider").value = 0.3f;
 
 			int updates = Game.server.HttpReceived("/api/GameSettingsUpdate");
 			settings.OnClickBack();
 			Until(() => Game.server.HttpReceived("/api/GameSettingsUpdate") > updates && Game.Top<SettingsDialog>() == null);
-			Assert.False(SeltariaSDK.Instance.PushServiceEnabled);
+			Assert.Equal(!alarm, SeltariaSDK.Instance.PushServiceEnabled);
 
 			GameSettings kept = new GameSettings();
 			kept.Init();
-			Assert.False(kept.AlarmEnable);
+			Assert.Equal(!alarm, kept.AlarmEnable);
 			Assert.True(kept.BlockMsgWithoutFriend);
 			Assert.Equal((KakaoPicStatus)(((int)kpic + 1) % 3), kept.KakaoPictureOption);
 			Assert.Equal(0.3f, kept.BGMVolume);

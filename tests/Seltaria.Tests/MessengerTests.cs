@@ -102,8 +102,8 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => count == 0, 10), "still blocked on the server");
 		}
 
-		// J30: the players the server keeps are recommended, and the friend search finds one by part of her name; her talk brings her message
-		// with a gift, and she is followed by her name
+		// J30: the players the server keeps are recommended, and the friend search typed as the host types it finds one by part of
+		// her name; her talk brings her message with a gift, she is followed by her name and removed from the game-friend tab
 		[Fact]
 		public void SearchFindsAKeptPlayerWhoseTalkBringsAGift()
 		{
@@ -115,7 +115,9 @@ namespace Seltaria.Tests
 			tab.OnClickTab(3);
 			var found = Game.Field<ListItemSource>(tab, "friendSearchList");
 			Assert.True(Game.RunUntil(() => found.Count == 2, 10), "the kept players not recommended");
-			Game.Field<UnityEngine.UI.InputField>(tab, "_friendSearchInput").text = "ros";
+			// a row's panel is the messenger (its binder's), so `type` reaches the tab's own field
+			Assert.Same(messenger, messenger.GetComponentInChildren<MessengerFriendSearchListItemContext>().parent);
+			Host.Program.Run(new[] { "type", "_friendSearchInput", "ros" });
 			tab.OnClickFriendSearch();
 			Assert.True(Game.RunUntil(() => found.Count == 1, 10), "no player found");
 			var rose = (CFriend)found[0];
@@ -128,6 +130,12 @@ namespace Seltaria.Tests
 			Assert.True(((CMessengerTalkElem)talks[talks.Count - 1]).IsRewardReceivable());
 			talk.OnClickAddFriend();
 			Assert.True(Game.RunUntil(() => GameData.Followings.Any(f => f.id == rose.id && f.name == "Rose"), 10), "not followed");
+
+			talk.OnClickBackInner();
+			tab.OnClickTab(1);
+			Assert.True(Game.RunUntil(() => messenger.GetComponentInChildren<MessengerFriendListItemContext>() != null, 10), "no game friend row");
+			messenger.GetComponentInChildren<MessengerFriendListItemContext>().OnClickRemove();
+			Assert.True(Game.RunUntil(() => !GameData.Followings.Any(f => f.id == rose.id), 10), "not removed");
 		}
 
 		// J33: a friend's roulette is rolled from the talk; the roulette marks the slot won, shows the reward and gives it

@@ -119,8 +119,9 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => Game.Top<MyStatusDialog>() != null, 10), Panels());
 			MyStatusDialog status = Game.Top<MyStatusDialog>();
 
+			// typed into the coupon field, whose listener keeps it
 			status.OnClickCoupon();
-			status.OnChangeCouponValue("SELTARIA2018");
+			Game.Field<UnityEngine.UI.InputField>(status, "_input").text = "SELTARIA2018";
 			status.OnClickSubmitCoupon();
 			Assert.True(Game.RunUntil(() => Game.Top<MessageBoxPanel>() != null, 10), Panels());
 			Assert.Equal(ST.Get("titleCouponRegisterComplete"), Game.Top<MessageBoxPanel>().Title);

@@ -88,6 +88,16 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => refused != ErrorCode.None, 10), "same friend not refused");
 		}
 
+		// J32: sharing from the bag takes its picture with the UI root's click effects hidden, shows them again and offers the picture
+		[Fact]
+		public void BagShareTakesThePictureAndOffersIt()
+		{
+			Game.MainMenu().OnClickMyBag();
+			Game.Appeared<MyBagPanel>(20f).OnClickShareSNS();
+			Game.Appeared<SnSShareConfirmPanel>();
+			Assert.True(UI.instance.GetComponentInChildren<GlobalEffectManager>().gameObject.activeSelf);
+		}
+
 		// J33: the day's roulette pack is received once: the roulettes are counted and a second try is refused
 		[Fact]
 		public void DailyRoulettePackIsReceivedOnce()

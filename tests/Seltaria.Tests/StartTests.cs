@@ -57,9 +57,11 @@ namespace Seltaria.Tests
 			CharacterCreatePanel create = Game.Top<CharacterCreatePanel>();
 			// the face categories listed once the avatar is loaded
 			Until(() => Game.Field<ListItemSource>(create, "items_category").Count > 0);
+			// J08: "Next" moves the stage from the face to the dress to the name (the stage toggles' listeners)
 			create.OnClickSelectFace();
+			Assert.Equal(1, Game.Field<int>(create, "_stageNum"));
 			create.OnClickSelectDress();
-			create.OnClickDressToggle(true);
+			Assert.Equal(2, Game.Field<int>(create, "_stageNum"));
 			// no name yet: the message box over the panel leaves its stage and avatar as they were
 			LayeredAvatar avatar = Game.Field<AvatarContext>(create, "_avatarContext").GetAvatar(0);
 			create.OnClickCreateCharacter();
@@ -67,7 +69,7 @@ namespace Seltaria.Tests
 			Until(() => Game.Top<CharacterCreatePanel>() == create && create.state == PanelState.Top);
 			Assert.NotNull(avatar);
 			Assert.Same(avatar, Game.Field<AvatarContext>(create, "_avatarContext").GetAvatar(0));
-			Assert.Equal(1, Game.Field<int>(create, "_stageNum"));
+			Assert.Equal(2, Game.Field<int>(create, "_stageNum"));
 			Game.Field<InputField>(create, "_inputCharacterName").text = "Alice";
 			create.OnClickCreateCharacter();
 

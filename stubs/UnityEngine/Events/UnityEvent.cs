@@ -14,6 +14,8 @@ namespace UnityEngine.Events
 	public abstract class UnityEventBase
 	{
 		internal readonly List<Delegate> m_Listeners = new List<Delegate>();
+		// the listeners the prefab gives (a handler of a script), kept by RemoveAllListeners
+		readonly List<Delegate> m_Persistent = new List<Delegate>();
 
 		public void RemoveAllListeners()
 		{
@@ -22,7 +24,32 @@ namespace UnityEngine.Events
 
 		public int GetPersistentEventCount()
 		{
-			return 0;
+			return m_Persistent.Count;
+		}
+
+		// the listener types by their number of arguments
+		static readonly Type[] s_Actions = { typeof(UnityAction), typeof(UnityAction<>), typeof(UnityAction<,>), typeof(UnityAction<,,>) };
+
+		// a prefab's listener: the handler of that name on the target script, taking the event's values
+		internal void AddPersistentListener(object target, string handler)
+		{
+			Type call = GetType();
+			while (call.BaseType != typeof(UnityEventBase))
+				call = call.BaseType;
+			Type[] args = call.GetGenericArguments();
+			m_Persistent.Add(Delegate.CreateDelegate(args.Length == 0 ? s_Actions[0] : s_Actions[args.Length].MakeGenericType(args), target, handler));
+		}
+
+		// a new event for a copy of the prefab: the prefab's listeners, each on the copy of its script
+		internal UnityEventBase CopyPersistent(Dictionary<Object, Object> map)
+		{
+			UnityEventBase copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
+			foreach (Delegate d in m_Persistent)
+			{
+				Object target;
+				copy.m_Persistent.Add(map.TryGetValue((Object)d.Target, out target) ? Delegate.CreateDelegate(d.GetType(), target, d.Method) : d);
+			}
+			return copy;
 		}
 
 		protected void AddDelegate(Delegate d)
@@ -38,10 +65,12 @@ namespace UnityEngine.Events
 				m_Listeners.RemoveAt(i);
 		}
 
-		// A copy, so listeners may add or remove listeners while the event runs.
+		// A copy (the prefab's listeners first), so listeners may add or remove listeners while the event runs.
 		protected Delegate[] Snapshot()
 		{
-			return m_Listeners.ToArray();
+			List<Delegate> all = new List<Delegate>(m_Persistent);
+			all.AddRange(m_Listeners);
+			return all.ToArray();
 		}
 	}
 
