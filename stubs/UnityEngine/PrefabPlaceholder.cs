@@ -61,7 +61,7 @@ namespace UnityEngine
 				}
 				if (e != null && value is IList items && items.Count == 0 && CanBlank(e))
 				{
-					int count = shapes ? v.GetArrayLength() : ListCount;
+					int count = shapes && v.ValueKind == JsonValueKind.Array ? v.GetArrayLength() : ListCount;
 					IList filled = t.IsArray ? Array.CreateInstance(e, count) : items;
 					for (int i = 0; i < count; i++)
 					{
