@@ -85,13 +85,6 @@ namespace GameServer
 				case "FamilyMemberKick":
 					FamilyMemberChange(packetName, request);
 					break;
-				case "RankingGet":
-					// the player's own place among the rows, when they are ranked
-					var rows = ((JArray)data["rankingData"]).ToList();
-					int mine = rows.FindIndex(row => (string)row["basicInfo"]["accountId"] == (string)state["accountId"]);
-					data["myRankDelta"] = mine < 0 ? null : rows[mine]["basicInfo"]["rankDelta"].DeepClone();
-					data["endRank"] = rows.Count;
-					break;
 				case "AuditionPlayCntGet":
 					AuditionPlayCntGet(request, data);
 					break;
@@ -121,11 +114,6 @@ namespace GameServer
 					break;
 				case "PictorialAppraisalDone":
 					PictorialAppraisalDone(request, data);
-					break;
-				case "PictorialAppraisedHistoryGet":
-					// the appraisals kept, each with its assessor's name
-					data["appraisedHistory"] = state["appraisals"].DeepClone();
-					data["nameMap"] = new JObject { [(string)state["accountId"]] = state["accountName"] };
 					break;
 				case "KakaoShareRewardGet":
 					KakaoShareRewardGet(request, data);
@@ -166,6 +154,37 @@ namespace GameServer
 					break;
 				case "CostumeSetRewardRequest":
 					CostumeSetRewardRequest(request, data);
+					break;
+				case "ContestMaxRankRewardGet":
+					ContestMaxRankRewardGet(data);
+					break;
+				case "BonusBoxContestRewardGet":
+					BonusBoxContestRewardGet(data);
+					break;
+				case "BonusBoxPictorialRewardGet":
+					BonusBoxPictorialRewardGet(data);
+					break;
+				case "PictorialAppraisalCandidateListGet":
+					PictorialAppraisalCandidateListGet(request, data);
+					break;
+				case "PictorialAppraisedHistoryGet":
+					// the other players' appraisals of the player's photos, with their assessors' names
+					data["appraisedHistory"] = state["appraised"].DeepClone();
+					data["nameMap"] = new JObject(Others().Select(p => new JProperty((string)p["id"], p["name"])));
+					break;
+				case "PictorialAppraisedRewardGet":
+					PictorialAppraisedRewardGet(request, data);
+					break;
+				case "RankingGet":
+					RankingGet(request, data);
+					break;
+				case "UserFrameChange":
+					UserFrameChange(request);
+					break;
+				case "AccountInfoGet":
+					// the representative photo of the account asked: the player's kept one, another player's first
+					string asked = (string)request["accountId"];
+					data["pictorialInfo"] = asked == (string)state["accountId"] ? Representative() : OtherPhotos().FirstOrDefault(p => (string)p["accountId"] == asked);
 					break;
 				default:
 					Template(data);
@@ -303,10 +322,12 @@ namespace GameServer
 			data["assetDeltaInfo"] = delta;
 		}
 
-		// the photo kept in its slot, for the pictorialDefinition's tickets a shot
+		// the photo kept in its slot, for the pictorialDefinition's tickets a shot; its shot reward given and its bonus box
+		// offered; each other player with photos appraises it (PictorialAppraised*)
 		private void PictorialSend(JObject request, JToken data)
 		{
-			int tickets = (int)account["ptTicket"] - (int)server.Definition("pictorialDefinition")["ptTicketCountForTakeShoot"];
+			JObject definition = server.Definition("pictorialDefinition");
+			int tickets = (int)account["ptTicket"] - (int)definition["ptTicketCountForTakeShoot"];
 			if (tickets < 0)
 			{
 				throw new Refusal(Refusal.NotEnough, "no pictorial ticket");
@@ -316,6 +337,11 @@ namespace GameServer
 			state["pictorials"][index] = new JObject { ["gender"] = request["gender"], ["jpg"] = request["encodedJPG"] };
 			data["ptTicket"] = tickets;
 			data["ptUrl"] = PhotoUrl((string)state["accountId"], index);
+			var rewards = (JArray)(definition["rewards"]["shot"] ?? new JArray());
+			Give(rewards);
+			data["rewards"] = rewards;
+			state["pictorialBonusBox"] = true;
+			AppraisedByOthers(new JObject { ["accountId"] = state["accountId"], ["gender"] = request["gender"], ["index"] = request["index"], ["url"] = data["ptUrl"] });
 		}
 
 		private string PhotoUrl(string accountId, string index)
@@ -337,6 +363,266 @@ namespace GameServer
 
 		// a 1x1 PNG
 		private const string BlankPhoto = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8/5+hHgAHggJ/PchI7wAAAABJRU5ErkJggg==";
+
+		// the contest's rank boxes from the kept best rank down to the last box (contestDefinition's maxRankRewards, one a box),
+		// each once
+		private void ContestMaxRankRewardGet(JToken data)
+		{
+			JToken info = account["contestInfo"];
+			var boxes = (JArray)server.ContestDefinition()["maxRankRewards"];
+			var received = (JArray)info["isReceived"];
+			int best = (int)info["maxRank"];
+			var ranks = Enumerable.Range(1, boxes.Count).Where(r => best > 0 && r >= best && !(r <= received.Count && (bool)received[r - 1])).ToList();
+			if (ranks.Count == 0)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no contest rank box");
+			}
+			info["isReceived"] = new JArray(Enumerable.Range(1, boxes.Count).Select(r => ranks.Contains(r) || (r <= received.Count && (bool)received[r - 1])));
+			var rewards = new JArray(ranks.SelectMany(r => boxes[r - 1]).Select(reward => reward.DeepClone()));
+			Give(rewards);
+			data["rewards"] = rewards;
+			data["contestInfo"] = info.DeepClone();
+			data["rewardGetRank"] = new JArray(ranks);
+		}
+
+		// the contest's bonus box, once a contest whose best rank reached a rank box: its bonusBoxOpen gems for its bonusBoxRewards
+		private void BonusBoxContestRewardGet(JToken data)
+		{
+			JToken info = account["contestInfo"];
+			JObject definition = server.ContestDefinition();
+			int best = (int)info["maxRank"];
+			if ((bool)info["getBonusReward"] || best < 1 || best > definition["maxRankRewards"].Count())
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no contest bonus box");
+			}
+			JObject delta = Delta();
+			Move(delta, "gem", -(int)definition["bonusBoxOpen"]);
+			var rewards = (JArray)definition["bonusBoxRewards"];
+			Give(rewards);
+			info["getBonusReward"] = true;
+			data["rewards"] = rewards;
+			data["assetDelta"] = delta;
+			data["contestInfo"] = info.DeepClone();
+		}
+
+		// the bonus box a shot offers, once: the pictorialDefinition's bonusBoxOpen gems for its bonusBox rewards
+		private void BonusBoxPictorialRewardGet(JToken data)
+		{
+			if ((bool?)state["pictorialBonusBox"] != true)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no pictorial bonus box");
+			}
+			JObject definition = server.Definition("pictorialDefinition");
+			JObject delta = Delta();
+			Move(delta, "gem", -(int)definition["bonusBoxOpen"]);
+			var rewards = (JArray)(definition["rewards"]["bonusBox"] ?? new JArray());
+			Give(rewards);
+			state["pictorialBonusBox"] = false;
+			data["rewards"] = rewards;
+			data["assetDelta"] = delta;
+		}
+
+		// the other players (data/players.json)
+		private JArray Others()
+		{
+			return Players.All(System.IO.Path.Combine(server.dataDir, "players.json"));
+		}
+
+		// the other players' photos, as PictorialUrlInfo
+		private List<JObject> OtherPhotos()
+		{
+			return Others().SelectMany(p => (p["pictorials"] as JArray ?? new JArray()).Select(photo => new JObject
+			{
+				["accountId"] = p["id"],
+				["accountName"] = p["name"],
+				["gender"] = photo["gender"],
+				["index"] = photo["index"],
+				["url"] = PhotoUrl((string)p["id"], (string)photo["index"]),
+			})).ToList();
+		}
+
+		// the player's representative photo, as PictorialUrlInfo; null without one
+		private JObject Representative()
+		{
+			string index = (string)account["pictorialInfo"]?["representIdx"];
+			JToken photo = index == null ? null : state["pictorials"][index];
+			if (photo == null)
+			{
+				return null;
+			}
+			return new JObject
+			{
+				["accountId"] = state["accountId"],
+				["accountName"] = state["accountName"],
+				["gender"] = photo["gender"],
+				["index"] = int.Parse(index),
+				["url"] = PhotoUrl((string)state["accountId"], index),
+				["frameId"] = account["frameId"],
+			};
+		}
+
+		// the candidates of an appraisal: other players' photos (friendOnly: of the userIds), drawn at random, as many as a
+		// knockout of two or more rounds takes (the largest power of two there are)
+		private void PictorialAppraisalCandidateListGet(JObject request, JToken data)
+		{
+			var users = (request["userIds"] as JArray ?? new JArray()).Select(id => (string)id).ToList();
+			var photos = OtherPhotos().Where(p => (bool?)request["friendOnly"] != true || users.Contains((string)p["accountId"])).OrderBy(p => random.Next()).ToList();
+			int count = 1;
+			while (count * 2 <= photos.Count)
+			{
+				count *= 2;
+			}
+			if (count < 4)
+			{
+				throw new Refusal(Refusal.NotEnough, "not enough photos to appraise");
+			}
+			data["pictorialUrlInfos"] = new JArray(photos.Take(count));
+		}
+
+		// each other player with photos appraises the player's new photo among three of the others' photos, in an order drawn
+		// at random: kept for PictorialAppraisedHistoryGet
+		private void AppraisedByOthers(JObject photo)
+		{
+			List<JObject> photos = OtherPhotos();
+			foreach (JToken assessor in Others().Where(p => photos.Any(ph => (string)ph["accountId"] == (string)p["id"])))
+			{
+				var ranked = photos.Where(p => (string)p["accountId"] != (string)assessor["id"]).OrderBy(p => random.Next()).Take(3).Append(photo).OrderBy(p => random.Next());
+				((JArray)state["appraised"]).Add(new JObject
+				{
+					["id"] = server.NewId(),
+					["assessor"] = assessor["id"],
+					["participants"] = new JArray(ranked.Select(p => new JObject { ["accountId"] = p["accountId"], ["gender"] = p["gender"], ["index"] = p["index"], ["fileKey"] = p["url"], ["reportCnt"] = 0 })),
+					["rewardGetIds"] = new JArray(),
+				});
+			}
+		}
+
+		// the rewards of the appraisals asked that are not claimed yet: the pictorialDefinition's "appraised<grade>" for the
+		// grade the player's photo got (CPictorialAppraisal.GetGrade), each once
+		private void PictorialAppraisedRewardGet(JObject request, JToken data)
+		{
+			string me = (string)state["accountId"];
+			JToken definitions = server.Definition("pictorialDefinition")["rewards"];
+			var asked = (request["ids"] as JArray ?? new JArray()).Select(id => (string)id).ToList();
+			var claims = state["appraised"].Where(a => asked.Contains((string)a["id"]) && !a["rewardGetIds"].Any(id => (string)id == me)).ToList();
+			if (claims.Count == 0)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no appraised reward");
+			}
+			var rewards = new JArray();
+			foreach (JToken appraisal in claims)
+			{
+				int place = appraisal["participants"].ToList().FindIndex(p => (string)p["accountId"] == me);
+				int grade = place >= 4 ? 5 : place >= 2 ? 3 : place + 1;
+				foreach (JToken reward in definitions["appraised" + grade] ?? new JArray())
+				{
+					rewards.Add(reward.DeepClone());
+				}
+				((JArray)appraisal["rewardGetIds"]).Add(me);
+			}
+			Give(rewards);
+			data["rewards"] = rewards;
+		}
+
+		// a page of a ranking (ITEMS_PER_PAGE rows, from page 1): the other players and the player (on the friends tab those of
+		// friendAccountIds), by their score of the ranking type, best first; the player's rank and the one kept from an earlier day
+		private void RankingGet(JObject request, JToken data)
+		{
+			const int PerPage = 8;
+			string type = (string)request["rankingType"];
+			var friends = (request["friendAccountIds"] as JArray)?.Select(id => (string)id).ToList();
+			string me = (string)state["accountId"];
+			var rows = Others().Select(p => Ranker(p, type)).Append(Ranker(Me(), type))
+				.Where(row => friends == null || friends.Contains((string)row["basicInfo"]["accountId"]))
+				.OrderByDescending(row => (double)row["basicInfo"]["score"]).ToList();
+			for (int i = 0; i < rows.Count; i++)
+			{
+				rows[i]["basicInfo"]["rankDelta"] = new JObject { ["prevRank"] = i + 1, ["rank"] = i + 1 };
+			}
+			int mine = rows.FindIndex(row => (string)row["basicInfo"]["accountId"] == me);
+			if (mine >= 0)
+			{
+				string key = type + (friends == null ? "" : "Friend");
+				JToken kept = state["rankings"][key];
+				bool today = kept != null && Day(Time(kept["dtm"])) == Day(DateTime.UtcNow);
+				var delta = new JObject { ["prevRank"] = kept == null ? null : today ? kept["prevRank"] : kept["rank"], ["rank"] = mine + 1 };
+				state["rankings"][key] = new JObject { ["dtm"] = Now(), ["rank"] = mine + 1, ["prevRank"] = delta["prevRank"] };
+				rows[mine]["basicInfo"]["rankDelta"] = delta;
+				rows[mine]["basicInfo"]["profileImageInfo"] = new JObject { ["ranking"] = mine + 1, ["frameId"] = account["frameId"] };
+				data["myRankDelta"] = delta.DeepClone();
+			}
+			int page = Math.Max(1, (int)request["page"]);
+			data["rankingData"] = new JArray(rows.Skip((page - 1) * PerPage).Take(PerPage));
+			data["endRank"] = rows.Count;
+		}
+
+		// the player as data/players.json has another player: exp, scores by ranking type, costumes by gender (the first
+		// character's of each), photos
+		private JObject Me()
+		{
+			var costumes = new JObject();
+			foreach (JToken character in state["characters"].Where(c => c["costumes"] is JArray && costumes[(string)c["gender"]] == null))
+			{
+				costumes[(string)character["gender"]] = character["costumes"];
+			}
+			var mine = new HashSet<string>(state["characters"].Select(c => (string)c["id"]));
+			var scores = new JObject
+			{
+				["Costume"] = ((JObject)state["items"]).Properties().Where(p => mine.Contains(p.Name)).Sum(p => p.Value.Count(i => (int)i["cnt"] > 0)),
+				["Audition"] = ((JObject)state["auditions"]).Properties().SelectMany(board => ((JObject)board.Value).Properties()).Where(p => mine.Contains(p.Name)).Select(p => (int)p.Value["score"]).DefaultIfEmpty(0).Max(),
+				["Contest"] = state["contestPoints"],
+				["Pictorial"] = state["appraised"].Sum(a => a["participants"].Count() - a["participants"].ToList().FindIndex(p => (string)p["accountId"] == (string)state["accountId"])),
+			};
+			JObject photo = Representative();
+			return new JObject
+			{
+				["id"] = state["accountId"],
+				["name"] = state["accountName"],
+				["exp"] = account["exp"],
+				["scores"] = scores,
+				["costumes"] = costumes,
+				["photoUrl"] = photo?["url"],
+				["gender"] = state["gender"],
+			};
+		}
+
+		// a player's row of a ranking (RankingDataPrototype): the score of the type (All: the sum of the others), the level its
+		// exp reaches, its costumes by gender (costume ids, or the character's costume infos), its photo
+		private JObject Ranker(JToken player, string type)
+		{
+			JObject costumes = server.Definition("costumeDefinition");
+			var scores = (JObject)player["scores"];
+			var worn = new JObject(((JObject)player["costumes"]).Properties().Select(g => new JProperty(g.Name, new JArray(g.Value.Select(c => c.Type == JTokenType.String
+				? new JObject { ["type"] = costumes["costumes"][(string)c]["type"], ["p"] = new JArray(), ["st"] = null, ["di"] = c }
+				: c.DeepClone())))));
+			string photoUrl = (string)player["photoUrl"] ?? (player["pictorials"]?.FirstOrDefault() is JToken photo ? PhotoUrl((string)player["id"], (string)photo["index"]) : null);
+			return new JObject
+			{
+				["basicInfo"] = new JObject
+				{
+					["lev"] = Players.Lev(server.Definition("expDefinition"), (int)player["exp"]),
+					["name"] = player["name"],
+					["accountId"] = player["id"],
+					["score"] = (double)(type == "All" ? scores.Properties().Sum(p => (int)p.Value) : (int?)scores[type] ?? 0),
+					["rankingType"] = type,
+					["isSelect"] = false,
+				},
+				["costumes"] = worn,
+				["pictorialUrl"] = photoUrl,
+				["defaultGender"] = player["gender"] ?? worn.Properties().First().Name,
+			};
+		}
+
+		// the frame shown around the player's profile: "default" or a frame of the userFrameDefinition, kept with the account
+		private void UserFrameChange(JObject request)
+		{
+			string frameId = (string)request["frameId"];
+			if (server.Definition("userFrameDefinition")["frames"][frameId ?? ""] == null)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no frame " + frameId);
+			}
+			account["frameId"] = frameId;
+		}
 
 		// the appraisal's energy and the pictorialDefinition's appraisal rewards; the appraisal is kept for the history
 		private void PictorialAppraisalDone(JObject request, JToken data)
@@ -1067,13 +1353,14 @@ namespace GameServer
 			return joined;
 		}
 
-		// a contest's end (SContestEndStage): the rank kept as the contest's best, and the definition's reward of that rank given,
-		// as the client applies it (none past the ranks rewarded)
+		// a contest's end (SContestEndStage): the rank kept as the contest's best, the rivals beaten counted for the contest
+		// ranking, and the definition's reward of that rank given, as the client applies it (none past the ranks rewarded)
 		internal JToken ContestEnd(string ingameRew, int rank)
 		{
 			JToken info = account["contestInfo"];
 			info["maxRank"] = (int)info["maxRank"] > 0 ? Math.Min((int)info["maxRank"], rank) : rank;
 			var ranks = (JArray)server.ContestDefinition()["rewards"][ingameRew];
+			state["contestPoints"] = (int)state["contestPoints"] + Math.Max(0, (int)server.ContestDefinition()["maxUserCnt"] - rank);
 			if (rank <= ranks.Count)
 			{
 				Give((JArray)ranks[rank - 1]);

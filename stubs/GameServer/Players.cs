@@ -1,5 +1,6 @@
 // Stand-in for the game server's other players: the few kept in data/players.json, whom the friend search and
-// recommendation, the friend info, the messenger's messages, the family search and recommendation and the family's boasts draw from.
+// recommendation, the friend info, the messenger's messages, the family search and recommendation, the family's boasts, the
+// photos to appraise and the rankings draw from.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +18,7 @@ namespace GameServer
 		// the values a friend, messenger or family template names ($players, $player, $playerMsgs, $boasts), from the players and the request
 		public static void AddValues(string file, string packetName, JObject request, IDictionary<string, JToken> values)
 		{
-			JArray players = File.Exists(file) ? (JArray)JObject.Parse(File.ReadAllText(file))["players"] : new JArray();
+			JArray players = All(file);
 			string accountId = (string)values["accountId"];
 			switch (packetName)
 			{
@@ -32,6 +33,8 @@ namespace GameServer
 					values["player"] = FriendById(players, (string)request["friendAccountId"]);
 					break;
 				case "FriendInfoGet":
+					// the player's own account is known too, by the player's name
+					players.Add(new JObject { ["id"] = accountId, ["name"] = values["accountName"], ["exp"] = (values["account"] as JObject)?["exp"], ["statusMsg"] = "" });
 					values["players"] = new JArray(((request["friendAccountIds"] as JArray) ?? new JArray()).Select(id => FriendById(players, (string)id)));
 					break;
 				case "MessengerGetMsg":
@@ -57,6 +60,18 @@ namespace GameServer
 			}
 		}
 
+		// the other players
+		public static JArray All(string file)
+		{
+			return File.Exists(file) ? (JArray)JObject.Parse(File.ReadAllText(file))["players"] : new JArray();
+		}
+
+		// the level an exp reaches (expDefinition's levTable)
+		public static int Lev(JObject expDefinition, int exp)
+		{
+			return expDefinition["levTable"].Select((least, i) => (int)least <= exp ? i : 0).Max();
+		}
+
 		// the other players' families (CFamily)
 		private static IEnumerable<JToken> Families(string file)
 		{
@@ -73,8 +88,7 @@ namespace GameServer
 			foreach (JToken player in JObject.Parse(File.ReadAllText(file))["players"].Where(p => (string)p["fId"] == (string)family["_id"]))
 			{
 				members.Add(new JObject { ["aId"] = player["id"] });
-				int lev = expDefinition["levTable"].Select((exp, i) => (int)exp <= (int)player["exp"] ? i : 0).Max();
-				data["memberMap"][(string)player["id"]] = new JObject { ["id"] = player["id"], ["name"] = player["name"], ["lev"] = lev, ["aUrl"] = null, ["authType"] = members.Count == 2 ? "represent" : "member" };
+				data["memberMap"][(string)player["id"]] = new JObject { ["id"] = player["id"], ["name"] = player["name"], ["lev"] = Lev(expDefinition, (int)player["exp"]), ["aUrl"] = null, ["authType"] = members.Count == 2 ? "represent" : "member" };
 			}
 			family["memberCnt"] = members.Count;
 		}

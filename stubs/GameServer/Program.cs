@@ -79,6 +79,10 @@ namespace GameServer
 				["events"] = new JObject(),     // eventId -> SEventInfo
 				["missions"] = new JObject(),   // missionKey -> {val, rewardCnt}
 				["luckyBoxes"] = new JObject(), // characterId -> LuckyBoxSlots
+				["appraised"] = new JArray(),   // [CPictorialAppraisal] of the player's photos by other players
+				["pictorialBonusBox"] = false,  // a shot's bonus box offered, not yet opened
+				["contestPoints"] = 0,          // rivals beaten in contests (the contest ranking's score)
+				["rankings"] = new JObject(),   // rankingType[+"Friend"] -> {dtm, rank, prevRank} the player's rank last asked
 			};
 		}
 

@@ -161,7 +161,7 @@ namespace Seltaria.Tests
 			Assert.Equal(money + 100, GameData.Account.money);
 		}
 
-		// J46: my status asks the account's info; the profile dialog changes the frame on the server
+		// J46: my status asks the account's info; the profile dialog changes the frame on the server, which the next log-in answers
 		[Fact]
 		public void MyStatus_ProfileFrameChange_Sent()
 		{
@@ -178,6 +178,11 @@ namespace Seltaria.Tests
 			int changes = Game.server.HttpReceived("/api/UserFrameChange");
 			Game.Top<ProfileChangeDialog>().OnClickSelectFrame("frame1");
 			Until(() => Game.server.HttpReceived("/api/UserFrameChange") > changes);
+			Assert.Equal("frame1", GameData.FrameId);
+			GameData.Account.frameId = null;
+			bool loggedIn = false;
+			new PacketSequence.LoginSequence(r => loggedIn = true, (ec, em) => false);
+			Until(() => loggedIn);
 			Assert.Equal("frame1", GameData.FrameId);
 		}
 

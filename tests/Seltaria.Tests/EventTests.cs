@@ -207,29 +207,50 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => refused == ErrorCode.RewardNotExist, 10), "received twice");
 		}
 
-		// J37: the ranking asked on open lists the ranker, shows my rank (none) and the first ranker in her clothes;
-		// show-clothes lists what she wears
+		// J37: the ranking lists the kept players and the player by total score, the best first in her clothes, with the
+		// player's own rank; a ranker of both genders shows her male character's clothes, one without shows none; the friends
+		// tab lists the player alone (no friends yet), first
 		[Fact]
-		public void RankingListsRankersAndShowsARankersClothes()
+		public void RankingListsThePlayersByScoreWithMyRank()
 		{
 			Game.Enter();
 			Game.LoadAssetBundles();
-			int asked = Game.server.HttpReceived("/api/RankingGet");
 			UI.Appear<RankingPanel>();
 			RankingPanel panel = Game.Appeared<RankingPanel>();
 			var rankers = Game.Field<ListItemSource>(panel, "_rankingItems");
 			Button showClothes = Game.Field<Button>(panel, "_btnShowClothes");
-			Assert.True(Game.RunUntil(() => rankers.Count == 1 && showClothes.gameObject.activeSelf, 10), "ranker not shown");
-			Assert.Equal(asked + 1, Game.server.HttpReceived("/api/RankingGet"));
-			var ranker = (RankingListItemContext.DataPrototype)rankers[0];
-			Assert.Equal("Ranker", ranker.name);
-			Assert.True(ranker.isSelect);
-			// a new player is not among the ranked rows: no rank of theirs
-			Assert.Equal(string.Format(ST.Get("formatMyRanking"), "-"), Game.Field<Text>(panel, "_textMyRanking").text);
+			Func<bool> shown = () => showClothes.gameObject.activeSelf && !Game.Field<bool>(panel, "lockUI");
+			Assert.True(Game.RunUntil(() => rankers.Count == 5 && shown(), 10), "rankers not shown");
+			var rows = Enumerable.Range(0, rankers.Count).Select(i => (RankingListItemContext.DataPrototype)rankers[i]).ToList();
+			Assert.Equal("Rose", rows[0].name);
+			Assert.Equal(rows.OrderByDescending(r => r.score).Select(r => r.name), rows.Select(r => r.name));
+			int mine = rows.FindIndex(r => r.accountId == GameData.Account.id) + 1;
+			Assert.Equal(string.Format(ST.Get("formatMyRanking"), mine), Game.Field<Text>(panel, "_textMyRanking").text);
+			Assert.Equal(new[] { "w_hr_02", "w_ub_02", "w_lb_02", "w_ft_02" }, Clothes(panel));
 
+			panel.OnClickChangeGender();
+			Assert.Equal(ST.Get("notExistsMaleCharacter"), Game.Field<Text>(panel, "_textNotExists").text);
+			panel.OnClickRankingItem(rows.FindIndex(r => r.name == "Lily"));
+			Assert.True(Game.RunUntil(shown, 10), "Lily not shown");
+			panel.OnClickChangeGender();
+			Assert.True(Game.RunUntil(() => shown() && Game.Field<Gender>(panel, "currentGender") == Gender.m, 10), "Lily's male character not shown");
+			Assert.Equal(new[] { "m_hr_01", "m_ub_01", "m_lb_01", "m_ft_01" }, Clothes(panel));
+
+			panel.OnClickAllFriendType(1);
+			Assert.True(Game.RunUntil(() => rankers.Count == 1 && shown(), 10), "friends not shown");
+			Assert.Equal(GameData.Account.id, ((RankingListItemContext.DataPrototype)rankers[0]).accountId);
+			Assert.Equal(string.Format(ST.Get("formatMyRanking"), 1), Game.Field<Text>(panel, "_textMyRanking").text);
+		}
+
+		// the clothes the ranking's show-clothes lists, the list then closed
+		static string[] Clothes(RankingPanel panel)
+		{
 			panel.OnClickShowClothes();
 			var clothes = Game.Field<ListItemSource>(Game.Appeared<CostumeViewDialog>(), "items");
-			Assert.Equal(new[] { "w_hr_01", "w_ft_01" }, Enumerable.Range(0, clothes.Count).Select(i => ((ShopListItemContext.DataPrototype)clothes[i]).stockId));
+			string[] ids = Enumerable.Range(0, clothes.Count).Select(i => ((ShopListItemContext.DataPrototype)clothes[i]).stockId).ToArray();
+			Game.Top<CostumeViewDialog>().OnClickBack();
+			Game.Appeared<RankingPanel>();
+			return ids;
 		}
 
 		// J39: the event list shows the running attendance event; its board receives today's slot once (EventRewardGet),

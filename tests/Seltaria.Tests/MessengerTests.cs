@@ -114,7 +114,7 @@ namespace Seltaria.Tests
 			MessengerTabPanel tab = messenger._messengerTab;
 			tab.OnClickTab(3);
 			var found = Game.Field<ListItemSource>(tab, "friendSearchList");
-			Assert.True(Game.RunUntil(() => found.Count == 2, 10), "the kept players not recommended");
+			Assert.True(Game.RunUntil(() => found.Count == 4, 10), "the kept players not recommended");
 			Game.Field<UnityEngine.UI.InputField>(tab, "_friendSearchInput").text = "ros";
 			tab.OnClickFriendSearch();
 			Assert.True(Game.RunUntil(() => found.Count == 1, 10), "no player found");

@@ -98,7 +98,7 @@ namespace Seltaria.Tests
 
 		// J26: the contest main panel opens from the main menu and loads the contest in force, its taste-catch read before any
 		// contest was loaded; dressed in the bag, the player joins, votes in each round and reaches the result: the entry's energy
-		// taken, the rank's reward given, and the main panel shows the rank as the contest's best
+		// taken, the rank's reward given, and the main panel shows the rank as the contest's best, whose boxes are opened once
 		[Fact]
 		public void AContestRunsFromItsMainPanelToItsResult()
 		{
@@ -136,6 +136,21 @@ namespace Seltaria.Tests
 			show.OnClickRewardPopupOk();
 			Assert.True(Game.RunUntil(() => Game.Top<ContestMainPanel>() == main && main.state == PanelState.Top, 20f), "not back");
 			Assert.Equal(string.Format(ST.Get("formatContestMyMaxRank"), rank), Game.Field<Text>(main, "_textMaxRank").text);
+
+			// the rank boxes from the best rank down are opened once, one entry a box; the bonus box then offered takes its gems once
+			main.OnClickBagReward();
+			SimpleRewardGetPanel boxes = Game.Appeared<SimpleRewardGetPanel>();
+			Assert.Equal(Enumerable.Range(1, 3).Select(r => r >= rank), GameData.Account.contestInfo.isReceived);
+			int gem = GameData.Account.gem;
+			Assert.True(Game.RunUntil(() => { if (Game.Top<SimpleRewardGetPanel>() == boxes) boxes.OnClickBack(); return Game.Top<ContestMainPanel>() == main; }, 10), "boxes not closed");
+			main.OnClickBonusBagOpenConfirm();
+			Game.Appeared<SimpleRewardGetPanel>();
+			Assert.True(GameData.Account.contestInfo.getBonusReward);
+			Assert.Equal(gem - Def.contestDefinition.bonusBoxOpen, GameData.Account.gem);
+			ErrorCode boxRefused = ErrorCode.None, bonusRefused = ErrorCode.None;
+			new Packet.ContestMaxRankRewardGet().Send(r => { }, (ec, em) => { boxRefused = ec; return true; });
+			new Packet.BonusBoxContestRewardGet().Send(r => { }, (ec, em) => { bonusRefused = ec; return true; });
+			Assert.True(Game.RunUntil(() => boxRefused == ErrorCode.RewardNotExist && bonusRefused == ErrorCode.RewardNotExist, 10f), "a box opened twice");
 		}
 
 		// J25: each entry (AuditionMyBagPanel's packet) counts a play and faces five other entrants; a play's score places the

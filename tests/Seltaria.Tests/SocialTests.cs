@@ -45,11 +45,77 @@ namespace Seltaria.Tests
 			// the reward applied as the rank panel shows it
 			UI.Appear<SimpleRewardGetPanel>(p => p.Init(appraised.rewards, RewardFromType.PictorialHistory));
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + Def.pictorialDefinition.rewards["appraisal"].Single().GetPureAmount(), 10), "reward not applied");
-			// the appraisal is kept in the history
-			bool done = false;
-			new Packet.PictorialAppraisedHistoryGet().Send(r => done = true);
-			Assert.True(Game.RunUntil(() => done, 10), "no history");
-			Assert.Equal(GameData.Account.id, GameData.PictorialAppraisedHistory.Single().assessor);
+		}
+
+		// J28: the candidates to appraise are other players' photos, as many as a knockout of two rounds takes
+		[Fact]
+		public void AppraisalCandidatesAreOtherPlayersPhotos()
+		{
+			Game.Enter();
+			Packet.PictorialAppraisalCandidateListGet.ReceiveData candidates = null;
+			new Packet.PictorialAppraisalCandidateListGet(new System.Collections.Generic.List<string>(), false).Send(r => candidates = r);
+			Assert.True(Game.RunUntil(() => candidates != null, 10), "no candidates");
+			Assert.Equal(4, candidates.pictorialUrlInfos.Select(p => p.accountId + "/" + p.index).Distinct().Count());
+			Assert.DoesNotContain(candidates.pictorialUrlInfos, p => p.accountId == GameData.Account.id);
+		}
+
+		// J28: the other players appraise a photo the player takes: the history lists their appraisals of it by their names,
+		// whose rewards (the definition's of the grade each gave) are claimed once
+		[Fact]
+		public void OthersAppraisalsOfMyPhotoAreListedAndRewardedOnce()
+		{
+			Game.Enter();
+			Shot(1);
+			UI.Appear<PictorialAppraisalHistoryPanel>();
+			PictorialAppraisalHistoryPanel history = Game.Appeared<PictorialAppraisalHistoryPanel>();
+			var rows = Game.Field<ListItemSource>(history, "items");
+			Assert.True(Game.RunUntil(() => rows.Count == 4, 10), "appraisals not listed");
+			var appraisals = Enumerable.Range(0, rows.Count).Select(i => (PictorialAppraisalListItemContext.Data)rows[i]).ToList();
+			Assert.Equal(new[] { "Jun", "Lily", "Mina", "Rose" }, appraisals.Select(a => a.assessorName).OrderBy(n => n));
+			Assert.All(appraisals, a => Assert.Contains(a.appraisal.participants, p => p.accountId == GameData.Account.id));
+			int ptMoney = GameData.Account.ptMoney;
+			int due = appraisals.Sum(a => Def.pictorialDefinition.rewards["appraised" + a.appraisal.GetGrade(GameData.Account.id)].Sum(r => r.GetPureAmount()));
+
+			history.OnClickGetRewardAll();
+			Game.Appeared<SimpleRewardGetPanel>();
+			Assert.True(Game.RunUntil(() => GameData.Account.ptMoney == ptMoney + due, 10), "rewards not applied");
+			ErrorCode refused = ErrorCode.None;
+			new Packet.PictorialAppraisedRewardGet(appraisals.Select(a => a.appraisal.id).ToList()).Send(r => { }, (ec, em) => { refused = ec; return true; });
+			Assert.True(Game.RunUntil(() => refused == ErrorCode.RewardNotExist, 10), "claimed twice");
+		}
+
+		// a photo taken in that slot
+		static Packet.PictorialSend.ReceiveData Shot(int index)
+		{
+			Packet.PictorialSend.ReceiveData sent = null;
+			new Packet.PictorialSend(index, System.Convert.ToBase64String(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }), 0).Send(r => sent = r);
+			Assert.True(Game.RunUntil(() => sent != null, 10), "photo not sent");
+			return sent;
+		}
+
+		// J27: a shot's reward panel gives the definition's shot reward, then offers its bonus box, which takes its gems for
+		// its reward once
+		[Fact]
+		public void ShotRewardOffersItsBonusBoxOnce()
+		{
+			Game.Enter();
+			Packet.PictorialSend.ReceiveData sent = Shot(0);
+			int gem = GameData.Account.gem, money = GameData.Account.money, ptMoney = GameData.Account.ptMoney;
+			UI.Appear<PictorialMakingRewardPanel>(p => p.Init(sent.rewards, RewardFromType.PictorialShot, null, sent.ptUrl));
+			PictorialMakingRewardPanel panel = Game.Appeared<PictorialMakingRewardPanel>();
+			panel.OnClickOpenShoppingBag();
+			SimpleRewardGetPanel shot = Game.Appeared<SimpleRewardGetPanel>();
+			Assert.True(Game.RunUntil(() => GameData.Account.ptMoney == ptMoney + Def.pictorialDefinition.rewards["shot"].Single().GetPureAmount(), 10), "shot reward not applied");
+			GameObject offer = Game.Field<GameObject>(panel, "_dialogBonusBox");
+			Assert.True(Game.RunUntil(() => { if (Game.Top<SimpleRewardGetPanel>() == shot) shot.OnClickBack(); return offer.activeSelf; }, 10), "no bonus box offered");
+
+			panel.OnClickBonusBagOpenConfirm();
+			Game.Appeared<SimpleRewardGetPanel>();
+			Assert.True(Game.RunUntil(() => GameData.Account.money == money + Def.pictorialDefinition.rewards["bonusBox"].Single().GetPureAmount(), 10), "bonus reward not applied");
+			Assert.Equal(gem - Def.pictorialDefinition.bonusBoxOpen, GameData.Account.gem);
+			ErrorCode refused = ErrorCode.None;
+			new Packet.BonusBoxPictorialRewardGet().Send(r => { }, (ec, em) => { refused = ec; return true; });
+			Assert.True(Game.RunUntil(() => refused == ErrorCode.RewardNotExist, 10), "bonus box opened twice");
 		}
 
 		// J27: a photo taken takes the definition's tickets, is kept in its slot and served at the url given
@@ -58,12 +124,9 @@ namespace Seltaria.Tests
 		{
 			Game.Enter();
 			int tickets = GameData.Account.ptTicket;
-			byte[] jpg = { 0xFF, 0xD8, 0xFF, 0xD9 };
-			Packet.PictorialSend.ReceiveData sent = null;
-			new Packet.PictorialSend(2, System.Convert.ToBase64String(jpg), 0).Send(r => sent = r);
-			Assert.True(Game.RunUntil(() => sent != null, 10), "photo not sent");
+			Packet.PictorialSend.ReceiveData sent = Shot(2);
 			Assert.Equal(tickets - Def.pictorialDefinition.ptTicketCountForTakeShoot, GameData.Account.ptTicket);
-			Assert.Equal(jpg, new System.Net.Http.HttpClient().GetByteArrayAsync(sent.ptUrl).Result);
+			Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }, new System.Net.Http.HttpClient().GetByteArrayAsync(sent.ptUrl).Result);
 			Packet.PictorialMyListGet.ReceiveData mine = null;
 			new Packet.PictorialMyListGet().Send(r => mine = r);
 			Assert.True(Game.RunUntil(() => mine != null, 10), "no list");
