@@ -161,17 +161,22 @@ namespace Seltaria.Tests
 			Assert.Equal(money + 100, GameData.Account.money);
 		}
 
-		// J46: my status asks the account's info; the profile dialog changes the frame on the server, which the next log-in answers
+		// J46: my status shows the representative photo the account's info answers; the profile dialog changes the frame on the server, which the next log-in answers
 		[Fact]
 		public void MyStatus_ProfileFrameChange_Sent()
 		{
 			Game.Enter();
 			Game.LoadAssetBundles();
+			bool represented = false;
+			new Packet.PictorialSend(0, Convert.ToBase64String(new Texture2D(8, 8).EncodeToJPG()), 0).Send(r => new Packet.PictorialSetRepresent(0).Send(s => represented = true));
+			Until(() => represented);
 			int infos = Game.server.HttpReceived("/api/AccountInfoGet");
 			UI.Appear<MyStatusDialog>();	// MainMenuPanel.OnClickAvatarIcon
 			Until(() => Game.Top<MyStatusDialog>() != null && Game.server.HttpReceived("/api/AccountInfoGet") > infos);
 			MyStatusDialog status = Game.Top<MyStatusDialog>();
 			Until(() => !Part<GameObject>(status, "_loadingImg").activeSelf);
+			// the representative photo the account's info answers is shown
+			Assert.True(Part<GameObject>(status, "_areaPictorial").transform.Find("areaExists").gameObject.activeSelf);
 
 			status.OnClickPictureChange();
 			Until(() => Game.Top<ProfileChangeDialog>() != null);

@@ -130,6 +130,18 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => GameData.Followings.Any(f => f.id == rose.id && f.name == "Rose"), 10), "not followed");
 		}
 
+		// J29: the friends asked of the server by id (as the Kakao friends and the talks ask them) answer with their names when
+		// known: a Kakao friend who plays, and the player's own account
+		[Fact]
+		public void KnownAccountsAreAnsweredByName()
+		{
+			Game.Enter();
+			System.Collections.Generic.List<CFriend> friends = null;
+			GameData.GetFriendsByIds(new System.Collections.Generic.List<string> { "seltaria:100002", GameData.Account.id }, f => friends = f);
+			Assert.True(Game.RunUntil(() => friends != null, 10), "no friends answered");
+			Assert.Equal(new[] { "Mina", GameData.Account.name }, friends.Select(f => f.name));
+		}
+
 		// J33: a friend's roulette is rolled from the talk; the roulette marks the slot won, shows the reward and gives it
 		[Fact]
 		public void FriendsRouletteIsRolledAndShowsTheRewardWon()
