@@ -114,7 +114,7 @@ namespace Seltaria.Tests
 			MessengerTabPanel tab = messenger._messengerTab;
 			tab.OnClickTab(3);
 			var found = Game.Field<ListItemSource>(tab, "friendSearchList");
-			Assert.True(Game.RunUntil(() => found.Count == 2, 10), "the kept players not recommended");
+			Assert.True(Game.RunUntil(() => found.Count == 4, 10), "the kept players not recommended");
 			// a row's panel is the messenger (its binder's), so `type` reaches the tab's own field
 			Assert.Same(messenger, messenger.GetComponentInChildren<MessengerFriendSearchListItemContext>().parent);
 			Host.Program.Run(new[] { "type", "_friendSearchInput", "ros" });
@@ -136,6 +136,18 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => messenger.GetComponentInChildren<MessengerFriendListItemContext>() != null, 10), "no game friend row");
 			messenger.GetComponentInChildren<MessengerFriendListItemContext>().OnClickRemove();
 			Assert.True(Game.RunUntil(() => !GameData.Followings.Any(f => f.id == rose.id), 10), "not removed");
+		}
+
+		// J29: the friends asked of the server by id (as the Kakao friends and the talks ask them) answer with their names when
+		// known: a Kakao friend who plays, and the player's own account
+		[Fact]
+		public void KnownAccountsAreAnsweredByName()
+		{
+			Game.Enter();
+			System.Collections.Generic.List<CFriend> friends = null;
+			GameData.GetFriendsByIds(new System.Collections.Generic.List<string> { "seltaria:100002", GameData.Account.id }, f => friends = f);
+			Assert.True(Game.RunUntil(() => friends != null, 10), "no friends answered");
+			Assert.Equal(new[] { "Mina", GameData.Account.name }, friends.Select(f => f.name));
 		}
 
 		// J33: a friend's roulette is rolled from the talk; the roulette marks the slot won, shows the reward and gives it
