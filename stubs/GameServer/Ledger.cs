@@ -167,6 +167,33 @@ namespace GameServer
 				case "CostumeSetRewardRequest":
 					CostumeSetRewardRequest(request, data);
 					break;
+				case "SingleModeStageClear":
+					SingleModeStageClear(request, data);
+					break;
+				case "SingleModeStageAutoClear":
+					SingleModeStageAutoClear(request, data);
+					break;
+				case "VipAchieveRewardGet":
+					VipAchieveRewardGet(request, data);
+					break;
+				case "VipDailyRewardGet":
+					VipDailyRewardGet(data);
+					break;
+				case "MembershipMonthlyStart":
+					MembershipMonthlyStart(data);
+					break;
+				case "MembershipRewardGet":
+					MembershipRewardGet(data);
+					break;
+				case "TutorialDone":
+					TutorialDone(request, data);
+					break;
+				case "ResearchAnswerSend":
+					ResearchAnswerSend(request);
+					break;
+				case "MissionRewardGet":
+					MissionRewards(new[] { (string)request["missionKey"] }, data);
+					break;
 				default:
 					Template(data);
 					break;
@@ -240,6 +267,7 @@ namespace GameServer
 				throw new Refusal(Refusal.NotEnough, "no audition play left");
 			}
 			plays[characterId] = played + 1;
+			state["auditionEntered"][characterId] = adId;
 			JObject board = Board(adId);
 			var mine = new HashSet<string>(state["characters"].Select(c => (string)c["id"]));
 			var others = board.Properties().Where(p => !mine.Contains(p.Name)).OrderBy(p => random.Next()).Take(5).Select(p => p.Value["costumes"]).ToList();
@@ -261,15 +289,28 @@ namespace GameServer
 			return new JArray(costumes.GroupBy(c => (string)c.Value["type"]).Select(type => type.ElementAt(random.Next(type.Count())).Name));
 		}
 
-		// the play's score added to the character's entry; its rank among the entrants of the audition
+		// the play entered is cleared: its score added to the character's entry; its rank among the entrants of the audition;
+		// the definition's gradeReward once for each grade the score reached (score / unitScore + 1, up to maxGrade + 1, as
+		// AuditionScoreContext counts them)
 		private void AuditionClear(JObject request, JToken data)
 		{
 			string adId = (string)request["adId"];
+			if ((string)state["auditionEntered"][characterId] != adId)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no audition play entered");
+			}
+			((JObject)state["auditionEntered"]).Remove(characterId);
 			JObject board = Board(adId);
 			int score = ((int?)board[characterId]?["score"] ?? 0) + (int)request["score"];
 			board[characterId] = new JObject { ["score"] = score, ["costumes"] = request["costumeIds"] };
 			data["rank"] = AuditionRank(adId, characterId);
 			data["totalCnt"] = board.Count;
+			JObject definition = server.Definition("auditionDefinition");
+			int grade = Math.Min((int)definition["maxGrade"] + 1, (int)request["score"] / (int)definition["auditions"][adId]["unitScore"] + 1);
+			JToken reward = definition["gradeReward"];
+			var rewards = new JArray(new JObject { ["type"] = reward["type"], ["param"] = new JArray((int)reward["param"][0] * grade) });
+			Give(rewards);
+			data["rewards"] = rewards;
 		}
 
 		// 1 + the entrants scoring more than the character; -1 when it has not entered
@@ -485,30 +526,43 @@ namespace GameServer
 			}
 		}
 
-		// the attendance event's slot of the table for the days attended (rolling over), once a day
+		// an event's rewards, counted in its info: an attendance's slot of its table for the days attended (rolling over), once
+		// a day; a login event's reward of loginEventRewards for the days claimed, once a day until all are claimed; a
+		// research's rewards, once, after its answers were sent
 		private void EventRewardGet(JObject request, JToken data)
 		{
-			if ((string)request["type"] != "attend")
-			{
-				Template(data);
-				return;
-			}
+			string type = (string)request["type"];
 			string eventId = (string)request["eventId"];
-			JArray table = server.Definition("eventDefinition")["attendReward"]?[eventId]?["table"] as JArray;
-			JObject attended = state["events"][eventId] as JObject;
-			if (table == null || (attended != null && Day(Time(attended["lastRecvDtm"])) == Day(DateTime.UtcNow)))
+			JObject events = server.Definition("eventDefinition");
+			JObject kept = state["events"][eventId] as JObject;
+			int cnt = kept == null ? 0 : int.Parse((string)kept["cnt"]);
+			int index = cnt;
+			JArray rewards = null;
+			switch (type)
 			{
-				throw new Refusal(Refusal.RewardNotExist, "attendance received today");
+				case "attend":
+					var table = events["attendReward"][eventId]?["table"] as JArray;
+					index = table == null ? 0 : cnt % table.Count;
+					rewards = table == null ? null : new JArray(new JObject { ["type"] = table[index]["type"], ["param"] = table[index]["param"] });
+					break;
+				case "login":
+					var days = events["loginEventRewards"][eventId]?["eventRewards"] as JArray;
+					rewards = days == null || cnt >= days.Count ? null : new JArray(Granted(days[cnt]));
+					break;
+				case "research":
+					rewards = kept != null || state["research"][eventId] == null ? null : new JArray(events["researchRewards"][eventId]?["rewards"]?.Select(Granted) ?? new JObject[0]);
+					break;
 			}
-			int cnt = attended == null ? 0 : int.Parse((string)attended["cnt"]);
-			JToken slot = table[cnt % table.Count];
-			var reward = new JObject { ["type"] = slot["type"], ["param"] = slot["param"] };
-			Give(new JArray(reward));
-			attended = new JObject { ["id"] = attended?["id"] ?? server.NewId(), ["type"] = "attend", ["eventId"] = eventId, ["cnt"] = (cnt + 1).ToString(), ["lastRecvDtm"] = Now() };
-			state["events"][eventId] = attended;
-			data["rewards"] = new JArray(reward);
-			data["eventInfos"] = new JArray(attended.DeepClone());
-			data["rewardIdx"] = cnt % table.Count;
+			if (rewards == null || (kept != null && Today(kept["lastRecvDtm"])))
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no " + type + " reward of " + eventId + " now");
+			}
+			kept = new JObject { ["id"] = kept?["id"] ?? server.NewId(), ["type"] = type, ["eventId"] = eventId, ["cnt"] = (cnt + 1).ToString(), ["lastRecvDtm"] = Now() };
+			state["events"][eventId] = kept;
+			Give(rewards);
+			data["rewards"] = rewards;
+			data["eventInfos"] = new JArray(kept.DeepClone());
+			data["rewardIdx"] = index;
 		}
 
 		// a quiz answer uses one of the day's tickets and adds the quiz's successGetPt or failGetPt to the event's points
@@ -527,16 +581,14 @@ namespace GameServer
 			data["eventInfos"] = new JArray(kept.DeepClone());
 		}
 
-		// the progress the template reports, kept with the rewards received so far
+		// the progress of every mission the player made (Progress), with the rewards received so far
 		private void MissionUpdate(JToken data)
 		{
-			var kept = (JObject)state["missions"];
-			foreach (JProperty mission in ((JObject)data["missionInfo"]["map"]).Properties())
+			foreach (JProperty mission in ((JObject)server.Definition("missionDefinition")["missions"]).Properties())
 			{
-				var progress = (JObject)(kept[mission.Name] ?? (kept[mission.Name] = new JObject { ["rewardCnt"] = 0 }));
-				progress["val"] = Math.Max((int?)progress["val"] ?? 0, (int)mission.Value["val"]);
+				Mission(mission.Name);
 			}
-			data["missionInfo"] = new JObject { ["map"] = kept.DeepClone() };
+			data["missionInfo"] = new JObject { ["map"] = state["missions"].DeepClone() };
 		}
 
 		// the rewards of the missions' phases their progress reached and not yet received; refused when there are none
@@ -546,15 +598,16 @@ namespace GameServer
 			var rewards = new JArray();
 			foreach (string key in keys)
 			{
-				JObject progress = state["missions"][key] as JObject;
+				JObject progress = Mission(key);
 				var phases = (JArray)missions[key]?["phases"];
-				while (progress != null && phases != null && (int)progress["rewardCnt"] < phases.Count && (int)progress["val"] >= (int)phases[(int)progress["rewardCnt"]]["mParam"])
+				while (phases != null && (int)progress["rewardCnt"] < phases.Count && (int)progress["val"] >= (int)phases[(int)progress["rewardCnt"]]["mParam"])
 				{
 					foreach (JToken reward in phases[(int)progress["rewardCnt"]]["rewards"])
 					{
 						rewards.Add(reward.DeepClone());
 					}
 					progress["rewardCnt"] = (int)progress["rewardCnt"] + 1;
+					progress["lastRecvDtm"] = Now();
 				}
 			}
 			if (rewards.Count == 0)
@@ -750,6 +803,248 @@ namespace GameServer
 			data["rewards"] = rewards;
 		}
 
+		// a stage cleared with the fans the show moved: its rewards of the stars earned, kept; the clear counted for the missions
+		// and the running drop events' tokens dropped
+		private void SingleModeStageClear(JObject request, JToken data)
+		{
+			JToken stage = Stage(request);
+			int stars = stage["clear_cond"].Count(c => (int)c <= (int)request["fanCnt"]);
+			if (stars == 0)
+			{
+				throw new Refusal(Refusal.NotEnough, "too few fans to clear the stage");
+			}
+			JArray rewards = StageRewards(stage, stars);
+			data["event"] = DropTokens(stars, rewards);
+			Progress("worldTour", 1);
+			Give(rewards);
+			data["rewards"] = rewards;
+		}
+
+		// cnt plays of a cleared stage at once (more than one needs the VIP level's autoPlay3): the single mode's energy cost cnt
+		// times, and a list of the rewards of the stars kept for the stage for each play, kept
+		private void SingleModeStageAutoClear(JObject request, JToken data)
+		{
+			int cnt = (int)request["cnt"];
+			JToken stage = Stage(request);
+			int stars = (int?)state["characters"].First(c => (string)c["id"] == characterId)["singleModeScoreMap"]?[StagePK(request)] ?? 0;
+			if (stars == 0 || cnt < 1 || (cnt > 1 && !(bool)VipReward()["autoPlay3"]))
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no auto clear of " + cnt + " for the stage");
+			}
+			data["energy"] = UseEnergy("energyCostSingleMode", cnt);
+			var lists = new JArray();
+			for (int i = 0; i < cnt; i++)
+			{
+				JArray rewards = StageRewards(stage, stars);
+				data["event"] = DropTokens(stars, rewards);
+				Give(rewards);
+				lists.Add(rewards);
+			}
+			Progress("worldTour", cnt);
+			data["rewards"] = lists;
+		}
+
+		// the request's stage of the selected character's gender
+		private JToken Stage(JObject request)
+		{
+			JToken stage = server.Definition("singleModeDefinition_" + state["gender"])["stages"][StagePK(request)];
+			if (stage == null)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no stage " + StagePK(request));
+			}
+			return stage;
+		}
+
+		// CSingleModeDefinition.GetStagePK of the request's stage
+		private static string StagePK(JObject request)
+		{
+			return ((int)request["chapterIdx"] * 10000 + (int)request["npcIdx"] * 100 + (int)request["stageNum"]).ToString();
+		}
+
+		// the stage's rewards of the stars earned or fewer, each drawn by its prob (in percent)
+		private JArray StageRewards(JToken stage, int stars)
+		{
+			return new JArray(stage["rewards"].Where(r => (int)r["star"] <= stars && random.Next(100) < ((int?)r["prob"] ?? 100)).Select(Granted));
+		}
+
+		// a reward of a definition as given: a costume with its new item
+		private JObject Granted(JToken reward)
+		{
+			return (string)reward["type"] == "costume" ? Costume((string)reward["param"][0]) : new JObject { ["type"] = reward["type"], ["param"] = reward["param"].DeepClone() };
+		}
+
+		// the tokens the running drop events drop for a stage clear (each drop of a "stage" dropInfo: its cnt for the stars
+		// earned, the last past its length), kept in the event's info and shown among the rewards; that info, or null when no
+		// drop event runs
+		private JToken DropTokens(int stars, JArray rewards)
+		{
+			JObject events = server.Definition("eventDefinition");
+			JToken dropped = null;
+			foreach (JProperty drop in ((JObject)events["drop"]).Properties().Where(d => Running(events["events"][d.Name])))
+			{
+				JObject kept = state["events"][drop.Name] as JObject ?? new JObject { ["id"] = server.NewId(), ["type"] = "drop", ["eventId"] = drop.Name, ["cnt"] = "0" };
+				var tokens = (JObject)(kept["tokenMap"] as JObject ?? (kept["tokenMap"] = new JObject()));
+				foreach (JToken token in drop.Value["drops"].Where(t => t["dropInfo"].Any(info => ((string)info).StartsWith("stage"))))
+				{
+					var cnts = (JArray)token["cnt"];
+					int cnt = (int)cnts[Math.Min(stars, cnts.Count) - 1];
+					tokens[(string)token["id"]] = ((int?)tokens[(string)token["id"]] ?? 0) + cnt;
+					rewards.Add(new JObject { ["type"] = "eventToken", ["param"] = new JArray(token["id"], cnt) });
+				}
+				state["events"][drop.Name] = kept;
+				dropped = kept.DeepClone();
+			}
+			return dropped;
+		}
+
+		// an event of the eventDefinition between its start and end dates
+		private static bool Running(JToken eventDefinition)
+		{
+			return eventDefinition != null && Time(eventDefinition["startDate"]) <= DateTime.UtcNow && DateTime.UtcNow < Time(eventDefinition["endDate"]);
+		}
+
+		// a step of the player's progress counted for every mission whose code leads to that screen (its code's nextStage)
+		private void Progress(string nextStage, int count)
+		{
+			JObject definition = server.Definition("missionDefinition");
+			foreach (JProperty mission in ((JObject)definition["missions"]).Properties().Where(m => (string)definition["code"][(string)m.Value["code"]]?["nextStage"] == nextStage))
+			{
+				JObject progress = Mission(mission.Name);
+				progress["val"] = (int)progress["val"] + count;
+			}
+		}
+
+		// a mission's kept progress; a daily one's starts again on a new day
+		private JObject Mission(string key)
+		{
+			var kept = (JObject)state["missions"];
+			JObject progress = kept[key] as JObject;
+			bool daily = (string)server.Definition("missionDefinition")["missions"][key]?["tab"] == "daily";
+			if (progress == null || (daily && (progress["startDtm"] == null || !Today(progress["startDtm"]))))
+			{
+				kept[key] = progress = new JObject { ["val"] = 0, ["rewardCnt"] = 0 };
+				if (daily)
+				{
+					progress["startDtm"] = Now();
+				}
+			}
+			return progress;
+		}
+
+		// a time on the current day (DailyInitValue's day: from the generalDefinition's dailyInitHour, KST)
+		private bool Today(JToken time)
+		{
+			return time != null && time.Type != JTokenType.Null && Day(Time(time)) == Day(DateTime.UtcNow);
+		}
+
+		// the rewards of a VIP level the account reached, once (vipAchieveRewardMap)
+		private void VipAchieveRewardGet(JObject request, JToken data)
+		{
+			int level = (int)request["vipLevel"];
+			var claimed = (JObject)(account["vipAchieveRewardMap"] as JObject ?? (account["vipAchieveRewardMap"] = new JObject()));
+			JArray rewards = level < 1 || level > VipLevel() ? null : (JArray)server.Definition("membershipDefinition")["vipReward"][level - 1]["achieveRewards"];
+			if (rewards == null || rewards.Count == 0 || (bool?)claimed[level.ToString()] == true)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no VIP " + level + " reward");
+			}
+			claimed[level.ToString()] = true;
+			Give(rewards);
+			data["vipAchieveRewardMap"] = claimed.DeepClone();
+			data["rewards"] = rewards;
+		}
+
+		// the daily rewards of the account's VIP level, once a day (lastVipDailyRewardDtm)
+		private void VipDailyRewardGet(JToken data)
+		{
+			var rewards = (JArray)VipReward()["dailyRewards"];
+			if (rewards.Count == 0 || Today(account["lastVipDailyRewardDtm"]))
+			{
+				throw new Refusal(Refusal.RewardNotExist, "VIP daily reward received today");
+			}
+			account["lastVipDailyRewardDtm"] = Now();
+			Give(rewards);
+			data["lastVipDailyRewardDtm"] = account["lastVipDailyRewardDtm"];
+			data["rewards"] = rewards;
+		}
+
+		// the monthly membership paid for: its 30 days start now (mVipInfo, a day's claim each), with the cashMonthlyReward's
+		// instant gems and the costume of the month; refused while one runs
+		private void MembershipMonthlyStart(JToken data)
+		{
+			JObject definition = server.Definition("membershipDefinition");
+			if (MembershipDay() >= 0)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "monthly membership running");
+			}
+			account["mVipInfo"] = new JObject { ["startDtm"] = Now(), ["status"] = new JArray(Enumerable.Range(0, 31).Select(day => false)) };
+			var rewards = new JArray(new JObject { ["type"] = "gem", ["param"] = new JArray(definition["cashMonthlyReward"]["instantGem"]) });
+			JToken costume = definition["costumeMonthlyReward"].FirstOrDefault(Running)?["reward"];
+			if (costume != null)
+			{
+				rewards.Add(Granted(costume));
+			}
+			Give(rewards);
+			data["mVipInfo"] = account["mVipInfo"].DeepClone();
+			data["rewards"] = rewards;
+		}
+
+		// the membership's daily gems, once a day while it runs
+		private void MembershipRewardGet(JToken data)
+		{
+			int day = MembershipDay();
+			JToken status = account["mVipInfo"]?["status"];
+			if (day < 0 || day >= status.Count() || (bool)status[day])
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no monthly membership reward today");
+			}
+			status[day] = true;
+			var rewards = new JArray(new JObject { ["type"] = "gem", ["param"] = new JArray(server.Definition("membershipDefinition")["cashMonthlyReward"]["dailyGem"]) });
+			Give(rewards);
+			data["mVipInfo"] = account["mVipInfo"].DeepClone();
+			data["rewards"] = rewards;
+		}
+
+		// the day of the running monthly membership from 0 (CAccount.IsMonthlyVipReceivable's index), -1 when none runs (its
+		// end: the start's KST day 30 days on, as CAccount.IsMonthlyVipJoined)
+		private int MembershipDay()
+		{
+			JToken info = account["mVipInfo"];
+			if (info == null || info.Type == JTokenType.Null || Kst(DateTime.UtcNow) >= Kst(Time(info["startDtm"])).AddDays(30).Date)
+			{
+				return -1;
+			}
+			return (Day(DateTime.UtcNow) - Day(Time(info["startDtm"]))).Days;
+		}
+
+		// a tutorial done, added to the account's completedTutorialList (kept for the next log-in): the rewards its phases name
+		// given the first time
+		private void TutorialDone(JObject request, JToken data)
+		{
+			string tId = (string)request["tId"];
+			var done = (JArray)(account["completedTutorialList"] as JArray ?? (account["completedTutorialList"] = new JArray()));
+			var rewards = new JArray();
+			if (!done.Any(t => (string)t == tId))
+			{
+				done.Add(tId);
+				rewards = new JArray(((request["rewards"] as JArray) ?? new JArray()).Select(Granted));
+			}
+			Give(rewards);
+			data["rewards"] = rewards;
+		}
+
+		// a survey's answers, one a question of its researchDefinition, kept once (EventRewardGet then gives its reward)
+		private void ResearchAnswerSend(JObject request)
+		{
+			string researchId = (string)request["researchId"];
+			var questions = server.Definition("researchDefinition")[researchId ?? ""] as JArray;
+			var answers = request["answers"] as JArray;
+			if (questions == null || answers == null || answers.Count != questions.Count || state["research"][researchId] != null)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no survey " + researchId + " to answer");
+			}
+			state["research"][researchId] = answers;
+		}
+
 		// rewards the client applies itself (CReward.ApplyReward): the account's assets and energy kept the same
 		private void Give(JArray rewards)
 		{
@@ -935,7 +1230,7 @@ namespace GameServer
 		// (the reset itself is SingleMode's, before the reply)
 		private void SingleModeClearCountCharge(JObject request, JToken data)
 		{
-			string pk = ((int)request["chapterIdx"] * 10000 + (int)request["npcIdx"] * 100 + (int)request["stageNum"]).ToString();
+			string pk = StagePK(request);
 			int resets = (int?)state["singleResetCounts"][characterId]?[pk] ?? 0;
 			if (resets > (int)VipReward()["clearCountResetCnt"])
 			{
@@ -1000,13 +1295,18 @@ namespace GameServer
 			delta["amtInfo"][asset] = have + by;
 		}
 
-		// the membership's prototype of the account's VIP level (CAccount.GetVipLevel)
+		// the membership's prototype of the account's VIP level
 		private JToken VipReward()
+		{
+			return server.Definition("membershipDefinition")["vipReward"][VipLevel() - 1];
+		}
+
+		// the account's VIP level (CAccount.GetVipLevel): the levels its VIP exp reached, from 1
+		private int VipLevel()
 		{
 			var levels = (JArray)server.Definition("membershipDefinition")["vipReward"];
 			int exp = (int?)account["vipExp"] ?? 0;
-			int level = Math.Max(1, levels.Count(l => (int)l["vipExp"] <= exp));
-			return levels[level - 1];
+			return Math.Max(1, levels.Count(l => (int)l["vipExp"] <= exp));
 		}
 
 		// the energy now: one more each energyRechargeSec since lastUpdate, up to the VIP level's maxEnergy (kept so)
@@ -1028,10 +1328,10 @@ namespace GameServer
 			return (JObject)energy.DeepClone();
 		}
 
-		// the energy after the generalDefinition's cost of that name; a full one starts its timer now
-		private JObject UseEnergy(string costName)
+		// the energy after the generalDefinition's cost of that name, times over; a full one starts its timer now
+		private JObject UseEnergy(string costName, int times = 1)
 		{
-			int cost = (int)server.Definition("generalDefinition")["energy"][costName];
+			int cost = (int)server.Definition("generalDefinition")["energy"][costName] * times;
 			JObject energy = Energy();
 			if ((int)energy["value"] < cost)
 			{
@@ -1073,6 +1373,7 @@ namespace GameServer
 		{
 			JToken info = account["contestInfo"];
 			info["maxRank"] = (int)info["maxRank"] > 0 ? Math.Min((int)info["maxRank"], rank) : rank;
+			Progress("contest", 1);
 			var ranks = (JArray)server.ContestDefinition()["rewards"][ingameRew];
 			if (rank <= ranks.Count)
 			{

@@ -71,13 +71,15 @@ namespace GameServer
 				["families"] = new JObject(),   // familyId -> CFamily the player made
 				["auditions"] = new JObject(),  // adId -> {characterId or rival id: {score, costumes}}
 				["auditionPlays"] = new JObject(),  // adId -> {characterId: plays}
+				["auditionEntered"] = new JObject(),  // characterId -> adId of the play entered, until cleared
 				["pictorials"] = new JObject(), // slot index -> {gender, jpg} the player's photos
 				["appraisals"] = new JArray(),  // [CPictorialAppraisal] the player made
 				["kakaoSendQuota"] = new JObject(), // CKakaoSendQuota
 				["messengerRewards"] = new JObject(),  // reward id -> CReward of a message delivered, until claimed
 				["claimed"] = new JArray(),     // reward ids claimed
 				["events"] = new JObject(),     // eventId -> SEventInfo
-				["missions"] = new JObject(),   // missionKey -> {val, rewardCnt}
+				["missions"] = new JObject(),   // missionKey -> {val, rewardCnt, startDtm (daily), lastRecvDtm}
+				["research"] = new JObject(),   // researchId -> [answer] the player sent
 				["luckyBoxes"] = new JObject(), // characterId -> LuckyBoxSlots
 			};
 		}

@@ -181,30 +181,46 @@ namespace Seltaria.Tests
 			Assert.Equal(money + 100, GameData.Account.money);
 		}
 
-		// J36: progress from the server (MissionUpdate) opens the panel on the tab holding a reward;
-		// receive-all gets it, applies it, and the mission is then completed
+		// J36: a stage clear's progress from the server (MissionUpdate) opens the panel on the daily tab holding its reward;
+		// receive-all gets it, applies it, and the daily mission is then completed for the day
 		[Fact]
 		public void MissionRewardsAreReceivedAllAndApplied()
 		{
 			Game.Enter();
 			bool updated = false;
-			new Packet.MissionUpdate().Send(r => updated = true);
+			new Packet.SingleModeStageClear(1, 1, 1, 3, null).Send(r => new Packet.MissionUpdate().Send(u => updated = true));
 			Assert.True(Game.RunUntil(() => updated, 10), "no MissionUpdate");
 			UI.Appear<MissionPanel>(p => p.Init());
 			MissionPanel panel = Game.Appeared<MissionPanel>();
-			Assert.Equal(1, Game.Field<int>(panel, "currentTab"));
+			Assert.Equal(0, Game.Field<int>(panel, "currentTab"));
 			Assert.True(Game.Field<Button>(panel, "_btnReceiveAll").interactable);
 			int money = GameData.Account.money;
+			int available = GameData.MissionInfo.GetAvailableMissionRewardCnt();
 
 			panel.OnClickReceiveAll();
 			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
-			Assert.Equal(MissionState.Completed, GameData.MissionInfo.GetMissionState("grow_01").state);
-			Assert.Equal(0, GameData.MissionInfo.GetAvailableMissionRewardCnt());
+			Assert.Equal(MissionState.Completed, GameData.MissionInfo.GetMissionState("daily_01").state);
+			Assert.Equal(available - 1, GameData.MissionInfo.GetAvailableMissionRewardCnt());
 			// nothing left to receive: refused
-			ErrorCode refused = ErrorCode.None;
-			new Packet.MissionRewardGetAll(CMissionDefinition.MissionTabType.grow).Send(r => { }, (ec, em) => { refused = ec; return true; });
-			Assert.True(Game.RunUntil(() => refused == ErrorCode.RewardNotExist, 10), "received twice");
+			Game.Refused(onError => new Packet.MissionRewardGetAll(CMissionDefinition.MissionTabType.daily).Send(r => { }, onError));
+		}
+
+		// J36: a mission's claim is refused before its progress reaches the phase; once claimed it stays claimed at the next
+		// log-in and is refused again
+		[Fact]
+		public void AMissionIsClaimedOnceWhenAchieved()
+		{
+			Game.Enter();
+			Game.Refused(onError => new Packet.MissionRewardGet("grow_01").Send(r => { }, onError));
+			Packet.MissionRewardGet.ReceiveData claimed = null;
+			new Packet.SingleModeStageClear(1, 1, 1, 3, null).Send(r => new Packet.MissionRewardGet("grow_01").Send(got => claimed = got));
+			Assert.True(Game.RunUntil(() => claimed != null, 10), "not claimed");
+			Assert.Equal(100, claimed.rewards[0].GetPureAmount());
+
+			Game.LogInAgain();
+			Assert.Equal(MissionState.Completed, GameData.MissionInfo.GetMissionState("grow_01").state);
+			Game.Refused(onError => new Packet.MissionRewardGet("grow_01").Send(r => { }, onError));
 		}
 
 		// J37: the ranking asked on open lists the ranker, shows my rank (none) and the first ranker in her clothes;
@@ -270,6 +286,8 @@ namespace Seltaria.Tests
 			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
 			Assert.Equal(1, GameData.EventInfo.GetLoginEventInfo("login_01").cnt);
+			// the day's reward is taken
+			Game.Refused(onError => new Packet.EventRewardGet(QuizEventType.login, "login_01").Send(r => { }, onError));
 		}
 
 		// J40: the gem-fever event shows today's fever and refuses the gem reward before enough gems are spent
@@ -315,6 +333,8 @@ namespace Seltaria.Tests
 		public void ResearchSurveySendsItsAnswersAndGivesItsReward()
 		{
 			Game.Enter();
+			// no reward before the answers
+			Game.Refused(onError => new Packet.EventRewardGet(QuizEventType.research, "cbtResearch").Send(r => { }, onError));
 			OpenFromEventList("cbtResearch");
 			CbtResearchDialog dialog = Game.Appeared<CbtResearchDialog>();
 			var answers = Game.Field<ListItemSource>(dialog, "_items");
@@ -333,6 +353,7 @@ namespace Seltaria.Tests
 			Assert.Equal(money + 100, GameData.Account.money);
 			Assert.True(GameData.EventInfo.IsCompleted(QuizEventType.research, "cbtResearch"));
 			Assert.Equal(sent + 1, Game.server.HttpReceived("/api/ResearchAnswerSend"));
+			Game.Refused(onError => new Packet.EventRewardGet(QuizEventType.research, "cbtResearch").Send(r => { }, onError));
 		}
 
 		// J36: a daily mission's shortcut opens the screen where it is done (stageClear: the world tour)

@@ -75,6 +75,12 @@ namespace Seltaria.Tests
 			// signed in through the provider first, as the login screen's guest button does (the provider's contacts built)
 			PhoneInterface.authProvider.Login(AuthProvider.LoginType.Guest, null);
 			Assert.True(RunUntil(() => PhoneInterface.authProvider.Authorized(), 10f), "not signed in");
+			LogInAgain();
+		}
+
+		// logged in through LoginSequence (again: the player's account as the server kept it, as at the app's next start)
+		public static void LogInAgain()
+		{
 			bool loggedIn = false;
 			new PacketSequence.LoginSequence(r => loggedIn = true, (ec, em) => false);
 			Assert.True(RunUntil(() => loggedIn, 10f), "not logged in");
@@ -133,6 +139,14 @@ namespace Seltaria.Tests
 			MonoSingleton<DisconnectionHandler>.instance.OnTcpConnectCallback = () => identified = true;
 			new Packet.TcpServerGet().Send();
 			Assert.True(RunUntil(() => identified, 10f), "CSelfIdentify not answered");
+		}
+
+		// a packet sent with this error handler is refused as nothing to claim
+		public static void Refused(Action<Func<ErrorCode, string, bool>> send)
+		{
+			ErrorCode refused = ErrorCode.None;
+			send((ec, em) => { refused = ec; return true; });
+			Assert.True(RunUntil(() => refused == ErrorCode.RewardNotExist, 10f), "not refused as nothing to claim");
 		}
 
 		// runs frames until done() holds; false when it did not within the time

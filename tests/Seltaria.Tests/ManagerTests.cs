@@ -79,6 +79,9 @@ namespace Seltaria.Tests
 			tutorial.OnClickMessage();
 			Assert.True(Game.RunUntil(() => tutorial.CurrentRunningTutorial == null && Game.server.HttpReceived("/api/TutorialDone") == done + 1, 10), "TutorialDone not sent");
 			Assert.True(GameData.Account.CheckTutorialDone("Start"));
+			// kept for the next log-in
+			Game.LogInAgain();
+			Assert.True(GameData.Account.CheckTutorialDone("Start"));
 		}
 
 		// J34: the pushes join the player (accept), add and remove members (leave), and drop the player's family (kick)

@@ -192,6 +192,11 @@ namespace Seltaria.Tests
 			membership.OnClickReceiveMonthlyMembershipReward();
 			Assert.True(Game.RunUntil(() => !GameData.Account.IsMonthlyVipReceivable(), 10), "daily gems not received");
 			Assert.Equal(1110, GameData.Account.gem);
+			// kept: the next log-in finds the membership running, the day's gems taken and the month's costume in the bag
+			Game.LogInAgain();
+			Assert.True(GameData.Account.IsMonthlyVipJoined() && !GameData.Account.IsMonthlyVipReceivable());
+			Assert.Equal(1110, GameData.Account.gem);
+			Game.Refused(onError => new Packet.MembershipRewardGet().Send(r => { }, onError));
 		}
 
 		// J20: the level-up package is joined only after a paid purchase; then a reached level's reward is received
@@ -261,6 +266,26 @@ namespace Seltaria.Tests
 			Game.RunUntil(() => false, 0.5f);
 			Assert.Equal(achieves, Sent("VipAchieveRewardGet"));
 			Assert.Equal(dailies, Sent("VipDailyRewardGet"));
+		}
+
+		// J22: the VIP claims are kept: at the next log-in the level's gift and the day's gift are taken, and asked again (or for
+		// a level not reached) they are refused
+		[Fact]
+		public void VipClaimsAreKeptAndRefusedAgain()
+		{
+			Game.Enter();
+			bool achieved = false, daily = false;
+			new Packet.VipAchieveRewardGet(1).Send(r => achieved = true);
+			new Packet.VipDailyRewardGet().Send(r => daily = true);
+			Assert.True(Game.RunUntil(() => achieved && daily, 10), "not claimed");
+
+			Game.LogInAgain();
+			Assert.Equal(1011, GameData.Account.gem);
+			Assert.True(GameData.Account.IsVipAchieveRewardAlreadyGet(1));
+			Assert.False(GameData.Account.IsVipDailyRewardGettable());
+			Game.Refused(onError => new Packet.VipAchieveRewardGet(1).Send(r => { }, onError));
+			Game.Refused(onError => new Packet.VipAchieveRewardGet(2).Send(r => { }, onError));
+			Game.Refused(onError => new Packet.VipDailyRewardGet().Send(r => { }, onError));
 		}
 	}
 }

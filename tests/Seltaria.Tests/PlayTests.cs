@@ -96,6 +96,35 @@ namespace Seltaria.Tests
 			Assert.Equal(sent, Game.server.HttpReceived("/api/SingleModeStageAutoClear"));
 		}
 
+		// J23, J24, J41: a clear gives the stage's rewards of its stars and drops the drop event's token; an auto-clear takes the
+		// energy and gives the rewards again; both are kept for the next log-in; a clear with too few fans and an auto-clear of
+		// five below the VIP level are refused
+		[Fact]
+		public void StageClearAndAutoClearRewardsAreKept()
+		{
+			Game.Enter();
+			int money = GameData.Account.money;
+			int energy = GameData.Account.energy.UpdateValueLastUpdateTime().value;
+			Packet.SingleModeStageClear.ReceiveData cleared = null;
+			new Packet.SingleModeStageClear(1, 1, 1, 3, null).Send(r => cleared = r);
+			Assert.True(Game.RunUntil(() => cleared != null, 10f), "not cleared");
+			Assert.Equal(new[] { RewardType.money, RewardType.eventToken }, cleared.rewards.Select(r => r.type));
+			Assert.Equal(1, GameData.EventInfo.GetCurrentDropEventInfo("drop_01").GetTokenCnt("dropToken"));
+			Packet.SingleModeStageAutoClear.ReceiveData auto = null;
+			new Packet.SingleModeStageAutoClear(1, 1, 1, 1).Send(r => auto = r);
+			Assert.True(Game.RunUntil(() => auto != null, 10f), "not auto-cleared");
+			Assert.Equal(energy - Def.generalDefinition.energy.energyCostSingleMode, GameData.Account.energy.value);
+			Assert.Equal(2, GameData.EventInfo.GetCurrentDropEventInfo("drop_01").GetTokenCnt("dropToken"));
+
+			Game.LogInAgain();
+			Assert.Equal(money + 200, GameData.Account.money);
+			Assert.Equal(energy - Def.generalDefinition.energy.energyCostSingleMode, GameData.Account.energy.UpdateValueLastUpdateTime().value);
+			ErrorCode refused = ErrorCode.None;
+			new Packet.SingleModeStageClear(1, 1, 1, 0, null).Send(r => { }, (ec, em) => { refused = ec; return true; });
+			Assert.True(Game.RunUntil(() => refused != ErrorCode.None, 10f), "a clear with no fans was not refused");
+			Game.Refused(onError => new Packet.SingleModeStageAutoClear(1, 1, 1, 5).Send(r => { }, onError));
+		}
+
 		// J26: the contest main panel opens from the main menu and loads the contest in force, its taste-catch read before any
 		// contest was loaded; dressed in the bag, the player joins, votes in each round and reaches the result: the entry's energy
 		// taken, the rank's reward given, and the main panel shows the rank as the contest's best
@@ -138,14 +167,16 @@ namespace Seltaria.Tests
 			Assert.Equal(string.Format(ST.Get("formatContestMyMaxRank"), rank), Game.Field<Text>(main, "_textMaxRank").text);
 		}
 
-		// J25: each entry (AuditionMyBagPanel's packet) counts a play and faces five other entrants; a play's score places the
-		// character among them; the definition's plays used up, the next entry is refused
+		// J25: each entry (AuditionMyBagPanel's packet) counts a play and faces five other entrants; a play's clear places the
+		// character among them and gives the definition's reward for each grade its score reached; a clear with no play
+		// entered, and an entry past the definition's plays, are refused
 		[Fact]
 		public void AuditionPlaysAreCountedAndRanked()
 		{
 			Game.Enter();
 			string adId = Def.auditionDefinition.GetCurrentAuditionId(Gender.w);
 			var ids = new List<string> { GameData.Character.id };
+			Packet.AuditionClear.ReceiveData low = null, high = null;
 			for (int i = 1; i <= Def.auditionDefinition.playCnt; i++)
 			{
 				Packet.AuditionEnter.ReceiveData entered = null;
@@ -155,17 +186,24 @@ namespace Seltaria.Tests
 				int plays = i;
 				new Packet.AuditionPlayCntGet(ids, adId, null).Send();
 				Assert.True(Game.RunUntil(() => GameData.AuditionPlayCntMap != null && GameData.AuditionPlayCntMap.GetValueOrDefault(ids[0]) == plays, 10f), "plays not counted");
+				if (i == 1)
+				{
+					new Packet.AuditionClear(adId, 0, new List<string>()).Send(r => low = r);
+					Assert.True(Game.RunUntil(() => low != null, 10f), "no clear");
+				}
 			}
-			Packet.AuditionClear.ReceiveData low = null, high = null;
-			new Packet.AuditionClear(adId, 0, new List<string>()).Send(r => low = r);
-			Assert.True(Game.RunUntil(() => low != null, 10f), "no clear");
 			Assert.Equal(6, low.totalCnt);
 			new Packet.AuditionClear(adId, 1000000, new List<string>()).Send(r => high = r);
 			Assert.True(Game.RunUntil(() => high != null, 10f), "no clear");
 			Assert.Equal(1, high.rank);
 			Assert.True(low.rank > high.rank);
+			Assert.Equal(10, low.rewards[0].GetPureAmount());
+			Assert.Equal(10 * (Def.auditionDefinition.maxGrade + 1), high.rewards[0].GetPureAmount());
 
 			ErrorCode refused = ErrorCode.None;
+			new Packet.AuditionClear(adId, 1000000, new List<string>()).Send(r => { }, (ec, em) => { refused = ec; return true; });
+			Assert.True(Game.RunUntil(() => refused == ErrorCode.RewardNotExist, 10f), "a clear with no play entered was not refused");
+			refused = ErrorCode.None;
 			new Packet.AuditionEnter(adId, new List<string>(), new List<string>()).Send(r => { }, (ec, em) => { refused = ec; return true; });
 			Assert.True(Game.RunUntil(() => refused != ErrorCode.None, 10f), "a play past the count was not refused");
 		}
