@@ -543,7 +543,7 @@ namespace GameServer
 				case "attend":
 					var table = events["attendReward"][eventId]?["table"] as JArray;
 					index = table == null ? 0 : cnt % table.Count;
-					rewards = table == null ? null : new JArray(new JObject { ["type"] = table[index]["type"], ["param"] = table[index]["param"] });
+					rewards = table == null ? null : new JArray(Granted(table[index]));
 					break;
 				case "login":
 					var days = events["loginEventRewards"][eventId]?["eventRewards"] as JArray;
@@ -604,7 +604,7 @@ namespace GameServer
 				{
 					foreach (JToken reward in phases[(int)progress["rewardCnt"]]["rewards"])
 					{
-						rewards.Add(reward.DeepClone());
+						rewards.Add(Granted(reward));
 					}
 					progress["rewardCnt"] = (int)progress["rewardCnt"] + 1;
 					progress["lastRecvDtm"] = Now();
