@@ -134,9 +134,9 @@ public class PictorialAppraisalRankPanel : PanelContext {
 		_boastBtn_family_remianTm.SetActive(false);
 		_boastBtn_needFirstGrade.SetActive(false);
 		_boastBtn_family_reward.SetActive(_boastBtn_family.interactable);
-		_boastBtn_family_reward.GetComponentInChildren<UICurrencyIcon>().currency = 
+		_boastBtn_family_reward.GetComponentInChildren<UICurrencyIcon>(true).currency = 
 			(Currency)Enum.Parse(typeof(Currency), Def.familyDefinition.boastReward[BoastType.pictorial].type.ToString());
-		_boastBtn_family_reward.GetComponentInChildren<Text>().text = 
+		_boastBtn_family_reward.GetComponentInChildren<Text>(true).text = 
 			Def.familyDefinition.boastReward[BoastType.pictorial].GetDisplayAmount(false, RewardFromType.FamilyBoast).ToString() + " " + ST.Get("obtainable");
 		if(!_boastBtn_family.interactable){
 			if(!FamilyManager.IsJoinFamily()){
