@@ -161,7 +161,7 @@ namespace Seltaria.Tests
 			Assert.Equal(money + 100, GameData.Account.money);
 		}
 
-		// J46: my status asks the account's info; the profile dialog changes the frame on the server
+		// J46: my status asks the account's info; a tap on the profile dialog's owned frame row changes the frame on the server
 		[Fact]
 		public void MyStatus_ProfileFrameChange_Sent()
 		{
@@ -176,7 +176,7 @@ namespace Seltaria.Tests
 			status.OnClickPictureChange();
 			Until(() => Game.Top<ProfileChangeDialog>() != null);
 			int changes = Game.server.HttpReceived("/api/UserFrameChange");
-			Game.Top<ProfileChangeDialog>().OnClickSelectFrame("frame1");
+			Game.Top<ProfileChangeDialog>().GetComponentsInChildren<UserFrameListItemContext>().Single(r => r.Data.frameId == "frame1").OnClick();
 			Until(() => Game.server.HttpReceived("/api/UserFrameChange") > changes);
 			Assert.Equal("frame1", GameData.FrameId);
 		}

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Seltaria.Tests
 {
-	// J10 my bag, J12 material sale, J13 acquisition guide, J15 item making, through their panels' own handlers
+	// J10 my bag, J12 material sale, J13 acquisition guide, J14 cart, J15 item making, through their panels' own handlers
 	public class BagShopTests
 	{
 		// row `index` of the panel's list holding TData, as its grid shows it: a blank row prefab bound by the panel's own Binder
@@ -69,6 +69,22 @@ namespace Seltaria.Tests
 			Game.Appeared<SingleModeStageEnterDialog>(20f);
 		}
 
+		// J13: a stage's recommended costume opens the guide from its row; the guide lists the costume's routes as rows, and
+		// the lucky box's route opens the lucky box
+		[Fact]
+		public void StageRecommendedCostumeGuideListsRoutesThatOpenTheirScreen()
+		{
+			Game.Enter();
+			Game.LoadAssetBundles();
+			UI.Appear<SingleModeStageEnterDialog>(p => p.Init(1, 1, 1, false));
+			Game.Appeared<SingleModeStageEnterDialog>(20f).GetComponentInChildren<RecommendListItemContext>().OnClick();
+			ItemAcquisitionPathDialog guide = Game.Appeared<ItemAcquisitionPathDialog>(20f);
+			var routes = guide.GetComponentsInChildren<ItemAcquisitionPathBtnListItemContext>();
+			Assert.Equal(new[] { DropInfosDetailPrototype.DropType.shop_make, DropInfosDetailPrototype.DropType.shop_luckybox }, routes.Select(r => r.data.dropInfo.dropType));
+			routes[1].OnClickBtn();
+			Game.Appeared<LuckyBoxShopPanel>(20f);
+		}
+
 		[Fact]
 		public void CostumeMakeTurnsADesignIntoTheCostume()
 		{
@@ -87,19 +103,39 @@ namespace Seltaria.Tests
 			Assert.Equal(held - recipe.materials[0].qty, GameData.Materials.GetCnt("mat_01"));
 		}
 
-		// J14: a cart of two costumes, bought as DesignShopPanel sends it when the cart closes, costs the sum of their prices
-		[Fact]
-		public void CartOfTwoCostumesCostsTheirSum()
+		// a cart of w_hr_02 and w_ft_02 as DesignShopPanel opens it (ItemPurchase sent for those left in it when it closes),
+		// `use` done on it before the purchase; the costumes bought, `cost` the money they took
+		static List<string> BuyFromCart(Action<CartPanel> use, out long cost)
 		{
 			Game.Enter();
 			var stocks = new Dictionary<string, StockPrototypeBase> { ["w_hr_02"] = Def.stockDefinition.GetStockInfo("w_hr_02"), ["w_ft_02"] = Def.stockDefinition.GetStockInfo("w_ft_02") };
 			long money = GameData.Account.money;
 			List<CReward> bought = null;
 			UI.Appear<CartPanel>(p => p.Init(stocks), p => new Packet.ItemPurchase(p.purchaseItemIds, false).Send(r => bought = r.rewards));
-			Game.Appeared<CartPanel>(20f).OnClickPurchase();
+			CartPanel cart = Game.Appeared<CartPanel>(20f);
+			use(cart);
+			cart.OnClickPurchase();
 			Assert.True(Game.RunUntil(() => bought != null, 10f), "costumes not bought");
-			Assert.Equal(stocks.Keys, bought.Select(r => r.GetCostumeId()));
-			Assert.Equal(money - stocks.Values.Sum(s => s.price.actual), GameData.Account.money);
+			cost = money - GameData.Account.money;
+			return bought.Select(r => r.GetCostumeId()).ToList();
+		}
+
+		// J14: a cart of two costumes costs the sum of their prices
+		[Fact]
+		public void CartOfTwoCostumesCostsTheirSum()
+		{
+			long cost;
+			Assert.Equal(new[] { "w_hr_02", "w_ft_02" }, BuyFromCart(cart => { }, out cost));
+			Assert.Equal(Def.stockDefinition.GetStockInfo("w_hr_02").price.actual + Def.stockDefinition.GetStockInfo("w_ft_02").price.actual, cost);
+		}
+
+		// J14: a cart row's remove takes its costume out of the cart: the other one alone is bought, for its own price
+		[Fact]
+		public void CartRowRemovedIsNotBought()
+		{
+			long cost;
+			Assert.Equal(new[] { "w_ft_02" }, BuyFromCart(cart => cart.GetComponentsInChildren<CartListItemContext>().Single(r => r.data.stockId == "w_hr_02").OnClickRemove(), out cost));
+			Assert.Equal(Def.stockDefinition.GetStockInfo("w_ft_02").price.actual, cost);
 		}
 
 		// J11: DyeConfirmPanel charges the dyeCost of the costume's type and grade and the server keeps the palette

@@ -52,6 +52,22 @@ namespace Seltaria.Tests
 			Assert.Equal(GameData.Account.id, GameData.PictorialAppraisedHistory.Single().assessor);
 		}
 
+		// J28: the history lists the appraisal kept as a row; its show opens the rank panel, which tells a player in no
+		// family to join one for the boast
+		[Fact]
+		public void AppraisalHistoryRowShowsItsRanking()
+		{
+			Game.Enter();
+			bool done = false;
+			new Packet.PictorialAppraisalDone(new System.Collections.Generic.List<PictorialBaseInfo>(), new System.Collections.Generic.List<bool>(), false).Send(r => done = true);
+			Assert.True(Game.RunUntil(() => done, 10), "no answer");
+			UI.Appear<PictorialAppraisalHistoryPanel>();	// PictorialMainPanel.OnClickAppraisalHistory
+			PictorialAppraisalHistoryPanel history = Game.Appeared<PictorialAppraisalHistoryPanel>();
+			Assert.True(Game.RunUntil(() => history.GetComponentsInChildren<PictorialAppraisalListItemContext>().Length == 1, 10), "no history row");
+			history.GetComponentInChildren<PictorialAppraisalListItemContext>().OnClickShow();
+			Assert.True(Game.Field<GameObject>(Game.Appeared<PictorialAppraisalRankPanel>(), "_boastBtn_needJoinFamily").activeSelf);
+		}
+
 		// J27: a photo taken takes the definition's tickets, is kept in its slot and served at the url given
 		[Fact]
 		public void PhotoTakenIsKeptAndServed()
