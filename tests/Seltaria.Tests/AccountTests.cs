@@ -167,7 +167,7 @@ namespace Seltaria.Tests
 			Assert.Equal(money + 100, GameData.Account.money);
 		}
 
-		// J46: my status shows the representative photo the account's info answers; the profile dialog changes the frame on the server, which the next log-in answers
+		// J46: my status shows the representative photo the account's info answers; a tap on the profile dialog's owned frame row changes the frame on the server, which the next log-in answers
 		[Fact]
 		public void MyStatus_ProfileFrameChange_Sent()
 		{
@@ -187,7 +187,7 @@ namespace Seltaria.Tests
 			status.OnClickPictureChange();
 			Until(() => Game.Top<ProfileChangeDialog>() != null);
 			int changes = Game.server.HttpReceived("/api/UserFrameChange");
-			Game.Top<ProfileChangeDialog>().OnClickSelectFrame("frame1");
+			Game.Top<ProfileChangeDialog>().GetComponentsInChildren<UserFrameListItemContext>().Single(r => r.Data.frameId == "frame1").OnClick();
 			Until(() => Game.server.HttpReceived("/api/UserFrameChange") > changes);
 			Assert.Equal("frame1", GameData.FrameId);
 			GameData.Account.frameId = null;
