@@ -60,11 +60,12 @@ namespace Seltaria.Tests
 		}
 
 		// J28: the other players appraise a photo the player takes: the history lists their appraisals of it by their names,
-		// whose rewards (the definition's of the grade each gave) are claimed once
+		// whose rewards (the definition's of the grade each gave) are claimed once; a row's show opens its ranking
 		[Fact]
 		public void OthersAppraisalsOfMyPhotoAreListedAndRewardedOnce()
 		{
 			Game.Enter();
+			Game.LoadAssetBundles();
 			Shot(1);
 			UI.Appear<PictorialAppraisalHistoryPanel>();
 			PictorialAppraisalHistoryPanel history = Game.Appeared<PictorialAppraisalHistoryPanel>();
@@ -75,6 +76,10 @@ namespace Seltaria.Tests
 			Assert.All(appraisals, a => Assert.Contains(a.appraisal.participants, p => p.accountId == GameData.Account.id));
 			int ptMoney = GameData.Account.ptMoney;
 			int due = appraisals.Sum(a => Def.pictorialDefinition.rewards["appraised" + a.appraisal.GetGrade(GameData.Account.id)].Sum(r => r.GetPureAmount()));
+			// a row's show opens its ranking, which tells a player in no family to join one for the boast
+			history.GetComponentInChildren<PictorialAppraisalListItemContext>().OnClickShow();
+			Assert.True(Game.Field<GameObject>(Game.Appeared<PictorialAppraisalRankPanel>(), "_boastBtn_needJoinFamily").activeSelf);
+			Game.Top<PictorialAppraisalRankPanel>().OnClickBack();
 
 			history.OnClickGetRewardAll();
 			Game.Appeared<SimpleRewardGetPanel>();
@@ -116,22 +121,6 @@ namespace Seltaria.Tests
 			ErrorCode refused = ErrorCode.None;
 			new Packet.BonusBoxPictorialRewardGet().Send(r => { }, (ec, em) => { refused = ec; return true; });
 			Assert.True(Game.RunUntil(() => refused == ErrorCode.RewardNotExist, 10), "bonus box opened twice");
-		}
-
-		// J28: the history lists the appraisal kept as a row; its show opens the rank panel, which tells a player in no
-		// family to join one for the boast
-		[Fact]
-		public void AppraisalHistoryRowShowsItsRanking()
-		{
-			Game.Enter();
-			bool done = false;
-			new Packet.PictorialAppraisalDone(new System.Collections.Generic.List<PictorialBaseInfo>(), new System.Collections.Generic.List<bool>(), false).Send(r => done = true);
-			Assert.True(Game.RunUntil(() => done, 10), "no answer");
-			UI.Appear<PictorialAppraisalHistoryPanel>();	// PictorialMainPanel.OnClickAppraisalHistory
-			PictorialAppraisalHistoryPanel history = Game.Appeared<PictorialAppraisalHistoryPanel>();
-			Assert.True(Game.RunUntil(() => history.GetComponentsInChildren<PictorialAppraisalListItemContext>().Length == 1, 10), "no history row");
-			history.GetComponentInChildren<PictorialAppraisalListItemContext>().OnClickShow();
-			Assert.True(Game.Field<GameObject>(Game.Appeared<PictorialAppraisalRankPanel>(), "_boastBtn_needJoinFamily").activeSelf);
 		}
 
 		// J27: a photo taken takes the definition's tickets, is kept in its slot and served at the url given
