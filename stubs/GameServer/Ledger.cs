@@ -14,6 +14,8 @@ namespace GameServer
 		private readonly Server server;
 		private readonly JObject state;
 		private readonly Random random = new Random();
+		// the player's boasts the family chat delivered this run
+		private readonly HashSet<string> deliveredBoasts = new HashSet<string>();
 		// the family ranks, low to high (CFamily.FamilyAuthType)
 		private static readonly string[] FamilyAuths = { "member", "elder", "represent" };
 
@@ -166,6 +168,58 @@ namespace GameServer
 					break;
 				case "CostumeSetRewardRequest":
 					CostumeSetRewardRequest(request, data);
+					break;
+				case "SpecialBoxPurchase":
+					SpecialBoxPurchase(request, data);
+					break;
+				case "QuizEventBoxPurchase":
+				case "DropEventBoxPurchase":
+					EventBoxPurchase(request, data);
+					break;
+				case "QuizEventTicketPurchase":
+					EventTicketPurchase(request, data);
+					break;
+				case "EventTokenCombine":
+					EventTokenCombine(request, data);
+					break;
+				case "CoupleEventEnter":
+					CoupleEventEnter(request, data);
+					break;
+				case "CoupleEventClear":
+					CoupleEventClear(request, data);
+					break;
+				case "EventItemPurchase":
+					EventItemPurchase(request, data);
+					break;
+				case "BrandNewSetEventRewardGet":
+					BrandNewSetEventRewardGet(request, data);
+					break;
+				case "EnqueteSelect":
+					EnqueteSelect(request);
+					break;
+				case "EnqueteResultGet":
+					data["rankMap"] = EnqueteDay(account["selectedEnqueteDT"])["votes"].DeepClone();
+					break;
+				case "EnqueteRewardGet":
+					EnqueteRewardGet(request, data);
+					break;
+				case "FamilyJoin":
+					FamilyJoin(request, data);
+					break;
+				case "FamilyLeave":
+					account["fId"] = null;
+					break;
+				case "FamilySendBoast":
+					FamilySendBoast(request, data);
+					break;
+				case "FamilySendCelebrate":
+					FamilySendCelebrate(request, data);
+					break;
+				case "FamilyGetMsg":
+					FamilyBoasts(request, data);
+					break;
+				case "FamilyBoxRewardGet":
+					FamilyBoxRewardGet(data);
 					break;
 				default:
 					Template(data);
@@ -515,15 +569,10 @@ namespace GameServer
 		private void QuizEventSelect(JObject request, JToken data)
 		{
 			string eventId = (string)request["eventId"];
-			JToken quiz = server.Definition("eventDefinition")["quizRewards"][eventId];
-			JObject kept = state["events"][eventId] as JObject ?? new JObject { ["id"] = server.NewId(), ["type"] = "quiz", ["eventId"] = eventId, ["cnt"] = "0" };
-			if (Counted(kept["ticketUseInfo"]) >= (int)quiz["dayGetTicket"])
-			{
-				throw new Refusal(Refusal.NotEnough, "no quiz ticket left today");
-			}
-			kept["ticketUseInfo"] = Daily(kept["ticketUseInfo"]);
-			kept["cnt"] = (int.Parse((string)kept["cnt"]) + (int)quiz[(bool)request["success"] ? "successGetPt" : "failGetPt"]).ToString();
-			state["events"][eventId] = kept;
+			JToken quiz = EventRow(eventId, out string type);
+			JObject kept = EventInfo(eventId, type);
+			UseTicket(kept, quiz);
+			Points(kept, (int)quiz[(bool)request["success"] ? "successGetPt" : "failGetPt"]);
 			data["eventInfos"] = new JArray(kept.DeepClone());
 		}
 
@@ -676,9 +725,11 @@ namespace GameServer
 			if (family == null)
 			{
 				memberMap[me]["authType"] = "member";
+				OtherFamily(data);
 				return;
 			}
 			data["family"] = family.DeepClone();
+			FamilyBox(data["family"]);
 			JToken mine = memberMap[me];
 			memberMap.RemoveAll();
 			foreach (JToken member in family["members"])
@@ -732,6 +783,470 @@ namespace GameServer
 			}
 			family["memberCnt"] = members.Count;
 			server.TcpPush(push, (JObject)server.TcpTemplate(push, values));
+		}
+
+		// a kept table of the state by that name, made on first use
+		private JObject Kept(string name)
+		{
+			return (JObject)(state[name] ?? (state[name] = new JObject()));
+		}
+
+		// a costume of the box's stocks that none of the account's characters owns yet, drawn by the stocks' weight w;
+		// refused when every one is owned
+		private JObject BoxCostume(IEnumerable<JProperty> stocks)
+		{
+			var owned = new HashSet<string>(((JObject)state["items"]).Properties().SelectMany(p => p.Value).Where(i => (int)i["cnt"] > 0).Select(i => (string)i["itemId"]));
+			var left = new JArray(stocks.Where(s => !owned.Contains(s.Name)).Select(s => new JObject { ["costumeId"] = s.Name, ["prob"] = Math.Max(1, (int?)s.Value["w"] ?? 1) }));
+			if (left.Count == 0)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "every costume of the box owned");
+			}
+			return Costume((string)Draw(left)["costumeId"]);
+		}
+
+		// a costume of the special set's stocks (sStockList) of the gender asked, for a voucher or, without one, the sBoxOne
+		// shop item's price
+		private void SpecialBoxPurchase(JObject request, JToken data)
+		{
+			JObject stocks = server.Definition("stockDefinition_c");
+			JObject reward = BoxCostume(((JObject)stocks["sStockList"]).Properties()
+				.Where(s => (string)s.Value["setId"] == (string)request["setStockId"] && (string)s.Value["gender"] == (string)request["gender"]));
+			JObject delta = Delta();
+			if ((int?)account["sBoxVoucher"] > 0)
+			{
+				Move(delta, "sBoxVoucher", -1);
+			}
+			else
+			{
+				JToken price = stocks["shopItems"][(string)request["purchaseKey"] ?? "sBoxOne"]["price"];
+				Move(delta, (string)price["currency"], -Price(price));
+			}
+			data["rewards"] = new JArray(reward);
+			data["assetDeltaInfo"] = delta;
+		}
+
+		// the event's row of its type's table in the eventDefinition (quizRewards, drop, couple); refused for another event
+		private JToken EventRow(string eventId, out string type)
+		{
+			JObject events = server.Definition("eventDefinition");
+			type = (string)events["events"][eventId ?? ""]?["type"];
+			JToken row = type == null ? null : events[type == "quiz" ? "quizRewards" : type]?[eventId];
+			if (row == null)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no event " + eventId);
+			}
+			return row;
+		}
+
+		// the kept SEventInfo of an event, a new one when the player has none yet
+		private JObject EventInfo(string eventId, string type)
+		{
+			if (!(state["events"][eventId] is JObject kept))
+			{
+				state["events"][eventId] = kept = new JObject { ["id"] = server.NewId(), ["type"] = type, ["eventId"] = eventId, ["cnt"] = "0" };
+			}
+			return kept;
+		}
+
+		// one of the day's dayGetTicket tickets of the event used; refused when none is left
+		private void UseTicket(JObject kept, JToken row)
+		{
+			if (Counted(kept["ticketUseInfo"]) >= (int)row["dayGetTicket"])
+			{
+				throw new Refusal(Refusal.NotEnough, "no ticket left today");
+			}
+			kept["ticketUseInfo"] = Daily(kept["ticketUseInfo"]);
+		}
+
+		// the event's points (its cnt) moved by by; refused when they would go below 0
+		private void Points(JObject kept, int by)
+		{
+			int left = int.Parse((string)kept["cnt"] ?? "0") + by;
+			if (left < 0)
+			{
+				throw new Refusal(Refusal.NotEnough, "not enough event points");
+			}
+			kept["cnt"] = left.ToString();
+		}
+
+		// an event token of the kept tokenMap moved by by; refused when it would go below 0
+		private void Token(JObject kept, string tokenId, int by)
+		{
+			var tokens = (JObject)(kept["tokenMap"] as JObject ?? (kept["tokenMap"] = new JObject()));
+			int left = ((int?)tokens[tokenId] ?? 0) + by;
+			if (left < 0)
+			{
+				throw new Refusal(Refusal.NotEnough, "not enough " + tokenId);
+			}
+			tokens[tokenId] = left;
+		}
+
+		// a box of the event's rewardSetList: its price taken (the quiz's points, the drop event's token), a costume of its set
+		// (qStockList) drawn
+		private void EventBoxPurchase(JObject request, JToken data)
+		{
+			string eventId = (string)request["eventId"];
+			JToken row = EventRow(eventId, out string type);
+			JToken set = ((row["rewardSetList"] as JArray) ?? new JArray()).ElementAtOrDefault((int)request["setIdx"]);
+			if (set == null)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no box " + request["setIdx"]);
+			}
+			JObject kept = EventInfo(eventId, type);
+			var stocks = ((JObject)server.Definition("eventDefinition")["qStockList"]).Properties().Where(s => (string)s.Value["setId"] == (string)set["setId"]);
+			JObject reward = BoxCostume(stocks);
+			if (type == "quiz")
+			{
+				Points(kept, -(int)set["cost"]);
+			}
+			else
+			{
+				Token(kept, (string)set["currency"], -(int)set["price"]);
+			}
+			data["rewards"] = new JArray(reward);
+			data["eventInfos"] = new JArray(kept.DeepClone());
+		}
+
+		// the event's tickets of the day back to dayGetTicket, for its resetTicketPrice; refused while none is used
+		private void EventTicketPurchase(JObject request, JToken data)
+		{
+			string eventId = (string)request["eventId"];
+			JToken row = EventRow(eventId, out string type);
+			JObject kept = EventInfo(eventId, type);
+			if (Counted(kept["ticketUseInfo"]) == 0)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no ticket used today");
+			}
+			JObject delta = Delta();
+			Move(delta, (string)row["resetTicketPrice"]["currency"], -Price(row["resetTicketPrice"]));
+			kept["ticketUseInfo"] = new JObject { ["value"] = 0, ["lastDtm"] = Now(), ["dailyInitHour"] = null };
+			data["assetDeltaInfo"] = delta;
+			data["eventInfos"] = new JArray(kept.DeepClone());
+		}
+
+		// a token the drop event combines (its dropInfo "comb_<material>_<cost>"): cnt of it made from cost of the material,
+		// for one of the day's combines
+		private void EventTokenCombine(JObject request, JToken data)
+		{
+			string eventId = (string)request["eventId"], tokenId = (string)request["tokenId"];
+			JToken row = EventRow(eventId, out string type);
+			JToken drop = ((row["drops"] as JArray) ?? new JArray()).FirstOrDefault(d => (string)d["id"] == tokenId);
+			string comb = (string)drop?["dropInfo"].FirstOrDefault(i => ((string)i).StartsWith("comb_"));
+			if (comb == null)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no combine of " + tokenId);
+			}
+			JObject kept = EventInfo(eventId, type);
+			UseTicket(kept, row);
+			string[] parts = comb.Split('_');
+			Token(kept, parts[1], -int.Parse(parts[2]));
+			int cnt = (int)drop["cnt"][0];
+			Token(kept, tokenId, cnt);
+			data["rewards"] = new JArray(new JObject { ["type"] = "eventToken", ["param"] = new JArray(tokenId, cnt) });
+			data["eventInfos"] = new JArray(kept.DeepClone());
+		}
+
+		// a show with one of the couple event's npcs, each once a day, for one of the day's tickets; the show then awaits its clear
+		private void CoupleEventEnter(JObject request, JToken data)
+		{
+			string eventId = (string)request["eventId"], npcId = (string)request["npcId"];
+			JToken row = EventRow(eventId, out string type);
+			JObject kept = EventInfo(eventId, type);
+			JToken used = kept["usedList"];
+			var today = used != null && used.Type != JTokenType.Null && Day(Time(used["lastDtm"])) == Day(DateTime.UtcNow) ? (JArray)used["list"] : new JArray();
+			if (!row["npcs"].Any(n => (string)n["id"] == npcId) || today.Any(n => (string)n == npcId))
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no show with " + npcId + " today");
+			}
+			UseTicket(kept, row);
+			today.Add(npcId);
+			kept["usedList"] = new JObject { ["list"] = today, ["lastDtm"] = Now() };
+			kept["playNpcId"] = npcId;
+			data["eventInfos"] = new JArray(kept.DeepClone());
+		}
+
+		// the entered show's points: getTokenCnt, at most what the best score earns (CoupleFashionShowScoreContext.GetTokenCnt)
+		private void CoupleEventClear(JObject request, JToken data)
+		{
+			string eventId = (string)request["eventId"];
+			JToken row = EventRow(eventId, out string type);
+			JObject kept = EventInfo(eventId, type);
+			int got = (int)request["getTokenCnt"];
+			int most = (int)row["baseGetToken"] + (int)row["getTokenPerUnit"] * (int)server.Definition("auditionDefinition")["maxGrade"] + 1;
+			if (kept["playNpcId"] == null || got < 0 || got > most)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no couple show entered");
+			}
+			kept.Remove("playNpcId");
+			Points(kept, got);
+			data["rewards"] = new JArray(new JObject { ["type"] = "eventToken", ["param"] = new JArray(eventId, got) });
+			data["eventInfos"] = new JArray(kept.DeepClone());
+		}
+
+		// costumes of the event's shop (its rewards), each for its cost in the event's points
+		private void EventItemPurchase(JObject request, JToken data)
+		{
+			string eventId = (string)request["eventId"];
+			JToken row = EventRow(eventId, out string type);
+			JObject kept = EventInfo(eventId, type);
+			var rewards = new JArray();
+			foreach (string stockId in (request["stockIds"] as JArray) ?? new JArray())
+			{
+				JToken stock = ((row["rewards"] as JArray) ?? new JArray()).FirstOrDefault(r => (string)r["costumeId"] == stockId);
+				if (stock == null)
+				{
+					throw new Refusal(Refusal.RewardNotExist, "no event stock " + stockId);
+				}
+				Points(kept, -(int)stock["cost"]);
+				rewards.Add(Costume(stockId));
+			}
+			data["rewards"] = rewards;
+			data["eventInfos"] = new JArray(kept.DeepClone());
+		}
+
+		// gems spent while a gem-fever event runs, counted in the account's accmGemUsageInfo until the event's end
+		private void CountGemUsage(int gems)
+		{
+			var events = (JObject)server.Definition("eventDefinition")["events"];
+			JProperty fever = events.Properties().FirstOrDefault(e => (string)e.Value["type"] == "gemFevertime" && Time(e.Value["endDate"]) > DateTime.UtcNow);
+			if (fever == null)
+			{
+				return;
+			}
+			JToken info = account["accmGemUsageInfo"];
+			if (info == null || info.Type == JTokenType.Null || (string)info["eventId"] != fever.Name)
+			{
+				info = new JObject { ["eventId"] = fever.Name, ["amt"] = 0, ["rewardCnt"] = 0, ["expireAt"] = fever.Value["endDate"] };
+			}
+			info["amt"] = (int)info["amt"] + gems;
+			account["accmGemUsageInfo"] = info;
+		}
+
+		// the next of the gem-fever event's gemConsumeRewards, once the gems spent during the event reach its gemCnt
+		private void BrandNewSetEventRewardGet(JObject request, JToken data)
+		{
+			string eventId = (string)request["eventId"];
+			var steps = server.Definition("eventDefinition")["gemFevertime"][eventId ?? ""]?["gemConsumeRewards"] as JArray;
+			JToken info = account["accmGemUsageInfo"];
+			bool counted = info != null && info.Type != JTokenType.Null && (string)info["eventId"] == eventId;
+			int got = counted ? (int)info["rewardCnt"] : 0;
+			if (steps == null || got >= steps.Count || !counted || (int)info["amt"] < (int)steps[got]["gemCnt"])
+			{
+				throw new Refusal(Refusal.NotEnough, "NotEnoughAccmGemUsage");
+			}
+			info["rewardCnt"] = got + 1;
+			var rewards = new JArray(steps[got]["reward"].DeepClone());
+			Give(rewards);
+			data["rewards"] = rewards;
+			data["accmGemUsageInfo"] = info.DeepClone();
+		}
+
+		// the enquete's day of that time: {votes: {npc index: votes}, mine: the player's pick}; a day starts at the
+		// enqueteDefinition's startClock (KST)
+		private JObject EnqueteDay(JToken when)
+		{
+			DateTime utc = when == null || when.Type == JTokenType.Null ? DateTime.UtcNow : Time(when);
+			string key = Kst(utc).AddHours(-(int)server.Definition("enqueteDefinition")["startClock"]).ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+			return (JObject)(Kept("enqueteDays")[key] ?? (Kept("enqueteDays")[key] = new JObject { ["votes"] = new JObject(), ["mine"] = null }));
+		}
+
+		// the player's pick (selectedEnqueteIdx, kept with its time) counted in the day's votes; one a day
+		private void EnqueteSelect(JObject request)
+		{
+			JObject day = EnqueteDay(null);
+			if (day["mine"].Type != JTokenType.Null)
+			{
+				throw new Refusal(Refusal.NotEnough, "voted today");
+			}
+			string idx = (string)request["idx"];
+			day["mine"] = (int)request["idx"];
+			day["votes"][idx] = ((int?)day["votes"][idx] ?? 0) + 1;
+			account["selectedEnqueteDT"] = Now();
+			account["selectedEnqueteIdx"] = (int)request["idx"];
+		}
+
+		// the enqueteDefinition's reward of the type chosen for the rank of the player's pick among its day's votes, once a pick
+		private void EnqueteRewardGet(JObject request, JToken data)
+		{
+			string mine = (string)account["selectedEnqueteIdx"];
+			var votes = (JObject)EnqueteDay(account["selectedEnqueteDT"])["votes"];
+			JToken reward = null;
+			if (votes[mine ?? ""] != null)
+			{
+				int rank = 1 + votes.Properties().Count(p => (int)p.Value > (int)votes[mine]);
+				JToken rewards = server.Definition("enqueteDefinition")["reward"].FirstOrDefault(r => (int)r["rank"] == rank)?["rewards"];
+				reward = rewards?.FirstOrDefault(r => (string)r["type"] == (string)request["type"]);
+			}
+			if (reward == null)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no enquete reward");
+			}
+			account["selectedEnqueteDT"] = "0001-01-01T00:00:00Z";
+			account["selectedEnqueteIdx"] = -1;
+			Give(new JArray(reward));
+			data["reward"] = reward.DeepClone();
+		}
+
+		// another player's family (data/players.json) of a FamilyInfoGet as kept there, the player among its members once joined;
+		// its box as its members filled it
+		private void OtherFamily(JToken data)
+		{
+			var family = (JObject)data["family"];
+			JToken other = Players.Families(PlayersFile).FirstOrDefault(f => (string)f["_id"] == (string)family["_id"]);
+			if (other == null)
+			{
+				return;
+			}
+			bool joined = (string)account["fId"] == (string)other["_id"];
+			foreach (string field in new[] { "name", "p", "regionIdx", "selectedSymbolName" })
+			{
+				family[field] = other[field];
+			}
+			family["memberCnt"] = (int)other["memberCnt"] + (joined ? 1 : 0);
+			if (!joined)
+			{
+				family["members"] = new JArray();
+				((JObject)data["memberMap"]).RemoveAll();
+			}
+			FamilyBox(family);
+		}
+
+		private string PlayersFile
+		{
+			get { return System.IO.Path.Combine(server.dataDir, "players.json"); }
+		}
+
+		// a public family of data/players.json with room joined (kept as the account's fId); a private one only asked to join
+		private void FamilyJoin(JObject request, JToken data)
+		{
+			string familyId = (string)request["familyId"];
+			JToken family = Players.Families(PlayersFile).FirstOrDefault(f => (string)f["_id"] == familyId);
+			if (family == null || account["fId"]?.Type == JTokenType.String)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no family to join " + familyId);
+			}
+			if ((int)family["memberCnt"] >= (int)server.Definition("familyDefinition")["maxMemberCnt"])
+			{
+				throw new Refusal(Refusal.NotEnough, "family full " + familyId);
+			}
+			data["join"] = (bool)family["p"];
+			if ((bool)family["p"])
+			{
+				account["fId"] = familyId;
+			}
+		}
+
+		// the family's box: the boxes its members added (the other players' as data/players.json keeps them, the player's kept
+		// with their claims), full at the familyDefinition's maxBoxCnt; a full box past its boxRewardGetHour is empty again
+		private JObject FamilyBox(string familyId)
+		{
+			JObject definition = server.Definition("familyDefinition");
+			JObject kept = Kept("familyBoxes")[familyId] as JObject;
+			if (kept == null || (kept["completeBoxDt"].Type != JTokenType.Null && Time(kept["completeBoxDt"]).AddHours((int)definition["boxRewardGetHour"]) < DateTime.UtcNow))
+			{
+				Kept("familyBoxes")[familyId] = kept = new JObject { ["boxAddMap"] = new JObject(), ["rewardGetIds"] = new JArray(), ["completeBoxDt"] = null };
+			}
+			JToken other = Players.Families(PlayersFile).FirstOrDefault(f => (string)f["_id"] == familyId);
+			var adds = (JObject)(other?["boxAddMap"]?.DeepClone() ?? new JObject());
+			foreach (JProperty add in ((JObject)kept["boxAddMap"]).Properties())
+			{
+				adds[add.Name] = add.Value;
+			}
+			return new JObject
+			{
+				["box"] = Math.Min((int)definition["maxBoxCnt"], adds.Properties().Sum(p => (int)p.Value)),
+				["boxAddMap"] = adds,
+				["rewardGetIds"] = kept["rewardGetIds"].DeepClone(),
+				["completeBoxDt"] = kept["completeBoxDt"].Type == JTokenType.Null ? Now() : kept["completeBoxDt"],
+			};
+		}
+
+		private void FamilyBox(JToken family)
+		{
+			foreach (JProperty field in FamilyBox((string)family["_id"]).Properties())
+			{
+				family[field.Name] = field.Value;
+			}
+		}
+
+		// an energy use of a player in a family adds one of the player's boxes to the family box, until it is full
+		private void FamilyBoxAdd()
+		{
+			string familyId = (string)account["fId"];
+			if (familyId == null || (int)FamilyBox(familyId)["box"] >= (int)server.Definition("familyDefinition")["maxBoxCnt"])
+			{
+				return;
+			}
+			JToken kept = Kept("familyBoxes")[familyId];
+			string me = (string)state["accountId"];
+			kept["boxAddMap"][me] = ((int?)kept["boxAddMap"][me] ?? 0) + 1;
+			if ((int)FamilyBox(familyId)["box"] >= (int)server.Definition("familyDefinition")["maxBoxCnt"])
+			{
+				kept["completeBoxDt"] = Now();
+			}
+		}
+
+		// the full family box's reward of the familyDefinition's fBoxReward for the player's rank among its contributors, once;
+		// refused while the box is not full or the player added none
+		private void FamilyBoxRewardGet(JToken data)
+		{
+			string familyId = (string)account["fId"], me = (string)state["accountId"];
+			JObject box = familyId == null ? null : FamilyBox(familyId);
+			var rewards = ((JArray)server.Definition("familyDefinition")["fBoxReward"]).OrderBy(r => (int)r["rank"]).ToList();
+			if (box == null || (int)box["box"] < (int)server.Definition("familyDefinition")["maxBoxCnt"] || box["boxAddMap"][me] == null
+				|| box["rewardGetIds"].Any(id => (string)id == me) || rewards.Count == 0)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no family box reward");
+			}
+			int rank = 1 + ((JObject)box["boxAddMap"]).Properties().Count(p => (int)p.Value > (int)box["boxAddMap"][me]);
+			JToken reward = (rewards.FirstOrDefault(r => (int)r["rank"] >= rank) ?? rewards.Last())["reward"];
+			((JArray)Kept("familyBoxes")[familyId]["rewardGetIds"]).Add(me);
+			Give(new JArray(reward));
+			data["reward"] = reward.DeepClone();
+		}
+
+		// the player's boast of its type, once a day, kept for the family's chat; the familyDefinition's boastReward of the type
+		private void FamilySendBoast(JObject request, JToken data)
+		{
+			string familyId = (string)request["familyId"], type = (string)request["boastType"];
+			var boasts = (JObject)(Kept("familyBoasts")[familyId ?? ""] ?? new JObject());
+			JToken reward = server.Definition("familyDefinition")["boastReward"][type ?? ""];
+			if (familyId == null || familyId != (string)account["fId"] || reward == null || (boasts[type] != null && Day(Time(boasts[type]["dtm"])) == Day(DateTime.UtcNow)))
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no boast to send");
+			}
+			boasts[type] = new JObject { ["msg"] = request["msg"], ["dtm"] = Now(), ["time"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
+			Kept("familyBoasts")[familyId] = boasts;
+			Give(new JArray(reward));
+			data["reward"] = reward.DeepClone();
+		}
+
+		// the player's kept boasts join the family chat's new messages, once a run (as the other players' do)
+		private void FamilyBoasts(JObject request, JToken data)
+		{
+			string familyId = (string)request["familyId"];
+			foreach (JProperty boast in (Kept("familyBoasts")[familyId ?? ""] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+			{
+				if (deliveredBoasts.Add(familyId + "|" + boast.Name + "|" + boast.Value["dtm"]))
+				{
+					((JArray)data["newMsgList"]).Add(new JObject { ["type"] = "Boast", ["msg"] = boast.Value["msg"], ["sender"] = state["accountId"], ["time"] = boast.Value["time"] }.ToString(Newtonsoft.Json.Formatting.None));
+				}
+			}
+		}
+
+		// the familyDefinition's celebrateReward of the boast's type, once for each member's boast of a day (not the player's own)
+		private void FamilySendCelebrate(JObject request, JToken data)
+		{
+			string to = (string)request["to"], type = (string)request["boastType"];
+			string key = request["familyId"] + "|" + to + "|" + type + "|" + Day(DateTime.UtcNow).ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+			JToken reward = server.Definition("familyDefinition")["celebrateReward"][type ?? ""];
+			if (reward == null || to == (string)state["accountId"] || Kept("celebrated")[key] != null)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "boast celebrated already");
+			}
+			Kept("celebrated")[key] = Now();
+			Give(new JArray(reward));
+			data["reward"] = reward.DeepClone();
 		}
 
 		// a slot's rewards of the level-up package, once, for a player who bought it (LevelupPkgStart)
@@ -996,6 +1511,10 @@ namespace GameServer
 				throw new Refusal(Refusal.NotEnough, "not enough " + asset);
 			}
 			account[asset] = have + by;
+			if (asset == "gem" && by < 0)
+			{
+				CountGemUsage(-by);
+			}
 			delta["deltaInfo"][asset] = ((int?)delta["deltaInfo"][asset] ?? 0) + by;
 			delta["amtInfo"][asset] = have + by;
 		}
@@ -1043,6 +1562,7 @@ namespace GameServer
 			}
 			energy["value"] = (int)energy["value"] - cost;
 			account["energy"] = energy;
+			FamilyBoxAdd();
 			return (JObject)energy.DeepClone();
 		}
 

@@ -49,6 +49,12 @@ namespace GameServer
 					values["families"] = new JArray(Families(file).Where(f => ((string)f["name"]).IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0
 						&& (region < 0 || (int)f["regionIdx"] == region) && (pOption == 0 || (bool)f["p"] == (pOption == 1))));
 					break;
+				case "FamilyJoinRequestListGet":
+					// the players in no family ask to join the family the player made, until they are its members
+					JToken own = ((JObject)values["families"])[(string)request["familyId"] ?? ""];
+					values["players"] = new JArray(own == null ? Enumerable.Empty<JObject>() : players
+						.Where(p => p["fId"].Type == JTokenType.Null && !own["members"].Any(m => (string)m["aId"] == (string)p["id"])).Select(Friend));
+					break;
 				case "FamilyGetMsg":
 					values["boasts"] = new JArray(players
 						.Where(p => p["boast"].HasValues && (string)p["fId"] == (string)request["familyId"] && delivered.Add(accountId + "|boast|" + p["id"]))
@@ -58,7 +64,7 @@ namespace GameServer
 		}
 
 		// the other players' families (CFamily)
-		private static IEnumerable<JToken> Families(string file)
+		internal static IEnumerable<JToken> Families(string file)
 		{
 			return File.Exists(file) ? (JArray)JObject.Parse(File.ReadAllText(file))["families"] ?? new JArray() : new JArray();
 		}
@@ -70,13 +76,13 @@ namespace GameServer
 			if (packetName != "FamilyInfoGet" || family == null || !File.Exists(file))
 				return;
 			var members = (JArray)family["members"];
+			int added = 0;
 			foreach (JToken player in JObject.Parse(File.ReadAllText(file))["players"].Where(p => (string)p["fId"] == (string)family["_id"]))
 			{
 				members.Add(new JObject { ["aId"] = player["id"] });
 				int lev = expDefinition["levTable"].Select((exp, i) => (int)exp <= (int)player["exp"] ? i : 0).Max();
-				data["memberMap"][(string)player["id"]] = new JObject { ["id"] = player["id"], ["name"] = player["name"], ["lev"] = lev, ["aUrl"] = null, ["authType"] = members.Count == 2 ? "represent" : "member" };
+				data["memberMap"][(string)player["id"]] = new JObject { ["id"] = player["id"], ["name"] = player["name"], ["lev"] = lev, ["aUrl"] = null, ["authType"] = added++ == 0 ? "represent" : "member" };
 			}
-			family["memberCnt"] = members.Count;
 		}
 
 		// a player as the game's CFriend
