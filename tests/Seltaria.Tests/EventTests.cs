@@ -53,6 +53,15 @@ namespace Seltaria.Tests
 			Assert.Equal(before, Game.server.HttpReceived("/api/" + packet));
 		}
 
+		// the error code the stand-in server answers a packet with (None when it is accepted)
+		static ErrorCode Refused<TSend, TReceive>(Packet.Packet<TSend, TReceive> packet) where TSend : Packet.SendDataBase where TReceive : Packet.ReceiveDataBase
+		{
+			ErrorCode code = (ErrorCode)(-1);
+			packet.Send(r => code = ErrorCode.None, (ec, em) => { code = ec; return true; });
+			Assert.True(Game.RunUntil(() => code != (ErrorCode)(-1), 10), packet.GetType().Name + " not answered");
+			return code;
+		}
+
 		// J38: the row of a completed set claims its reward once: the request is sent and the reward shown; a second tap sends nothing
 		[Fact]
 		public void CompletedCollectionSetRewardIsClaimedOnce()
@@ -178,7 +187,22 @@ namespace Seltaria.Tests
 			Game.Appeared<CelebratePictorialPanel>().OnClickCelebrate();
 			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.Equal(sent + 1, Game.server.HttpReceived("/api/FamilySendCelebrate"));
-			Assert.Equal(money + 100, GameData.Account.money);
+			Assert.Equal(money + Def.familyDefinition.celebrateReward[BoastType.pictorial].GetAmount(), GameData.Account.money);
+			// the same boast celebrated again: refused
+			Assert.Equal(ErrorCode.RewardNotExist, Refused(new Packet.FamilySendCelebrate("f1", BoastType.pictorial, other)));
+		}
+
+		// J34: a full family refuses a join; its info is the kept family's (name, members)
+		[Fact]
+		public void AFullFamilyRefusesAJoin()
+		{
+			Game.Enter();
+			CFamily family = null;
+			new Packet.FamilyInfoGet("fam-roses").Send(r => family = r.family);
+			Assert.True(Game.RunUntil(() => family != null, 10), "no family info");
+			Assert.Equal("Roses", family.name);
+			Assert.Equal(Def.familyDefinition.maxMemberCnt, family.memberCnt);
+			Assert.Equal((ErrorCode)100, Refused(new Packet.FamilyJoin("fam-roses")));
 		}
 
 		// J36: progress from the server (MissionUpdate) opens the panel on the tab holding a reward;
@@ -283,6 +307,39 @@ namespace Seltaria.Tests
 			Assert.Equal("Materials x2", Game.Field<Text>(panel, "_feverTypeDesc").text);
 			Assert.False(Game.Field<Button>(panel, "_btnGetGachaTicket").interactable);
 			NothingSent("BrandNewSetEventRewardGet", () => panel.OnClickGetGachaTicket());
+		}
+
+		// J40: the gems spent while the gem-fever event runs are counted; the reward they reach is given once
+		[Fact]
+		public void GemFeverCountsTheGemsSpentAndGivesItsRewardOnce()
+		{
+			Game.Enter();
+			int bought = 0;
+			for (int i = 0; i < 11; i++)
+				new Packet.ShopItemPurchase("shopItems", "money1").Send(r => bought++);
+			Assert.True(Game.RunUntil(() => bought == 11, 10), "money not bought");
+			int tickets = GameData.Account.gachaTicket;
+			Packet.BrandNewSetEventRewardGet.ReceiveData got = null;
+			new Packet.BrandNewSetEventRewardGet("fever_01").Send(r => got = r);
+			Assert.True(Game.RunUntil(() => got != null, 10), "no fever reward");
+			Assert.Equal(110, got.accmGemUsageInfo.GetAmt());
+			Assert.Equal(tickets + 1, GameData.Account.gachaTicket);
+			Assert.Equal((ErrorCode)100, Refused(new Packet.BrandNewSetEventRewardGet("fever_01")));
+		}
+
+		// J43: a couple show uses a ticket, each npc once a day; its clear adds the points of the score, once a show;
+		// the shop's costume takes more points than one show gives
+		[Fact]
+		public void CoupleShowGivesItsPointsOnceAShow()
+		{
+			Game.Enter();
+			Assert.Equal(ErrorCode.None, Refused(new Packet.CoupleEventEnter("couple_01", "couple_m01")));
+			Assert.Equal(ErrorCode.RewardNotExist, Refused(new Packet.CoupleEventEnter("couple_01", "couple_m01")));
+			Assert.Equal(ErrorCode.None, Refused(new Packet.CoupleEventClear("couple_01", 3)));
+			Assert.Equal(3, GameData.EventInfo.GetCurrentCoupleEventInfo("couple_01").cnt);
+			Assert.Equal(2, GameData.EventInfo.GetCurrentCoupleEventInfo("couple_01").GetTicket());
+			Assert.Equal(ErrorCode.RewardNotExist, Refused(new Packet.CoupleEventClear("couple_01", 3)));
+			Assert.Equal((ErrorCode)100, Refused(new Packet.EventItemPurchase(new List<string> { "w_ft_02" }, "couple_01")));
 		}
 
 		// J41: the drop event shows its token prices and the day's combines, and refuses a box without the tokens for it
@@ -418,6 +475,24 @@ namespace Seltaria.Tests
 			select.OnClickFinishClose();
 			Text helper = Game.Field<Text>(Opened<EnqueteMainPanel>(), "_ellyHelperText");
 			Assert.True(Game.RunUntil(() => helper.text == ST.Get("EnqueteHelp_WaitResult"), 10), "not waiting for the result: " + helper.text);
+		}
+
+		// J45: one pick a day, ranked by the day's votes; the reward of its rank is given once
+		[Fact]
+		public void EnqueteRanksThePickAndGivesItsRewardOnce()
+		{
+			Game.Enter();
+			Assert.Equal(ErrorCode.None, Refused(new Packet.EnqueteSelect(3)));
+			Assert.Equal((ErrorCode)100, Refused(new Packet.EnqueteSelect(4)));
+			Dictionary<int, int> ranks = null;
+			new Packet.EnqueteResultGet().Send(r => ranks = r.rankMap);
+			Assert.True(Game.RunUntil(() => ranks != null, 10), "no result");
+			Assert.Equal(1, ranks[3]);
+			CReward reward = null;
+			new Packet.EnqueteRewardGet(RewardType.money).Send(r => reward = r.reward);
+			Assert.True(Game.RunUntil(() => reward != null, 10), "no reward");
+			Assert.Equal(Def.enqueteDefinition.reward[0].rewards[0].GetAmount(), reward.GetAmount());
+			Assert.Equal(ErrorCode.RewardNotExist, Refused(new Packet.EnqueteRewardGet(RewardType.money)));
 		}
 }
 }
