@@ -205,6 +205,26 @@ namespace Seltaria.Tests
 			Assert.Equal((ErrorCode)100, Refused(new Packet.FamilyJoin("fam-roses")));
 		}
 
+		// J34: a player in no family asks to join the family the player made, until accepted as its member
+		[Fact]
+		public void APlayerAsksToJoinTheFamilyThePlayerMade()
+		{
+			Game.Enter();
+			CFamily family = null;
+			new Packet.FamilyCreate("Lilies", true, 0, "family_symbol_01").Send(r => family = r.newfamily);
+			Assert.True(Game.RunUntil(() => family != null, 10), "not created");
+			List<CFriend> asking = null;
+			new Packet.FamilyJoinRequestListGet(family._id).Send(r => asking = r.rList);
+			Assert.True(Game.RunUntil(() => asking != null, 10), "no requests");
+			Assert.Equal(new[] { "Lily" }, asking.Select(f => f.name));
+
+			Assert.Equal(ErrorCode.None, Refused(new Packet.FamilyJoinAccept(family._id, asking[0].id, true)));
+			asking = null;
+			new Packet.FamilyJoinRequestListGet(family._id).Send(r => asking = r.rList);
+			Assert.True(Game.RunUntil(() => asking != null, 10), "no requests");
+			Assert.Empty(asking);
+		}
+
 		// J36: progress from the server (MissionUpdate) opens the panel on the tab holding a reward;
 		// receive-all gets it, applies it, and the mission is then completed
 		[Fact]
