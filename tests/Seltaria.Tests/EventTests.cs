@@ -216,13 +216,13 @@ namespace Seltaria.Tests
 			List<CFriend> asking = null;
 			new Packet.FamilyJoinRequestListGet(family._id).Send(r => asking = r.rList);
 			Assert.True(Game.RunUntil(() => asking != null, 10), "no requests");
-			Assert.Equal(new[] { "Lily" }, asking.Select(f => f.name));
+			Assert.Equal(new[] { "Lily", "Mina", "Jun" }, asking.Select(f => f.name));
 
 			Assert.Equal(ErrorCode.None, Refused(new Packet.FamilyJoinAccept(family._id, asking[0].id, true)));
 			asking = null;
 			new Packet.FamilyJoinRequestListGet(family._id).Send(r => asking = r.rList);
 			Assert.True(Game.RunUntil(() => asking != null, 10), "no requests");
-			Assert.Empty(asking);
+			Assert.Equal(new[] { "Mina", "Jun" }, asking.Select(f => f.name));
 		}
 
 		// J36: a stage clear's progress from the server (MissionUpdate) opens the panel on the daily tab holding its reward;

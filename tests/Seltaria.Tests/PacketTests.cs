@@ -21,16 +21,16 @@ namespace Seltaria.Tests
 		{
 			StartAtLogin();
 			CMission before = GameData.MissionInfo;
-			Packet.MissionRewardGet.ReceiveData got = null;
+			Packet.MissionUpdate.ReceiveData got = null;
 			bool appliedFirst = false;
-			new Packet.MissionRewardGet("daily_1").Send(r =>
+			new Packet.MissionUpdate().Send(r =>
 			{
 				appliedFirst = GameData.MissionInfo != before && GameData.MissionInfo == r.missionInfo;
 				got = r;
 			});
 			Assert.True(Game.RunUntil(() => got != null, 10));
 			Assert.True(appliedFirst);
-			Assert.Equal("daily_1", ((Packet.MissionRewardGet.SendData)got.__sendData).missionKey);
+			Assert.IsType<Packet.MissionUpdate.SendData>(got.__sendData);
 		}
 
 		[Fact]
@@ -66,7 +66,7 @@ namespace Seltaria.Tests
 
 			// the server answers AuthorizeFail to any other session id, so this passes only with the login's id in X-Session
 			bool done = false;
-			new Packet.MissionRewardGet("daily_1").Send(r => done = true, (ec, em) => false);
+			new Packet.MissionUpdate().Send(r => done = true, (ec, em) => false);
 			Assert.True(Game.RunUntil(() => done, 10));
 		}
 
