@@ -84,7 +84,7 @@ public class CoupleFashionshowEventPlayPanel : FashionBattleContext
     {
         _avatarContext.RemoveAvatarAll();
 
-        yield return _avatarContext.AddAvatar(avatarDataHolders);
+        yield return _avatarContext.AddAvatar(avatarDataHolders, startAnimation: false);
 
         _multicamAnim.forGender = _avatarContext.GetAvatar(0).gender;
         _multicamAnim.targets.Clear();

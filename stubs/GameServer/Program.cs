@@ -1,5 +1,5 @@
 // A stand-in for the game's server and CDN, on 127.0.0.1 only.
-// HTTP: GET /download/config.txt, POST /api/{PacketClassName}, GET /asset_bundle/{file}.
+// HTTP: GET /download/config.txt and the other files of data/download, POST /api/{PacketClassName}, GET /asset_bundle/{file}.
 // TCP: the real-time link, one JSON object per line (see Tcp.cs).
 // Every answer comes from a template under data/ whose "$field" marks are filled from the request
 // and from the little state a job needs (account, characters, items, session id).
@@ -36,6 +36,15 @@ namespace GameServer
 
 	public sealed class Server : IDisposable
 	{
+		// the content types of the download folder's files
+		private static readonly Dictionary<string, string> DownloadTypes = new Dictionary<string, string>
+		{
+			[".png"] = "image/png",
+			[".jpg"] = "image/jpeg",
+			[".html"] = "text/html; charset=utf-8",
+			[".txt"] = "text/plain; charset=utf-8",
+		};
+
 		private static readonly Regex Mark = new Regex(@"\$(?:\{([A-Za-z_][A-Za-z0-9_]*)\}|([A-Za-z_][A-Za-z0-9_]*))");
 
 		public readonly int httpPort;
@@ -200,6 +209,18 @@ namespace GameServer
 						body = ledger.Photo(Uri.UnescapeDataString(parts[2]), Path.GetFileNameWithoutExtension(parts[3]));
 					}
 					type = "image/jpeg";
+					if (body == null)
+					{
+						status = 404;
+						body = Encoding.UTF8.GetBytes("not found");
+					}
+				}
+				else if (path.StartsWith("/download/"))
+				{
+					// the CDN's other files (data/download): the notices' pictures and pages
+					string name = Uri.UnescapeDataString(path.Substring("/download/".Length));
+					body = DataFile("download", name);
+					type = DownloadTypes.TryGetValue(Path.GetExtension(name), out string known) ? known : "application/octet-stream";
 					if (body == null)
 					{
 						status = 404;
@@ -645,22 +666,26 @@ namespace GameServer
 			return ~crc;
 		}
 
+		// a file of data/{folder}, none outside it or missing
+		private byte[] DataFile(string folder, string name)
+		{
+			string root = DataPath(folder);
+			string file = Path.GetFullPath(Path.Combine(root, name));
+			if (!file.StartsWith(Path.GetFullPath(root) + Path.DirectorySeparatorChar) || !File.Exists(file))
+			{
+				return null;
+			}
+			return File.ReadAllBytes(file);
+		}
+
 		// a file of data/asset_bundle, or the manifest made from the bundles there
 		private byte[] AssetBundleFile(string name)
 		{
 			string folder = DataPath("asset_bundle");
-			string file = Path.GetFullPath(Path.Combine(folder, name));
-			if (!file.StartsWith(Path.GetFullPath(folder) + Path.DirectorySeparatorChar))
+			byte[] found = DataFile("asset_bundle", name);
+			if (found != null || name != "manifest.json")
 			{
-				return null;
-			}
-			if (File.Exists(file))
-			{
-				return File.ReadAllBytes(file);
-			}
-			if (name != "manifest.json")
-			{
-				return null;
+				return found;
 			}
 			var bundles = new JObject();
 			var defaults = new JArray();
