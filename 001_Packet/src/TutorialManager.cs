@@ -93,6 +93,14 @@ public class TutorialManager : MonoSingleton<TutorialManager>
 		}
 	}
 
+	// the top panel is looked at every frame (Running): a phase whose condition comes to hold later (a story read to its end) starts then
+	private void Update()
+	{
+		var top = UI.GetTopPanelContext();
+		if (top != null && top.state == PanelState.Top)
+			OnPanelEventFired(top, PanelEventType.Running);
+	}
+
 	private bool IsStartable(HardcodeTutorial.TutorialBase tutorial)
 	{
 		var def = tutorial.Definition;

@@ -64,11 +64,12 @@ namespace Seltaria.Tests
 			Assert.Equal(tickets, GameData.Account.gachaTicket);
 		}
 
-		// J52: the first tutorial starts on a new player's main menu with its balloon; tapped, it is done (TutorialDone)
+		// J52: the first tutorial starts on a new player's main menu with its balloon; tapped, its last phase waits for the
+		// world tour, where it is done (TutorialDone); the next one (Single1, after Start) then starts on stage 1-1
 		[Fact]
 		public void FirstTutorialShowsItsBalloonAndIsDoneWhenTapped()
 		{
-			Game.MainMenu();
+			MainMenuPanel menu = Game.MainMenu();
 			TutorialManager tutorial = TutorialManager.Instance;
 			var balloon = tutorial.transform.Find("Message").GetComponent<UnityEngine.UI.Text>();
 			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon");
@@ -77,8 +78,21 @@ namespace Seltaria.Tests
 			int done = Game.server.HttpReceived("/api/TutorialDone");
 
 			tutorial.OnClickMessage();
+			Game.RunUntil(() => false, 3f);
+			Assert.False(GameData.Account.CheckTutorialDone("Start"));
+			menu.OnClickFashionShow();
+			SingleModePanel map = Game.Appeared<SingleModePanel>(20f);
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon on the world tour");
+			Assert.Equal(Def.tutorialST.phase["Start_3"][0].text, balloon.text);
+			tutorial.OnClickMessage();
 			Assert.True(Game.RunUntil(() => tutorial.CurrentRunningTutorial == null && Game.server.HttpReceived("/api/TutorialDone") == done + 1, 10), "TutorialDone not sent");
 			Assert.True(GameData.Account.CheckTutorialDone("Start"));
+
+			map.OnClickStage(0);
+			Game.Appeared<SingleModeStageEnterDialog>(20f).OnClickEnter();
+			SingleModeStagePanel stage = Game.Appeared<SingleModeStagePanel>(20f);
+			Assert.True(Game.RunUntil(() => { stage.OnClickNext(); return tutorial.CurrentRunningTutorial != null; }, 20f), "no tutorial on stage 1-1");
+			Assert.Equal("Single1", tutorial.CurrentRunningTutorial.Name);
 		}
 
 		// J34: the pushes join the player (accept), add and remove members (leave), and drop the player's family (kick)
