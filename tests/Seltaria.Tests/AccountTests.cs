@@ -107,6 +107,9 @@ namespace Seltaria.Tests
 			Def.noticeDefinition.notices.Add(new CNoticeDefinition.NoticePrototype { id = "n2", startDate = now.AddDays(-1), endDate = now.AddDays(1), imgUrl = Game.apiUrl + "/none.png", linkUrl = "http://127.0.0.1/notice", priority = 2 });
 			Until(() => Game.Top<NoticeDialog>() != null, 60f);
 			NoticeDialog dialog = Game.Top<NoticeDialog>();
+			// the first notice's picture downloaded from the stand-in CDN
+			Until(() => Part<UnityEngine.UI.RawImage>(dialog, "_texture").texture != null);
+			Assert.Equal(640, Part<UnityEngine.UI.RawImage>(dialog, "_texture").texture.width);
 			Part<UGUICheckbox>(dialog, "_checkDontShow1Day").Value = true;
 			Assert.True(dialog.OnHardwareBack());
 			Assert.Same(dialog, Game.Top<NoticeDialog>());
@@ -279,6 +282,8 @@ namespace Seltaria.Tests
 			CGeneralDefinition.StartEventPushPrototype push = Def.generalDefinition.startEventPush.Single();
 			int at = PlayerPrefs.GetInt(push.title, 0);
 			Assert.True(Math.Abs(at - Util.GetCurrentUtcTimestamp() - push.min * 60) < 60 || Math.Abs(at - Util.GetCurrentUtcTimestamp() - (push.min + 720) * 60) < 60, at.ToString());
+			// the device keeps it scheduled
+			Assert.Equal(string.Format(ST.Get(push.text), GameData.Account.name), AndroidNativeProvider.LoadNotifications()[push.title.GetHashCode()].msg);
 
 			GameData.GameSettings.AlarmEnable = false;
 			PlayerPrefs.DeleteKey(push.title);
@@ -286,6 +291,7 @@ namespace Seltaria.Tests
 			new Packet.CharacterSelect(GameData.MyCharacters[0]).Send(r => selected = true);
 			Until(() => selected);
 			Assert.False(PlayerPrefs.HasKey(push.title));
+			Assert.Empty(AndroidNativeProvider.LoadNotifications());
 		}
 	}
 }

@@ -69,6 +69,30 @@ namespace Seltaria.Tests
 			Game.Appeared<SingleModeStageEnterDialog>(20f);
 		}
 
+		// J13: the guide of stage 1-1's recommended costume lists the lucky box, which its row opens
+		[Fact]
+		public void AcquisitionGuideOfARecommendedCostumeOpensTheLuckyBox()
+		{
+			Game.Enter();
+			string recommended = Def.singleModeDefinition.GetStageInfo(1, 1, 1).recommendItems[0];
+			UI.Appear<ItemAcquisitionPathDialog>((p) => p.Init(recommended, GA.PathIntoShop.WorldTour, 0));
+			ItemAcquisitionPathDialog guide = Game.Appeared<ItemAcquisitionPathDialog>(20f);
+			var route = Row<ItemAcquisitionPathBtnListItemContext, ItemAcquisitionPathBtnListItemContext.DataPrototype>(guide, 0);
+			Assert.Equal(DropInfosDetailPrototype.DropType.shop_luckybox, route.data.dropInfo.dropType);
+			route.OnClickBtn();
+			Game.Appeared<LuckyBoxShopPanel>(20f);
+		}
+
+		// J14: the beauty shop lists its stock (bStockList) of the character's gender
+		[Fact]
+		public void BeautyShopListsItsStock()
+		{
+			Game.MainMenu().OnClickShoping();
+			Game.Appeared<ShoppingPanel>(20f).OnClickBeautyShop();
+			DesignShopPanel shop = Game.Appeared<DesignShopPanel>(20f);
+			Assert.Contains(shop.GetComponentsInChildren<DressRoomStockListItemContext>(), row => row.data.GetStockId() == "w_hr_01");
+		}
+
 		[Fact]
 		public void CostumeMakeTurnsADesignIntoTheCostume()
 		{
@@ -77,6 +101,8 @@ namespace Seltaria.Tests
 			UI.Appear<CostumeMakePanel>((p) => p.Init("w_ub_02", GA.PathIntoShop.None));
 			CostumeMakePanel make = Game.Appeared<CostumeMakePanel>(20f);
 			Assert.NotEmpty(make.GetComponentsInChildren<DressRoomStockListItemContext>());
+			Assert.Equal(1, Game.Field<ListItemSource>(make, "_designsourceItems").Count);
+			Assert.Equal(1, Game.Field<ListItemSource>(make, "_materialItems").Count);
 			Assert.False(GameData.Items.HaveItemByItemId("w_ub_02"));
 			long money = GameData.Account.money;
 			int held = GameData.Materials.GetCnt("mat_01");

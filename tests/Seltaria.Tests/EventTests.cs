@@ -310,6 +310,20 @@ namespace Seltaria.Tests
 			Assert.Equal("3", Game.Field<Text>(panel, "_ticketCntText").text);
 		}
 
+		// J43: the couple show, started with a ticket, plays without Skip to its result: CoupleEventClear and the reward
+		[Fact]
+		public void CoupleShowPlaysToItsResult()
+		{
+			Game.MainMenu();
+			OpenFromEventList("couple_01");
+			CoupleFashionShowEventMainPanel panel = Opened<CoupleFashionShowEventMainPanel>();
+			Assert.True(Game.RunUntil(() => Game.Field<AvatarContext>(panel, "_avatarContext").GetAvatar(0) != null, 20), "no avatar");
+			int clears = Game.server.HttpReceived("/api/CoupleEventClear");
+			panel.OnClickStart();
+			Opened<CoupleFashionshowEventPlayPanel>();
+			Assert.True(Game.RunUntil(() => Game.server.HttpReceived("/api/CoupleEventClear") == clears + 1 && Game.Top<SimpleRewardGetPanel>() != null, 90), "no result");
+		}
+
 		// J44: the survey takes one answer a question (none: refused), sends them and gives its reward; the event is then done
 		[Fact]
 		public void ResearchSurveySendsItsAnswersAndGivesItsReward()

@@ -58,6 +58,18 @@ namespace Seltaria.Tests
 			Transform stars = Game.Field<UIStageStars>(Game.Top<SingleModeStageResultPanel>(), "_scoreStars").transform;
 			Assert.True(Game.RunUntil(() => stars.Cast<Transform>().Count(star => star.gameObject.activeSelf) == 3, 10f), "stars not shown");
 			Assert.True(GameData.Character.IsSingleModeStageEnterable(1, 1, 2));
+
+			// J08: the first stage (maleAvailableStageNum) cleared, the second slot makes a male character
+			UI.Appear<CharacterSelectPanel>();
+			Game.Appeared<CharacterSelectPanel>(20f).OnClickCharacterCreate(1);
+			CharacterCreatePanel create = Game.Appeared<CharacterCreatePanel>(20f);
+			Assert.True(Game.RunUntil(() => Game.Field<ListItemSource>(create, "items_category").Count > 0, 20f), "no male avatar");
+			create.OnClickSelectFace();
+			create.OnClickSelectDress();
+			Game.Field<InputField>(create, "_inputCharacterName").text = "Bob";
+			create.OnClickCreateCharacter();
+			Assert.True(Game.RunUntil(() => GameData.MyCharacters.Count == 2, 20f), "no male created");
+			Assert.Equal(Gender.m, GameData.MyCharacters[1].gender);
 		}
 
 		// J24: a stage played out (five plays) asks for a count reset, the reset dialog charges it back to zero; an
@@ -136,6 +148,26 @@ namespace Seltaria.Tests
 			show.OnClickRewardPopupOk();
 			Assert.True(Game.RunUntil(() => Game.Top<ContestMainPanel>() == main && main.state == PanelState.Top, 20f), "not back");
 			Assert.Equal(string.Format(ST.Get("formatContestMyMaxRank"), rank), Game.Field<Text>(main, "_textMaxRank").text);
+		}
+
+		// J25: the audition's main panel, its bag dressed in each part and its show played to the photo time's end: the
+		// result handler sends AuditionClear and shows the reward
+		[Fact]
+		public void AuditionPlaysToItsResult()
+		{
+			Game.MainMenu().OnClickAudition();
+			Game.Appeared<AuditionMainPanel>(20f).OnClickStartAudition("w");
+			AuditionMyBagPanel bag = Game.Appeared<AuditionMyBagPanel>(20f);
+			var categories = Game.Field<ListItemSource>(bag, "items_category");
+			foreach (int category in Enumerable.Range(0, categories.Count).Where(i => !new[] { "hope", "recommend", "prev" }.Contains(((CategoryListItemContext.DataPrototype)categories[i]).category)))
+			{
+				bag.OnClickCategory(category);
+				bag.items.GetComponentsInChildren<DressRoomStockListItemContext>().First().OnClick();
+			}
+			int clears = Game.server.HttpReceived("/api/AuditionClear");
+			bag.OnClickOK();
+			Game.Appeared<AuditionPlayPanel>(20f);
+			Assert.True(Game.RunUntil(() => Game.server.HttpReceived("/api/AuditionClear") == clears + 1 && Game.Top<SimpleRewardGetPanel>() != null, 90f), "no AuditionClear");
 		}
 
 		// J25: each entry (AuditionMyBagPanel's packet) counts a play and faces five other entrants; a play's score places the
