@@ -85,6 +85,16 @@ namespace Seltaria.Tests
 			Game.Appeared<LuckyBoxShopPanel>(20f);
 		}
 
+		// J14: the beauty shop lists its stock (bStockList) of the character's gender
+		[Fact]
+		public void BeautyShopListsItsStock()
+		{
+			Game.MainMenu().OnClickShoping();
+			Game.Appeared<ShoppingPanel>(20f).OnClickBeautyShop();
+			DesignShopPanel shop = Game.Appeared<DesignShopPanel>(20f);
+			Assert.Contains(shop.GetComponentsInChildren<DressRoomStockListItemContext>(), row => row.data.GetStockId() == "w_hr_01");
+		}
+
 		[Fact]
 		public void CostumeMakeTurnsADesignIntoTheCostume()
 		{
@@ -93,6 +103,8 @@ namespace Seltaria.Tests
 			UI.Appear<CostumeMakePanel>((p) => p.Init("w_ub_02", GA.PathIntoShop.None));
 			CostumeMakePanel make = Game.Appeared<CostumeMakePanel>(20f);
 			Assert.NotEmpty(make.GetComponentsInChildren<DressRoomStockListItemContext>());
+			Assert.Equal(1, Game.Field<ListItemSource>(make, "_designsourceItems").Count);
+			Assert.Equal(1, Game.Field<ListItemSource>(make, "_materialItems").Count);
 			Assert.False(GameData.Items.HaveItemByItemId("w_ub_02"));
 			long money = GameData.Account.money;
 			int held = GameData.Materials.GetCnt("mat_01");
