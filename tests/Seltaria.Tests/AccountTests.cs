@@ -292,11 +292,20 @@ namespace Seltaria.Tests
 			Assert.Equal(uid, SeltariaSDK.Instance.LoggedInUserId);
 		}
 
-		// J50: entering with a character schedules the start-event notification; with push switched off in the settings it is not set again
+		// J50: entering with a character schedules the start-event notification while push is on (as the terms' agree-all
+		// sets it); with push switched off in the settings it is not set again
 		[Fact]
 		public void StartEventNotification_SetOnEnter_NotWhenPushOff()
 		{
 			Game.Enter();
+			Action select = () =>
+			{
+				bool selected = false;
+				new Packet.CharacterSelect(GameData.MyCharacters[0]).Send(r => selected = true);
+				Until(() => selected);
+			};
+			GameData.GameSettings.AlarmEnable = true;
+			select();
 			CGeneralDefinition.StartEventPushPrototype push = Def.generalDefinition.startEventPush.Single();
 			int at = PlayerPrefs.GetInt(push.title, 0);
 			Assert.True(Math.Abs(at - Util.GetCurrentUtcTimestamp() - push.min * 60) < 60 || Math.Abs(at - Util.GetCurrentUtcTimestamp() - (push.min + 720) * 60) < 60, at.ToString());
@@ -305,9 +314,7 @@ namespace Seltaria.Tests
 
 			GameData.GameSettings.AlarmEnable = false;
 			PlayerPrefs.DeleteKey(push.title);
-			bool selected = false;
-			new Packet.CharacterSelect(GameData.MyCharacters[0]).Send(r => selected = true);
-			Until(() => selected);
+			select();
 			Assert.False(PlayerPrefs.HasKey(push.title));
 			Assert.Empty(AndroidNativeProvider.LoadNotifications());
 		}
