@@ -414,6 +414,20 @@ namespace Seltaria.Tests
 			NothingSent("DropEventBoxPurchase", () => panel.OnClickPurchase(0));
 		}
 
+		// J41: the tokens ten stage clears drop are combined into a box token, which buys the first box's costume once
+		[Fact]
+		public void DroppedTokensCombineIntoABox()
+		{
+			Game.Enter();
+			Assert.Equal(ErrorCode.None, Refused(new Packet.SingleModeStageClear(1, 1, 1, 3, null)));
+			for (int i = 0; i < 9; i++)
+				Assert.Equal(ErrorCode.None, Refused(new Packet.SingleModeStageAutoClear(1, 1, 1, 1)));
+			Assert.Equal(ErrorCode.None, Refused(new Packet.EventTokenCombine("drop_01", "boxToken")));
+			Assert.Equal(0, GameData.EventInfo.GetCurrentDropEventInfo("drop_01").GetTokenCnt("dropToken"));
+			Assert.Equal(ErrorCode.None, Refused(new Packet.DropEventBoxPurchase("drop_01", 0)));
+			Assert.Equal(ErrorCode.RewardNotExist, Refused(new Packet.DropEventBoxPurchase("drop_01", 0)));
+		}
+
 		// J43: the couple show offers a partner of the other gender with the day's tickets
 		[Fact]
 		public void CoupleEventOffersAPartnerOfTheOtherGender()
