@@ -538,7 +538,7 @@ namespace Seltaria.Tests
 		}
 
 		// J45: the enquete shows two looks at a time, the one not picked replaced by the next; after the eighth look
-		// the last pick is sent (EnqueteSelect) and the main panel then waits for the result
+		// the last pick is sent (EnqueteSelect) and the main panel then waits for the result (or offers it, out of playing time)
 		[Fact]
 		public void EnqueteSendsTheLookPickedLast()
 		{
@@ -564,7 +564,9 @@ namespace Seltaria.Tests
 
 			select.OnClickFinishClose();
 			Text helper = Game.Field<Text>(Opened<EnqueteMainPanel>(), "_ellyHelperText");
-			Assert.True(Game.RunUntil(() => helper.text == ST.Get("EnqueteHelp_WaitResult"), 10), "not waiting for the result: " + helper.text);
+			// its results are out in the hours outside the definition's playing time (e.g. the first hour of the day)
+			string wait = Def.enqueteDefinition.IsEnquetePlayingTime() ? "EnqueteHelp_WaitResult" : "EnqueteHelp_CanReceiveReward";
+			Assert.True(Game.RunUntil(() => helper.text == ST.Get(wait), 10), "not waiting for the result: " + helper.text);
 		}
 
 		// J45: one pick a day, ranked by the day's votes; the reward of its rank is given once
