@@ -639,7 +639,7 @@ namespace GameServer
 			{
 				string key = type + (friends == null ? "" : "Friend");
 				JToken kept = state["rankings"][key];
-				bool today = kept != null && Day(Time(kept["dtm"])) == Day(DateTime.UtcNow);
+				bool today = kept != null && Today(kept["dtm"]);
 				var delta = new JObject { ["prevRank"] = kept == null ? null : today ? kept["prevRank"] : kept["rank"], ["rank"] = mine + 1 };
 				state["rankings"][key] = new JObject { ["dtm"] = Now(), ["rank"] = mine + 1, ["prevRank"] = delta["prevRank"] };
 				rows[mine]["basicInfo"]["rankDelta"] = delta;
@@ -1292,7 +1292,7 @@ namespace GameServer
 			JToken row = EventRow(eventId, out string type);
 			JObject kept = EventInfo(eventId, type);
 			JToken used = kept["usedList"];
-			var today = used != null && used.Type != JTokenType.Null && Day(Time(used["lastDtm"])) == Day(DateTime.UtcNow) ? (JArray)used["list"] : new JArray();
+			var today = used != null && used.Type != JTokenType.Null && Today(used["lastDtm"]) ? (JArray)used["list"] : new JArray();
 			if (!row["npcs"].Any(n => (string)n["id"] == npcId) || today.Any(n => (string)n == npcId))
 			{
 				throw new Refusal(Refusal.RewardNotExist, "no show with " + npcId + " today");
@@ -1550,7 +1550,7 @@ namespace GameServer
 			string familyId = (string)request["familyId"], type = (string)request["boastType"];
 			var boasts = (JObject)(Kept("familyBoasts")[familyId ?? ""] ?? new JObject());
 			JToken reward = server.Definition("familyDefinition")["boastReward"][type ?? ""];
-			if (familyId == null || familyId != (string)account["fId"] || reward == null || (boasts[type] != null && Day(Time(boasts[type]["dtm"])) == Day(DateTime.UtcNow)))
+			if (familyId == null || familyId != (string)account["fId"] || reward == null || (boasts[type] != null && Today(boasts[type]["dtm"])))
 			{
 				throw new Refusal(Refusal.RewardNotExist, "no boast to send");
 			}

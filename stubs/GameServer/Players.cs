@@ -92,7 +92,7 @@ namespace GameServer
 				return;
 			var members = (JArray)family["members"];
 			int added = 0;
-			foreach (JToken player in JObject.Parse(File.ReadAllText(file))["players"].Where(p => (string)p["fId"] == (string)family["_id"]))
+			foreach (JToken player in All(file).Where(p => (string)p["fId"] == (string)family["_id"]))
 			{
 				members.Add(new JObject { ["aId"] = player["id"] });
 				data["memberMap"][(string)player["id"]] = new JObject { ["id"] = player["id"], ["name"] = player["name"], ["lev"] = Lev(expDefinition, (int)player["exp"]), ["aUrl"] = null, ["authType"] = added++ == 0 ? "represent" : "member" };
