@@ -53,15 +53,6 @@ namespace Seltaria.Tests
 			Assert.Equal(before, Game.server.HttpReceived("/api/" + packet));
 		}
 
-		// the error code the stand-in server answers a packet with (None when it is accepted)
-		static ErrorCode Refused<TSend, TReceive>(Packet.Packet<TSend, TReceive> packet) where TSend : Packet.SendDataBase where TReceive : Packet.ReceiveDataBase
-		{
-			ErrorCode code = (ErrorCode)(-1);
-			packet.Send(r => code = ErrorCode.None, (ec, em) => { code = ec; return true; });
-			Assert.True(Game.RunUntil(() => code != (ErrorCode)(-1), 10), packet.GetType().Name + " not answered");
-			return code;
-		}
-
 		// J38: the row of a completed set claims its reward once: the request is sent and the reward shown; a second tap sends nothing
 		[Fact]
 		public void CompletedCollectionSetRewardIsClaimedOnce()
@@ -189,7 +180,7 @@ namespace Seltaria.Tests
 			Assert.Equal(sent + 1, Game.server.HttpReceived("/api/FamilySendCelebrate"));
 			Assert.Equal(money + Def.familyDefinition.celebrateReward[BoastType.pictorial].GetAmount(), GameData.Account.money);
 			// the same boast celebrated again: refused
-			Assert.Equal(ErrorCode.RewardNotExist, Refused(new Packet.FamilySendCelebrate("f1", BoastType.pictorial, other)));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.FamilySendCelebrate("f1", BoastType.pictorial, other)));
 		}
 
 		// J34: a full family refuses a join; its info is the kept family's (name, members)
@@ -202,7 +193,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => family != null, 10), "no family info");
 			Assert.Equal("Roses", family.name);
 			Assert.Equal(Def.familyDefinition.maxMemberCnt, family.memberCnt);
-			Assert.Equal((ErrorCode)100, Refused(new Packet.FamilyJoin("fam-roses")));
+			Assert.Equal((ErrorCode)100, Game.Refused(new Packet.FamilyJoin("fam-roses")));
 		}
 
 		// J34: a player in no family asks to join the family the player made, until accepted as its member
@@ -218,7 +209,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => asking != null, 10), "no requests");
 			Assert.Equal(new[] { "Lily", "Mina", "Jun" }, asking.Select(f => f.name));
 
-			Assert.Equal(ErrorCode.None, Refused(new Packet.FamilyJoinAccept(family._id, asking[0].id, true)));
+			Assert.Equal(ErrorCode.None, Game.Refused(new Packet.FamilyJoinAccept(family._id, asking[0].id, true)));
 			asking = null;
 			new Packet.FamilyJoinRequestListGet(family._id).Send(r => asking = r.rList);
 			Assert.True(Game.RunUntil(() => asking != null, 10), "no requests");
@@ -247,7 +238,7 @@ namespace Seltaria.Tests
 			Assert.Equal(MissionState.Completed, GameData.MissionInfo.GetMissionState("daily_01").state);
 			Assert.Equal(available - 1, GameData.MissionInfo.GetAvailableMissionRewardCnt());
 			// nothing left to receive: refused
-			Game.Refused(onError => new Packet.MissionRewardGetAll(CMissionDefinition.MissionTabType.daily).Send(r => { }, onError));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.MissionRewardGetAll(CMissionDefinition.MissionTabType.daily)));
 		}
 
 		// J36: a mission's claim is refused before its progress reaches the phase; once claimed it stays claimed at the next
@@ -256,7 +247,7 @@ namespace Seltaria.Tests
 		public void AMissionIsClaimedOnceWhenAchieved()
 		{
 			Game.Enter();
-			Game.Refused(onError => new Packet.MissionRewardGet("grow_01").Send(r => { }, onError));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.MissionRewardGet("grow_01")));
 			Packet.MissionRewardGet.ReceiveData claimed = null;
 			new Packet.SingleModeStageClear(1, 1, 1, 3, null).Send(r => new Packet.MissionRewardGet("grow_01").Send(got => claimed = got));
 			Assert.True(Game.RunUntil(() => claimed != null, 10), "not claimed");
@@ -264,7 +255,7 @@ namespace Seltaria.Tests
 
 			Game.LogInAgain();
 			Assert.Equal(MissionState.Completed, GameData.MissionInfo.GetMissionState("grow_01").state);
-			Game.Refused(onError => new Packet.MissionRewardGet("grow_01").Send(r => { }, onError));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.MissionRewardGet("grow_01")));
 		}
 
 		// J37: the ranking lists the kept players and the player by total score, the best first in her clothes, with the
@@ -352,7 +343,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
 			Assert.Equal(1, GameData.EventInfo.GetLoginEventInfo("login_01").cnt);
 			// the day's reward is taken
-			Game.Refused(onError => new Packet.EventRewardGet(QuizEventType.login, "login_01").Send(r => { }, onError));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.EventRewardGet(QuizEventType.login, "login_01")));
 		}
 
 		// J40: the gem-fever event shows today's fever and refuses the gem reward before enough gems are spent
@@ -383,7 +374,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => got != null, 10), "no fever reward");
 			Assert.Equal(110, got.accmGemUsageInfo.GetAmt());
 			Assert.Equal(tickets + 1, GameData.Account.gachaTicket);
-			Assert.Equal((ErrorCode)100, Refused(new Packet.BrandNewSetEventRewardGet("fever_01")));
+			Assert.Equal((ErrorCode)100, Game.Refused(new Packet.BrandNewSetEventRewardGet("fever_01")));
 		}
 
 		// J43: a couple show uses a ticket, each npc once a day; its clear adds the points of the score, once a show;
@@ -392,13 +383,13 @@ namespace Seltaria.Tests
 		public void CoupleShowGivesItsPointsOnceAShow()
 		{
 			Game.Enter();
-			Assert.Equal(ErrorCode.None, Refused(new Packet.CoupleEventEnter("couple_01", "couple_m01")));
-			Assert.Equal(ErrorCode.RewardNotExist, Refused(new Packet.CoupleEventEnter("couple_01", "couple_m01")));
-			Assert.Equal(ErrorCode.None, Refused(new Packet.CoupleEventClear("couple_01", 3)));
+			Assert.Equal(ErrorCode.None, Game.Refused(new Packet.CoupleEventEnter("couple_01", "couple_m01")));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.CoupleEventEnter("couple_01", "couple_m01")));
+			Assert.Equal(ErrorCode.None, Game.Refused(new Packet.CoupleEventClear("couple_01", 3)));
 			Assert.Equal(3, GameData.EventInfo.GetCurrentCoupleEventInfo("couple_01").cnt);
 			Assert.Equal(2, GameData.EventInfo.GetCurrentCoupleEventInfo("couple_01").GetTicket());
-			Assert.Equal(ErrorCode.RewardNotExist, Refused(new Packet.CoupleEventClear("couple_01", 3)));
-			Assert.Equal((ErrorCode)100, Refused(new Packet.EventItemPurchase(new List<string> { "w_ft_02" }, "couple_01")));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.CoupleEventClear("couple_01", 3)));
+			Assert.Equal((ErrorCode)100, Game.Refused(new Packet.EventItemPurchase(new List<string> { "w_ft_02" }, "couple_01")));
 		}
 
 		// J41: the drop event shows its token prices and the day's combines, and refuses a box without the tokens for it
@@ -419,13 +410,13 @@ namespace Seltaria.Tests
 		public void DroppedTokensCombineIntoABox()
 		{
 			Game.Enter();
-			Assert.Equal(ErrorCode.None, Refused(new Packet.SingleModeStageClear(1, 1, 1, 3, null)));
+			Assert.Equal(ErrorCode.None, Game.Refused(new Packet.SingleModeStageClear(1, 1, 1, 3, null)));
 			for (int i = 0; i < 9; i++)
-				Assert.Equal(ErrorCode.None, Refused(new Packet.SingleModeStageAutoClear(1, 1, 1, 1)));
-			Assert.Equal(ErrorCode.None, Refused(new Packet.EventTokenCombine("drop_01", "boxToken")));
+				Assert.Equal(ErrorCode.None, Game.Refused(new Packet.SingleModeStageAutoClear(1, 1, 1, 1)));
+			Assert.Equal(ErrorCode.None, Game.Refused(new Packet.EventTokenCombine("drop_01", "boxToken")));
 			Assert.Equal(0, GameData.EventInfo.GetCurrentDropEventInfo("drop_01").GetTokenCnt("dropToken"));
-			Assert.Equal(ErrorCode.None, Refused(new Packet.DropEventBoxPurchase("drop_01", 0)));
-			Assert.Equal(ErrorCode.RewardNotExist, Refused(new Packet.DropEventBoxPurchase("drop_01", 0)));
+			Assert.Equal(ErrorCode.None, Game.Refused(new Packet.DropEventBoxPurchase("drop_01", 0)));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.DropEventBoxPurchase("drop_01", 0)));
 		}
 
 		// J43: the couple show offers a partner of the other gender with the day's tickets
@@ -460,7 +451,7 @@ namespace Seltaria.Tests
 		{
 			Game.Enter();
 			// no reward before the answers
-			Game.Refused(onError => new Packet.EventRewardGet(QuizEventType.research, "cbtResearch").Send(r => { }, onError));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.EventRewardGet(QuizEventType.research, "cbtResearch")));
 			OpenFromEventList("cbtResearch");
 			CbtResearchDialog dialog = Game.Appeared<CbtResearchDialog>();
 			var answers = Game.Field<ListItemSource>(dialog, "_items");
@@ -479,7 +470,7 @@ namespace Seltaria.Tests
 			Assert.Equal(money + 100, GameData.Account.money);
 			Assert.True(GameData.EventInfo.IsCompleted(QuizEventType.research, "cbtResearch"));
 			Assert.Equal(sent + 1, Game.server.HttpReceived("/api/ResearchAnswerSend"));
-			Game.Refused(onError => new Packet.EventRewardGet(QuizEventType.research, "cbtResearch").Send(r => { }, onError));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.EventRewardGet(QuizEventType.research, "cbtResearch")));
 		}
 
 		// J36: a daily mission's shortcut opens the screen where it is done (stageClear: the world tour)
@@ -574,8 +565,8 @@ namespace Seltaria.Tests
 		public void EnqueteRanksThePickAndGivesItsRewardOnce()
 		{
 			Game.Enter();
-			Assert.Equal(ErrorCode.None, Refused(new Packet.EnqueteSelect(3)));
-			Assert.Equal((ErrorCode)100, Refused(new Packet.EnqueteSelect(4)));
+			Assert.Equal(ErrorCode.None, Game.Refused(new Packet.EnqueteSelect(3)));
+			Assert.Equal((ErrorCode)100, Game.Refused(new Packet.EnqueteSelect(4)));
 			Dictionary<int, int> ranks = null;
 			new Packet.EnqueteResultGet().Send(r => ranks = r.rankMap);
 			Assert.True(Game.RunUntil(() => ranks != null, 10), "no result");
@@ -584,7 +575,7 @@ namespace Seltaria.Tests
 			new Packet.EnqueteRewardGet(RewardType.money).Send(r => reward = r.reward);
 			Assert.True(Game.RunUntil(() => reward != null, 10), "no reward");
 			Assert.Equal(Def.enqueteDefinition.reward[0].rewards[0].GetAmount(), reward.GetAmount());
-			Assert.Equal(ErrorCode.RewardNotExist, Refused(new Packet.EnqueteRewardGet(RewardType.money)));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.EnqueteRewardGet(RewardType.money)));
 		}
 }
 }

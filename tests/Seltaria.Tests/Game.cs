@@ -141,12 +141,13 @@ namespace Seltaria.Tests
 			Assert.True(RunUntil(() => identified, 10f), "CSelfIdentify not answered");
 		}
 
-		// a packet sent with this error handler is refused as nothing to claim
-		public static void Refused(Action<Func<ErrorCode, string, bool>> send)
+		// the error code the stand-in server answers a packet with (None when it is accepted)
+		public static ErrorCode Refused<TSend, TReceive>(Packet.Packet<TSend, TReceive> packet) where TSend : Packet.SendDataBase where TReceive : Packet.ReceiveDataBase
 		{
-			ErrorCode refused = ErrorCode.None;
-			send((ec, em) => { refused = ec; return true; });
-			Assert.True(RunUntil(() => refused == ErrorCode.RewardNotExist, 10f), "not refused as nothing to claim");
+			ErrorCode code = (ErrorCode)(-1);
+			packet.Send(r => code = ErrorCode.None, (ec, em) => { code = ec; return true; });
+			Assert.True(RunUntil(() => code != (ErrorCode)(-1), 10), packet.GetType().Name + " not answered");
+			return code;
 		}
 
 		// runs frames until done() holds; false when it did not within the time

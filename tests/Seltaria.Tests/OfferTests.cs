@@ -196,7 +196,7 @@ namespace Seltaria.Tests
 			Game.LogInAgain();
 			Assert.True(GameData.Account.IsMonthlyVipJoined() && !GameData.Account.IsMonthlyVipReceivable());
 			Assert.Equal(1110, GameData.Account.gem);
-			Game.Refused(onError => new Packet.MembershipRewardGet().Send(r => { }, onError));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.MembershipRewardGet()));
 		}
 
 		// J20: the level-up package is joined only after a paid purchase; then a reached level's reward is received
@@ -283,9 +283,9 @@ namespace Seltaria.Tests
 			Assert.Equal(1011, GameData.Account.gem);
 			Assert.True(GameData.Account.IsVipAchieveRewardAlreadyGet(1));
 			Assert.False(GameData.Account.IsVipDailyRewardGettable());
-			Game.Refused(onError => new Packet.VipAchieveRewardGet(1).Send(r => { }, onError));
-			Game.Refused(onError => new Packet.VipAchieveRewardGet(2).Send(r => { }, onError));
-			Game.Refused(onError => new Packet.VipDailyRewardGet().Send(r => { }, onError));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.VipAchieveRewardGet(1)));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.VipAchieveRewardGet(2)));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.VipDailyRewardGet()));
 		}
 	}
 }

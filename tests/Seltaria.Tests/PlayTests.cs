@@ -134,7 +134,7 @@ namespace Seltaria.Tests
 			ErrorCode refused = ErrorCode.None;
 			new Packet.SingleModeStageClear(1, 1, 1, 0, null).Send(r => { }, (ec, em) => { refused = ec; return true; });
 			Assert.True(Game.RunUntil(() => refused != ErrorCode.None, 10f), "a clear with no fans was not refused");
-			Game.Refused(onError => new Packet.SingleModeStageAutoClear(1, 1, 1, 5).Send(r => { }, onError));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.SingleModeStageAutoClear(1, 1, 1, 5)));
 		}
 
 		// J26: the contest main panel opens from the main menu and loads the contest in force, its taste-catch read before any
