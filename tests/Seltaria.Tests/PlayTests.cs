@@ -131,9 +131,7 @@ namespace Seltaria.Tests
 			Game.LogInAgain();
 			Assert.Equal(money + 200, GameData.Account.money);
 			Assert.Equal(energy - Def.generalDefinition.energy.energyCostSingleMode, GameData.Account.energy.UpdateValueLastUpdateTime().value);
-			ErrorCode refused = ErrorCode.None;
-			new Packet.SingleModeStageClear(1, 1, 1, 0, null).Send(r => { }, (ec, em) => { refused = ec; return true; });
-			Assert.True(Game.RunUntil(() => refused != ErrorCode.None, 10f), "a clear with no fans was not refused");
+			Assert.NotEqual(ErrorCode.None, Game.Refused(new Packet.SingleModeStageClear(1, 1, 1, 0, null)));
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.SingleModeStageAutoClear(1, 1, 1, 5)));
 		}
 
@@ -247,12 +245,8 @@ namespace Seltaria.Tests
 			Assert.Equal(10, low.rewards[0].GetPureAmount());
 			Assert.Equal(10 * (Def.auditionDefinition.maxGrade + 1), high.rewards[0].GetPureAmount());
 
-			ErrorCode refused = ErrorCode.None;
-			new Packet.AuditionClear(adId, 1000000, new List<string>()).Send(r => { }, (ec, em) => { refused = ec; return true; });
-			Assert.True(Game.RunUntil(() => refused == ErrorCode.RewardNotExist, 10f), "a clear with no play entered was not refused");
-			refused = ErrorCode.None;
-			new Packet.AuditionEnter(adId, new List<string>(), new List<string>()).Send(r => { }, (ec, em) => { refused = ec; return true; });
-			Assert.True(Game.RunUntil(() => refused != ErrorCode.None, 10f), "a play past the count was not refused");
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.AuditionClear(adId, 1000000, new List<string>())));
+			Assert.NotEqual(ErrorCode.None, Game.Refused(new Packet.AuditionEnter(adId, new List<string>(), new List<string>())));
 		}
 	}
 }

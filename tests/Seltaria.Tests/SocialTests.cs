@@ -84,9 +84,7 @@ namespace Seltaria.Tests
 			history.OnClickGetRewardAll();
 			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(Game.RunUntil(() => GameData.Account.ptMoney == ptMoney + due, 10), "rewards not applied");
-			ErrorCode refused = ErrorCode.None;
-			new Packet.PictorialAppraisedRewardGet(appraisals.Select(a => a.appraisal.id).ToList()).Send(r => { }, (ec, em) => { refused = ec; return true; });
-			Assert.True(Game.RunUntil(() => refused == ErrorCode.RewardNotExist, 10), "claimed twice");
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.PictorialAppraisedRewardGet(appraisals.Select(a => a.appraisal.id).ToList())));
 		}
 
 		// a photo taken in that slot
@@ -118,9 +116,7 @@ namespace Seltaria.Tests
 			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + Def.pictorialDefinition.rewards["bonusBox"].Single().GetPureAmount(), 10), "bonus reward not applied");
 			Assert.Equal(gem - Def.pictorialDefinition.bonusBoxOpen, GameData.Account.gem);
-			ErrorCode refused = ErrorCode.None;
-			new Packet.BonusBoxPictorialRewardGet().Send(r => { }, (ec, em) => { refused = ec; return true; });
-			Assert.True(Game.RunUntil(() => refused == ErrorCode.RewardNotExist, 10), "bonus box opened twice");
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.BonusBoxPictorialRewardGet()));
 		}
 
 		// J27: a photo taken takes the definition's tickets, is kept in its slot and served at the url given
@@ -151,9 +147,7 @@ namespace Seltaria.Tests
 			Assert.Equal(1, GameData.Account.kakaoShareCntInfo.Value.GetCurrentValue());
 			Assert.True(GameData.KakaoSendQuota.IsAlreadySended(CKakaoSendQuota.KakaoMsgType.Msg, "88000002"));
 
-			ErrorCode refused = ErrorCode.None;
-			new Packet.KakaoShareRewardGet(CKakaoSendQuota.KakaoMsgType.Msg, SNSShareDialog.ShareReason.Pictorial, "88000002").Send(r => { }, (ec, em) => { refused = ec; return true; });
-			Assert.True(Game.RunUntil(() => refused != ErrorCode.None, 10), "same friend not refused");
+			Assert.NotEqual(ErrorCode.None, Game.Refused(new Packet.KakaoShareRewardGet(CKakaoSendQuota.KakaoMsgType.Msg, SNSShareDialog.ShareReason.Pictorial, "88000002")));
 		}
 
 		// J32: sharing from the bag takes its picture with the UI root's click effects hidden, shows them again and offers the picture
