@@ -1074,7 +1074,7 @@ namespace GameServer
 			foreach (JToken member in family["members"])
 			{
 				string id = (string)member["aId"];
-				JToken detail = id == me ? mine : server.TcpTemplate("SFamilyJoinMember", new JObject { ["joinMemberId"] = id })["detailInfo"];
+				JToken detail = id == me ? mine : server.TcpTemplate("SFamilyJoinMember", Member(new JObject(), id))["detailInfo"];
 				detail["authType"] = member["authType"];
 				memberMap[id] = detail;
 			}
@@ -1093,7 +1093,7 @@ namespace GameServer
 			{
 				return;
 			}
-			var values = (JObject)request.DeepClone();
+			JObject values = Member((JObject)request.DeepClone(), memberId);
 			string push;
 			switch (packetName)
 			{
@@ -1122,6 +1122,16 @@ namespace GameServer
 			}
 			family["memberCnt"] = members.Count;
 			server.TcpPush(push, (JObject)server.TcpTemplate(push, values));
+		}
+
+		// the values naming a member of the family the player made: the other player of that id by name and level, else the id
+		private JObject Member(JObject values, string id)
+		{
+			JToken player = Others().FirstOrDefault(p => (string)p["id"] == id);
+			values["joinMemberId"] = id;
+			values["joinMemberName"] = (string)player?["name"] ?? id;
+			values["joinMemberLev"] = player == null ? 1 : Players.Lev(server.Definition("expDefinition"), (int)player["exp"]);
+			return values;
 		}
 
 		// a kept table of the state by that name, made on first use

@@ -120,6 +120,7 @@ namespace Seltaria.Tests
 			});
 			Assert.True(Game.RunUntil(() => FamilyManager.GetFamilyMemberById(other) != null, 10), "member joined");
 			Assert.Equal(new[] { me, other }, FamilyManager.GetFamily().members.Select(m => m.aId));
+			Assert.Equal("Lily", FamilyManager.GetFamilyMemberById(other).name);
 			Assert.Equal(2, FamilyManager.GetFamily().memberCnt);
 
 			Game.server.TcpPush("SFamilyChangeAuthMember", new JObject { ["changedMemberId"] = other, ["auth"] = "represent" });
@@ -149,7 +150,7 @@ namespace Seltaria.Tests
 			Game.LogIn();
 			Game.Connect(new CCharacter { id = "c1", gender = Gender.w });
 			string me = GameData.Account.id;
-			string other = "local:" + Guid.NewGuid().ToString("N");
+			string other = "local:lily";
 			bool refused = false;
 			string family = null;
 			new Packet.FamilyCreate("Lilies", true, 0, "family_symbol_01").Send(d => family = GameData.Account.fId = d.newfamily._id);
@@ -164,6 +165,7 @@ namespace Seltaria.Tests
 			new Packet.FamilyJoinAccept(family, other, true).Send();
 			Assert.True(Game.RunUntil(() => FamilyManager.GetFamilyMemberById(other) != null, 10), "member joined");
 			Assert.Equal(new[] { me, other }, FamilyManager.GetFamily().members.Select(m => m.aId));
+			Assert.Equal("Lily", FamilyManager.GetFamilyMemberById(other).name);
 
 			new Packet.FamilyMemberAuthChange(family, other, true).Send();
 			Assert.True(Game.RunUntil(() => FamilyManager.GetFamilyMemberAuthTypeById(other) == CFamily.FamilyAuthType.elder, 10), "made an elder");
