@@ -184,9 +184,17 @@ namespace GameServer
 					UserFrameChange(request);
 					break;
 				case "AccountInfoGet":
-					// the representative photo of the account asked: the player's kept one, another player's first
+					// the representative photo of the account asked: the player's kept one, another player's first; the player's icon
 					string asked = (string)request["accountId"];
 					data["pictorialInfo"] = asked == (string)state["accountId"] ? Representative() : OtherPhotos().FirstOrDefault(p => (string)p["accountId"] == asked);
+					if (asked == (string)state["accountId"])
+					{
+						data["avatarIconUrl"] = AvatarIconUrl();
+					}
+					break;
+				case "AvatarIconSend":
+					// the icon the game captured of the player's avatar, kept for the log-in's and the account info's avatarIconUrl
+					state["avatarIcon"] = request["encodedJPG"];
 					break;
 				case "SingleModeStageClear":
 					SingleModeStageClear(request, data);
@@ -444,16 +452,26 @@ namespace GameServer
 			return "http://127.0.0.1:" + server.httpPort + "/pictorial/" + Uri.EscapeDataString(accountId) + "/" + index + ".jpg";
 		}
 
-		// the photo of /pictorial/{accountId}/{index}.jpg: the player's kept one; one of another player (the stand-in keeps
-		// none of theirs) is a blank image; null when the player has none in that slot
+		// the photo of /pictorial/{accountId}/{index}.jpg: the player's kept one (index "icon": the avatar icon); one of another
+		// player (the stand-in keeps none of theirs) is a blank image; null when the player has none in that slot
 		public byte[] Photo(string accountId, string index)
 		{
 			if (accountId != (string)state["accountId"])
 			{
 				return Convert.FromBase64String(BlankPhoto);
 			}
+			if (index == "icon")
+			{
+				return state["avatarIcon"] == null ? null : Convert.FromBase64String((string)state["avatarIcon"]);
+			}
 			JToken photo = state["pictorials"][index];
 			return photo == null ? null : Convert.FromBase64String((string)photo["jpg"]);
+		}
+
+		// the URL of the player's kept avatar icon, or null before the game sent one
+		private string AvatarIconUrl()
+		{
+			return state["avatarIcon"] == null ? null : PhotoUrl((string)state["accountId"], "icon");
 		}
 
 		// a 1x1 PNG
@@ -1910,6 +1928,7 @@ namespace GameServer
 			data["account"] = kept;
 			data["missionInfo"] = new JObject { ["map"] = state["missions"].DeepClone() };
 			data["kakaoSendQuota"] = state["kakaoSendQuota"].DeepClone();
+			data["avatarIconUrl"] = AvatarIconUrl();
 		}
 
 		// shopItems: bought with their price currency; iapProducts: paid through billing, the gems and VIP exp given

@@ -171,6 +171,7 @@ namespace Seltaria.Tests
 		}
 
 		// J46: my status shows the representative photo the account's info answers; a tap on the profile dialog's owned frame row changes the frame on the server, which the next log-in answers
+		// with the avatar icon the game sent
 		[Fact]
 		public void MyStatus_ProfileFrameChange_Sent()
 		{
@@ -194,10 +195,14 @@ namespace Seltaria.Tests
 			Until(() => Game.server.HttpReceived("/api/UserFrameChange") > changes);
 			Assert.Equal("frame1", GameData.FrameId);
 			GameData.Account.frameId = null;
-			bool loggedIn = false;
+			string icon = Convert.ToBase64String(new Texture2D(4, 4).EncodeToJPG());
+			bool sent = false, loggedIn = false;
+			new Packet.AvatarIconSend(icon).Send(r => sent = true);
+			Until(() => sent);
 			new PacketSequence.LoginSequence(r => loggedIn = true, (ec, em) => false);
 			Until(() => loggedIn);
 			Assert.Equal("frame1", GameData.FrameId);
+			Assert.Equal(icon, Convert.ToBase64String(new System.Net.Http.HttpClient().GetByteArrayAsync(GameData.avatarIconUrl).Result));
 		}
 
 		// J48: the check boxes tapped and the slider moved change the settings and the SDK's push flags, are kept in PlayerPrefs,
