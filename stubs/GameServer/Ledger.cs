@@ -1118,6 +1118,9 @@ namespace GameServer
 				case "FamilyJoinAccept":
 					if ((bool?)request["accept"] != true)
 					{
+						// a declined request is not asked again
+						JObject declined = Kept("declinedJoins");
+						((JArray)(declined[(string)request["familyId"]] ?? (declined[(string)request["familyId"]] = new JArray()))).Add(memberId);
 						return;
 					}
 					members.Add(new JObject { ["aId"] = memberId, ["authType"] = FamilyAuths[0] });

@@ -53,10 +53,12 @@ namespace GameServer
 						&& (region < 0 || (int)f["regionIdx"] == region) && (pOption == 0 || (bool)f["p"] == (pOption == 1))));
 					break;
 				case "FamilyJoinRequestListGet":
-					// the players in no family ask to join the family the player made, until they are its members
+					// the players in no family ask to join the family the player made, until they are its members or declined
 					JToken own = ((JObject)values["families"])[(string)request["familyId"] ?? ""];
+					JToken declined = values.TryGetValue("declinedJoins", out JToken joins) ? joins[(string)request["familyId"] ?? ""] : null;
 					values["players"] = new JArray(own == null ? Enumerable.Empty<JObject>() : players
-						.Where(p => p["fId"].Type == JTokenType.Null && !own["members"].Any(m => (string)m["aId"] == (string)p["id"])).Select(Friend));
+						.Where(p => p["fId"].Type == JTokenType.Null && !own["members"].Any(m => (string)m["aId"] == (string)p["id"])
+							&& !(declined?.Any(id => (string)id == (string)p["id"]) ?? false)).Select(Friend));
 					break;
 				case "FamilyGetMsg":
 					values["boasts"] = new JArray(players

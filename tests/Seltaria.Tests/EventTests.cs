@@ -196,7 +196,7 @@ namespace Seltaria.Tests
 			Assert.Equal((ErrorCode)100, Game.Refused(new Packet.FamilyJoin("fam-roses")));
 		}
 
-		// J34: a player in no family asks to join the family the player made, until accepted as its member
+		// J34: a player in no family asks to join the family the player made, until accepted as its member or declined
 		[Fact]
 		public void APlayerAsksToJoinTheFamilyThePlayerMade()
 		{
@@ -214,6 +214,12 @@ namespace Seltaria.Tests
 			new Packet.FamilyJoinRequestListGet(family._id).Send(r => asking = r.rList);
 			Assert.True(Game.RunUntil(() => asking != null, 10), "no requests");
 			Assert.Equal(new[] { "Mina", "Jun" }, asking.Select(f => f.name));
+
+			Assert.Equal(ErrorCode.None, Game.Refused(new Packet.FamilyJoinAccept(family._id, asking[0].id, false)));
+			asking = null;
+			new Packet.FamilyJoinRequestListGet(family._id).Send(r => asking = r.rList);
+			Assert.True(Game.RunUntil(() => asking != null, 10), "no requests");
+			Assert.Equal(new[] { "Jun" }, asking.Select(f => f.name));
 		}
 
 		// J36: a stage clear's progress from the server (MissionUpdate) opens the panel on the daily tab holding its reward;
