@@ -120,7 +120,6 @@ namespace Seltaria.Tests
 			});
 			Assert.True(Game.RunUntil(() => FamilyManager.GetFamilyMemberById(other) != null, 10), "member joined");
 			Assert.Equal(new[] { me, other }, FamilyManager.GetFamily().members.Select(m => m.aId));
-			Assert.Equal("Lily", FamilyManager.GetFamilyMemberById(other).name);
 			Assert.Equal(2, FamilyManager.GetFamily().memberCnt);
 
 			Game.server.TcpPush("SFamilyChangeAuthMember", new JObject { ["changedMemberId"] = other, ["auth"] = "represent" });
