@@ -186,10 +186,14 @@ namespace GameServer
 				case "AccountInfoGet":
 					// the representative photo of the account asked: the player's kept one, another player's first; the player's icon
 					string asked = (string)request["accountId"];
-					data["pictorialInfo"] = asked == (string)state["accountId"] ? Representative() : OtherPhotos().FirstOrDefault(p => (string)p["accountId"] == asked);
 					if (asked == (string)state["accountId"])
 					{
+						data["pictorialInfo"] = Representative();
 						data["avatarIconUrl"] = AvatarIconUrl();
+					}
+					else
+					{
+						data["pictorialInfo"] = OtherPhotos().FirstOrDefault(p => (string)p["accountId"] == asked);
 					}
 					break;
 				case "AvatarIconSend":
@@ -1111,7 +1115,7 @@ namespace GameServer
 			{
 				return;
 			}
-			JObject values = Member((JObject)request.DeepClone(), memberId);
+			var values = (JObject)request.DeepClone();
 			string push;
 			switch (packetName)
 			{
@@ -1124,6 +1128,7 @@ namespace GameServer
 						return;
 					}
 					members.Add(new JObject { ["aId"] = memberId, ["authType"] = FamilyAuths[0] });
+					Member(values, memberId);
 					push = "SFamilyJoinMember";
 					break;
 				case "FamilyMemberAuthChange":
