@@ -775,14 +775,14 @@ namespace GameServer
 			{
 				throw new Refusal(Refusal.NotEnough, "daily kakao quota used");
 			}
-			if (last != null && Time(last).AddMinutes((int)limits["same" + name + "QuotaMin"]) > DateTime.UtcNow)
+			if (last != null && Time(last).AddMinutes((int)limits["same" + name + "QuotaMin"]) > Server.UtcNow)
 			{
 				throw new Refusal(Refusal.NotEnough, "sent to " + friend + " a short while ago");
 			}
 			info["sendMap"][friend] = Now();
 			info["cnt"] = Daily(info["cnt"]);
 			var shares = (JArray)server.Definition("rewardDefinition")["rewardByKakaoShare"];
-			JToken share = shares[DateTime.UtcNow.DayOfYear % shares.Count];
+			JToken share = shares[Server.UtcNow.DayOfYear % shares.Count];
 			data["reward"] = null;
 			if (Counted(account["kakaoShareCntInfo"]) < (int)share["dayLimit"])
 			{
@@ -803,7 +803,7 @@ namespace GameServer
 		// a DailyInitValue's count today (DailyInitValue.GetCurrentValue: none when last counted on an earlier day)
 		private int Counted(JToken counted)
 		{
-			return counted == null || Day(Time(counted["lastDtm"])) != Day(DateTime.UtcNow) ? 0 : (int)counted["value"];
+			return counted == null || Day(Time(counted["lastDtm"])) != Day(Server.UtcNow) ? 0 : (int)counted["value"];
 		}
 
 		// the KST day of a UTC time, a day starting at the generalDefinition's dailyInitHour (Util.GetDayDiffBasedOnZeroKST)
@@ -822,7 +822,7 @@ namespace GameServer
 		private void FriendRouletteGet(JToken data)
 		{
 			var info = (JObject)(account["rouletteInfo"] ?? (account["rouletteInfo"] = new JObject { ["roulettes"] = new JObject() }));
-			if (info["lastGetDtm"] != null && Day(Time(info["lastGetDtm"])) == Day(DateTime.UtcNow))
+			if (info["lastGetDtm"] != null && Day(Time(info["lastGetDtm"])) == Day(Server.UtcNow))
 			{
 				throw new Refusal(Refusal.RewardNotExist, "roulettes got today");
 			}
@@ -849,14 +849,14 @@ namespace GameServer
 			{
 				throw new Refusal(Refusal.NotEnough, "no roulette " + rId);
 			}
-			if (sendable != null && Time(sendable) > DateTime.UtcNow)
+			if (sendable != null && Time(sendable) > Server.UtcNow)
 			{
 				throw new Refusal(Refusal.NotEnough, "sent to " + friend + " today");
 			}
 			info["roulettes"][rId] = have - 1;
 			var map = (JObject)(info["sendableDtmMap"] as JObject ?? (info["sendableDtmMap"] = new JObject()));
 			int hour = (int)server.Definition("generalDefinition")["dailyInitHour"];
-			DateTime next = Day(DateTime.UtcNow).AddDays(1).AddHours(hour).AddMinutes(-9 * 60);
+			DateTime next = Day(Server.UtcNow).AddDays(1).AddHours(hour).AddMinutes(-9 * 60);
 			map[friend] = next.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture);
 			data["rouletteInfo"] = info.DeepClone();
 		}
@@ -1057,7 +1057,7 @@ namespace GameServer
 
 		private static string Now()
 		{
-			return DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture);
+			return Server.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture);
 		}
 
 		// a new family of the player alone, for the familyDefinition's create cost; kept for FamilyInfoGet
@@ -1383,7 +1383,7 @@ namespace GameServer
 		private void CountGemUsage(int gems)
 		{
 			var events = (JObject)server.Definition("eventDefinition")["events"];
-			JProperty fever = events.Properties().FirstOrDefault(e => (string)e.Value["type"] == "gemFevertime" && Time(e.Value["endDate"]) > DateTime.UtcNow);
+			JProperty fever = events.Properties().FirstOrDefault(e => (string)e.Value["type"] == "gemFevertime" && Time(e.Value["endDate"]) > Server.UtcNow);
 			if (fever == null)
 			{
 				return;
@@ -1420,7 +1420,7 @@ namespace GameServer
 		// enqueteDefinition's startClock (KST)
 		private JObject EnqueteDay(JToken when)
 		{
-			DateTime utc = when == null || when.Type == JTokenType.Null ? DateTime.UtcNow : Time(when);
+			DateTime utc = when == null || when.Type == JTokenType.Null ? Server.UtcNow : Time(when);
 			string key = Kst(utc).AddHours(-(int)server.Definition("enqueteDefinition")["startClock"]).ToString("yyyyMMdd", CultureInfo.InvariantCulture);
 			return (JObject)(Kept("enqueteDays")[key] ?? (Kept("enqueteDays")[key] = new JObject { ["votes"] = new JObject(), ["mine"] = null }));
 		}
@@ -1440,16 +1440,21 @@ namespace GameServer
 			account["selectedEnqueteIdx"] = (int)request["idx"];
 		}
 
-		// the enqueteDefinition's reward of the type chosen for the rank of the player's pick among its day's votes, once a pick
+		// the enqueteDefinition's reward of the type chosen for the rank of the player's pick among its day's votes, once a pick;
+		// on the pick's day once its vote has closed (out of startClock..endClock KST, as CEnqueteDefinition.GetEnqueteState)
 		private void EnqueteRewardGet(JObject request, JToken data)
 		{
+			JObject enquete = server.Definition("enqueteDefinition");
+			int hour = Kst(Server.UtcNow).Hour;
+			bool playing = hour > (int)enquete["startClock"] && hour < (int)enquete["endClock"];
 			string mine = (string)account["selectedEnqueteIdx"];
-			var votes = (JObject)EnqueteDay(account["selectedEnqueteDT"])["votes"];
+			JObject day = EnqueteDay(account["selectedEnqueteDT"]);
+			var votes = (JObject)day["votes"];
 			JToken reward = null;
-			if (votes[mine ?? ""] != null)
+			if (day == EnqueteDay(null) && !playing && votes[mine ?? ""] != null)
 			{
 				int rank = 1 + votes.Properties().Count(p => (int)p.Value > (int)votes[mine]);
-				JToken rewards = server.Definition("enqueteDefinition")["reward"].FirstOrDefault(r => (int)r["rank"] == rank)?["rewards"];
+				JToken rewards = enquete["reward"].FirstOrDefault(r => (int)r["rank"] == rank)?["rewards"];
 				reward = rewards?.FirstOrDefault(r => (string)r["type"] == (string)request["type"]);
 			}
 			if (reward == null)
@@ -1517,7 +1522,7 @@ namespace GameServer
 		{
 			JObject definition = server.Definition("familyDefinition");
 			JObject kept = Kept("familyBoxes")[familyId] as JObject;
-			if (kept == null || (kept["completeBoxDt"].Type != JTokenType.Null && Time(kept["completeBoxDt"]).AddHours((int)definition["boxRewardGetHour"]) < DateTime.UtcNow))
+			if (kept == null || (kept["completeBoxDt"].Type != JTokenType.Null && Time(kept["completeBoxDt"]).AddHours((int)definition["boxRewardGetHour"]) < Server.UtcNow))
 			{
 				Kept("familyBoxes")[familyId] = kept = new JObject { ["boxAddMap"] = new JObject(), ["rewardGetIds"] = new JArray(), ["completeBoxDt"] = null };
 			}
@@ -1590,7 +1595,7 @@ namespace GameServer
 			{
 				throw new Refusal(Refusal.RewardNotExist, "no boast to send");
 			}
-			boasts[type] = new JObject { ["msg"] = request["msg"], ["dtm"] = Now(), ["time"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
+			boasts[type] = new JObject { ["msg"] = request["msg"], ["dtm"] = Now(), ["time"] = new DateTimeOffset(Server.UtcNow).ToUnixTimeMilliseconds() };
 			Kept("familyBoasts")[familyId] = boasts;
 			Give(new JArray(reward));
 			data["reward"] = reward.DeepClone();
@@ -1613,7 +1618,7 @@ namespace GameServer
 		private void FamilySendCelebrate(JObject request, JToken data)
 		{
 			string to = (string)request["to"], type = (string)request["boastType"];
-			string key = request["familyId"] + "|" + to + "|" + type + "|" + Day(DateTime.UtcNow).ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+			string key = request["familyId"] + "|" + to + "|" + type + "|" + Day(Server.UtcNow).ToString("yyyyMMdd", CultureInfo.InvariantCulture);
 			JToken reward = server.Definition("familyDefinition")["celebrateReward"][type ?? ""];
 			if (reward == null || to == (string)state["accountId"] || Kept("celebrated")[key] != null)
 			{
@@ -1735,7 +1740,7 @@ namespace GameServer
 		// an event of the eventDefinition between its start and end dates
 		private static bool Running(JToken eventDefinition)
 		{
-			return eventDefinition != null && Time(eventDefinition["startDate"]) <= DateTime.UtcNow && DateTime.UtcNow < Time(eventDefinition["endDate"]);
+			return eventDefinition != null && Time(eventDefinition["startDate"]) <= Server.UtcNow && Server.UtcNow < Time(eventDefinition["endDate"]);
 		}
 
 		// a step of the player's progress counted for every mission whose code leads to that screen (its code's nextStage)
@@ -1769,7 +1774,7 @@ namespace GameServer
 		// a time on the current day (DailyInitValue's day: from the generalDefinition's dailyInitHour, KST)
 		private bool Today(JToken time)
 		{
-			return time != null && time.Type != JTokenType.Null && Day(Time(time)) == Day(DateTime.UtcNow);
+			return time != null && time.Type != JTokenType.Null && Day(Time(time)) == Day(Server.UtcNow);
 		}
 
 		// the rewards of a VIP level the account reached, once (vipAchieveRewardMap)
@@ -1844,11 +1849,11 @@ namespace GameServer
 		private int MembershipDay()
 		{
 			JToken info = account["mVipInfo"];
-			if (info == null || info.Type == JTokenType.Null || Kst(DateTime.UtcNow) >= Kst(Time(info["startDtm"])).AddDays(30).Date)
+			if (info == null || info.Type == JTokenType.Null || Kst(Server.UtcNow) >= Kst(Time(info["startDtm"])).AddDays(30).Date)
 			{
 				return -1;
 			}
-			return (Day(DateTime.UtcNow) - Day(Time(info["startDtm"]))).Days;
+			return (Day(Server.UtcNow) - Day(Time(info["startDtm"]))).Days;
 		}
 
 		// a tutorial done, added to the account's completedTutorialList (kept for the next log-in): the rewards its phases name
@@ -2157,7 +2162,7 @@ namespace GameServer
 			int recharge = (int)server.Definition("generalDefinition")["energy"]["energyRechargeSec"];
 			int value = (int)energy["value"];
 			DateTime last = Time(energy["lastUpdate"]);
-			DateTime now = DateTime.UtcNow;
+			DateTime now = Server.UtcNow;
 			if (value < max && recharge > 0)
 			{
 				int grown = (int)((now - last).TotalSeconds / recharge);
@@ -2179,7 +2184,7 @@ namespace GameServer
 			}
 			if ((int)energy["value"] >= (int)VipReward()["maxEnergy"])
 			{
-				energy["lastUpdate"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture);
+				energy["lastUpdate"] = Server.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture);
 			}
 			energy["value"] = (int)energy["value"] - cost;
 			account["energy"] = energy;
@@ -2192,7 +2197,7 @@ namespace GameServer
 		internal JObject ContestJoin()
 		{
 			var joined = new JObject { ["energy"] = UseEnergy("energyCostContest") };
-			DateTime now = DateTime.UtcNow;
+			DateTime now = Server.UtcNow;
 			if (Time(account["contestInfo"]["appliedDtm"]) < now.Date.AddHours(now.Hour))
 			{
 				account["contestInfo"] = new JObject

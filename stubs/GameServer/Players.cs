@@ -63,7 +63,7 @@ namespace GameServer
 				case "FamilyGetMsg":
 					values["boasts"] = new JArray(players
 						.Where(p => p["boast"].HasValues && (string)p["fId"] == (string)request["familyId"] && delivered.Add(accountId + "|boast|" + p["id"]))
-						.Select(p => new JObject { ["type"] = "Boast", ["msg"] = p["boast"].ToString(Formatting.None), ["sender"] = p["id"], ["time"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }.ToString(Formatting.None)));
+						.Select(p => new JObject { ["type"] = "Boast", ["msg"] = p["boast"].ToString(Formatting.None), ["sender"] = p["id"], ["time"] = new DateTimeOffset(Server.UtcNow).ToUnixTimeMilliseconds() }.ToString(Formatting.None)));
 					break;
 			}
 		}

@@ -45,6 +45,14 @@ namespace GameServer
 			[".txt"] = "text/plain; charset=utf-8",
 		};
 
+		// for tests: how far the server's clock runs ahead of this machine's (a packet sent at another time of the day)
+		public static TimeSpan ahead;
+
+		internal static DateTime UtcNow
+		{
+			get { return DateTime.UtcNow + ahead; }
+		}
+
 		private static readonly Regex Mark = new Regex(@"\$(?:\{([A-Za-z_][A-Za-z0-9_]*)\}|([A-Za-z_][A-Za-z0-9_]*))");
 
 		public readonly int httpPort;
@@ -326,7 +334,7 @@ namespace GameServer
 		// a packet other than Login carrying another session id than the last Login gave is answered AuthorizeFail (2)
 		public JObject Answer(string packetName, string requestJson, string sessionId = null)
 		{
-			long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			long now = new DateTimeOffset(Server.UtcNow).ToUnixTimeMilliseconds();
 			string template = DataPath("packets", packetName + ".json");
 			if (packetName.IndexOfAny(new[] { '/', '\\', '.' }) >= 0 || !File.Exists(template))
 			{
@@ -383,10 +391,10 @@ namespace GameServer
 			values["port"] = httpPort;
 			values["tcpPort"] = tcpPort;
 			values["host"] = "127.0.0.1";
-			values["now"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
-			values["nowMs"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-			values["nowSecs"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-			values["today"] = DateTime.UtcNow.Date.ToString("yyyy-MM-ddTHH:mm:ssZ");
+			values["now"] = Server.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+			values["nowMs"] = new DateTimeOffset(Server.UtcNow).ToUnixTimeMilliseconds();
+			values["nowSecs"] = new DateTimeOffset(Server.UtcNow).ToUnixTimeSeconds();
+			values["today"] = Server.UtcNow.Date.ToString("yyyy-MM-ddTHH:mm:ssZ");
 			foreach (JProperty p in request.Properties())
 			{
 				values[p.Name] = p.Value;

@@ -296,7 +296,7 @@ namespace GameServer
 			// the detail of a gender's contest schedule in force, for this hour (as CContestDefinition.GetCurrentAppliedContestInfo picks it)
 			private JToken InForce(string gender)
 			{
-				DateTime now = DateTime.UtcNow;
+				DateTime now = Server.UtcNow;
 				JToken schedule = Definition("contestDefinition_" + gender)["schedules"].Last(s => (DateTime)s["dateFrom"] <= now && now < (DateTime)s["dateTo"]);
 				return schedule["details"][now.Hour % schedule["details"].Count()];
 			}
@@ -305,7 +305,7 @@ namespace GameServer
 			{
 				values["gameRoom"] = gameRoom;
 				values["currentMatchPlayer"] = left == null ? null : new JArray(left, right);
-				values["nextSyncDtm"] = Dtm(DateTime.UtcNow.AddSeconds((int)definition["finalElectionDecisionMakingSecs"]));
+				values["nextSyncDtm"] = Dtm(Server.UtcNow.AddSeconds((int)definition["finalElectionDecisionMakingSecs"]));
 			}
 
 			private static string Dtm(DateTime time)
@@ -342,7 +342,7 @@ namespace GameServer
 							phase = Phase.Deciding;
 							gameRoom["contestState"] = "IngameDecisionMaking";
 							int secs = (int)definition["finalElectionDecisionMakingSecs"];
-							client.Push("SContestStartDecisionMaking", new JObject { ["endDtm"] = Dtm(DateTime.UtcNow.AddSeconds(secs)) });
+							client.Push("SContestStartDecisionMaking", new JObject { ["endDtm"] = Dtm(Server.UtcNow.AddSeconds(secs)) });
 							timer = new Timer(_ => Decide(), null, secs * 1000, Timeout.Infinite);
 							break;
 					}

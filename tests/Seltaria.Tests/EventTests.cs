@@ -566,17 +566,20 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => helper.text == ST.Get(wait), 10), "not waiting for the result: " + helper.text);
 		}
 
-		// J45: one pick a day, ranked by the day's votes; the reward of its rank is given once
+		// J45: one pick a day, ranked by the day's votes; the reward of its rank is given once, when the day's vote has closed
 		[Fact]
 		public void EnqueteRanksThePickAndGivesItsRewardOnce()
 		{
 			Game.Enter();
+			Game.ClockAt(Def.enqueteDefinition.startClock + 1);
 			Assert.Equal(ErrorCode.None, Game.Refused(new Packet.EnqueteSelect(3)));
 			Assert.Equal((ErrorCode)100, Game.Refused(new Packet.EnqueteSelect(4)));
 			Dictionary<int, int> ranks = null;
 			new Packet.EnqueteResultGet().Send(r => ranks = r.rankMap);
 			Assert.True(Game.RunUntil(() => ranks != null, 10), "no result");
 			Assert.Equal(1, ranks[3]);
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.EnqueteRewardGet(RewardType.money)));
+			Game.ClockAt(Def.enqueteDefinition.endClock);
 			CReward reward = null;
 			new Packet.EnqueteRewardGet(RewardType.money).Send(r => reward = r.reward);
 			Assert.True(Game.RunUntil(() => reward != null, 10), "no reward");

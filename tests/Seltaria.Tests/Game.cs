@@ -29,6 +29,7 @@ namespace Seltaria.Tests
 			}
 			TcpServer.Disconnect();
 			EngineLoop.Reset();
+			GameServer.Server.ahead = TimeSpan.Zero;
 			string data = dataFolder ?? Path.Combine(Path.GetTempPath(), "SeltariaTests", Guid.NewGuid().ToString("N"));
 			Environment.SetEnvironmentVariable("SELTARIA_DATA", data);
 			EngineLoop.resourcesPath = Host.Program.ResourcesFor(httpPort);
@@ -139,6 +140,14 @@ namespace Seltaria.Tests
 			MonoSingleton<DisconnectionHandler>.instance.OnTcpConnectCallback = () => identified = true;
 			new Packet.TcpServerGet().Send();
 			Assert.True(RunUntil(() => identified, 10f), "CSelfIdentify not answered");
+		}
+
+		// the stand-in server's clock (the game's follows it at the next answer) moved on to the next hour:30 KST
+		public static void ClockAt(int hour)
+		{
+			DateTime kst = DateTime.UtcNow.Add(GameServer.Server.ahead).AddHours(9);
+			DateTime at = kst.Date.AddHours(hour).AddMinutes(30);
+			GameServer.Server.ahead += (at > kst ? at : at.AddDays(1)) - kst;
 		}
 
 		// the error code the stand-in server answers a packet with (None when it is accepted)
