@@ -803,7 +803,7 @@ namespace GameServer
 		// a DailyInitValue's count today (DailyInitValue.GetCurrentValue: none when last counted on an earlier day)
 		private int Counted(JToken counted)
 		{
-			return counted == null || Day(Time(counted["lastDtm"])) != Day(Server.UtcNow) ? 0 : (int)counted["value"];
+			return counted == null || !Today(counted["lastDtm"]) ? 0 : (int)counted["value"];
 		}
 
 		// the KST day of a UTC time, a day starting at the generalDefinition's dailyInitHour (Util.GetDayDiffBasedOnZeroKST)
@@ -822,7 +822,7 @@ namespace GameServer
 		private void FriendRouletteGet(JToken data)
 		{
 			var info = (JObject)(account["rouletteInfo"] ?? (account["rouletteInfo"] = new JObject { ["roulettes"] = new JObject() }));
-			if (info["lastGetDtm"] != null && Day(Time(info["lastGetDtm"])) == Day(Server.UtcNow))
+			if (Today(info["lastGetDtm"]))
 			{
 				throw new Refusal(Refusal.RewardNotExist, "roulettes got today");
 			}
@@ -1093,10 +1093,11 @@ namespace GameServer
 			FamilyBox(data["family"]);
 			JToken mine = memberMap[me];
 			memberMap.RemoveAll();
+			JArray others = Others();
 			foreach (JToken member in family["members"])
 			{
 				string id = (string)member["aId"];
-				JToken detail = id == me ? mine : server.TcpTemplate("SFamilyJoinMember", Member(new JObject(), id))["detailInfo"];
+				JToken detail = id == me ? mine : server.TcpTemplate("SFamilyJoinMember", Member(new JObject(), id, others))["detailInfo"];
 				detail["authType"] = member["authType"];
 				memberMap[id] = detail;
 			}
@@ -1128,7 +1129,7 @@ namespace GameServer
 						return;
 					}
 					members.Add(new JObject { ["aId"] = memberId, ["authType"] = FamilyAuths[0] });
-					Member(values, memberId);
+					Member(values, memberId, Others());
 					push = "SFamilyJoinMember";
 					break;
 				case "FamilyMemberAuthChange":
@@ -1150,10 +1151,11 @@ namespace GameServer
 			server.TcpPush(push, (JObject)server.TcpTemplate(push, values));
 		}
 
-		// the values naming a member of the family the player made: the other player of that id by name and level, else the id
-		private JObject Member(JObject values, string id)
+		// the values naming a member of the family the player made: the other player of that id (of others, data/players.json)
+		// by name and level, else the id
+		private JObject Member(JObject values, string id, JArray others)
 		{
-			JToken player = Others().FirstOrDefault(p => (string)p["id"] == id);
+			JToken player = others.FirstOrDefault(p => (string)p["id"] == id);
 			values["joinMemberId"] = id;
 			values["joinMemberName"] = (string)player?["name"] ?? id;
 			values["joinMemberLev"] = player == null ? 1 : Players.Lev(server.Definition("expDefinition"), (int)player["exp"]);

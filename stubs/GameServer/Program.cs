@@ -391,10 +391,11 @@ namespace GameServer
 			values["port"] = httpPort;
 			values["tcpPort"] = tcpPort;
 			values["host"] = "127.0.0.1";
-			values["now"] = Server.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
-			values["nowMs"] = new DateTimeOffset(Server.UtcNow).ToUnixTimeMilliseconds();
-			values["nowSecs"] = new DateTimeOffset(Server.UtcNow).ToUnixTimeSeconds();
-			values["today"] = Server.UtcNow.Date.ToString("yyyy-MM-ddTHH:mm:ssZ");
+			DateTime now = Server.UtcNow;
+			values["now"] = now.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+			values["nowMs"] = new DateTimeOffset(now).ToUnixTimeMilliseconds();
+			values["nowSecs"] = new DateTimeOffset(now).ToUnixTimeSeconds();
+			values["today"] = now.Date.ToString("yyyy-MM-ddTHH:mm:ssZ");
 			foreach (JProperty p in request.Properties())
 			{
 				values[p.Name] = p.Value;
