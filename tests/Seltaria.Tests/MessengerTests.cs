@@ -31,10 +31,11 @@ namespace Seltaria.Tests
 
 			UI.instance.statusBar.OnClickMessenger();
 			MessengerPanel messenger = Game.Appeared<MessengerPanel>();
-			int gets = Game.server.HttpReceived("/api/MessengerGetMsg");
 			messenger.InitChatRoom(friend);
 			MessengerTalkPanel talk = messenger._messengerTalk;
-			Assert.True(Game.RunUntil(() => Game.server.HttpReceived("/api/MessengerGetMsg") == gets + 1 && talk.gameObject.activeSelf, 10), "talk not opened");
+			// the talk listens for the friend's pushes once its MessengerGetMsg is answered
+			var listening = (System.Collections.IDictionary)typeof(MessengerManager).GetField("newMsgHandlers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			Assert.True(Game.RunUntil(() => listening.Contains(friend.id) && talk.gameObject.activeSelf, 10), "talk not opened");
 			return talk;
 		}
 
