@@ -181,7 +181,8 @@ namespace Seltaria.Tests
 			SimpleRewardGetPanel boxes = Game.Appeared<SimpleRewardGetPanel>();
 			Assert.Equal(Enumerable.Range(1, 3).Select(r => r >= rank), GameData.Account.contestInfo.isReceived);
 			int gem = GameData.Account.gem;
-			Assert.True(Game.RunUntil(() => { if (Game.Top<SimpleRewardGetPanel>() == boxes) boxes.OnClickBack(); return Game.Top<ContestMainPanel>() == main; }, 10), "boxes not closed");
+			boxes.OnClickBack();
+			Assert.True(Game.RunUntil(() => Game.Top<ContestMainPanel>() == main, 10), "boxes not closed");
 			main.OnClickBonusBagOpenConfirm();
 			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(GameData.Account.contestInfo.getBonusReward);

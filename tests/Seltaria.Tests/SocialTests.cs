@@ -110,7 +110,8 @@ namespace Seltaria.Tests
 			SimpleRewardGetPanel shot = Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(Game.RunUntil(() => GameData.Account.ptMoney == ptMoney + Def.pictorialDefinition.rewards["shot"].Single().GetPureAmount(), 10), "shot reward not applied");
 			GameObject offer = Game.Field<GameObject>(panel, "_dialogBonusBox");
-			Assert.True(Game.RunUntil(() => { if (Game.Top<SimpleRewardGetPanel>() == shot) shot.OnClickBack(); return offer.activeSelf; }, 10), "no bonus box offered");
+			shot.OnClickBack();
+			Assert.True(Game.RunUntil(() => offer.activeSelf, 10), "no bonus box offered");
 
 			panel.OnClickBonusBagOpenConfirm();
 			Game.Appeared<SimpleRewardGetPanel>();
