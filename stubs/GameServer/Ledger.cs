@@ -2186,7 +2186,7 @@ namespace GameServer
 			}
 			if ((int)energy["value"] >= (int)VipReward()["maxEnergy"])
 			{
-				energy["lastUpdate"] = Server.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture);
+				energy["lastUpdate"] = Now();
 			}
 			energy["value"] = (int)energy["value"] - cost;
 			account["energy"] = energy;
