@@ -24,6 +24,37 @@ namespace Seltaria.Tests
 			Game.Appeared<LevelupPkgPanel>();
 		}
 
+		// J09: once the first tutorial is done (its balloon tapped, then on the world tour), the notification card's tap
+		// starts the tutorial its notification names, whose balloon shows
+		[Fact]
+		public void NotificationCardsTapShowsItsTutorialBalloon()
+		{
+			MainMenuPanel menu = Game.MainMenu();
+			TutorialManager tutorial = TutorialManager.Instance;
+			var balloon = tutorial.transform.Find("Message").GetComponent<Text>();
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon");
+			tutorial.OnClickMessage();
+			Game.RunUntil(() => false, 3f);
+			menu.OnClickFashionShow();
+			SingleModePanel map = Game.Appeared<SingleModePanel>(20f);
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon on the world tour");
+			tutorial.OnClickMessage();
+			Assert.True(Game.RunUntil(() => tutorial.CurrentRunningTutorial == null, 10), "first tutorial not done");
+			map.OnClickBack();
+			// the attendance pops up by itself on the menu
+			Game.Appeared<AttendEventDialog>(20f).OnClickBack();
+			Assert.True(Game.RunUntil(() => Game.Top<MainMenuPanel>() == menu && menu.state == PanelState.Top, 10), "menu not back");
+
+			NotiManager card = menu.GetComponentInChildren<NotiManager>();
+			UnityEngine.CanvasGroup shown = Game.Field<UnityEngine.CanvasGroup>(card, "_group");
+			Assert.True(Game.RunUntil(() => shown.gameObject.activeSelf && shown.alpha == 1f, 10), "no card shown");
+			Assert.Equal("Login rewards", Game.Field<Text>(card, "_title").text);
+			card.OnClickNoti();
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon for the card");
+			Assert.Equal("LoginEventGuide", tutorial.CurrentRunningTutorial.Name);
+			Assert.Equal("Tap the login event for your reward.", balloon.text);
+		}
+
 		// SSyncInformation: the account's assets pushed by the server are taken and shown on the status bar
 		[Fact]
 		public void PushedAssetsShowOnTheStatusBar()

@@ -14,6 +14,7 @@ namespace PacketSequence
 				session.sessionId = loginData.sessionId;
 				session.isLoggedIn = true;
 				GameData.GameSettings.ApplyTermsIfForced();
+				NotiQueue.Instance.Init();
 
 				new Packet.FollowListGet().Send(followData => onSuccess.CallIfNotNull(loginData), onError);
 			}, onError);
