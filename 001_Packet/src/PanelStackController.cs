@@ -122,6 +122,11 @@ public class PanelStackController
 		yield return panelContext.Disappear();
 		if (result.isPopAtTop && result.peekedContext != null)
 		{
+			// the panel under a modal that closed; then its uncover starts its timer again
+			if (!panelContext.OpaqueFullscreen)
+			{
+				result.peekedContext.UncoverWithModal(panelContext);
+			}
 			yield return Uncover(result.peekedContext, panelContext.OpaqueFullscreen);
 		}
 		else

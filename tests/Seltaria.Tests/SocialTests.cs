@@ -60,14 +60,17 @@ namespace Seltaria.Tests
 		}
 
 		// J28: the other players appraise a photo the player takes: the history lists their appraisals of it by their names,
-		// whose rewards (the definition's of the grade each gave) are claimed once; a row's show opens its ranking
+		// whose rewards (the definition's of the grade each gave) are claimed once, then shown on the studio under it;
+		// a row's show opens its ranking
 		[Fact]
 		public void OthersAppraisalsOfMyPhotoAreListedAndRewardedOnce()
 		{
 			Game.Enter();
 			Game.LoadAssetBundles();
 			Shot(1);
-			UI.Appear<PictorialAppraisalHistoryPanel>();
+			UI.Appear<PictorialMainPanel>();
+			PictorialMainPanel studio = Game.Appeared<PictorialMainPanel>(20f);
+			studio.OnClickAppraisalHistory();
 			PictorialAppraisalHistoryPanel history = Game.Appeared<PictorialAppraisalHistoryPanel>();
 			var rows = Game.Field<ListItemSource>(history, "items");
 			Assert.True(Game.RunUntil(() => rows.Count == 4, 10), "appraisals not listed");
@@ -82,9 +85,12 @@ namespace Seltaria.Tests
 			Game.Top<PictorialAppraisalRankPanel>().OnClickBack();
 
 			history.OnClickGetRewardAll();
-			Game.Appeared<SimpleRewardGetPanel>();
+			SimpleRewardGetPanel rewards = Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(Game.RunUntil(() => GameData.Account.ptMoney == ptMoney + due, 10), "rewards not applied");
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.PictorialAppraisedRewardGet(appraisals.Select(a => a.appraisal.id).ToList())));
+			rewards.OnClickBack();
+			Game.Appeared<PictorialAppraisalHistoryPanel>().OnClickBack();
+			Assert.True(Game.RunUntil(() => Game.Field<Text>(studio, "_pictorialMoney").text == ST.GetDigitGroupingNumber(ptMoney + due), 10), "studio's ptMoney not shown");
 		}
 
 		// a photo taken in that slot
