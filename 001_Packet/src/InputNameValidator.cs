@@ -1,15 +1,10 @@
 public static class InputNameValidator
 {
-	// letters (Latin, Hangul, Kana, CJK) and digits only
+	// the characters ngWordDefinition lets a name hold only
 	public static bool IsAllowedString(string text)
 	{
 		if (string.IsNullOrEmpty(text))
 			return false;
-		foreach (char c in text)
-		{
-			if (!char.IsLetterOrDigit(c))
-				return false;
-		}
-		return true;
+		return !Def.ngWordDefinition.HasUnnameableCharacter(text);
 	}
 }

@@ -60,10 +60,15 @@ namespace Seltaria.Tests
 				story.OnClickNext();
 				return nameInput.activeSelf;
 			});
-			Game.Field<InputField>(story, "_inputAccountName").text = "Player";
+			// J06: a name of characters ngWordDefinition does not allow is refused; its "_" is allowed
+			Game.Field<InputField>(story, "_inputAccountName").text = "Bad Name!";
+			story.OnClickAccountNameSet();
+			Game.Appeared<MessageBoxPanel>().OnClickButton0();
+			Until(() => Game.Top<StartStoryPanel>() == story);
+			Game.Field<InputField>(story, "_inputAccountName").text = "Player_Two";
 			story.OnClickAccountNameSet();
 			Until(() => Game.Top<CharacterSelectPanel>() != null);
-			Assert.Equal("Player", GameData.Account.name);
+			Assert.Equal("Player_Two", GameData.Account.name);
 
 			Game.Top<CharacterSelectPanel>().OnClickCharacterCreate(0);
 			Until(() => Game.Top<CharacterCreatePanel>() != null);
