@@ -28,7 +28,7 @@ public class LocalNotificationManager : Singleton<LocalNotificationManager> {
         // cancel selected notification
         var idList = new List<int>();
         foreach (var ele in invalidList) {
-            var notificationId = ele.title.GetHashCode();
+            var notificationId = CRC32.Calc(ele.title);
             idList.Add(notificationId);
         }
 
@@ -41,7 +41,7 @@ public class LocalNotificationManager : Singleton<LocalNotificationManager> {
         }
 
         foreach (var ele in invalidList) {
-            var notificationId = ele.title.GetHashCode();
+            var notificationId = CRC32.Calc(ele.title);
             var notifyDelayMinutes = ele.min;
 
             if (!Seltaria.SeltariaSDK.Instance.AllowedNightPush) {
@@ -67,7 +67,7 @@ public class LocalNotificationManager : Singleton<LocalNotificationManager> {
         var idList = new List<int>();
 
         foreach (var ele in Def.generalDefinition.startEventPush) {
-            var notificationId = ele.title.GetHashCode();
+            var notificationId = CRC32.Calc(ele.title);
             
             PlayerPrefs.DeleteKey(ele.title);
             idList.Add(notificationId);

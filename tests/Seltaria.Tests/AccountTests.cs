@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -298,7 +299,8 @@ namespace Seltaria.Tests
 		}
 
 		// J50: entering with a character schedules the start-event notification while push is on (as the terms' agree-all
-		// sets it); with push switched off in the settings it is not set again
+		// sets it), in place of the one an earlier run set (its id the same in every run); with push switched off in the
+		// settings it is not set again
 		[Fact]
 		public void StartEventNotification_SetOnEnter_NotWhenPushOff()
 		{
@@ -310,12 +312,14 @@ namespace Seltaria.Tests
 				Until(() => selected);
 			};
 			GameData.GameSettings.AlarmEnable = true;
+			// the device keeps the one an earlier run of the app set, under the id that run gave it
+			File.WriteAllText(AndroidNativeProvider.NotificationsPath, "{\"760796425\":{\"id\":760796425,\"title\":\"Seltaria\",\"msg\":\"\",\"at\":\"2026-12-11T23:46:07Z\"}}");
 			select();
 			CGeneralDefinition.StartEventPushPrototype push = Def.generalDefinition.startEventPush.Single();
 			int at = PlayerPrefs.GetInt(push.title, 0);
 			Assert.True(Math.Abs(at - Util.GetCurrentUtcTimestamp() - push.min * 60) < 60 || Math.Abs(at - Util.GetCurrentUtcTimestamp() - (push.min + 720) * 60) < 60, at.ToString());
-			// the device keeps it scheduled
-			Assert.Equal(string.Format(ST.Get(push.text), GameData.Account.name), AndroidNativeProvider.LoadNotifications()[push.title.GetHashCode()].msg);
+			// the device keeps it scheduled, in place of the earlier run's
+			Assert.Equal(string.Format(ST.Get(push.text), GameData.Account.name), AndroidNativeProvider.LoadNotifications().Values.Single().msg);
 
 			GameData.GameSettings.AlarmEnable = false;
 			PlayerPrefs.DeleteKey(push.title);
