@@ -290,7 +290,7 @@ namespace GameServer
 		private void RouletteRewardGet(JObject request, JToken data)
 		{
 			string messageId = (string)request["messengerRewardId"];
-			JToken held = messageId == null ? null : state["messengerRewards"][messageId];
+			JToken held = messageId == null || Claimed(messageId) ? null : state["messengerRewards"][messageId];
 			string rId = messageId == null ? (string)request["rIdForSendReward"] : (string)held?["param"]?[0];
 			var rewards = server.Definition("rouletteDefinition")["roulettes"][rId ?? ""]?["rewards"] as JArray;
 			if (rewards == null || rewards.Count == 0)
@@ -867,7 +867,7 @@ namespace GameServer
 			string id = (string)request["messengerRewardId"];
 			var given = (JObject)state["messengerRewards"];
 			JToken reward = given[id] ?? server.Gift((int?)request["seltariaId"] ?? 0);
-			if (reward == null || ((JArray)state["claimed"]).Any(c => (string)c == id))
+			if (reward == null || Claimed(id))
 			{
 				throw new Refusal(Refusal.RewardNotExist, "no reward " + id);
 			}
@@ -875,6 +875,12 @@ namespace GameServer
 			given.Remove(id);
 			Give(new JArray(reward));
 			data["reward"] = reward.DeepClone();
+		}
+
+		// a message's reward claimed already
+		private bool Claimed(string id)
+		{
+			return ((JArray)state["claimed"]).Any(c => (string)c == id);
 		}
 
 		// rewards of the messages a reply delivers, kept to be claimed

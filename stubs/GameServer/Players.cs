@@ -12,10 +12,12 @@ namespace GameServer
 {
 	public static class Players
 	{
-		// what an account was handed once (a player's messages, a family member's boast): "accountId|kind|playerId"
+		// what an account was handed once a run (a family member's boast: the game's family chat lasts a run):
+		// "accountId|boast|playerId"
 		private static readonly HashSet<string> delivered = new HashSet<string>();
 
-		// the values a friend, messenger or family template names ($players, $player, $playerMsgs, $boasts), from the players and the request
+		// the values a friend, messenger or family template names ($players, $player, $playerMsgs, $boasts, $followings, $blocked),
+		// from the players, the request and the kept state
 		public static void AddValues(string file, string packetName, JObject request, IDictionary<string, JToken> values)
 		{
 			JArray players = All(file);
@@ -32,14 +34,27 @@ namespace GameServer
 				case "FriendFollowing":
 					values["player"] = FriendById(players, (string)request["friendAccountId"]);
 					break;
+				case "FollowListGet":
+					values["followings"] = Friends(players, values["followings"]);
+					break;
+				case "MessengerBlockListGet":
+					values["blocked"] = Friends(players, values["blocked"]);
+					break;
 				case "FriendInfoGet":
 					// the player's own account is known too, by the player's name
 					players.Add(new JObject { ["id"] = accountId, ["name"] = values["accountName"], ["exp"] = (values["account"] as JObject)?["exp"], ["statusMsg"] = "" });
 					values["players"] = new JArray(((request["friendAccountIds"] as JArray) ?? new JArray()).Select(id => FriendById(players, (string)id)));
 					break;
 				case "MessengerGetMsg":
+					// a player's messages are delivered once for good (the game keeps its talks)
 					JToken sender = players.FirstOrDefault(p => (string)p["id"] == (string)request["friendId"]);
-					values["playerMsgs"] = sender != null && delivered.Add(accountId + "|msgs|" + sender["id"]) ? sender["msgs"] : new JArray();
+					var given = (JArray)values["delivered"];
+					bool first = sender != null && !given.Any(id => (string)id == (string)sender["id"]);
+					if (first)
+					{
+						given.Add(sender["id"]);
+					}
+					values["playerMsgs"] = first ? sender["msgs"] : new JArray();
 					break;
 				case "FamilyRecommandListGet":
 					int maxMembers = (int)JObject.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(file), "definitions", "familyDefinition.json")))["maxMemberCnt"];
@@ -105,6 +120,12 @@ namespace GameServer
 		private static JObject Friend(JToken player)
 		{
 			return new JObject { ["id"] = player["id"], ["name"] = player["name"], ["exp"] = player["exp"], ["statusMsg"] = player["statusMsg"] };
+		}
+
+		// the kept players ([{id}]) as the game's CFriend
+		private static JArray Friends(JArray players, JToken kept)
+		{
+			return new JArray(kept.Select(f => FriendById(players, (string)f["id"])));
 		}
 
 		// the player of that id, or one known by the id only

@@ -83,7 +83,9 @@ namespace GameServer
 				["singleClearCounts"] = new JObject(),  // characterId -> {stagePK: clears}
 				["singleResetCounts"] = new JObject(),  // characterId -> {stagePK: clear-count resets}
 				["msgs"] = new JObject(),       // sender -> [CMessengerTalkElem] pushed to the player, until MessengerGetMsg reads them
-				["blocked"] = new JArray(),     // [CFriend] the player blocked in the messenger
+				["blocked"] = new JArray(),     // [{id}] the players the player blocked in the messenger
+				["followings"] = new JArray(),  // [{id}] the players the player follows
+				["delivered"] = new JArray(),   // ids of the other players whose messages (data/players.json) were delivered
 				["account"] = null,             // the CAccount the first Login gave, with its assets as the packets moved them
 				["families"] = new JObject(),   // familyId -> CFamily the player made
 				["auditions"] = new JObject(),  // adId -> {characterId or rival id: {score, costumes}}
@@ -140,6 +142,10 @@ namespace GameServer
 				http.Stop();
 			}
 			http.Close();
+			// a packet being answered is kept before the server is gone
+			lock (stateLock)
+			{
+			}
 		}
 
 		public void Dispose()
@@ -506,7 +512,7 @@ namespace GameServer
 					data["material"] = sold.DeepClone();
 				}
 			}
-			// the messages pushed from a sender are read once; a blocked user is listed until unblocked
+			// the messages pushed from a sender are read once; a blocked user is listed until unblocked, a followed one until unfollowed
 			if (packetName == "MessengerGetMsg" && state["msgs"][(string)request["friendId"]] is JArray unread)
 			{
 				data["msgs"] = unread;
@@ -522,7 +528,15 @@ namespace GameServer
 			}
 			if (packetName == "MessengerUnblockUser")
 			{
-				((JArray)state["blocked"]).Where(f => (string)f["id"] == (string)request["accountId"]).ToList().ForEach(f => f.Remove());
+				Unlist("blocked", (string)request["accountId"]);
+			}
+			if (packetName == "FriendFollowing")
+			{
+				((JArray)state["followings"]).Add(new JObject { ["id"] = request["friendAccountId"] });
+			}
+			if (packetName == "FriendUnfollowing")
+			{
+				Unlist("followings", (string)request["friendAccountId"]);
 			}
 			if (packetName == "DressChange" && request["costumes"] != null)
 			{
@@ -565,6 +579,12 @@ namespace GameServer
 					bag.Add(reward["item"] is JObject item ? item.DeepClone() : new JObject { ["id"] = NewId(), ["characterId"] = characterId, [key] = param[0], ["cnt"] = param.Count > 1 ? (int)param[1] : 1 });
 				}
 			}
+		}
+
+		// the player of that id off a kept list of players ([{id}])
+		private void Unlist(string list, string id)
+		{
+			((JArray)state[list]).Where(f => (string)f["id"] == id).ToList().ForEach(f => f.Remove());
 		}
 
 		// Fills "$name" (or "${name}") marks: a string that is only a mark becomes the value itself (any JSON), a mark inside text its text.

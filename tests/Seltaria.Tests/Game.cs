@@ -39,6 +39,15 @@ namespace Seltaria.Tests
 			typeof(Seltaria.SeltariaSDK).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		}
 
+		// the stand-in server stopped and started again on its ports, its state kept in that file between runs (as the host
+		// keeps gameserver.json); the game logs in again to go on
+		public static void RestartServer(string stateFile)
+		{
+			int tcpPort = server.tcpPort;
+			server.Dispose();
+			server = GameServer.Server.Start(httpPort, tcpPort, null, stateFile);
+		}
+
 		// a new run of the app holds no asset bundle in memory (ABManager's statics as at start; the disk cache is read again)
 		static void ForgetAssetBundles()
 		{

@@ -56,21 +56,22 @@ namespace Seltaria.Tests
 		}
 
 		// J29: from the status bar's messenger button a talk with a friend is opened; the player's message is sent,
-		// the friend's pushed message is shown, its reward taken, and the friend blocked then unblocked from the settings
+		// the friend's pushed message is shown, its reward taken, and the friend blocked (listed by the kept player's name and
+		// exp) then unblocked from the settings
 		[Fact]
 		public void TalkWithAFriendSendsReceivesRewardsAndBlocks()
 		{
-			var friend = new CFriend { id = "local:" + Guid.NewGuid().ToString("N"), name = "Bo" };
+			var friend = new CFriend { id = "seltaria:100002", name = "Mina" };
 			MessengerTalkPanel talk = OpenTalk(friend);
 			MessengerPanel messenger = Game.Top<MessengerPanel>();
 			var talks = Game.Field<ListItemSource>(talk, "_talkingList");
 
 			int sent = Game.server.HttpReceived("/api/MessengerSendMsg");
-			Game.Field<SolnetiaInputField>(talk, "_solnetiaInput").text = " Hello Bo ";
+			Game.Field<SolnetiaInputField>(talk, "_solnetiaInput").text = " Hello Mina ";
 			talk.OnSubmitTalk();
 			Assert.True(Game.RunUntil(() => Game.server.HttpReceived("/api/MessengerSendMsg") == sent + 1, 10), "message not sent");
 			var mine = (CMessengerTalkElem)talks[talks.Count - 1];
-			Assert.Equal("Hello Bo", mine.msg);
+			Assert.Equal("Hello Mina", mine.msg);
 			Assert.True(mine.IsMe());
 
 			var gift = PushReward(friend, talks, "A gift for you", new JObject { ["type"] = "money", ["param"] = new JArray(250) });
@@ -95,7 +96,8 @@ namespace Seltaria.Tests
 			UI.Appear<SettingsDialog>();
 			Game.Appeared<SettingsDialog>().OnClickViewBlockList();
 			var blocked = Game.Field<ListItemSource>(Game.Appeared<BlockMsgListDialog>(), "items");
-			Assert.Equal(friend.id, ((BlockMsgUserListItemContext.DataPrototype)blocked[blocked.Count - 1]).friend.id);
+			CFriend row = ((BlockMsgUserListItemContext.DataPrototype)blocked[blocked.Count - 1]).friend;
+			Assert.Equal(new object[] { friend.id, "Mina", 200 }, new object[] { row.id, row.name, row.exp });
 			int count = blocked.Count;
 			Shown<BlockMsgUserListItemContext>(blocked, count - 1).OnClickUnblock();
 			Assert.True(Game.RunUntil(() => blocked.Count == count - 1, 10), "not unblocked");
@@ -104,7 +106,8 @@ namespace Seltaria.Tests
 		}
 
 		// J30: the players the server keeps are recommended, and the friend search typed as the host types it finds one by part of
-		// her name; her talk brings her message with a gift, she is followed by her name and removed from the game-friend tab
+		// her name; her talk brings her message with a gift, she is followed by her name and removed from the game-friend tab,
+		// each kept for the next log-in
 		[Fact]
 		public void SearchFindsAKeptPlayerWhoseTalkBringsAGift()
 		{
@@ -131,12 +134,16 @@ namespace Seltaria.Tests
 			Assert.True(((CMessengerTalkElem)talks[talks.Count - 1]).IsRewardReceivable());
 			talk.OnClickAddFriend();
 			Assert.True(Game.RunUntil(() => GameData.Followings.Any(f => f.id == rose.id && f.name == "Rose"), 10), "not followed");
+			Game.LogInAgain();
+			Assert.Contains(GameData.Followings, f => f.id == rose.id && f.name == "Rose");
 
 			talk.OnClickBackInner();
 			tab.OnClickTab(1);
 			Assert.True(Game.RunUntil(() => messenger.GetComponentInChildren<MessengerFriendListItemContext>() != null, 10), "no game friend row");
 			messenger.GetComponentInChildren<MessengerFriendListItemContext>().OnClickRemove();
 			Assert.True(Game.RunUntil(() => !GameData.Followings.Any(f => f.id == rose.id), 10), "not removed");
+			Game.LogInAgain();
+			Assert.DoesNotContain(GameData.Followings, f => f.id == rose.id);
 		}
 
 		// J29: the friends asked of the server by id (as the Kakao friends and the talks ask them) answer with their names when
@@ -151,14 +158,18 @@ namespace Seltaria.Tests
 			Assert.Equal(new[] { "Mina", GameData.Account.name }, friends.Select(f => f.name));
 		}
 
-		// J33: a friend's roulette is rolled from the talk; the roulette marks the slot won, shows the reward and gives it
+		// J29, J33: a kept player's roulette is rolled from her talk; the roulette marks the slot won, shows the reward and gives
+		// it, once: with the server started again, her message is not delivered again and its roulette is refused
 		[Fact]
 		public void FriendsRouletteIsRolledAndShowsTheRewardWon()
 		{
-			var friend = new CFriend { id = "local:" + Guid.NewGuid().ToString("N"), name = "Bo" };
+			string kept = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "SeltariaTests", Guid.NewGuid().ToString("N") + ".json");
+			Game.RestartServer(kept);
+			var friend = new CFriend { id = "local:lily", name = "Lily" };
 			MessengerTalkPanel talk = OpenTalk(friend);
 			var talks = Game.Field<ListItemSource>(talk, "_talkingList");
-			var roulette = PushReward(friend, talks, "Spin it", new JObject { ["type"] = "roulette", ["param"] = new JArray("bronze") });
+			Assert.True(Game.RunUntil(() => talks.Count > 0 && ((CMessengerTalkElem)talks[talks.Count - 1]).rewardInfo != null, 10), "no roulette in her talk");
+			var roulette = (CMessengerTalkElem)talks[talks.Count - 1];
 
 			int money = GameData.Account.money;
 			Shown<MessengerTalkListItemContext>(talks, talks.Count - 1)._rewardReceiveBtn.onClick.Invoke();
@@ -167,6 +178,14 @@ namespace Seltaria.Tests
 			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(roulette.rewardInfo.isReceived);
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
+
+			Game.RestartServer(kept);
+			Game.LogInAgain();
+			System.Collections.Generic.List<CMessengerTalkElem> again = null;
+			new Packet.MessengerGetMsg(friend.id).Send(r => again = r.msgs);
+			Assert.True(Game.RunUntil(() => again != null, 10), "talk not answered");
+			Assert.Empty(again);
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.RouletteRewardGet(roulette.rewardInfo.GetIdForReceiveReward(), null, false)));
 		}
 
 		// J51: the gifts waiting in the SDK, got as the login screen gets them, are shown in the admin's talk with their rewards;
