@@ -120,6 +120,12 @@ namespace GameServer
 				case "KakaoShareRewardGet":
 					KakaoShareRewardGet(request, data);
 					break;
+				case "KakaoInviteReport":
+					data["kakaoSendQuota"] = KakaoSend("invite", (string)request["kakaoId"]);
+					break;
+				case "KakaoInviteRewardGet":
+					KakaoInviteRewardGet(request, data);
+					break;
 				case "FriendRouletteGet":
 					FriendRouletteGet(data);
 					break;
@@ -760,16 +766,33 @@ namespace GameServer
 			}
 		}
 
-		// a share counted in the generalDefinition's daily quota of its kind and its wait for the same friend; the
-		// rewardDefinition's share reward of the day while its dayLimit is not reached
+		// a share counted in the Kakao quota of its kind; the rewardDefinition's share reward of the day while its dayLimit is
+		// not reached
 		private void KakaoShareRewardGet(JObject request, JToken data)
 		{
-			string kind = ((string)request["type"]).ToLowerInvariant();
+			JObject quota = KakaoSend(((string)request["type"]).ToLowerInvariant(), (string)request["kakaoId"]);
+			var shares = (JArray)server.Definition("rewardDefinition")["rewardByKakaoShare"];
+			JToken share = shares[Server.UtcNow.DayOfYear % shares.Count];
+			data["reward"] = null;
+			if (Counted(account["kakaoShareCntInfo"]) < (int)share["dayLimit"])
+			{
+				account["kakaoShareCntInfo"] = Daily(account["kakaoShareCntInfo"]);
+				data["reward"] = share["reward"];
+				Give(new JArray(share["reward"]));
+			}
+			data["kakaoShareCntInfo"] = account["kakaoShareCntInfo"]?.DeepClone();
+			data["kakaoSendQuota"] = quota;
+		}
+
+		// a Kakao message to a friend counted in the generalDefinition's daily quota of its kind (invite, msg, group) and its
+		// wait for the same friend; the kept quota as it then is
+		private JObject KakaoSend(string kind, string friend)
+		{
 			JToken limits = server.Definition("generalDefinition")["kakaoMsgQuota"];
 			string name = char.ToUpperInvariant(kind[0]) + kind.Substring(1);
 			var quota = (JObject)state["kakaoSendQuota"];
 			var info = (JObject)(quota[kind + "Info"] as JObject ?? (quota[kind + "Info"] = new JObject { ["sendMap"] = new JObject() }));
-			string friend = (string)request["kakaoId"] ?? "";
+			friend = friend ?? "";
 			JToken last = info["sendMap"][friend];
 			if (Counted(info["cnt"]) >= (int)limits["daily" + name + "Quota"])
 			{
@@ -781,17 +804,25 @@ namespace GameServer
 			}
 			info["sendMap"][friend] = Now();
 			info["cnt"] = Daily(info["cnt"]);
-			var shares = (JArray)server.Definition("rewardDefinition")["rewardByKakaoShare"];
-			JToken share = shares[Server.UtcNow.DayOfYear % shares.Count];
-			data["reward"] = null;
-			if (Counted(account["kakaoShareCntInfo"]) < (int)share["dayLimit"])
+			return (JObject)quota.DeepClone();
+		}
+
+		// the rewardDefinition's invite reward of the index, once, when as many friends were invited as it asks
+		// (CAccount.CanGetRecvKakaoInviteReward); the claim kept in the account's kakaoInviteRewardInfo
+		private void KakaoInviteRewardGet(JObject request, JToken data)
+		{
+			int index = (int)request["index"];
+			var rewards = (JArray)server.Definition("rewardDefinition")["rewardByKakaoInvite"];
+			var info = (JObject)(account["kakaoInviteRewardInfo"] as JObject ?? (account["kakaoInviteRewardInfo"] = new JObject { ["recvIdx"] = new JObject() }));
+			int invited = (state["kakaoSendQuota"]["inviteInfo"]?["sendMap"] as JObject)?.Count ?? 0;
+			if (index < 0 || index >= rewards.Count || info["recvIdx"][index.ToString()] != null || invited < (int)rewards[index]["inviteCnt"])
 			{
-				account["kakaoShareCntInfo"] = Daily(account["kakaoShareCntInfo"]);
-				data["reward"] = share["reward"];
-				Give(new JArray(share["reward"]));
+				throw new Refusal(Refusal.RewardNotExist, "no invite reward " + index);
 			}
-			data["kakaoShareCntInfo"] = account["kakaoShareCntInfo"]?.DeepClone();
-			data["kakaoSendQuota"] = quota.DeepClone();
+			info["recvIdx"][index.ToString()] = true;
+			Give(new JArray(rewards[index]["reward"]));
+			data["kakaoInviteRewardInfo"] = info.DeepClone();
+			data["reward"] = rewards[index]["reward"].DeepClone();
 		}
 
 		// a DailyInitValue one more than counted today

@@ -151,6 +151,29 @@ namespace Seltaria.Tests
 			Assert.NotEqual(ErrorCode.None, Game.Refused(new Packet.KakaoShareRewardGet(CKakaoSendQuota.KakaoMsgType.Msg, SNSShareDialog.ShareReason.Pictorial, "88000002")));
 		}
 
+		// J31: a friend invited counts toward the invite rewards, the first given once; kept: the next log-in has the invite and
+		// the claim, so the same friend again and the reward again are refused
+		[Fact]
+		public void KakaoInviteIsCountedAndItsRewardGivenOnce()
+		{
+			Game.Enter();
+			bool invited = false;
+			new Packet.KakaoInviteReport("88000004").Send(r => invited = true);
+			Assert.True(Game.RunUntil(() => invited, 10), "not invited");
+			Assert.True(GameData.Account.CanGetRecvKakaoInviteReward(0));
+			int money = GameData.Account.money;
+			Packet.KakaoInviteRewardGet.ReceiveData got = null;
+			new Packet.KakaoInviteRewardGet(0).Send(r => got = r);
+			Assert.True(Game.RunUntil(() => got != null, 10), "no invite reward");
+
+			Game.LogInAgain();
+			Assert.Equal(1, GameData.KakaoSendQuota.GetKakaoInviteCnt());
+			Assert.True(GameData.Account.IsAlreadyRecvedKakaoInviteReward(0));
+			Assert.Equal(money + Def.rewardDefinition.rewardByKakaoInvite[0].reward.GetAmount(), GameData.Account.money);
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.KakaoInviteRewardGet(0)));
+			Assert.NotEqual(ErrorCode.None, Game.Refused(new Packet.KakaoInviteReport("88000004")));
+		}
+
 		// J32: sharing from the bag takes its picture with the UI root's click effects hidden, shows them again and offers the picture
 		[Fact]
 		public void BagShareTakesThePictureAndOffersIt()
