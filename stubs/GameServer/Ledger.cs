@@ -14,8 +14,8 @@ namespace GameServer
 		private readonly Server server;
 		private readonly JObject state;
 		private readonly Random random = new Random();
-		// the player's boasts the family chat delivered this run
-		private readonly HashSet<string> deliveredBoasts = new HashSet<string>();
+		// the player's boasts and messages the family chat delivered this run
+		private readonly HashSet<string> deliveredChat = new HashSet<string>();
 		// the family ranks, low to high (CFamily.FamilyAuthType)
 		private static readonly string[] FamilyAuths = { "member", "elder", "represent" };
 
@@ -279,8 +279,11 @@ namespace GameServer
 				case "FamilySendCelebrate":
 					FamilySendCelebrate(request, data);
 					break;
+				case "FamilySendMsg":
+					FamilySendMsg(request);
+					break;
 				case "FamilyGetMsg":
-					FamilyBoasts(request, data);
+					FamilyChat(request, data);
 					break;
 				case "FamilyBoxRewardGet":
 					FamilyBoxRewardGet(data);
@@ -1640,17 +1643,34 @@ namespace GameServer
 			data["reward"] = reward.DeepClone();
 		}
 
-		// the player's kept boasts join the family chat's new messages, once a run (as the other players' do)
-		private void FamilyBoasts(JObject request, JToken data)
+		// the player's kept boasts and messages join the family chat's new messages, once a run (as the other players' do)
+		private void FamilyChat(JObject request, JToken data)
 		{
 			string familyId = (string)request["familyId"];
 			foreach (JProperty boast in (Kept("familyBoasts")[familyId ?? ""] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
 			{
-				if (deliveredBoasts.Add(familyId + "|" + boast.Name + "|" + boast.Value["dtm"]))
+				if (deliveredChat.Add(familyId + "|" + boast.Name + "|" + boast.Value["dtm"]))
 				{
 					((JArray)data["newMsgList"]).Add(new JObject { ["type"] = "Boast", ["msg"] = boast.Value["msg"], ["sender"] = state["accountId"], ["time"] = boast.Value["time"] }.ToString(Newtonsoft.Json.Formatting.None));
 				}
 			}
+			var msgs = (JArray)(Kept("familyMsgs")[familyId ?? ""] ?? new JArray());
+			for (int i = 0; i < msgs.Count; i++)
+			{
+				if (deliveredChat.Add(familyId + "|msg|" + i))
+				{
+					((JArray)data["newMsgList"]).Add(msgs[i].ToString(Newtonsoft.Json.Formatting.None));
+				}
+			}
+		}
+
+		// the player's message kept for the family's chat; the game shows it in this run's chat already
+		private void FamilySendMsg(JObject request)
+		{
+			string familyId = (string)request["familyId"];
+			var msgs = (JArray)(Kept("familyMsgs")[familyId] ?? (Kept("familyMsgs")[familyId] = new JArray()));
+			deliveredChat.Add(familyId + "|msg|" + msgs.Count);
+			msgs.Add(new JObject { ["type"] = "Normal", ["msg"] = request["msg"], ["sender"] = state["accountId"], ["time"] = new DateTimeOffset(Server.UtcNow).ToUnixTimeMilliseconds() });
 		}
 
 		// the familyDefinition's celebrateReward of the boast's type, once for each member's boast of a day (not the player's own)

@@ -96,6 +96,7 @@ namespace GameServer
 				["kakaoSendQuota"] = new JObject(), // CKakaoSendQuota
 				["messengerRewards"] = new JObject(),  // reward id -> CReward of a message delivered, until claimed
 				["claimed"] = new JArray(),     // reward ids claimed
+				["familyMsgs"] = new JObject(), // familyId -> [CFamilyTalkElement] the player sent to the family's chat
 				["events"] = new JObject(),     // eventId -> SEventInfo
 				["missions"] = new JObject(),   // missionKey -> {val, rewardCnt, startDtm (daily), lastRecvDtm}
 				["research"] = new JObject(),   // researchId -> [answer] the player sent

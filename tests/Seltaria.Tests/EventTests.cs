@@ -79,11 +79,14 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => refused == ErrorCode.RewardNotExist, 10), "claimed twice");
 		}
 
-		// J34, J35: the recommended family is joined from its detail panel, where a member's boast comes in the chat, and left again (the account's fId follows);
-		// a search by region finds families; a family is created from the create tab at its price
+		// J34, J35: the recommended family is joined from its detail panel, where a member's boast comes in the chat and the player's
+		// message is kept over a restart of the server, and left again (the account's fId follows); a search by region finds
+		// families; a family is created from the create tab at its price
 		[Fact]
 		public void FamilyIsJoinedLeftSearchedAndCreated()
 		{
+			string kept = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "SeltariaTests", Guid.NewGuid().ToString("N") + ".json");
+			Game.RestartServer(kept);
 			Game.Enter();
 			Game.LoadAssetBundles();
 			int recommended = Game.server.HttpReceived("/api/FamilyRecommandListGet");
@@ -114,6 +117,15 @@ namespace Seltaria.Tests
 			Transform walker = celebrate._avatarContext.GetAvatar(0).transform;
 			Assert.True(Game.RunUntil(() => walker.localPosition.z < -6f, 5) && Game.RunUntil(() => walker.localPosition.z > -1f, 10), "the ceremony's walk not played");
 			celebrate.OnClickBack();
+			Game.Field<SolnetiaInputField>(panel, "_inputChat").text = "Hello family";
+			panel.OnClickSendChat();
+			Assert.True(Game.RunUntil(() => FamilyManager.GetLastChatElem().msg == "Hello family", 10), "message not sent");
+			Game.RestartServer(kept);
+			Game.LogInAgain();
+			List<string> got = null;
+			new Packet.FamilyGetMsg("fam-open").Send(r => got = r.newMsgList);
+			Assert.True(Game.RunUntil(() => got != null, 10), "no chat got");
+			Assert.Contains(got, m => JsonMapper.Deserialize<CFamilyTalkElement>(m).msg == "Hello family");
 
 			panel.OnClickLeave();
 			Confirm();
