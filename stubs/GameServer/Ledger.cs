@@ -14,8 +14,8 @@ namespace GameServer
 		private readonly Server server;
 		private readonly JObject state;
 		private readonly Random random = new Random();
-		// the player's boasts the family chat delivered this run
-		private readonly HashSet<string> deliveredBoasts = new HashSet<string>();
+		// the player's boasts and messages the family chat delivered this run
+		private readonly HashSet<string> deliveredChat = new HashSet<string>();
 		// the family ranks, low to high (CFamily.FamilyAuthType)
 		private static readonly string[] FamilyAuths = { "member", "elder", "represent" };
 
@@ -119,6 +119,12 @@ namespace GameServer
 					break;
 				case "KakaoShareRewardGet":
 					KakaoShareRewardGet(request, data);
+					break;
+				case "KakaoInviteReport":
+					data["kakaoSendQuota"] = KakaoSend("invite", (string)request["kakaoId"]);
+					break;
+				case "KakaoInviteRewardGet":
+					KakaoInviteRewardGet(request, data);
 					break;
 				case "FriendRouletteGet":
 					FriendRouletteGet(data);
@@ -273,8 +279,11 @@ namespace GameServer
 				case "FamilySendCelebrate":
 					FamilySendCelebrate(request, data);
 					break;
+				case "FamilySendMsg":
+					FamilySendMsg(request);
+					break;
 				case "FamilyGetMsg":
-					FamilyBoasts(request, data);
+					FamilyChat(request, data);
 					break;
 				case "FamilyBoxRewardGet":
 					FamilyBoxRewardGet(data);
@@ -290,7 +299,7 @@ namespace GameServer
 		private void RouletteRewardGet(JObject request, JToken data)
 		{
 			string messageId = (string)request["messengerRewardId"];
-			JToken held = messageId == null ? null : state["messengerRewards"][messageId];
+			JToken held = messageId == null || Claimed(messageId) ? null : state["messengerRewards"][messageId];
 			string rId = messageId == null ? (string)request["rIdForSendReward"] : (string)held?["param"]?[0];
 			var rewards = server.Definition("rouletteDefinition")["roulettes"][rId ?? ""]?["rewards"] as JArray;
 			if (rewards == null || rewards.Count == 0)
@@ -760,16 +769,33 @@ namespace GameServer
 			}
 		}
 
-		// a share counted in the generalDefinition's daily quota of its kind and its wait for the same friend; the
-		// rewardDefinition's share reward of the day while its dayLimit is not reached
+		// a share counted in the Kakao quota of its kind; the rewardDefinition's share reward of the day while its dayLimit is
+		// not reached
 		private void KakaoShareRewardGet(JObject request, JToken data)
 		{
-			string kind = ((string)request["type"]).ToLowerInvariant();
+			JObject quota = KakaoSend(((string)request["type"]).ToLowerInvariant(), (string)request["kakaoId"]);
+			var shares = (JArray)server.Definition("rewardDefinition")["rewardByKakaoShare"];
+			JToken share = shares[Server.UtcNow.DayOfYear % shares.Count];
+			data["reward"] = null;
+			if (Counted(account["kakaoShareCntInfo"]) < (int)share["dayLimit"])
+			{
+				account["kakaoShareCntInfo"] = Daily(account["kakaoShareCntInfo"]);
+				data["reward"] = share["reward"];
+				Give(new JArray(share["reward"]));
+			}
+			data["kakaoShareCntInfo"] = account["kakaoShareCntInfo"]?.DeepClone();
+			data["kakaoSendQuota"] = quota;
+		}
+
+		// a Kakao message to a friend counted in the generalDefinition's daily quota of its kind (invite, msg, group) and its
+		// wait for the same friend; the kept quota as it then is
+		private JObject KakaoSend(string kind, string friend)
+		{
 			JToken limits = server.Definition("generalDefinition")["kakaoMsgQuota"];
 			string name = char.ToUpperInvariant(kind[0]) + kind.Substring(1);
 			var quota = (JObject)state["kakaoSendQuota"];
 			var info = (JObject)(quota[kind + "Info"] as JObject ?? (quota[kind + "Info"] = new JObject { ["sendMap"] = new JObject() }));
-			string friend = (string)request["kakaoId"] ?? "";
+			friend = friend ?? "";
 			JToken last = info["sendMap"][friend];
 			if (Counted(info["cnt"]) >= (int)limits["daily" + name + "Quota"])
 			{
@@ -781,17 +807,25 @@ namespace GameServer
 			}
 			info["sendMap"][friend] = Now();
 			info["cnt"] = Daily(info["cnt"]);
-			var shares = (JArray)server.Definition("rewardDefinition")["rewardByKakaoShare"];
-			JToken share = shares[Server.UtcNow.DayOfYear % shares.Count];
-			data["reward"] = null;
-			if (Counted(account["kakaoShareCntInfo"]) < (int)share["dayLimit"])
+			return (JObject)quota.DeepClone();
+		}
+
+		// the rewardDefinition's invite reward of the index, once, when as many friends were invited as it asks
+		// (CAccount.CanGetRecvKakaoInviteReward); the claim kept in the account's kakaoInviteRewardInfo
+		private void KakaoInviteRewardGet(JObject request, JToken data)
+		{
+			int index = (int)request["index"];
+			var rewards = (JArray)server.Definition("rewardDefinition")["rewardByKakaoInvite"];
+			var info = (JObject)(account["kakaoInviteRewardInfo"] as JObject ?? (account["kakaoInviteRewardInfo"] = new JObject { ["recvIdx"] = new JObject() }));
+			int invited = (state["kakaoSendQuota"]["inviteInfo"]?["sendMap"] as JObject)?.Count ?? 0;
+			if (index < 0 || index >= rewards.Count || info["recvIdx"][index.ToString()] != null || invited < (int)rewards[index]["inviteCnt"])
 			{
-				account["kakaoShareCntInfo"] = Daily(account["kakaoShareCntInfo"]);
-				data["reward"] = share["reward"];
-				Give(new JArray(share["reward"]));
+				throw new Refusal(Refusal.RewardNotExist, "no invite reward " + index);
 			}
-			data["kakaoShareCntInfo"] = account["kakaoShareCntInfo"]?.DeepClone();
-			data["kakaoSendQuota"] = quota.DeepClone();
+			info["recvIdx"][index.ToString()] = true;
+			Give(new JArray(rewards[index]["reward"]));
+			data["kakaoInviteRewardInfo"] = info.DeepClone();
+			data["reward"] = rewards[index]["reward"].DeepClone();
 		}
 
 		// a DailyInitValue one more than counted today
@@ -867,7 +901,7 @@ namespace GameServer
 			string id = (string)request["messengerRewardId"];
 			var given = (JObject)state["messengerRewards"];
 			JToken reward = given[id] ?? server.Gift((int?)request["seltariaId"] ?? 0);
-			if (reward == null || ((JArray)state["claimed"]).Any(c => (string)c == id))
+			if (reward == null || Claimed(id))
 			{
 				throw new Refusal(Refusal.RewardNotExist, "no reward " + id);
 			}
@@ -875,6 +909,12 @@ namespace GameServer
 			given.Remove(id);
 			Give(new JArray(reward));
 			data["reward"] = reward.DeepClone();
+		}
+
+		// a message's reward claimed already
+		private bool Claimed(string id)
+		{
+			return ((JArray)state["claimed"]).Any(c => (string)c == id);
 		}
 
 		// rewards of the messages a reply delivers, kept to be claimed
@@ -1603,17 +1643,34 @@ namespace GameServer
 			data["reward"] = reward.DeepClone();
 		}
 
-		// the player's kept boasts join the family chat's new messages, once a run (as the other players' do)
-		private void FamilyBoasts(JObject request, JToken data)
+		// the player's kept boasts and messages join the family chat's new messages, once a run (as the other players' do)
+		private void FamilyChat(JObject request, JToken data)
 		{
 			string familyId = (string)request["familyId"];
 			foreach (JProperty boast in (Kept("familyBoasts")[familyId ?? ""] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
 			{
-				if (deliveredBoasts.Add(familyId + "|" + boast.Name + "|" + boast.Value["dtm"]))
+				if (deliveredChat.Add(familyId + "|" + boast.Name + "|" + boast.Value["dtm"]))
 				{
 					((JArray)data["newMsgList"]).Add(new JObject { ["type"] = "Boast", ["msg"] = boast.Value["msg"], ["sender"] = state["accountId"], ["time"] = boast.Value["time"] }.ToString(Newtonsoft.Json.Formatting.None));
 				}
 			}
+			var msgs = (JArray)(Kept("familyMsgs")[familyId ?? ""] ?? new JArray());
+			for (int i = 0; i < msgs.Count; i++)
+			{
+				if (deliveredChat.Add(familyId + "|msg|" + i))
+				{
+					((JArray)data["newMsgList"]).Add(msgs[i].ToString(Newtonsoft.Json.Formatting.None));
+				}
+			}
+		}
+
+		// the player's message kept for the family's chat; the game shows it in this run's chat already
+		private void FamilySendMsg(JObject request)
+		{
+			string familyId = (string)request["familyId"];
+			var msgs = (JArray)(Kept("familyMsgs")[familyId] ?? (Kept("familyMsgs")[familyId] = new JArray()));
+			deliveredChat.Add(familyId + "|msg|" + msgs.Count);
+			msgs.Add(new JObject { ["type"] = "Normal", ["msg"] = request["msg"], ["sender"] = state["accountId"], ["time"] = new DateTimeOffset(Server.UtcNow).ToUnixTimeMilliseconds() });
 		}
 
 		// the familyDefinition's celebrateReward of the boast's type, once for each member's boast of a day (not the player's own)
