@@ -978,11 +978,12 @@ namespace GameServer
 
 		// new slots, kept: a costume of each gacha bundle of the stockDefinition's row for the chapters the character cleared,
 		// drawn by the bundle's probs; a forced refresh uses one of the VIP level's free refreshes of the day, else takes the
-		// gachaRefreshCosts gems of the day's paid refreshes so far
+		// gachaRefreshCosts gems of the day's paid refreshes so far; unforced, the kept box until it expires, with its draws
 		private void LuckyBoxSlotUpdate(JObject request, JToken data)
 		{
 			Template(data);
-			if ((bool)request["force"])
+			bool force = (bool)request["force"];
+			if (force)
 			{
 				if ((int)VipReward()["luckyBoxFreeRefresh"] > Counted(account["luckyBoxFreeRefreshUseInfo"]))
 				{
@@ -999,6 +1000,12 @@ namespace GameServer
 			}
 			data["luckyBoxFreeRefreshUseInfo"] = account["luckyBoxFreeRefreshUseInfo"]?.DeepClone();
 			data["repurchaseInfos"] = account["repurchaseInfos"].DeepClone();
+			JToken kept = state["luckyBoxes"][characterId];
+			if (!force && kept != null && Time(kept["expire"]) > Server.UtcNow)
+			{
+				data["luckyBoxSlots"] = kept.DeepClone();
+				return;
+			}
 			JObject stocks = server.Definition("stockDefinition_" + state["gender"]);
 			var rows = (JArray)stocks["gachaSlots"];
 			var row = (JArray)rows[Math.Min(ClearedChapters(), rows.Count - 1)];

@@ -63,8 +63,9 @@ namespace Seltaria.Tests
 			}
 		}
 
-		// J16: the slots come on opening, a costume of each gacha bundle; a ticket draws one slot into the bag; a free refresh
-		// renews the slots; without a ticket the box's gem price is taken, and a refresh past the free ones its gems
+		// J16: the slots come on opening, a costume of each gacha bundle; a ticket draws one slot into the bag; the box is kept
+		// for the next start, its slot drawn marked; a free refresh renews the slots; without a ticket the box's gem price is
+		// taken, and a refresh past the free ones its gems
 		[Fact]
 		public void LuckyBoxDrawsASlotWithATicketAndRefreshes()
 		{
@@ -84,9 +85,21 @@ namespace Seltaria.Tests
 			CReward slot = GameData.Character.luckyBoxSlots.Value.slots[drawn];
 			Assert.True(slot.type != RewardType.costume || GameData.Items.HaveItemByItemId((string)slot.param[0]));
 
-			int updates = Sent("LuckyBoxSlotUpdate");
 			CloseReward();
-			Game.Appeared<LuckyBoxShopPanel>();
+			List<object> slots = GameData.Character.luckyBoxSlots.Value.slots.Select(r => r.param[0]).ToList();
+			UI.Disappear(Game.Appeared<LuckyBoxShopPanel>());
+			Game.LogInAgain();
+			bool selected = false;
+			new Packet.CharacterSelect(GameData.MyCharacters[0]).Send(r => selected = true);
+			Assert.True(Game.RunUntil(() => selected, 10), "not selected");
+			int updates = Sent("LuckyBoxSlotUpdate");
+			UI.Appear<LuckyBoxShopPanel>(null, null, null, true);
+			panel = Game.Appeared<LuckyBoxShopPanel>();
+			Assert.True(Game.RunUntil(() => Sent("LuckyBoxSlotUpdate") > updates && GameData.Character.luckyBoxSlots.HasValue, 10), "slots not got");
+			Assert.Equal(slots, GameData.Character.luckyBoxSlots.Value.slots.Select(r => r.param[0]));
+			Assert.True(GameData.Character.luckyBoxSlots.Value.AlreadyGet(drawn));
+
+			updates = Sent("LuckyBoxSlotUpdate");
 			panel.OnClickRefresh();
 			Confirm();
 			Assert.True(Game.RunUntil(() => Sent("LuckyBoxSlotUpdate") > updates && !GameData.Character.luckyBoxSlots.Value.AlreadyGet(drawn), 10), "not refreshed");
