@@ -353,6 +353,13 @@ namespace GameServer
 			}
 			plays[characterId] = played + 1;
 			state["auditionEntered"][characterId] = adId;
+			// the outfit worn is kept for the account's auditionInfo (adAWC), which the game refuses to wear again
+			var worn = (JObject)AuditionInfo(adId)["adAWC"];
+			var wornIds = (JArray)(worn[characterId] ?? (worn[characterId] = new JArray()));
+			foreach (JToken costume in (request["costumeIdNotIncludeBeautyItems"] as JArray) ?? new JArray())
+			{
+				wornIds.Add(costume);
+			}
 			JObject board = Board(adId);
 			var mine = new HashSet<string>(state["characters"].Select(c => (string)c["id"]));
 			var others = board.Properties().Where(p => !mine.Contains(p.Name)).OrderBy(p => random.Next()).Take(5).Select(p => p.Value["costumes"]).ToList();
@@ -390,12 +397,39 @@ namespace GameServer
 			board[characterId] = new JObject { ["score"] = score, ["costumes"] = request["costumeIds"] };
 			data["rank"] = AuditionRank(adId, characterId);
 			data["totalCnt"] = board.Count;
+			// kept for the account's auditionInfo as AuditionPlayPanel updates it: the score, the rank, the outfit of a play
+			// scoring more than the score before
+			JObject info = AuditionInfo(adId);
+			if ((int)request["score"] > ((int?)info["adScore"][characterId] ?? 0))
+			{
+				info["adBC"][characterId] = request["costumeIds"];
+			}
+			info["adScore"][characterId] = score;
+			info["adRank"] = data["rank"];
 			JObject definition = server.Definition("auditionDefinition");
 			int grade = Math.Min((int)definition["maxGrade"] + 1, (int)request["score"] / (int)definition["auditions"][adId]["unitScore"] + 1);
 			JToken reward = definition["gradeReward"];
 			var rewards = new JArray(new JObject { ["type"] = reward["type"], ["param"] = new JArray((int)reward["param"][0] * grade) });
 			Give(rewards);
 			data["rewards"] = rewards;
+		}
+
+		// the account's auditionInfo of the audition's schedule (its dayKey); one of another schedule starts again empty, as
+		// CAuditionInfo.CheckMyAuditionInfoExpire drops it
+		private JObject AuditionInfo(string adId)
+		{
+			JToken schedule = server.Definition("auditionDefinition")["schedules"].LastOrDefault(s => (string)s["w"] == adId || (string)s["m"] == adId);
+			int dayKey = (int?)schedule?["dayKey"] ?? 0;
+			var info = (JObject)account["auditionInfo"];
+			if ((int)info["dayKey"] != dayKey)
+			{
+				info["dayKey"] = dayKey;
+				info["adScore"] = new JObject();
+				info["adRank"] = -1;
+				info["adBC"] = new JObject();
+				info["adAWC"] = new JObject();
+			}
+			return info;
 		}
 
 		// 1 + the entrants scoring more than the character; -1 when it has not entered

@@ -214,19 +214,21 @@ namespace Seltaria.Tests
 		}
 
 		// J25: each entry (AuditionMyBagPanel's packet) counts a play and faces five other entrants; a play's clear places the
-		// character among them and gives the definition's reward for each grade its score reached; a clear with no play
-		// entered, and an entry past the definition's plays, are refused
+		// character among them and gives the definition's reward for each grade its score reached; the score, the rank, the best
+		// outfit and the outfits worn are kept for the next log-in; a clear with no play entered, and an entry past the
+		// definition's plays, are refused
 		[Fact]
 		public void AuditionPlaysAreCountedAndRanked()
 		{
 			Game.Enter();
 			string adId = Def.auditionDefinition.GetCurrentAuditionId(Gender.w);
 			var ids = new List<string> { GameData.Character.id };
+			List<string> outfit = GameData.Character.costumes.Select(c => c.di).ToList();
 			Packet.AuditionClear.ReceiveData low = null, high = null;
 			for (int i = 1; i <= Def.auditionDefinition.playCnt; i++)
 			{
 				Packet.AuditionEnter.ReceiveData entered = null;
-				new Packet.AuditionEnter(adId, new List<string>(), new List<string>()).Send(r => entered = r);
+				new Packet.AuditionEnter(adId, outfit, i == 1 ? outfit : new List<string>()).Send(r => entered = r);
 				Assert.True(Game.RunUntil(() => entered != null, 10f), "not entered");
 				Assert.Equal(5, entered.otherCostumesList.Count);
 				int plays = i;
@@ -239,12 +241,18 @@ namespace Seltaria.Tests
 				}
 			}
 			Assert.Equal(6, low.totalCnt);
-			new Packet.AuditionClear(adId, 1000000, new List<string>()).Send(r => high = r);
+			new Packet.AuditionClear(adId, 1000000, outfit).Send(r => high = r);
 			Assert.True(Game.RunUntil(() => high != null, 10f), "no clear");
 			Assert.Equal(1, high.rank);
 			Assert.True(low.rank > high.rank);
 			Assert.Equal(10, low.rewards[0].GetPureAmount());
 			Assert.Equal(10 * (Def.auditionDefinition.maxGrade + 1), high.rewards[0].GetPureAmount());
+
+			Game.LogInAgain();
+			Assert.Equal(1000000, GameData.Account.auditionInfo.GetMyAuditionScore(ids[0]));
+			Assert.Equal(1, GameData.Account.auditionInfo.GetMyAuditionRank());
+			Assert.Equal(outfit, GameData.Account.auditionInfo.GetMyAuditionBestCostumeList(ids[0]));
+			Assert.Equal(outfit, GameData.Account.auditionInfo.GetMyAuditionAlreadyWearCostumeList(ids[0]));
 
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.AuditionClear(adId, 1000000, new List<string>())));
 			Assert.NotEqual(ErrorCode.None, Game.Refused(new Packet.AuditionEnter(adId, new List<string>(), new List<string>())));
