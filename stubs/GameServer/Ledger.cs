@@ -279,6 +279,12 @@ namespace GameServer
 				case "FamilyBoxRewardGet":
 					FamilyBoxRewardGet(data);
 					break;
+				case "SingleStarRewardGet":
+					SingleStarRewardGet(request, data);
+					break;
+				case "SingleModeStageOutroRewardGet":
+					SingleModeStageOutroRewardGet(request, data);
+					break;
 				default:
 					Template(data);
 					break;
@@ -1727,6 +1733,44 @@ namespace GameServer
 			}
 			Progress("worldTour", cnt);
 			data["rewards"] = lists;
+		}
+
+		// a chapter's star reward of the singleModeDefinition's starRewards, once the chapter's stages (its outros aside, as
+		// CCharacter.GetSingleModeTotalScoreInChapter counts them) hold its starCnt stars; once: kept in the character's
+		// singleStarRewardGetStates (chapterIdx * 10 + rewardIdx)
+		private void SingleStarRewardGet(JObject request, JToken data)
+		{
+			int chapter = (int)request["chapterIdx"], index = (int)request["rewardIdx"];
+			JToken character = state["characters"].First(c => (string)c["id"] == characterId);
+			var claims = (JArray)(character["singleStarRewardGetStates"] as JArray ?? (character["singleStarRewardGetStates"] = new JArray()));
+			JToken reward = server.Definition("singleModeDefinition_" + state["gender"])["starRewards"][chapter.ToString()]?["rewards"]?.ElementAtOrDefault(index);
+			int stars = ((character["singleModeScoreMap"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+				.Where(s => int.Parse(s.Name) / 10000 == chapter && int.Parse(s.Name) % 100 < 5).Sum(s => (int)s.Value);
+			if (reward == null || index < 0 || claims.Any(c => (int)c == chapter * 10 + index) || stars < (int)reward["starCnt"])
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no star reward " + chapter + "/" + index);
+			}
+			claims.Add(chapter * 10 + index);
+			var rewards = new JArray(Granted(reward));
+			Give(rewards);
+			data["rewards"] = rewards;
+		}
+
+		// an outro's rewards (the stage's of one star), once: the stage then counts as cleared with one star
+		private void SingleModeStageOutroRewardGet(JObject request, JToken data)
+		{
+			JToken stage = Stage(request);
+			JToken character = state["characters"].First(c => (string)c["id"] == characterId);
+			var scores = (JObject)character["singleModeScoreMap"];
+			if (scores[StagePK(request)] != null)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "outro seen " + StagePK(request));
+			}
+			scores[StagePK(request)] = 1;
+			JArray rewards = StageRewards(stage, 1);
+			Give(rewards);
+			data["rewards"] = rewards;
+			data["singleModeScoreMap"] = scores.DeepClone();
 		}
 
 		// the request's stage of the selected character's gender

@@ -437,7 +437,7 @@ namespace GameServer
 		{
 			string characterId = (string)state["characterId"];
 			JToken character = state["characters"].FirstOrDefault(c => (string)c["id"] == characterId);
-			if (character == null || request["chapterIdx"] == null)
+			if (character == null || request["chapterIdx"] == null || request["npcIdx"] == null)
 			{
 				return;
 			}
@@ -455,9 +455,6 @@ namespace GameServer
 					break;
 				case "SingleModeStageEnter":
 					counts[pk] = ((int?)counts[pk] ?? 0) + 1;
-					break;
-				case "SingleModeStageOutroRewardGet":
-					scores[pk] = Math.Max(1, (int?)scores[pk] ?? 0);
 					break;
 				case "SingleModeStageAutoClear":
 					counts[pk] = ((int?)counts[pk] ?? 0) + (int)request["cnt"];

@@ -109,8 +109,9 @@ namespace Seltaria.Tests
 		}
 
 		// J23, J24, J41: a clear gives the stage's rewards of its stars and drops the drop event's token; an auto-clear takes the
-		// energy and gives the rewards again; both are kept for the next log-in; a clear with too few fans and an auto-clear of
-		// five below the VIP level are refused
+		// energy and gives the rewards again; the chapter's stars reach its star reward, and the outro gives its own; all are kept
+		// for the next log-in; a clear with too few fans, an auto-clear of five below the VIP level and a second star or outro
+		// reward are refused
 		[Fact]
 		public void StageClearAndAutoClearRewardsAreKept()
 		{
@@ -127,12 +128,22 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => auto != null, 10f), "not auto-cleared");
 			Assert.Equal(energy - Def.generalDefinition.energy.energyCostSingleMode, GameData.Account.energy.value);
 			Assert.Equal(2, GameData.EventInfo.GetCurrentDropEventInfo("drop_01").GetTokenCnt("dropToken"));
+			Packet.SingleStarRewardGet.ReceiveData star = null;
+			new Packet.SingleStarRewardGet(1, 0).Send(r => star = r);
+			Packet.SingleModeStageOutroRewardGet.ReceiveData outro = null;
+			new Packet.SingleModeStageOutroRewardGet(1, 1, 5).Send(r => outro = r);
+			Assert.True(Game.RunUntil(() => star != null && outro != null, 10f), "no star or outro reward");
+			Assert.Equal(Def.singleModeDefinition.starRewards[1].rewards[0].GetPureAmount(), star.rewards[0].GetPureAmount());
+			Assert.True(GameData.Character.IsClearSingleModeStage(1, 1, 5));
 
 			Game.LogInAgain();
-			Assert.Equal(money + 200, GameData.Account.money);
+			Assert.Equal(money + 400, GameData.Account.money);
 			Assert.Equal(energy - Def.generalDefinition.energy.energyCostSingleMode, GameData.Account.energy.UpdateValueLastUpdateTime().value);
+			Assert.True(GameData.MyCharacters[0].AlreadyGetSingleStarReward(1, 0));
 			Assert.NotEqual(ErrorCode.None, Game.Refused(new Packet.SingleModeStageClear(1, 1, 1, 0, null)));
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.SingleModeStageAutoClear(1, 1, 1, 5)));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.SingleStarRewardGet(1, 0)));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.SingleModeStageOutroRewardGet(1, 1, 5)));
 		}
 
 		// J26: the contest main panel opens from the main menu and loads the contest in force, its taste-catch read before any
