@@ -279,6 +279,9 @@ namespace GameServer
 				case "FamilyBoxRewardGet":
 					FamilyBoxRewardGet(data);
 					break;
+				case "HotDealPurchase":
+					HotDealPurchase(request, data);
+					break;
 				case "SingleStarRewardGet":
 					SingleStarRewardGet(request, data);
 					break;
@@ -1676,6 +1679,23 @@ namespace GameServer
 			Kept("celebrated")[key] = Now();
 			Give(new JArray(reward));
 			data["reward"] = reward.DeepClone();
+		}
+
+		// a hot deal paid through billing: the rewards of the eventDefinition's hotdeal sold as the product bought, once: its
+		// event kept in the account's purchasedHotdeal
+		private void HotDealPurchase(JObject request, JToken data)
+		{
+			JProperty deal = ((JObject)server.Definition("eventDefinition")["hotdeal"]).Properties().FirstOrDefault(d => (string)d.Value["seltariaPid"] == (string)request["defKey"]);
+			var purchased = (JArray)(account["purchasedHotdeal"] as JArray ?? (account["purchasedHotdeal"] = new JArray()));
+			if (deal == null || purchased.Any(id => (string)id == deal.Name))
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no hot deal " + request["defKey"]);
+			}
+			purchased.Add(deal.Name);
+			var rewards = new JArray(deal.Value["rewards"].Select(Granted));
+			Give(rewards);
+			data["rewards"] = rewards;
+			data["purchasedHotdeal"] = purchased.DeepClone();
 		}
 
 		// a slot's rewards of the level-up package, once, for a player who bought it (LevelupPkgStart)

@@ -230,7 +230,8 @@ namespace Seltaria.Tests
 			Assert.Equal(1050, GameData.Account.gem);
 		}
 
-		// J21: the hot deal of the running event is bought only when paid, and once
+		// J21: the hot deal of the running event is bought only when paid, and once: its rewards and the purchase are kept for
+		// the next log-in, where it is refused again
 		[Fact]
 		public void HotDealIsBoughtWhenPaidAndOnlyOnce()
 		{
@@ -250,6 +251,10 @@ namespace Seltaria.Tests
 			Assert.True(GameData.Items.HaveItemByItemId("w_ft_02"));
 			CloseReward();
 
+			Game.LogInAgain();
+			Assert.True(GameData.Account.IsAlreadyPurchasedHotdeal(eventId));
+			Assert.Equal(1100, GameData.Account.gem);
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.HotDealPurchase(Def.eventDefinition.hotdeal[eventId].seltariaPid)));
 			Game.Appeared<HotDealEventDialog>().OnClickPurchase();
 			Assert.Contains("AlreadyPurchasedHotdeal", Game.Appeared<MessageBoxPanel>().Title);
 		}
