@@ -288,6 +288,13 @@ namespace GameServer
 				case "SingleModeStageOutroRewardGet":
 					SingleModeStageOutroRewardGet(request, data);
 					break;
+				case "AccmGemUsageUpdate":
+					// the gems spent during the gem-fever event, kept in the account as the log-in answers them
+					if (account["accmGemUsageInfo"] is JObject usage)
+					{
+						data["info"] = usage.DeepClone();
+					}
+					break;
 				default:
 					Template(data);
 					break;

@@ -365,7 +365,8 @@ namespace Seltaria.Tests
 			NothingSent("BrandNewSetEventRewardGet", () => panel.OnClickGetGachaTicket());
 		}
 
-		// J40: the gems spent while the gem-fever event runs are counted; the reward they reach is given once
+		// J40: the gems spent while the gem-fever event runs are counted; the reward they reach is given once; both are kept
+		// for the next log-in, and the usage asked again is the kept one
 		[Fact]
 		public void GemFeverCountsTheGemsSpentAndGivesItsRewardOnce()
 		{
@@ -380,6 +381,13 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => got != null, 10), "no fever reward");
 			Assert.Equal(110, got.accmGemUsageInfo.GetAmt());
 			Assert.Equal(tickets + 1, GameData.Account.gachaTicket);
+
+			Game.LogInAgain();
+			bool updated = false;
+			new Packet.AccmGemUsageUpdate().Send(r => updated = true);
+			Assert.True(Game.RunUntil(() => updated, 10), "no gem usage");
+			Assert.Equal(110, GameData.Account.accmGemUsageInfo.GetAmt());
+			Assert.Equal(1, GameData.Account.accmGemUsageInfo.GetRewardCnt());
 			Assert.Equal((ErrorCode)100, Game.Refused(new Packet.BrandNewSetEventRewardGet("fever_01")));
 		}
 
