@@ -288,6 +288,22 @@ namespace GameServer
 				case "FamilyBoxRewardGet":
 					FamilyBoxRewardGet(data);
 					break;
+				case "HotDealPurchase":
+					HotDealPurchase(request, data);
+					break;
+				case "SingleStarRewardGet":
+					SingleStarRewardGet(request, data);
+					break;
+				case "SingleModeStageOutroRewardGet":
+					SingleModeStageOutroRewardGet(request, data);
+					break;
+				case "AccmGemUsageUpdate":
+					// the gems spent during the gem-fever event, kept in the account as the log-in answers them
+					if (account["accmGemUsageInfo"] is JObject usage)
+					{
+						data["info"] = usage.DeepClone();
+					}
+					break;
 				default:
 					Template(data);
 					break;
@@ -362,6 +378,13 @@ namespace GameServer
 			}
 			plays[characterId] = played + 1;
 			state["auditionEntered"][characterId] = adId;
+			// the outfit worn is kept for the account's auditionInfo (adAWC), which the game refuses to wear again
+			var worn = (JObject)AuditionInfo(adId)["adAWC"];
+			var wornIds = (JArray)(worn[characterId] ?? (worn[characterId] = new JArray()));
+			foreach (JToken costume in (request["costumeIdNotIncludeBeautyItems"] as JArray) ?? new JArray())
+			{
+				wornIds.Add(costume);
+			}
 			JObject board = Board(adId);
 			var mine = new HashSet<string>(state["characters"].Select(c => (string)c["id"]));
 			var others = board.Properties().Where(p => !mine.Contains(p.Name)).OrderBy(p => random.Next()).Take(5).Select(p => p.Value["costumes"]).ToList();
@@ -399,12 +422,39 @@ namespace GameServer
 			board[characterId] = new JObject { ["score"] = score, ["costumes"] = request["costumeIds"] };
 			data["rank"] = AuditionRank(adId, characterId);
 			data["totalCnt"] = board.Count;
+			// kept for the account's auditionInfo as AuditionPlayPanel updates it: the score, the rank, the outfit of a play
+			// scoring more than the score before
+			JObject info = AuditionInfo(adId);
+			if ((int)request["score"] > ((int?)info["adScore"][characterId] ?? 0))
+			{
+				info["adBC"][characterId] = request["costumeIds"];
+			}
+			info["adScore"][characterId] = score;
+			info["adRank"] = data["rank"];
 			JObject definition = server.Definition("auditionDefinition");
 			int grade = Math.Min((int)definition["maxGrade"] + 1, (int)request["score"] / (int)definition["auditions"][adId]["unitScore"] + 1);
 			JToken reward = definition["gradeReward"];
 			var rewards = new JArray(new JObject { ["type"] = reward["type"], ["param"] = new JArray((int)reward["param"][0] * grade) });
 			Give(rewards);
 			data["rewards"] = rewards;
+		}
+
+		// the account's auditionInfo of the audition's schedule (its dayKey); one of another schedule starts again empty, as
+		// CAuditionInfo.CheckMyAuditionInfoExpire drops it
+		private JObject AuditionInfo(string adId)
+		{
+			JToken schedule = server.Definition("auditionDefinition")["schedules"].LastOrDefault(s => (string)s["w"] == adId || (string)s["m"] == adId);
+			int dayKey = (int?)schedule?["dayKey"] ?? 0;
+			var info = (JObject)account["auditionInfo"];
+			if ((int)info["dayKey"] != dayKey)
+			{
+				info["dayKey"] = dayKey;
+				info["adScore"] = new JObject();
+				info["adRank"] = -1;
+				info["adBC"] = new JObject();
+				info["adAWC"] = new JObject();
+			}
+			return info;
 		}
 
 		// 1 + the entrants scoring more than the character; -1 when it has not entered
@@ -1018,11 +1068,12 @@ namespace GameServer
 
 		// new slots, kept: a costume of each gacha bundle of the stockDefinition's row for the chapters the character cleared,
 		// drawn by the bundle's probs; a forced refresh uses one of the VIP level's free refreshes of the day, else takes the
-		// gachaRefreshCosts gems of the day's paid refreshes so far
+		// gachaRefreshCosts gems of the day's paid refreshes so far; unforced, the kept box until it expires, with its draws
 		private void LuckyBoxSlotUpdate(JObject request, JToken data)
 		{
 			Template(data);
-			if ((bool)request["force"])
+			bool force = (bool)request["force"];
+			if (force)
 			{
 				if ((int)VipReward()["luckyBoxFreeRefresh"] > Counted(account["luckyBoxFreeRefreshUseInfo"]))
 				{
@@ -1039,6 +1090,12 @@ namespace GameServer
 			}
 			data["luckyBoxFreeRefreshUseInfo"] = account["luckyBoxFreeRefreshUseInfo"]?.DeepClone();
 			data["repurchaseInfos"] = account["repurchaseInfos"].DeepClone();
+			JToken kept = state["luckyBoxes"][characterId];
+			if (!force && kept != null && Time(kept["expire"]) > Server.UtcNow)
+			{
+				data["luckyBoxSlots"] = kept.DeepClone();
+				return;
+			}
 			JObject stocks = server.Definition("stockDefinition_" + state["gender"]);
 			var rows = (JArray)stocks["gachaSlots"];
 			var row = (JArray)rows[Math.Min(ClearedChapters(), rows.Count - 1)];
@@ -1688,6 +1745,23 @@ namespace GameServer
 			data["reward"] = reward.DeepClone();
 		}
 
+		// a hot deal paid through billing: the rewards of the eventDefinition's hotdeal sold as the product bought, once: its
+		// event kept in the account's purchasedHotdeal
+		private void HotDealPurchase(JObject request, JToken data)
+		{
+			JProperty deal = ((JObject)server.Definition("eventDefinition")["hotdeal"]).Properties().FirstOrDefault(d => (string)d.Value["seltariaPid"] == (string)request["defKey"]);
+			var purchased = (JArray)(account["purchasedHotdeal"] as JArray ?? (account["purchasedHotdeal"] = new JArray()));
+			if (deal == null || purchased.Any(id => (string)id == deal.Name))
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no hot deal " + request["defKey"]);
+			}
+			purchased.Add(deal.Name);
+			var rewards = new JArray(deal.Value["rewards"].Select(Granted));
+			Give(rewards);
+			data["rewards"] = rewards;
+			data["purchasedHotdeal"] = purchased.DeepClone();
+		}
+
 		// a slot's rewards of the level-up package, once, for a player who bought it (LevelupPkgStart)
 		private void LevelupPkgRewardGet(JObject request, JToken data)
 		{
@@ -1743,6 +1817,44 @@ namespace GameServer
 			}
 			Progress("worldTour", cnt);
 			data["rewards"] = lists;
+		}
+
+		// a chapter's star reward of the singleModeDefinition's starRewards, once the chapter's stages (its outros aside, as
+		// CCharacter.GetSingleModeTotalScoreInChapter counts them) hold its starCnt stars; once: kept in the character's
+		// singleStarRewardGetStates (chapterIdx * 10 + rewardIdx)
+		private void SingleStarRewardGet(JObject request, JToken data)
+		{
+			int chapter = (int)request["chapterIdx"], index = (int)request["rewardIdx"];
+			JToken character = state["characters"].First(c => (string)c["id"] == characterId);
+			var claims = (JArray)(character["singleStarRewardGetStates"] as JArray ?? (character["singleStarRewardGetStates"] = new JArray()));
+			JToken reward = server.Definition("singleModeDefinition_" + state["gender"])["starRewards"][chapter.ToString()]?["rewards"]?.ElementAtOrDefault(index);
+			int stars = ((character["singleModeScoreMap"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
+				.Where(s => int.Parse(s.Name) / 10000 == chapter && int.Parse(s.Name) % 100 < 5).Sum(s => (int)s.Value);
+			if (reward == null || index < 0 || claims.Any(c => (int)c == chapter * 10 + index) || stars < (int)reward["starCnt"])
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no star reward " + chapter + "/" + index);
+			}
+			claims.Add(chapter * 10 + index);
+			var rewards = new JArray(Granted(reward));
+			Give(rewards);
+			data["rewards"] = rewards;
+		}
+
+		// an outro's rewards (the stage's of one star), once: the stage then counts as cleared with one star
+		private void SingleModeStageOutroRewardGet(JObject request, JToken data)
+		{
+			JToken stage = Stage(request);
+			JToken character = state["characters"].First(c => (string)c["id"] == characterId);
+			var scores = (JObject)character["singleModeScoreMap"];
+			if (scores[StagePK(request)] != null)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "outro seen " + StagePK(request));
+			}
+			scores[StagePK(request)] = 1;
+			JArray rewards = StageRewards(stage, 1);
+			Give(rewards);
+			data["rewards"] = rewards;
+			data["singleModeScoreMap"] = scores.DeepClone();
 		}
 
 		// the request's stage of the selected character's gender

@@ -109,8 +109,9 @@ namespace Seltaria.Tests
 		}
 
 		// J23, J24, J41: a clear gives the stage's rewards of its stars and drops the drop event's token; an auto-clear takes the
-		// energy and gives the rewards again; both are kept for the next log-in; a clear with too few fans and an auto-clear of
-		// five below the VIP level are refused
+		// energy and gives the rewards again; the chapter's stars reach its star reward, and the outro gives its own; all are kept
+		// for the next log-in; a clear with too few fans, an auto-clear of five below the VIP level and a second star or outro
+		// reward are refused
 		[Fact]
 		public void StageClearAndAutoClearRewardsAreKept()
 		{
@@ -127,12 +128,22 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => auto != null, 10f), "not auto-cleared");
 			Assert.Equal(energy - Def.generalDefinition.energy.energyCostSingleMode, GameData.Account.energy.value);
 			Assert.Equal(2, GameData.EventInfo.GetCurrentDropEventInfo("drop_01").GetTokenCnt("dropToken"));
+			Packet.SingleStarRewardGet.ReceiveData star = null;
+			new Packet.SingleStarRewardGet(1, 0).Send(r => star = r);
+			Packet.SingleModeStageOutroRewardGet.ReceiveData outro = null;
+			new Packet.SingleModeStageOutroRewardGet(1, 1, 5).Send(r => outro = r);
+			Assert.True(Game.RunUntil(() => star != null && outro != null, 10f), "no star or outro reward");
+			Assert.Equal(Def.singleModeDefinition.starRewards[1].rewards[0].GetPureAmount(), star.rewards[0].GetPureAmount());
+			Assert.True(GameData.Character.IsClearSingleModeStage(1, 1, 5));
 
 			Game.LogInAgain();
-			Assert.Equal(money + 200, GameData.Account.money);
+			Assert.Equal(money + 400, GameData.Account.money);
 			Assert.Equal(energy - Def.generalDefinition.energy.energyCostSingleMode, GameData.Account.energy.UpdateValueLastUpdateTime().value);
+			Assert.True(GameData.MyCharacters[0].AlreadyGetSingleStarReward(1, 0));
 			Assert.NotEqual(ErrorCode.None, Game.Refused(new Packet.SingleModeStageClear(1, 1, 1, 0, null)));
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.SingleModeStageAutoClear(1, 1, 1, 5)));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.SingleStarRewardGet(1, 0)));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.SingleModeStageOutroRewardGet(1, 1, 5)));
 		}
 
 		// J26: the contest main panel opens from the main menu and loads the contest in force, its taste-catch read before any
@@ -214,19 +225,21 @@ namespace Seltaria.Tests
 		}
 
 		// J25: each entry (AuditionMyBagPanel's packet) counts a play and faces five other entrants; a play's clear places the
-		// character among them and gives the definition's reward for each grade its score reached; a clear with no play
-		// entered, and an entry past the definition's plays, are refused
+		// character among them and gives the definition's reward for each grade its score reached; the score, the rank, the best
+		// outfit and the outfits worn are kept for the next log-in; a clear with no play entered, and an entry past the
+		// definition's plays, are refused
 		[Fact]
 		public void AuditionPlaysAreCountedAndRanked()
 		{
 			Game.Enter();
 			string adId = Def.auditionDefinition.GetCurrentAuditionId(Gender.w);
 			var ids = new List<string> { GameData.Character.id };
+			List<string> outfit = GameData.Character.costumes.Select(c => c.di).ToList();
 			Packet.AuditionClear.ReceiveData low = null, high = null;
 			for (int i = 1; i <= Def.auditionDefinition.playCnt; i++)
 			{
 				Packet.AuditionEnter.ReceiveData entered = null;
-				new Packet.AuditionEnter(adId, new List<string>(), new List<string>()).Send(r => entered = r);
+				new Packet.AuditionEnter(adId, outfit, i == 1 ? outfit : new List<string>()).Send(r => entered = r);
 				Assert.True(Game.RunUntil(() => entered != null, 10f), "not entered");
 				Assert.Equal(5, entered.otherCostumesList.Count);
 				int plays = i;
@@ -239,12 +252,18 @@ namespace Seltaria.Tests
 				}
 			}
 			Assert.Equal(6, low.totalCnt);
-			new Packet.AuditionClear(adId, 1000000, new List<string>()).Send(r => high = r);
+			new Packet.AuditionClear(adId, 1000000, outfit).Send(r => high = r);
 			Assert.True(Game.RunUntil(() => high != null, 10f), "no clear");
 			Assert.Equal(1, high.rank);
 			Assert.True(low.rank > high.rank);
 			Assert.Equal(10, low.rewards[0].GetPureAmount());
 			Assert.Equal(10 * (Def.auditionDefinition.maxGrade + 1), high.rewards[0].GetPureAmount());
+
+			Game.LogInAgain();
+			Assert.Equal(1000000, GameData.Account.auditionInfo.GetMyAuditionScore(ids[0]));
+			Assert.Equal(1, GameData.Account.auditionInfo.GetMyAuditionRank());
+			Assert.Equal(outfit, GameData.Account.auditionInfo.GetMyAuditionBestCostumeList(ids[0]));
+			Assert.Equal(outfit, GameData.Account.auditionInfo.GetMyAuditionAlreadyWearCostumeList(ids[0]));
 
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.AuditionClear(adId, 1000000, new List<string>())));
 			Assert.NotEqual(ErrorCode.None, Game.Refused(new Packet.AuditionEnter(adId, new List<string>(), new List<string>())));
