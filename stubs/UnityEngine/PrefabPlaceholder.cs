@@ -54,6 +54,11 @@ namespace UnityEngine
 				Type t = f.FieldType;
 				Type e = ElementType(t);
 				bool shapes = given.TryGetValue(f.Name, out v) && Shapes(v, e);
+				if (IsPath(v) && CanBlank(t))
+				{
+					f.SetValue(owner, Blank(At(owner, v.GetString()), t, depth, path));
+					continue;
+				}
 				if (v.ValueKind != JsonValueKind.Undefined && !shapes && !typeof(UnityEventBase).IsAssignableFrom(t))
 				{
 					f.SetValue(owner, PrefabValues.Read(v, t));
@@ -146,15 +151,16 @@ namespace UnityEngine
 				}
 				Type type = PrefabValues.ComponentType(p.Name);
 				Component c = part.FindComponent(type) ?? part.AddComponent(type);
-				Listen(c, p.Value, script);
+				Listen(c, p.Value, script, depth, path);
 				if (SerializedFields.IsEngineType(type))
 					continue;
 				Fill(c, PrefabValues.Add(new Dictionary<string, JsonElement>(), p.Value), depth + 1, path);
 			}
 		}
 
-		// the listeners the values give a component's events (a field or property of that name): the script's handlers they name
-		static void Listen(Component c, JsonElement values, Component script)
+		// the listeners the values give a component's events (a field or property of that name): the script's handlers they name;
+		// a property's "/a/b" the part at that path of the script's object (e.g. a Toggle's "group": "/tabs", one group for the tabs)
+		static void Listen(Component c, JsonElement values, Component script, int depth, List<Type> path)
 		{
 			foreach (JsonProperty p in values.EnumerateObject())
 			{
@@ -162,7 +168,24 @@ namespace UnityEngine
 				PropertyInfo e = f == null ? c.GetType().GetProperty(p.Name) : null;
 				if ((f != null ? f.GetValue(c) : e != null ? e.GetValue(c) : null) is UnityEventBase listened)
 					listened.AddPersistentListener(script, p.Value.GetString());
+				else if (e != null && IsPath(p.Value))
+					e.SetValue(c, Blank(At(script, p.Value.GetString()), e.PropertyType, depth, path));
 			}
+		}
+
+		// a value "/a/b": a part at that path under a script's own object, not a prefab's Resources path
+		static bool IsPath(JsonElement v)
+		{
+			return v.ValueKind == JsonValueKind.String && v.GetString().StartsWith("/");
+		}
+
+		// the part at a path "/a/b" under the script's own object, made if missing
+		static GameObject At(Component script, string path)
+		{
+			Transform at = script.transform;
+			foreach (string name in path.Substring(1).Split('/'))
+				at = at.Find(name) ?? Child(at, name).transform;
+			return at.gameObject;
 		}
 
 		// the children a path names from names[i] on (made if missing), each shaped; "a*3" names a0, a1 and a2 (a row of like parts)
@@ -191,10 +214,18 @@ namespace UnityEngine
 		// holder of its own, as a prefab's parts sit in a frame or balloon (code shows and hides a part's parent)
 		static Object Blank(Component owner, Type t, string name, int depth, List<Type> path)
 		{
-			GameObject child = Child(Child(owner, name).transform, name);
+			return Blank(Child(Child(owner, name).transform, name), t, depth, path);
+		}
+
+		// the part, or the component of type t it carries (one it lacks added and filled)
+		static Object Blank(GameObject part, Type t, int depth, List<Type> path)
+		{
 			if (t == typeof(GameObject))
-				return child;
-			Component c = child.AddComponent(t);
+				return part;
+			Component c = part.FindComponent(t);
+			if (c != null)
+				return c;
+			c = part.AddComponent(t);
 			if (!SerializedFields.IsEngineType(t) && depth < 3 && !path.Contains(t))
 			{
 				path.Add(t);

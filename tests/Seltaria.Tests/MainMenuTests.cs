@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
@@ -14,11 +15,19 @@ namespace Seltaria.Tests
 			TcpServer.Disconnect();
 		}
 
-		// J09/J20: the level-up package's event button, which the menu spawns and wires itself, opens the package
+		// J09/J20: the level-up package's event button, which the menu spawns and wires itself, opens the package; it stays
+		// once the attendance is received (its badge counts the package's rewards, not the attendance's)
 		[Fact]
 		public void LevelupPackageEventButtonOpensThePackage()
 		{
 			MainMenuPanel menu = Game.MainMenu();
+			menu.OnClickAttendEvent();
+			Game.Appeared<AttendEventDialog>().OnClickReceive();
+			SimpleRewardGetPanel reward = Game.Appeared<SimpleRewardGetPanel>();
+			Assert.True(Game.RunUntil(() => Game.Field<GameObject>(reward, "_clickAreaClose").activeSelf, 10), "reward panel stays locked");
+			reward.OnClickBack();
+			Game.Appeared<AttendEventDialog>().OnClickBack();
+			Assert.Same(menu, Game.Appeared<MainMenuPanel>());
 			Button button = menu.GetComponentsInChildren<Button>().Single(b => b.gameObject.name.StartsWith("levelupPkgBtn@it"));
 			button.OnPointerClick(null);
 			Game.Appeared<LevelupPkgPanel>();

@@ -73,6 +73,11 @@ namespace Seltaria.Tests
 			// J08: "Next" moves the stage from the face to the dress to the name (the stage toggles' listeners)
 			create.OnClickSelectFace();
 			Assert.Equal(1, Game.Field<int>(create, "_stageNum"));
+			// the face tab tapped takes the stage back (the tabs' group turned it off), "Next" again to the dress
+			Game.Field<Toggle[]>(create, "_stageToggles")[0].OnPointerClick(null);
+			Assert.Equal(0, Game.Field<int>(create, "_stageNum"));
+			create.OnClickSelectFace();
+			Assert.Equal(1, Game.Field<int>(create, "_stageNum"));
 			create.OnClickSelectDress();
 			Assert.Equal(2, Game.Field<int>(create, "_stageNum"));
 			// no name yet: the message box over the panel leaves its stage and avatar as they were
