@@ -114,6 +114,11 @@ namespace Seltaria.Tests
 			Transform walker = celebrate._avatarContext.GetAvatar(0).transform;
 			Assert.True(Game.RunUntil(() => walker.localPosition.z < -6f, 5) && Game.RunUntil(() => walker.localPosition.z > -1f, 10), "the ceremony's walk not played");
 			celebrate.OnClickBack();
+			// the family box's contributions: a row a member
+			Game.Appeared<FamilyPanel>().OnClickContributionView();
+			FamilyBoxContributionListPanel contributions = Game.Appeared<FamilyBoxContributionListPanel>();
+			Assert.True(Game.RunUntil(() => contributions.GetComponentsInChildren<FamilyMemberListItemContext>().Length == FamilyManager.GetFamily().members.Count, 10), "no member rows");
+			contributions.OnClickBack();
 
 			panel.OnClickLeave();
 			Confirm();
@@ -425,7 +430,7 @@ namespace Seltaria.Tests
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.DropEventBoxPurchase("drop_01", 0)));
 		}
 
-		// J43: the couple show offers a partner of the other gender with the day's tickets
+		// J43: the couple show offers a partner of the other gender with the day's tickets; the partner list picks another
 		[Fact]
 		public void CoupleEventOffersAPartnerOfTheOtherGender()
 		{
@@ -435,6 +440,12 @@ namespace Seltaria.Tests
 			CoupleFashionShowEventMainPanel panel = Opened<CoupleFashionShowEventMainPanel>();
 			Assert.Equal("Couple show", Game.Field<Text>(panel, "_labelTitle").text);
 			Assert.Equal("3", Game.Field<Text>(panel, "_ticketCntText").text);
+			panel.OnClickChangeNpc();
+			NpcListItemContext[] partners = Game.Appeared<PartnerChangeDialog>().GetComponentsInChildren<NpcListItemContext>();
+			Assert.Equal(2, partners.Length);
+			partners.Single(p => p.data.npc.id == "npc01").OnClick();
+			Assert.Same(panel, Game.Appeared<CoupleFashionShowEventMainPanel>());
+			Assert.Equal(ST.GetNpcName("npc01"), Game.Field<Text>(panel, "_npcName").text);
 		}
 
 		// J43: the couple show, started with a ticket, plays without Skip to its result: CoupleEventClear and the reward

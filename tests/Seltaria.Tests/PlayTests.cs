@@ -73,7 +73,8 @@ namespace Seltaria.Tests
 		}
 
 		// J24: a stage played out (five plays) asks for a count reset, the reset dialog charges it back to zero; an
-		// auto-clear of one counts a clear, one of five needs the VIP level that allows it and sends nothing
+		// auto-clear of one counts a clear, one of five needs the VIP level that allows it and sends nothing; at that level
+		// the plays left are played at once, their dialog lists each play's rewards and closes
 		[Fact]
 		public void ClearCountResetAndAutoClearFollowTheStageCountsAndTheVipRule()
 		{
@@ -106,6 +107,21 @@ namespace Seltaria.Tests
 			enter.OnClickAutoClear(5);
 			Assert.Equal(ST.Get("titleAutoClearNotAvailable"), Game.Appeared<MessageBoxPanel>(20f).Title);
 			Assert.Equal(sent, Game.server.HttpReceived("/api/SingleModeStageAutoClear"));
+			Game.Top<MessageBoxPanel>().OnClickButton0();
+
+			// VIP level 2 (the gems' purchase paid): four plays left, the notice's OK plays them
+			new Packet.ShopItemPurchase("iapProducts", "3").Send();
+			Assert.True(Game.RunUntil(() => GameData.CanAutoPlay, 10f), "no VIP level 2");
+			enter.OnClickAutoClear(5);
+			Game.Appeared<MessageBoxPanel>(20f).OnClickButton0();
+			AutoClearRewardDialog rewards = Game.Appeared<AutoClearRewardDialog>(20f);
+			Assert.True(Game.RunUntil(() => Game.Field<GameObject>(rewards, "_closeBtnObj").activeSelf, 10f), "plays not all listed");
+			AutoClearRewardsListItemContext[] played = rewards.GetComponentsInChildren<AutoClearRewardsListItemContext>();
+			Assert.Equal(4, played.Length);
+			Assert.All(played, play => Assert.NotEmpty(play.GetComponentsInChildren<RewardListItemContext>()));
+			rewards.OnClickBack();
+			Assert.True(Game.RunUntil(() => Game.Top<AutoClearRewardDialog>() == null, 10f), "plays' dialog not closed");
+			Assert.Equal(5, GameData.GetSingleModeStageClearCount(1, 1, 1));
 		}
 
 		// J23, J24, J41: a clear gives the stage's rewards of its stars and drops the drop event's token; an auto-clear takes the

@@ -161,11 +161,13 @@ namespace Seltaria.Tests
 			Assert.True(UI.instance.GetComponentInChildren<GlobalEffectManager>().gameObject.activeSelf);
 		}
 
-		// J33: the day's roulette pack is received once: the roulettes are counted and a second try is refused
+		// J33: the day's roulette pack is received once: the roulettes are counted and a second try is refused; the roulette
+		// picked from the case lists the friends to send it to
 		[Fact]
 		public void DailyRoulettePackIsReceivedOnce()
 		{
 			Game.Enter();
+			Game.LoadAssetBundles();
 			UI.Appear<RouletteGetPanel>();
 			RouletteGetPanel panel = Game.Appeared<RouletteGetPanel>();
 			Assert.True(Game.Field<Button>(panel, "_btnRecvRoulette").interactable);
@@ -178,6 +180,11 @@ namespace Seltaria.Tests
 			panel.OnClickRouletteGet();
 			Game.Appeared<MessageBoxPanel>();
 			Assert.Equal(sent, Game.server.HttpReceived("/api/FriendRouletteGet"));
+			Game.Top<MessageBoxPanel>().OnClickButton0();
+			GameData.Followings.Add(new CFriend { id = "local:friend", name = "Bo" });
+			panel.OnClickMyRouletteCase();
+			panel.OnRouletteSelected("bronze");
+			Assert.True(Game.RunUntil(() => panel.GetComponentsInChildren<RouletteSendFriendListItemContext>().Any(f => f.friend.id == "local:friend"), 10), "no friend to send to");
 
 			// the roulette sent to a friend, who can be sent another only after the day's start
 			bool presented = false;
