@@ -43,6 +43,8 @@ namespace Seltaria.Tests
 		// keeps gameserver.json); the game logs in again to go on
 		public static void RestartServer(string stateFile)
 		{
+			if (server == null)
+				Reset();
 			int tcpPort = server.tcpPort;
 			server.Dispose();
 			server = GameServer.Server.Start(httpPort, tcpPort, null, stateFile);
