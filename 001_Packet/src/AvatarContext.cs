@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections;
 using System.Collections.Generic;
 
 // hosts a panel's 3D avatars (and its 3D background) under this transform, seen by avatarCamera
@@ -50,7 +51,9 @@ public class AvatarContext : MonoBehaviour
 	{
 		if (index >= holders.Count)
 		{
-			ar.Set(true, true);
+			// done the next frame: the scripts the avatars got (an idle control) start first, as Unity starts a new script
+			// before the next frame's coroutines, so a panel's own animations set after the wait stay
+			MonoSingleton<GlobalSingleton>.instance.StartCoroutine(SetDoneNextFrame(ar));
 			return;
 		}
 		var avatarAr = MonoSingleton<AvatarManager>.instance.GetAvatar(holders[index]);
@@ -59,6 +62,12 @@ public class AvatarContext : MonoBehaviour
 			Place(avatar, startAnimation);
 			AddNext(holders, index + 1, startAnimation, ar);
 		});
+	}
+
+	private IEnumerator SetDoneNextFrame(AsyncRequest<bool> ar)
+	{
+		yield return null;
+		ar.Set(true, true);
 	}
 
 	// adds an avatar that already exists (the main avatar), reapplying it when its costumes changed

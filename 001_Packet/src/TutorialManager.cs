@@ -241,8 +241,7 @@ public class TutorialManager : MonoSingleton<TutorialManager>
 		HardcodeTutorial.GenericPhaseBase<P>.SignalFunc signal;
 		if (phase.MetaSignals.TryGetValue(name, out signal))
 			return signal;
-		return (HardcodeTutorial.GenericPhaseBase<P>.SignalFunc)Delegate.CreateDelegate(
-			typeof(HardcodeTutorial.GenericPhaseBase<P>.SignalFunc), phase, FindMetaMethod(phase, name, typeof(P)));
+		return (HardcodeTutorial.GenericPhaseBase<P>.SignalFunc)MetaMethod(typeof(HardcodeTutorial.GenericPhaseBase<P>.SignalFunc), phase, name, typeof(P));
 	}
 
 	private HardcodeTutorial.GenericPhaseBase<P>.MetaCoroutine GetCoroutine<P>(HardcodeTutorial.GenericPhaseBase<P> phase, string name) where P : PanelContext
@@ -250,20 +249,23 @@ public class TutorialManager : MonoSingleton<TutorialManager>
 		HardcodeTutorial.GenericPhaseBase<P>.MetaCoroutine coroutine;
 		if (phase.MetaCoroutines.TryGetValue(name, out coroutine))
 			return coroutine;
-		return (HardcodeTutorial.GenericPhaseBase<P>.MetaCoroutine)Delegate.CreateDelegate(
-			typeof(HardcodeTutorial.GenericPhaseBase<P>.MetaCoroutine), phase, FindMetaMethod(phase, name, typeof(P)));
+		return (HardcodeTutorial.GenericPhaseBase<P>.MetaCoroutine)MetaMethod(typeof(HardcodeTutorial.GenericPhaseBase<P>.MetaCoroutine), phase, name, typeof(P));
 	}
 
-	// phases declare their steps' methods privately, possibly in a base phase
-	private MethodInfo FindMetaMethod(object phase, string name, Type panelType)
+	// phases declare their steps' methods privately, possibly in a base phase; the steps several phases share
+	// (LoadDummyMyBag, FocusFashionShowCondition...) are HardcodeTutorial's static ones, taking the panel or a base of it
+	private Delegate MetaMethod(Type delegateType, object phase, string name, Type panelType)
 	{
 		const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 		for (var type = phase.GetType(); type != null; type = type.BaseType)
 		{
 			var method = type.GetMethod(name, flags, null, new[] { panelType }, null);
 			if (method != null)
-				return method;
+				return Delegate.CreateDelegate(delegateType, phase, method);
 		}
+		var shared = typeof(HardcodeTutorial).GetMethod(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { panelType }, null);
+		if (shared != null)
+			return Delegate.CreateDelegate(delegateType, shared);
 		throw new MissingMethodException(phase.GetType().Name, name);
 	}
 

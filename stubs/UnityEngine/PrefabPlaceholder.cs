@@ -54,6 +54,12 @@ namespace UnityEngine
 				Type t = f.FieldType;
 				Type e = ElementType(t);
 				bool shapes = given.TryGetValue(f.Name, out v) && Shapes(v, e);
+				// "/a/b": the part the prefab has at that path under the script's own object (e.g. a list's grid in its scroll view)
+				if (v.ValueKind == JsonValueKind.String && v.GetString().StartsWith("/") && CanBlank(t))
+				{
+					f.SetValue(owner, Carry(At(owner.transform, v.GetString()), t, depth, path));
+					continue;
+				}
 				if (v.ValueKind != JsonValueKind.Undefined && !shapes && !typeof(UnityEventBase).IsAssignableFrom(t))
 				{
 					f.SetValue(owner, PrefabValues.Read(v, t));
@@ -117,13 +123,13 @@ namespace UnityEngine
 			ShapeOwnChildren(owner, PrefabValues.Of(owner.GetType()), 0, new List<Type> { owner.GetType() });
 		}
 
-		// "/a/b": a child of the script's own object
+		// "/a/b": a child of the script's own object; "/": the object itself (e.g. a row's own button)
 		static void ShapeOwnChildren(Component owner, Dictionary<string, JsonElement> given, int depth, List<Type> path)
 		{
 			foreach (KeyValuePair<string, JsonElement> p in given)
 			{
 				if (p.Key.StartsWith("/"))
-					ShapeChildren(owner.transform, p.Key.Substring(1).Split('/'), 0, p.Value, owner, depth, path);
+					ShapeChildren(owner.transform, p.Key.Substring(1).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries), 0, p.Value, owner, depth, path);
 			}
 		}
 
@@ -191,7 +197,20 @@ namespace UnityEngine
 		// holder of its own, as a prefab's parts sit in a frame or balloon (code shows and hides a part's parent)
 		static Object Blank(Component owner, Type t, string name, int depth, List<Type> path)
 		{
-			GameObject child = Child(Child(owner, name).transform, name);
+			return Carry(Child(Child(owner, name).transform, name), t, depth, path);
+		}
+
+		// the object at a path "/a/b" under parent, its missing children made blank
+		static GameObject At(Transform parent, string at)
+		{
+			foreach (string name in at.Substring(1).Split('/'))
+				parent = parent.Find(name) ?? Child(parent, name).transform;
+			return parent.gameObject;
+		}
+
+		// the part a field holds: the blank child itself, or the component of type t it carries (itself filled)
+		static Object Carry(GameObject child, Type t, int depth, List<Type> path)
+		{
 			if (t == typeof(GameObject))
 				return child;
 			Component c = child.AddComponent(t);

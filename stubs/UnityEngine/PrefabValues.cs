@@ -9,7 +9,8 @@ namespace UnityEngine
 	// prefabValues.txt: by script type name, its fields' values. A string, number or array is a plain field's value, or for an object field
 	// the Resources path of the prefab it refers to (null: none, a part the code sets itself); an object shapes the blank part the field
 	// holds, an array of objects each part an array field holds (see PrefabPlaceholder.Shape: a part's events name the script's handlers
-	// the prefab's listeners call); a name "/a/b" shapes a child of the script's own object. A prefab without a script (e.g. a bundle's) is shaped by its name's entry.
+	// the prefab's listeners call); a name "/a/b" shapes a child of the script's own object ("/" the object itself), and an object field's
+	// value "/a/b" is the part at that path. A prefab without a script (e.g. a bundle's) is shaped by its name's entry.
 	internal static class PrefabValues
 	{
 		static readonly Dictionary<Type, Dictionary<string, JsonElement>> s_Cache = new Dictionary<Type, Dictionary<string, JsonElement>>();

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Seltaria.Tests
@@ -65,7 +66,8 @@ namespace Seltaria.Tests
 		}
 
 		// J52: the first tutorial starts on a new player's main menu with its balloon; tapped, its last phase waits for the
-		// world tour, where it is done (TutorialDone); the next one (Single1, after Start) then starts on stage 1-1
+		// world tour, where it is done (TutorialDone); the next one (Single1, after Start) then starts on stage 1-1 and
+		// runs through its dress-up, battle and result into Single2 on stage 1-2
 		[Fact]
 		public void FirstTutorialShowsItsBalloonAndIsDoneWhenTapped()
 		{
@@ -93,6 +95,39 @@ namespace Seltaria.Tests
 			SingleModeStagePanel stage = Game.Appeared<SingleModeStagePanel>(20f);
 			Assert.True(Game.RunUntil(() => { stage.OnClickNext(); return tutorial.CurrentRunningTutorial != null; }, 20f), "no tutorial on stage 1-1");
 			Assert.Equal("Single1", tutorial.CurrentRunningTutorial.Name);
+			// Single1: the dress-up brings the stage's outfit but a top; the highlighted item (the first row) tapped completes it
+			stage.OnClickStart();
+			FashionShowMyBagPanel bag = Game.Appeared<FashionShowMyBagPanel>(20f);
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon on the dress-up");
+			tutorial.OnClickMessage();
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf && balloon.text == Def.tutorialST.phase["Single1_2"][1].text, 10), "no item to tap");
+			Assert.False(bag.EnsureRequiredPartForFashionShow(false));
+			bag.transform.Find("costumeObj/Panel_item/Scroll View/Grid_item/0").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Game.RunUntil(() => bag.EnsureRequiredPartForFashionShow(false), 10), "outfit not complete");
+			// the battle stops at its photo time until the balloon is tapped, then gives the stage's result and its rewards
+			bag.OnClickOK();
+			SingleFashionBattlePanel battle = Game.Appeared<SingleFashionBattlePanel>(20f);
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 40), "no balloon at the photo time");
+			tutorial.OnClickMessage();
+			Assert.True(Game.RunUntil(() => Game.Field<Button>(Game.Field<FashionBattleScoreContext>(battle, "scoreContext"), "_btnShowResult").gameObject.activeSelf, 60f), "battle not over");
+			battle.OnClickShowResult();
+			SimpleRewardGetPanel rewards = Game.Appeared<SimpleRewardGetPanel>(20f);
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon on the rewards");
+			tutorial.OnClickMessage();
+			Game.RunUntil(() => false, 1f);
+			rewards.OnClickBack();
+			// Next: Single1 is done, and Single2 starts on stage 1-2, whose wished item the player has not
+			SingleModeStageResultPanel result = Game.Appeared<SingleModeStageResultPanel>(20f);
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon on the result");
+			Game.RunUntil(() => false, 1f);
+			result._btnNextStage.onClick.Invoke();
+			Assert.True(Game.RunUntil(() => GameData.Account.CheckTutorialDone("Single1"), 20f), "Single1 not done");
+			Game.Appeared<SingleModeStageEnterDialog>(20f).OnClickEnter();
+			SingleModeStagePanel next = Game.Appeared<SingleModeStagePanel>(20f);
+			Assert.Equal(2, next.stageNum);
+			Assert.True(Game.RunUntil(() => { next.OnClickNext(); return balloon.gameObject.activeSelf; }, 20f), "no tutorial on stage 1-2");
+			Assert.Equal("Single2", tutorial.CurrentRunningTutorial.Name);
+			Assert.Equal(Def.tutorialST.phase["Single2_1"][0].text, balloon.text);
 			// kept for the next log-in
 			Game.LogInAgain();
 			Assert.True(GameData.Account.CheckTutorialDone("Start"));

@@ -45,12 +45,12 @@ namespace Seltaria.Tests
 				Assert.True(Game.RunUntil(() => bag._singleAvatarContext.GetAvatar().GetCostumeList().Exists(c => c.di == row.data.GetStockId()), 10f), "not dressed");
 			}
 
-			// the show takes the stage's energy, plays (the photo time's notes missed) and offers its result
+			// the stage's fashion battle takes the stage's energy, plays (the photo time's notes missed) and offers its result
 			int energy = GameData.Account.energy.UpdateValueLastUpdateTime().value;
 			bag.OnClickOK();
-			SingleShowCasePanel show = Game.Appeared<SingleShowCasePanel>(20f);
+			SingleFashionBattlePanel show = Game.Appeared<SingleFashionBattlePanel>(20f);
 			Assert.Equal(energy - Def.generalDefinition.energy.energyCostSingleMode, GameData.Account.energy.value);
-			Assert.True(Game.RunUntil(() => Game.Field<Button>(Game.Field<SingleFashionShowScoreContext>(show, "scoreContext"), "_btnShowResult").gameObject.activeSelf, 60f), "show not over");
+			Assert.True(Game.RunUntil(() => Game.Field<Button>(Game.Field<FashionBattleScoreContext>(show, "scoreContext"), "_btnShowResult").gameObject.activeSelf, 60f), "show not over");
 			show.OnClickShowResult();
 			Assert.True(Game.RunUntil(() => Game.Top<SingleModeStageResultPanel>() != null, 10f), "no result");
 			Assert.Equal(3, GameData.Character.GetSingleModeGetScore(1, 1, 1));
