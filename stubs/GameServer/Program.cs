@@ -512,7 +512,7 @@ namespace GameServer
 				data["msgs"] = unread;
 				((JObject)state["msgs"]).Remove((string)request["friendId"]);
 			}
-			if (packetName == "MessengerGetMsg")
+			if (packetName == "MessengerGetMsg" || packetName == "TutorialRouletteGet")
 			{
 				ledger.Deliver(data);
 			}

@@ -133,6 +133,45 @@ namespace Seltaria.Tests
 			Assert.True(GameData.Account.CheckTutorialDone("Start"));
 		}
 
+		// J52, J33: after Start, the messenger's tutorial runs in the admin's talk: a balloon tapped, the admin thanks and sends a
+		// roulette back, whose receive opens the tutorial's roulette and whose roll gives its reward; the tutorial is then done
+		[Fact]
+		public void MessengerTutorialRollsTheAdminsRoulette()
+		{
+			Game.Enter();
+			Game.LoadAssetBundles();
+			AsyncRequest<bool> gifts = CSeltariaGiftInventory.RefreshSeltariaGifts();
+			Assert.True(Game.RunUntil(() => gifts.isDone, 10), "gifts not got");
+			new Packet.TutorialDone("Start", new System.Collections.Generic.List<CReward>()).Send();
+			UI.Appear<CharacterSelectPanel>();
+			Game.Appeared<CharacterSelectPanel>(20f).OnClickCharacterSelect(0);
+			// the main menu (with the day's attendance shown over it) after Start is done
+			Game.Appeared<AttendEventDialog>(20f);
+			TutorialManager tutorial = TutorialManager.Instance;
+			var balloon = tutorial.transform.Find("Message").GetComponent<Text>();
+			var steps = Def.tutorialST.phase["Messenger_2"];
+
+			UI.instance.statusBar.OnClickMessenger();
+			MessengerPanel messenger = Game.Appeared<MessengerPanel>();
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon on the messenger");
+			Assert.Equal("Messenger", tutorial.CurrentRunningTutorial.Name);
+			tutorial.OnClickMessage();
+			messenger._messengerTab.OnClickMaster();
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf && balloon.text == steps[0].text, 10), "no balloon in the admin's talk");
+			tutorial.OnClickMessage();
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf && balloon.text == steps[7].text, 10), "no roulette from the admin");
+
+			MessengerTalkPanel talk = messenger._messengerTalk;
+			int money = GameData.Account.money;
+			talk._gridEx.GetChild(2).GetComponent<MessengerTalkListItemContext>()._rewardReceiveBtn.onClick.Invoke();
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf && balloon.text == steps[8].text, 10), "roulette not opened");
+			Assert.True(talk._dialogRoulettePanel.gameObject.activeSelf);
+			talk._dialogRoulettePanel._rollBtn.onClick.Invoke();
+			Assert.True(Game.RunUntil(() => tutorial.CurrentRunningTutorial == null, 20), "tutorial not over");
+			Assert.True(GameData.Account.CheckTutorialDone("Messenger"));
+			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "roulette's reward not given");
+		}
+
 		// J34: the pushes join the player (accept), add and remove members (leave), and drop the player's family (kick)
 		[Fact]
 		public void FamilyPushesChangeTheMembersAndThePlayersFamily()
