@@ -156,12 +156,15 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon on the messenger");
 			Assert.Equal("Messenger", tutorial.CurrentRunningTutorial.Name);
 			tutorial.OnClickMessage();
+			Game.RunUntil(() => false, 0.5f);
 			messenger._messengerTab.OnClickMaster();
-			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf && balloon.text == steps[0].text, 10), "no balloon in the admin's talk");
+			MessengerTalkPanel talk = messenger._messengerTalk;
+			var talks = Game.Field<ListItemSource>(talk, "_talkingList");
+			// the admin's talk holds the welcome gift
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf && balloon.text == steps[0].text && talks.Count == 1, 10), "no balloon in the admin's talk");
 			tutorial.OnClickMessage();
 			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf && balloon.text == steps[7].text, 10), "no roulette from the admin");
 
-			MessengerTalkPanel talk = messenger._messengerTalk;
 			int money = GameData.Account.money;
 			talk._gridEx.GetChild(2).GetComponent<MessengerTalkListItemContext>()._rewardReceiveBtn.onClick.Invoke();
 			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf && balloon.text == steps[8].text, 10), "roulette not opened");
