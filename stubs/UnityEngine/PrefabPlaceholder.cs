@@ -122,13 +122,13 @@ namespace UnityEngine
 			ShapeOwnChildren(owner, PrefabValues.Of(owner.GetType()), 0, new List<Type> { owner.GetType() });
 		}
 
-		// "/a/b": a child of the script's own object
+		// "/a/b": a child of the script's own object; "/": the object itself (e.g. a row's own button)
 		static void ShapeOwnChildren(Component owner, Dictionary<string, JsonElement> given, int depth, List<Type> path)
 		{
 			foreach (KeyValuePair<string, JsonElement> p in given)
 			{
 				if (p.Key.StartsWith("/"))
-					ShapeChildren(owner.transform, p.Key.Substring(1).Split('/'), 0, p.Value, owner, depth, path);
+					ShapeChildren(owner.transform, p.Key.Substring(1).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries), 0, p.Value, owner, depth, path);
 			}
 		}
 

@@ -10,7 +10,7 @@ namespace UnityEngine
 	// the Resources path of the prefab it refers to (null: none, a part the code sets itself; "/a/b": the part at that path under the
 	// script's own object, e.g. a counter that stands deep in its row); an object shapes the blank part the field
 	// holds, an array of objects each part an array field holds (see PrefabPlaceholder.Shape: a part's events name the script's handlers
-	// the prefab's listeners call); a name "/a/b" shapes a child of the script's own object. A prefab without a script (e.g. a bundle's) is shaped by its name's entry.
+	// the prefab's listeners call); a name "/a/b" shapes a child of the script's own object ("/" the object itself). A prefab without a script (e.g. a bundle's) is shaped by its name's entry.
 	internal static class PrefabValues
 	{
 		static readonly Dictionary<Type, Dictionary<string, JsonElement>> s_Cache = new Dictionary<Type, Dictionary<string, JsonElement>>();
