@@ -67,7 +67,7 @@ namespace Seltaria.Tests
 			Until(() => Game.Top<StartStoryPanel>() == story);
 			Game.Field<InputField>(story, "_inputAccountName").text = "Player_Two";
 			story.OnClickAccountNameSet();
-			Until(() => Game.Top<CharacterSelectPanel>() != null);
+			Until(() => Game.Top<CharacterSelectPanel>() != null && Game.Top<CharacterSelectPanel>().state == PanelState.Top);
 			Assert.Equal("Player_Two", GameData.Account.name);
 
 			Game.Top<CharacterSelectPanel>().OnClickCharacterCreate(0);
