@@ -51,6 +51,8 @@ namespace Seltaria.Tests
 			SingleShowCasePanel show = Game.Appeared<SingleShowCasePanel>(20f);
 			Assert.Equal(energy - Def.generalDefinition.energy.energyCostSingleMode, GameData.Account.energy.value);
 			Assert.True(Game.RunUntil(() => Game.Field<Button>(Game.Field<SingleFashionShowScoreContext>(show, "scoreContext"), "_btnShowResult").gameObject.activeSelf, 60f), "show not over");
+			// its notes went back to the pool (one left would wake at the next show with this show's avatar gone)
+			Assert.Empty(show.GetComponentsInChildren<PhotoTimeNote>(true));
 			show.OnClickShowResult();
 			Assert.True(Game.RunUntil(() => Game.Top<SingleModeStageResultPanel>() != null, 10f), "no result");
 			Assert.Equal(3, GameData.Character.GetSingleModeGetScore(1, 1, 1));
