@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 // Runs the HardcodeTutorial phases: a tutorial starts when the first phase of its definition
@@ -178,6 +179,7 @@ public class TutorialManager : MonoSingleton<TutorialManager>
 			bool clicked = false;
 			bool waitClick = false;
 			bool hasWait = false;
+			Button pointed = null;
 
 			if (!step.text.IsNullOrEmpty())
 				ShowMessage(step.text, ParseVector(step.pos), () => clicked = true, step.rabbitPos);
@@ -196,6 +198,9 @@ public class TutorialManager : MonoSingleton<TutorialManager>
 							EnableMarker(meta.type, bounds, meta.CheckParamIsVector() ? ParseVector(meta.param) : (Vector3?)null, meta.focusAnim);
 							if (meta.focus)
 								EnableFocusMask(bounds, meta.focusAnim);
+							// a hard finger's step is ended by the player's tap on the button it points at, not by the balloon
+							if (meta.type == CTutorialST.MetaType.hard_finger)
+								pointed = FindTarget(panel, meta.pos).GetComponent<Button>();
 							break;
 						case CTutorialST.MetaType.curtain:
 							EnableCurtain(meta.param.IsNullOrEmpty() ? 1f : float.Parse(meta.param, CultureInfo.InvariantCulture));
@@ -222,7 +227,18 @@ public class TutorialManager : MonoSingleton<TutorialManager>
 				}
 			}
 
-			if (waitClick || (!step.text.IsNullOrEmpty() && !hasWait))
+			if (pointed != null)
+			{
+				bool pressed = false;
+				UnityAction onPress = () => pressed = true;
+				pointed.onClick.AddListener(onPress);
+				UnblockInput();
+				while (!pressed)
+					yield return null;
+				BlockInput();
+				pointed.onClick.RemoveListener(onPress);
+			}
+			else if (waitClick || (!step.text.IsNullOrEmpty() && !hasWait))
 			{
 				UnblockInput();
 				while (!clicked)

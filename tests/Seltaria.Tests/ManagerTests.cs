@@ -133,8 +133,9 @@ namespace Seltaria.Tests
 			Assert.True(GameData.Account.CheckTutorialDone("Start"));
 		}
 
-		// J52, J33: after Start, the messenger's tutorial runs in the admin's talk: a balloon tapped, the admin thanks and sends a
-		// roulette back, whose receive opens the tutorial's roulette and whose roll gives its reward; the tutorial is then done
+		// J52, J33: after Start, the messenger's tutorial runs in the admin's talk, opened under its first balloon: the player's tap on
+		// the send button (not the balloon) lists the new player's gem_bronze roulette, which is sent to the admin; the admin thanks
+		// and sends a roulette back, whose receive opens the tutorial's roulette and whose roll gives its reward; the tutorial is then done
 		[Fact]
 		public void MessengerTutorialRollsTheAdminsRoulette()
 		{
@@ -155,15 +156,25 @@ namespace Seltaria.Tests
 			MessengerPanel messenger = Game.Appeared<MessengerPanel>();
 			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon on the messenger");
 			Assert.Equal("Messenger", tutorial.CurrentRunningTutorial.Name);
-			tutorial.OnClickMessage();
-			Game.RunUntil(() => false, 0.5f);
+			// opened under the balloon, the admin's talk starts empty, as the tutorial counts its rows
 			messenger._messengerTab.OnClickMaster();
+			Game.RunUntil(() => false, 0.5f);
+			tutorial.OnClickMessage();
 			MessengerTalkPanel talk = messenger._messengerTalk;
 			var talks = Game.Field<ListItemSource>(talk, "_talkingList");
-			// the admin's talk holds the welcome gift
-			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf && balloon.text == steps[0].text && talks.Count == 1, 10), "no balloon in the admin's talk");
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf && balloon.text == steps[0].text, 10), "no balloon in the admin's talk");
+			Assert.Equal(0, talks.Count);
+			// the send button's tap, not the balloon's, lists the roulette to send
 			tutorial.OnClickMessage();
+			Game.RunUntil(() => false, 0.5f);
+			Assert.False(talk._dialogMyRouletteCase.activeSelf);
+			talk._openRouletteSendDialogBtn.onClick.Invoke();
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf && balloon.text == steps[1].text, 10), "roulette list not opened");
+			Assert.Equal("gem_bronze", ((FriendRouletteSelectListItemContext.DataPrototype)talk._friendRoultteList[0]).roulette.Key);
+			talk._friendRoultteList.GetComponentInChildren<FriendRouletteSelectListItemContext>().OnClick();
+			Game.Appeared<MessageBoxPanel>().OnClickButton0();
 			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf && balloon.text == steps[7].text, 10), "no roulette from the admin");
+			Assert.Equal(0, GameData.Account.rouletteInfo.roulettes["gem_bronze"]);
 
 			int money = GameData.Account.money;
 			talk._gridEx.GetChild(2).GetComponent<MessengerTalkListItemContext>()._rewardReceiveBtn.onClick.Invoke();
