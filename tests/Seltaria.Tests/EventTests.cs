@@ -116,6 +116,12 @@ namespace Seltaria.Tests
 			// the ceremony's walk, from the back of the stage, plays on to the stop
 			Transform walker = celebrate._avatarContext.GetAvatar(0).transform;
 			Assert.True(Game.RunUntil(() => walker.localPosition.z < -6f, 5) && Game.RunUntil(() => walker.localPosition.z > -1f, 10), "the ceremony's walk not played");
+			// the boast's outfit: a row a costume
+			celebrate.OnClickShowCostumeList();
+			ViewCostumeListDialog costumes = Game.Appeared<ViewCostumeListDialog>();
+			int worn = Game.Field<CFamilyBoastElement>(celebrate, "boastInfo").cCostumes.Count;
+			Assert.True(worn > 0 && Game.RunUntil(() => costumes.GetComponentsInChildren<DressRoomStockListItemContext>().Length == worn, 10), "no costume rows");
+			costumes.OnClickBack();
 			celebrate.OnClickBack();
 			// the family box's contributions: a row a member
 			Game.Appeared<FamilyPanel>().OnClickContributionView();
