@@ -247,7 +247,8 @@ namespace Seltaria.Tests
 		}
 
 		// J36: a stage clear's progress from the server (MissionUpdate) opens the panel on the daily tab holding its reward;
-		// receive-all gets it, applies it, and the daily mission is then completed for the day
+		// receive-all gets it, applies it, and the daily mission is then completed for the day; the grow mission's exp then
+		// levels the player up, and the level-up dialog lists the stock unlocked at the new level
 		[Fact]
 		public void MissionRewardsAreReceivedAllAndApplied()
 		{
@@ -269,6 +270,11 @@ namespace Seltaria.Tests
 			Assert.Equal(available - 1, GameData.MissionInfo.GetAvailableMissionRewardCnt());
 			// nothing left to receive: refused
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.MissionRewardGetAll(CMissionDefinition.MissionTabType.daily)));
+			panel.OnClickTabEditor(1);
+			panel.GetComponentsInChildren<MissionListItemContext>().First(r => r.Data.missionKey == "grow_01").OnClickReceive();
+			LevelupDialog levelup = Game.Appeared<LevelupDialog>(20f);
+			Assert.Equal(2, GameData.Account.GetLev());
+			Assert.Equal(new[] { "w_lb_02" }, levelup.GetComponentsInChildren<DressRoomStockListItemContext>().Select(r => r.data.GetStockId()));
 		}
 
 		// J36: a mission's claim is refused before its progress reaches the phase; once claimed it stays claimed at the next
