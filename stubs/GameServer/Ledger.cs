@@ -212,6 +212,9 @@ namespace GameServer
 				case "SingleModeStageAutoClear":
 					SingleModeStageAutoClear(request, data);
 					break;
+				case "BestDresserListGet":
+					BestDresserListGet(request, data);
+					break;
 				case "VipAchieveRewardGet":
 					VipAchieveRewardGet(request, data);
 					break;
@@ -1793,6 +1796,26 @@ namespace GameServer
 			Progress("worldTour", 1);
 			Give(rewards);
 			data["rewards"] = rewards;
+			// a three-star clear brings the outfit for the stage's best dressers
+			if (request["costumes"] is JArray worn && worn.Count > 0)
+			{
+				((JObject)(state["bestDressers"][characterId] ?? (state["bestDressers"][characterId] = new JObject())))[StagePK(request)] = worn;
+			}
+		}
+
+		// the characters of the selected one's gender whose three-star clear brought an outfit for the stage, with the
+		// player's name and level
+		private void BestDresserListGet(JObject request, JToken data)
+		{
+			string stage = StagePK(request);
+			data["infos"] = new JArray(state["characters"].Where(c => (string)c["gender"] == (string)state["gender"] && state["bestDressers"][(string)c["id"]]?[stage] != null)
+				.Select(c => new JObject
+				{
+					["id"] = state["accountId"],
+					["name"] = state["accountName"],
+					["lev"] = Players.Lev(server.Definition("expDefinition"), (int)account["exp"]),
+					["costumes"] = state["bestDressers"][(string)c["id"]][stage].DeepClone(),
+				}));
 		}
 
 		// cnt plays of a cleared stage at once (more than one needs the VIP level's autoPlay3): the single mode's energy cost cnt

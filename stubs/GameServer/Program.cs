@@ -105,6 +105,7 @@ namespace GameServer
 				["pictorialBonusBox"] = false,  // a shot's bonus box offered, not yet opened
 				["contestPoints"] = 0,          // rivals beaten in contests (the contest ranking's score)
 				["rankings"] = new JObject(),   // rankingType[+"Friend"] -> {dtm, rank, prevRank} the player's rank last asked
+				["bestDressers"] = new JObject(),  // characterId -> {stagePK: [costume ids] its three-star clear brought}
 			};
 		}
 

@@ -60,6 +60,12 @@ namespace Seltaria.Tests
 			Transform stars = Game.Field<UIStageStars>(Game.Top<SingleModeStageResultPanel>(), "_scoreStars").transform;
 			Assert.True(Game.RunUntil(() => stars.Cast<Transform>().Count(star => star.gameObject.activeSelf) == 3, 10f), "stars not shown");
 			Assert.True(GameData.Character.IsSingleModeStageEnterable(1, 1, 2));
+			// the three-star clear's outfit is the stage's best dresser (the reward closed, the result's buttons shown)
+			Game.Appeared<SimpleRewardGetPanel>().OnClickBack();
+			Game.Appeared<SingleModeStageResultPanel>().OnClickBestDresserBtn();
+			BestDresserDialog best = Game.Appeared<BestDresserDialog>(20f);
+			Assert.True(Game.RunUntil(() => best.GetComponentsInChildren<BestDresserListItemContext>().Length == 1, 10f), "no best dresser");
+			Assert.Equal(best.GetComponentInChildren<BestDresserListItemContext>().data.bestDresserInfo.costumes.Count, best.GetComponentsInChildren<DressRoomStockListItemContext>().Length);
 
 			// J08: the first stage (maleAvailableStageNum) cleared, the second slot makes a male character
 			UI.Appear<CharacterSelectPanel>();
