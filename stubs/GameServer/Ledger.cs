@@ -35,6 +35,12 @@ namespace GameServer
 			get { return (string)state["characterId"]; }
 		}
 
+		// the selected character
+		private JToken character
+		{
+			get { return state["characters"].First(c => (string)c["id"] == characterId); }
+		}
+
 		private JArray Bag(string list)
 		{
 			return (JArray)(state[list][characterId] ?? (state[list][characterId] = new JArray()));
@@ -1116,7 +1122,7 @@ namespace GameServer
 		// the single mode's chapters of which the character has cleared every stage
 		private int ClearedChapters()
 		{
-			JToken scores = state["characters"].First(c => (string)c["id"] == characterId)["singleModeScoreMap"];
+			JToken scores = character["singleModeScoreMap"];
 			var stages = ((JObject)server.Definition("singleModeDefinition_" + state["gender"])["stages"]).Properties();
 			return stages.GroupBy(stage => int.Parse(stage.Name) / 10000).Count(chapter => chapter.All(stage => scores?[stage.Name] != null));
 		}
@@ -1824,7 +1830,7 @@ namespace GameServer
 		{
 			int cnt = (int)request["cnt"];
 			JToken stage = Stage(request);
-			int stars = (int?)state["characters"].First(c => (string)c["id"] == characterId)["singleModeScoreMap"]?[StagePK(request)] ?? 0;
+			int stars = (int?)character["singleModeScoreMap"]?[StagePK(request)] ?? 0;
 			if (stars == 0 || cnt < 1 || (cnt > 1 && !(bool)VipReward()["autoPlay3"]))
 			{
 				throw new Refusal(Refusal.RewardNotExist, "no auto clear of " + cnt + " for the stage");
@@ -1848,7 +1854,6 @@ namespace GameServer
 		private void SingleStarRewardGet(JObject request, JToken data)
 		{
 			int chapter = (int)request["chapterIdx"], index = (int)request["rewardIdx"];
-			JToken character = state["characters"].First(c => (string)c["id"] == characterId);
 			var claims = (JArray)(character["singleStarRewardGetStates"] as JArray ?? (character["singleStarRewardGetStates"] = new JArray()));
 			JToken reward = server.Definition("singleModeDefinition_" + state["gender"])["starRewards"][chapter.ToString()]?["rewards"]?.ElementAtOrDefault(index);
 			int stars = ((character["singleModeScoreMap"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
@@ -1867,7 +1872,6 @@ namespace GameServer
 		private void SingleModeStageOutroRewardGet(JObject request, JToken data)
 		{
 			JToken stage = Stage(request);
-			JToken character = state["characters"].First(c => (string)c["id"] == characterId);
 			var scores = (JObject)character["singleModeScoreMap"];
 			if (scores[StagePK(request)] != null)
 			{
