@@ -103,11 +103,17 @@ namespace GameServer
 					AuditionClear(request, data);
 					break;
 				case "AuditionRankRefresh":
-					data["rank"] = AuditionRank((string)request["adId"], characterId);
+					data["rank"] = AuditionRank(Board((string)request["adId"]), characterId);
 					data["totalUserCnt"] = Board((string)request["adId"]).Count;
 					break;
 				case "AuditionPlayCntReset":
 					AuditionPlayCntReset(request, data);
+					break;
+				case "AuditionRecordListGet":
+					data["auditionRecords"] = AuditionRecords();
+					break;
+				case "AuditionRecordRewardGet":
+					AuditionRecordRewardGet(request, data);
 					break;
 				case "PictorialSend":
 					PictorialSend(request, data);
@@ -365,9 +371,9 @@ namespace GameServer
 			{
 				JToken character = state["characters"].FirstOrDefault(c => (string)c["id"] == id);
 				string adId = (string)request["adId_" + (character?["gender"] ?? "w")];
-				if (adId != null && state["auditionPlays"][adId]?[id] != null)
+				if (adId != null && state["auditionPlays"][AuditionDay(adId)]?[id] != null)
 				{
-					counts[id] = state["auditionPlays"][adId][id];
+					counts[id] = state["auditionPlays"][AuditionDay(adId)][id];
 				}
 			}
 			data["playCntMap"] = counts;
@@ -379,7 +385,7 @@ namespace GameServer
 		{
 			string adId = (string)request["adId"];
 			JObject definition = server.Definition("auditionDefinition");
-			var plays = (JObject)(state["auditionPlays"][adId] ?? (state["auditionPlays"][adId] = new JObject()));
+			var plays = (JObject)(state["auditionPlays"][AuditionDay(adId)] ?? (state["auditionPlays"][AuditionDay(adId)] = new JObject()));
 			int played = (int?)plays[characterId] ?? 0;
 			if (played >= (int)definition["playCnt"])
 			{
@@ -429,7 +435,7 @@ namespace GameServer
 			JObject board = Board(adId);
 			int score = ((int?)board[characterId]?["score"] ?? 0) + (int)request["score"];
 			board[characterId] = new JObject { ["score"] = score, ["costumes"] = request["costumeIds"] };
-			data["rank"] = AuditionRank(adId, characterId);
+			data["rank"] = AuditionRank(board, characterId);
 			data["totalCnt"] = board.Count;
 			// kept for the account's auditionInfo as AuditionPlayPanel updates it: the score, the rank, the outfit of a play
 			// scoring more than the score before
@@ -452,8 +458,7 @@ namespace GameServer
 		// CAuditionInfo.CheckMyAuditionInfoExpire drops it
 		private JObject AuditionInfo(string adId)
 		{
-			JToken schedule = server.Definition("auditionDefinition")["schedules"].LastOrDefault(s => (string)s["w"] == adId || (string)s["m"] == adId);
-			int dayKey = (int?)schedule?["dayKey"] ?? 0;
+			int dayKey = AuditionDayKey(adId);
 			var info = (JObject)account["auditionInfo"];
 			if ((int)info["dayKey"] != dayKey)
 			{
@@ -466,10 +471,21 @@ namespace GameServer
 			return info;
 		}
 
-		// 1 + the entrants scoring more than the character; -1 when it has not entered
-		private int AuditionRank(string adId, string entrant)
+		// the dayKey of the audition's schedule (a day's: each day's audition has its own plays and board)
+		private int AuditionDayKey(string adId)
 		{
-			JObject board = Board(adId);
+			JToken schedule = server.Definition("auditionDefinition")["schedules"].LastOrDefault(s => (string)s["w"] == adId || (string)s["m"] == adId);
+			return (int?)schedule?["dayKey"] ?? 0;
+		}
+
+		private string AuditionDay(string adId)
+		{
+			return adId + "/" + AuditionDayKey(adId);
+		}
+
+		// 1 + the entrants scoring more than the character; -1 when it has not entered
+		private static int AuditionRank(JObject board, string entrant)
+		{
 			if (board[entrant] == null)
 			{
 				return -1;
@@ -479,14 +495,66 @@ namespace GameServer
 
 		private JObject Board(string adId)
 		{
-			return (JObject)(state["auditions"][adId] ?? (state["auditions"][adId] = new JObject()));
+			return (JObject)(state["auditions"][AuditionDay(adId)] ?? (state["auditions"][AuditionDay(adId)] = new JObject()));
+		}
+
+		// the account's records of the days gone: each of its characters' entries in the board of a day that is not its
+		// audition's day now, with its score, its rank and the definition's recordRewards of the first rank it reached; kept
+		// in the account's auditionInfo (as the log-in answers it) from the first listing on
+		private JArray AuditionRecords()
+		{
+			var records = (JArray)account["auditionInfo"]["auditionRecords"];
+			foreach (JProperty board in ((JObject)state["auditions"]).Properties())
+			{
+				string[] day = board.Name.Split('/');
+				foreach (JToken character in state["characters"])
+				{
+					string id = board.Name + "/" + character["id"];
+					if (AuditionDay(day[0]) == board.Name || board.Value[(string)character["id"]] == null || records.Any(r => (string)r["id"] == id))
+					{
+						continue;
+					}
+					int rank = AuditionRank((JObject)board.Value, (string)character["id"]);
+					JToken reward = server.Definition("auditionDefinition")["recordRewards"].First(r => (int)r["rank"] >= rank);
+					records.Add(new JObject
+					{
+						["id"] = id,
+						["ownerId"] = character["id"],
+						["dt"] = DateTime.ParseExact(day[1], "yyyyMMdd", CultureInfo.InvariantCulture).ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
+						["rank"] = rank,
+						["score"] = board.Value[(string)character["id"]]["score"],
+						["rewards"] = new JArray(new JObject { ["type"] = reward["type"], ["param"] = reward["param"] }),
+					});
+				}
+			}
+			return records;
+		}
+
+		// the rewards of the records asked for that are not claimed yet, given once
+		private void AuditionRecordRewardGet(JObject request, JToken data)
+		{
+			var rewards = new JArray();
+			foreach (JToken record in AuditionRecords().Where(r => request["recordIds"].Any(id => (string)id == (string)r["id"])))
+			{
+				foreach (JToken reward in (JArray)record["rewards"])
+				{
+					rewards.Add(reward.DeepClone());
+				}
+				record["rewards"] = new JArray();
+			}
+			if (rewards.Count == 0)
+			{
+				throw new Refusal(Refusal.RewardNotExist, "no audition record reward");
+			}
+			Give(rewards);
+			data["rewards"] = rewards;
 		}
 
 		// the character's plays back to none, for the auditionDefinition's reset cost in gems, once they are used up
 		private void AuditionPlayCntReset(JObject request, JToken data)
 		{
 			JObject definition = server.Definition("auditionDefinition");
-			JToken plays = state["auditionPlays"][(string)request["adId"]];
+			JToken plays = state["auditionPlays"][AuditionDay((string)request["adId"])];
 			if (plays == null || ((int?)plays[(string)request["characterId"]] ?? 0) < (int)definition["playCnt"])
 			{
 				throw new Refusal(Refusal.RewardNotExist, "audition plays left");

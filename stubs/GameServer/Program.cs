@@ -88,8 +88,8 @@ namespace GameServer
 				["delivered"] = new JArray(),   // ids of the other players whose messages (data/players.json) were delivered
 				["account"] = null,             // the CAccount the first Login gave, with its assets as the packets moved them
 				["families"] = new JObject(),   // familyId -> CFamily the player made
-				["auditions"] = new JObject(),  // adId -> {characterId or rival id: {score, costumes}}
-				["auditionPlays"] = new JObject(),  // adId -> {characterId: plays}
+				["auditions"] = new JObject(),  // adId/dayKey -> {characterId or rival id: {score, costumes}}
+				["auditionPlays"] = new JObject(),  // adId/dayKey -> {characterId: plays}
 				["auditionEntered"] = new JObject(),  // characterId -> adId of the play entered, until cleared
 				["pictorials"] = new JObject(), // slot index -> {gender, jpg} the player's photos
 				["appraisals"] = new JArray(),  // [CPictorialAppraisal] the player made
@@ -289,10 +289,10 @@ namespace GameServer
 			return Path.Combine(new[] { dataDir }.Concat(parts).ToArray());
 		}
 
-		// a definition table the server serves (data/definitions/{name}.json)
+		// a definition table the server serves (data/definitions/{name}.json); a table may name the day ($today)
 		internal JObject Definition(string name)
 		{
-			return JObject.Parse(File.ReadAllText(DataPath("definitions", name + ".json")));
+			return (JObject)Fill(JToken.Parse(File.ReadAllText(DataPath("definitions", name + ".json"))), Values(new JObject()));
 		}
 
 		// the reward of the SDK's gift or coupon of that serial number (the SDK stand-in's sdkdata.json beside the program)
@@ -404,6 +404,8 @@ namespace GameServer
 			values["nowMs"] = new DateTimeOffset(now).ToUnixTimeMilliseconds();
 			values["nowSecs"] = new DateTimeOffset(now).ToUnixTimeSeconds();
 			values["today"] = now.Date.ToString("yyyy-MM-ddTHH:mm:ssZ");
+			values["tomorrow"] = now.Date.AddDays(1).ToString("yyyy-MM-ddTHH:mm:ssZ");
+			values["todayKey"] = now.Year * 10000 + now.Month * 100 + now.Day;	// a day's schedule (the audition's dayKey)
 			foreach (JProperty p in request.Properties())
 			{
 				values[p.Name] = p.Value;
@@ -664,7 +666,7 @@ namespace GameServer
 			foreach (string file in Directory.GetFiles(DataPath("definitions"), "*.json").OrderBy(f => f, StringComparer.Ordinal))
 			{
 				string name = Path.GetFileNameWithoutExtension(file);
-				string json = Fill(JToken.Parse(File.ReadAllText(file)), Values(new JObject())).ToString(Formatting.None);	// a table may name the day ($today)
+				string json = Definition(name).ToString(Formatting.None);
 				byte[] bytes = Encoding.UTF8.GetBytes(json);
 				int crc = (int)Crc32(bytes);
 				if (wanted.Contains(name) || (have[name] != null && (int)have[name] != crc))

@@ -291,6 +291,24 @@ namespace Seltaria.Tests
 
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.AuditionClear(adId, 1000000, new List<string>())));
 			Assert.NotEqual(ErrorCode.None, Game.Refused(new Packet.AuditionEnter(adId, new List<string>(), new List<string>())));
+
+			// the next day the day's entry is a record of the history, whose rank's reward is given once
+			GameServer.Server.ahead = TimeSpan.FromDays(1);
+			Def.UpdateDefinitionDataFromServer();
+			Assert.True(Game.RunUntil(() => Def.AllDataReady() && !Def.isBusy(), 30f), "definitions not ready");
+			Game.LogInAgain();
+			Game.LoadAssetBundles();
+			UI.Appear<AuditionMainPanel>();
+			Game.Appeared<AuditionMainPanel>(20f).OnClickHistory();
+			AuditionHistoryPanel history = Game.Appeared<AuditionHistoryPanel>();
+			Func<AuditionHistorylListItemContext> row = () => history.GetComponentsInChildren<AuditionHistorylListItemContext>().FirstOrDefault(r => r.data != null);
+			Assert.True(Game.RunUntil(() => row() != null, 10f), "no record");
+			Assert.Equal(1, row().data.record.rank);
+			int gem = GameData.Account.gem;
+			row().OnClick();
+			Game.Appeared<SimpleRewardGetPanel>();
+			Assert.True(Game.RunUntil(() => GameData.Account.gem == gem + 30, 10f), "record's reward not given");
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.AuditionRecordRewardGet(new List<string> { row().data.record.id })));
 		}
 	}
 }
