@@ -133,7 +133,7 @@ namespace Seltaria.Tests
 			Assert.True(GameData.Account.CheckTutorialDone("Start"));
 		}
 
-		// J52, J33: after Start, the messenger's tutorial runs in the admin's talk, opened under its first balloon: the player's tap on
+		// J52, J33: after Start, the messenger's tutorial runs in the admin's talk, opened by the admin's button its first balloon points at: the player's tap on
 		// the send button (not the balloon) lists the new player's gem_bronze roulette, which is sent to the admin; the admin thanks
 		// and sends a roulette back, whose receive opens the tutorial's roulette and whose roll gives its reward; the tutorial is then done
 		[Fact]
@@ -156,10 +156,11 @@ namespace Seltaria.Tests
 			MessengerPanel messenger = Game.Appeared<MessengerPanel>();
 			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon on the messenger");
 			Assert.Equal("Messenger", tutorial.CurrentRunningTutorial.Name);
-			// opened under the balloon, the admin's talk starts empty, as the tutorial counts its rows
-			messenger._messengerTab.OnClickMaster();
-			Game.RunUntil(() => false, 0.5f);
+			// the balloon's tap leaves its finger; opened by the admin's button under its finger, the admin's talk starts empty, as the tutorial counts its rows
 			tutorial.OnClickMessage();
+			Game.RunUntil(() => false, 0.5f);
+			Assert.True(tutorial.transform.Find("Marker_hard_finger").gameObject.activeSelf);
+			messenger._messengerTab.transform.Find("_masterBtn").GetComponent<Button>().onClick.Invoke();
 			MessengerTalkPanel talk = messenger._messengerTalk;
 			var talks = Game.Field<ListItemSource>(talk, "_talkingList");
 			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf && balloon.text == steps[0].text, 10), "no balloon in the admin's talk");
