@@ -158,7 +158,7 @@ public partial class HardcodeTutorial
 
             protected override bool CheckSpecificCondition(SingleModeStageResultPanel panel)
             {
-                return panel.CheckUpPackShoppingBag();
+                return panel.CheckUpPackShoppingBag(false);
             }
 
             protected override IEnumerator _Do(SingleModeStageResultPanel panel)
