@@ -371,9 +371,10 @@ namespace GameServer
 			{
 				JToken character = state["characters"].FirstOrDefault(c => (string)c["id"] == id);
 				string adId = (string)request["adId_" + (character?["gender"] ?? "w")];
-				if (adId != null && state["auditionPlays"][AuditionDay(adId)]?[id] != null)
+				JToken played = adId != null ? state["auditionPlays"][AuditionDay(adId)]?[id] : null;
+				if (played != null)
 				{
-					counts[id] = state["auditionPlays"][AuditionDay(adId)][id];
+					counts[id] = played;
 				}
 			}
 			data["playCntMap"] = counts;
@@ -385,7 +386,8 @@ namespace GameServer
 		{
 			string adId = (string)request["adId"];
 			JObject definition = server.Definition("auditionDefinition");
-			var plays = (JObject)(state["auditionPlays"][AuditionDay(adId)] ?? (state["auditionPlays"][AuditionDay(adId)] = new JObject()));
+			string day = AuditionDay(adId);
+			var plays = (JObject)(state["auditionPlays"][day] ?? (state["auditionPlays"][day] = new JObject()));
 			int played = (int?)plays[characterId] ?? 0;
 			if (played >= (int)definition["playCnt"])
 			{
@@ -495,7 +497,8 @@ namespace GameServer
 
 		private JObject Board(string adId)
 		{
-			return (JObject)(state["auditions"][AuditionDay(adId)] ?? (state["auditions"][AuditionDay(adId)] = new JObject()));
+			string day = AuditionDay(adId);
+			return (JObject)(state["auditions"][day] ?? (state["auditions"][day] = new JObject()));
 		}
 
 		// the account's records of the days gone: each of its characters' entries in the board of a day that is not its
@@ -504,18 +507,23 @@ namespace GameServer
 		private JArray AuditionRecords()
 		{
 			var records = (JArray)account["auditionInfo"]["auditionRecords"];
+			JToken recordRewards = server.Definition("auditionDefinition")["recordRewards"];
 			foreach (JProperty board in ((JObject)state["auditions"]).Properties())
 			{
 				string[] day = board.Name.Split('/');
+				if (AuditionDay(day[0]) == board.Name)
+				{
+					continue;
+				}
 				foreach (JToken character in state["characters"])
 				{
 					string id = board.Name + "/" + character["id"];
-					if (AuditionDay(day[0]) == board.Name || board.Value[(string)character["id"]] == null || records.Any(r => (string)r["id"] == id))
+					if (board.Value[(string)character["id"]] == null || records.Any(r => (string)r["id"] == id))
 					{
 						continue;
 					}
 					int rank = AuditionRank((JObject)board.Value, (string)character["id"]);
-					JToken reward = server.Definition("auditionDefinition")["recordRewards"].First(r => (int)r["rank"] >= rank);
+					JToken reward = recordRewards.First(r => (int)r["rank"] >= rank);
 					records.Add(new JObject
 					{
 						["id"] = id,
@@ -523,7 +531,7 @@ namespace GameServer
 						["dt"] = DateTime.ParseExact(day[1], "yyyyMMdd", CultureInfo.InvariantCulture).ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
 						["rank"] = rank,
 						["score"] = board.Value[(string)character["id"]]["score"],
-						["rewards"] = new JArray(new JObject { ["type"] = reward["type"], ["param"] = reward["param"] }),
+						["rewards"] = new JArray(Granted(reward)),
 					});
 				}
 			}
