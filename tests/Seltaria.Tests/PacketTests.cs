@@ -8,18 +8,11 @@ namespace Seltaria.Tests
 	// The HTTP packet layer (Packet<,>, Session, HttpServer, ErrorHandler, LoginSequence) against the stand-in server.
 	public class PacketTests
 	{
-		// the Main scene up to the login panel (config loaded by MainScene), packets routed as LoginPanel does
-		static void StartAtLogin()
-		{
-			Game.Start();
-			Assert.True(Game.RunUntil(() => Game.Top<LoginPanel>() != null, 20));
-			HttpServer.Init(Session.instance);
-		}
-
+		// each test starts with the definitions loaded and the packets routed, as LoginPanel has them before it logs in
 		[Fact]
 		public void SendAppliesOnResponseBeforeTheSuccessCallback()
 		{
-			StartAtLogin();
+			Game.LoadDefinitions();
 			CMission before = GameData.MissionInfo;
 			Packet.MissionUpdate.ReceiveData got = null;
 			bool appliedFirst = false;
@@ -36,7 +29,7 @@ namespace Seltaria.Tests
 		[Fact]
 		public void ErrorReplyGoesToTheCallerThenToTheErrorHandler()
 		{
-			StartAtLogin();
+			Game.LoadDefinitions();
 			Session.instance.sessionId = "expired";
 			ErrorCode handled = ErrorCode.None;
 			bool succeeded = false;
@@ -56,7 +49,7 @@ namespace Seltaria.Tests
 		[Fact]
 		public void LoginSequenceLogsInAndSendsTheSessionAfterwards()
 		{
-			StartAtLogin();
+			Game.LoadDefinitions();
 			Packet.Login.ReceiveData login = null;
 			new PacketSequence.LoginSequence(d => login = d, (ec, em) => false);
 			Assert.True(Game.RunUntil(() => login != null, 10));
