@@ -66,7 +66,7 @@ public class FamilyBoxContributionListPanel : ModalPanel
         {
             CFamilyMember member = FamilyManager.GetFamilyMemberById(currentFamily.members[i].aId);
             if (member != null)
-                members.Add(new FamilyMemberListItemContext.DataPrototype(member, 0, i));
+                members.Add(new FamilyMemberListItemContext.DataPrototype(member, currentFamily.GetAccRueBoxAddByAccountId(currentFamily.members[i].aId), i));
         }
 
         members.Sort(new FamilyMemberListCompare());
@@ -74,7 +74,7 @@ public class FamilyBoxContributionListPanel : ModalPanel
         items.Clear();
         for (int i = 0; i < members.Count; i++)
         {
-            items.Add(new FamilyMemberListItemContext.DataPrototype(members[i].member, 0, i));
+            items.Add(new FamilyMemberListItemContext.DataPrototype(members[i].member, members[i].contribution, i));
         }
     }
 }

@@ -69,6 +69,7 @@ public class MessengerTalkListItemContext : ListItemSizeGetterableContext
 			_rewardIcon.Set(rewardInfo.reward, null, false, RewardFromType.Messenger);
 			_rewardReceived.SetActive(rewardInfo.isReceived);
 			_rewardReceiveBtn.interactable = rewardInfo.IsReceivable();
+			_rewardReceiveBtn.gameObject.SetActive(!isMe);
 		}
 	}
 

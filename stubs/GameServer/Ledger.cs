@@ -325,15 +325,16 @@ namespace GameServer
 			}
 		}
 
-		// a roll of the roulette the player is rewarded for sending, or of one a message holds (then claimed): a slot of the
-		// rouletteDefinition's rewards drawn at random, what it gives kept
+		// a roll of the roulette the player is rewarded for sending, once a roulette sent, or of one a message holds (then
+		// claimed): a slot of the rouletteDefinition's rewards drawn at random, what it gives kept
 		private void RouletteRewardGet(JObject request, JToken data)
 		{
 			string messageId = (string)request["messengerRewardId"];
 			JToken held = messageId == null || Claimed(messageId) ? null : state["messengerRewards"][messageId];
 			string rId = messageId == null ? (string)request["rIdForSendReward"] : (string)held?["param"]?[0];
 			var rewards = server.Definition("rouletteDefinition")["roulettes"][rId ?? ""]?["rewards"] as JArray;
-			if (rewards == null || rewards.Count == 0)
+			int rolls = messageId == null ? (int?)Kept("sendRolls")[rId ?? ""] ?? 0 : 1;
+			if (rewards == null || rewards.Count == 0 || rolls < 1)
 			{
 				throw new Refusal(Refusal.RewardNotExist, "no roulette " + rId);
 			}
@@ -341,6 +342,10 @@ namespace GameServer
 			{
 				((JObject)state["messengerRewards"]).Remove(messageId);
 				((JArray)state["claimed"]).Add(messageId);
+			}
+			else
+			{
+				Kept("sendRolls")[rId] = rolls - 1;
 			}
 			int slot = random.Next(rewards.Count);
 			Give(new JArray(rewards[slot].DeepClone()));
@@ -1023,6 +1028,11 @@ namespace GameServer
 				throw new Refusal(Refusal.NotEnough, "sent to " + friend + " today");
 			}
 			info["roulettes"][rId] = have - 1;
+			// the sender's own roll of it (MessengerTalkPanel.GetSendRewardRoulette), not for one sent to the admin
+			if (friend != (string)server.Definition("messengerDefinition")["messengerAdminId"])
+			{
+				Kept("sendRolls")[rId] = ((int?)Kept("sendRolls")[rId] ?? 0) + 1;
+			}
 			var map = (JObject)(info["sendableDtmMap"] as JObject ?? (info["sendableDtmMap"] = new JObject()));
 			int hour = (int)server.Definition("generalDefinition")["dailyInitHour"];
 			DateTime next = Day(Server.UtcNow).AddDays(1).AddHours(hour).AddMinutes(-9 * 60);
@@ -1815,17 +1825,20 @@ namespace GameServer
 			msgs.Add(new JObject { ["type"] = "Normal", ["msg"] = request["msg"], ["sender"] = state["accountId"], ["time"] = new DateTimeOffset(Server.UtcNow).ToUnixTimeMilliseconds() });
 		}
 
-		// the familyDefinition's celebrateReward of the boast's type, once for each member's boast of a day (not the player's own)
+		// the familyDefinition's celebrateReward of the boast's type, once for each member's boast of a day (not the player's own);
+		// the celebration kept for the family's chat as a Celebrate message whose msg is the boast owner's id
 		private void FamilySendCelebrate(JObject request, JToken data)
 		{
-			string to = (string)request["to"], type = (string)request["boastType"];
-			string key = request["familyId"] + "|" + to + "|" + type + "|" + Day(Server.UtcNow).ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+			string to = (string)request["to"], type = (string)request["boastType"], familyId = (string)request["familyId"];
+			string key = familyId + "|" + to + "|" + type + "|" + Day(Server.UtcNow).ToString("yyyyMMdd", CultureInfo.InvariantCulture);
 			JToken reward = server.Definition("familyDefinition")["celebrateReward"][type ?? ""];
 			if (reward == null || to == (string)state["accountId"] || Kept("celebrated")[key] != null)
 			{
 				throw new Refusal(Refusal.RewardNotExist, "boast celebrated already");
 			}
 			Kept("celebrated")[key] = Now();
+			var msgs = (JArray)(Kept("familyMsgs")[familyId ?? ""] ?? (Kept("familyMsgs")[familyId ?? ""] = new JArray()));
+			msgs.Add(new JObject { ["type"] = "Celebrate", ["msg"] = to, ["sender"] = state["accountId"], ["time"] = new DateTimeOffset(Server.UtcNow).ToUnixTimeMilliseconds() });
 			Give(new JArray(reward));
 			data["reward"] = reward.DeepClone();
 		}

@@ -123,10 +123,11 @@ namespace Seltaria.Tests
 			Assert.True(worn > 0 && Game.RunUntil(() => costumes.GetComponentsInChildren<DressRoomStockListItemContext>().Length == worn, 10), "no costume rows");
 			costumes.OnClickBack();
 			celebrate.OnClickBack();
-			// the family box's contributions: a row a member
+			// the family box's contributions: a row a member, showing the boxes each added, most first
 			Game.Appeared<FamilyPanel>().OnClickContributionView();
 			FamilyBoxContributionListPanel contributions = Game.Appeared<FamilyBoxContributionListPanel>();
 			Assert.True(Game.RunUntil(() => contributions.GetComponentsInChildren<FamilyMemberListItemContext>().Length == FamilyManager.GetFamily().members.Count, 10), "no member rows");
+			Assert.Equal(new[] { "99", "0" }, contributions.GetComponentsInChildren<FamilyMemberListItemContext>().Select(r => Game.Field<Text>(r, "_contribution").text));
 			contributions.OnClickBack();
 
 			Game.Field<SolnetiaInputField>(panel, "_inputChat").text = "Hello family";
@@ -205,6 +206,11 @@ namespace Seltaria.Tests
 			Assert.Equal(money + Def.familyDefinition.celebrateReward[BoastType.pictorial].GetAmount(), GameData.Account.money);
 			// the same boast celebrated again: refused
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.FamilySendCelebrate("f1", BoastType.pictorial, other)));
+			// the celebration comes back in the family's chat, counted on the boast
+			bool got = false;
+			FamilyManager.RecieveChatList(() => got = true);
+			Assert.True(Game.RunUntil(() => got, 10), "no chat got");
+			Assert.Equal(new[] { GameData.Account.id }, JsonMapper.Deserialize<CFamilyBoastElement>(FamilyManager.GetChatList().Find(e => e.type == CFamilyTalkElement.FamilyTalkElementType.Boast && e.sender == other).msg).celebrateIds);
 		}
 
 		// J34: a full family refuses a join; its info is the kept family's (name, members)

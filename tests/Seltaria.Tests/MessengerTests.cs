@@ -159,7 +159,8 @@ namespace Seltaria.Tests
 		}
 
 		// J29, J33: a kept player's roulette is rolled from her talk; the roulette marks the slot won, shows the reward and gives
-		// it, once: with the server started again, her message is not delivered again and its roulette is refused
+		// it, once: with the server started again, her message is not delivered again and its roulette is refused; a roulette
+		// sent to her is rolled by the player once, also refused after the restart
 		[Fact]
 		public void FriendsRouletteIsRolledAndShowsTheRewardWon()
 		{
@@ -178,6 +179,16 @@ namespace Seltaria.Tests
 			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(roulette.rewardInfo.isReceived);
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
+			// the player's roulette sent to her: its row has no receive button, as hers has; the player rolls its own copy once
+			Assert.True(Shown<MessengerTalkListItemContext>(talks, talks.Count - 1)._rewardReceiveBtn.gameObject.activeSelf);
+			int gem = GameData.Account.gem;
+			talk.FriendRoulettePresent("gem_bronze");
+			Game.Appeared<MessageBoxPanel>().OnClickButton0();
+			Assert.True(Game.RunUntil(() => talk._dialogRoulettePanel.messengerRewardId == string.Empty, 10), "own roulette not opened");
+			Assert.False(Shown<MessengerTalkListItemContext>(talks, talks.Count - 1)._rewardReceiveBtn.gameObject.activeSelf);
+			talk._dialogRoulettePanel.OnClickRoll();
+			Assert.True(Game.RunUntil(() => GameData.Account.gem == gem + 5, 10), "own roulette not rolled");
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.RouletteRewardGet(null, "gem_bronze", false)));
 
 			Game.RestartServer(kept);
 			Game.LogInAgain();
@@ -186,6 +197,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => again != null, 10), "talk not answered");
 			Assert.Empty(again);
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.RouletteRewardGet(roulette.rewardInfo.GetIdForReceiveReward(), null, false)));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.RouletteRewardGet(null, "gem_bronze", false)));
 		}
 
 		// J51: the gifts waiting in the SDK, got as the login screen gets them, are shown in the admin's talk with their rewards;
