@@ -2162,6 +2162,7 @@ namespace GameServer
 		// rewards the client applies itself (CReward.ApplyReward): the account's assets and energy kept the same
 		private void Give(JArray rewards)
 		{
+			int lev = Players.Lev(server.Definition("expDefinition"), (int)account["exp"]);
 			foreach (JToken reward in rewards)
 			{
 				string type = (string)reward["type"];
@@ -2173,6 +2174,22 @@ namespace GameServer
 				{
 					account[type] = (int)account[type] + (int)reward["param"][0];
 				}
+			}
+			LevelUp(lev);
+		}
+
+		// a level-up from the level before: the level reached is the progress of every mission whose code's phases are levels
+		private void LevelUp(int before)
+		{
+			int lev = Players.Lev(server.Definition("expDefinition"), (int)account["exp"]);
+			if (lev <= before)
+			{
+				return;
+			}
+			JObject definition = server.Definition("missionDefinition");
+			foreach (JProperty mission in ((JObject)definition["missions"]).Properties().Where(m => (string)definition["code"][(string)m.Value["code"]]?["phaseType"] == "level"))
+			{
+				Mission(mission.Name)["val"] = lev;
 			}
 		}
 

@@ -248,7 +248,8 @@ namespace Seltaria.Tests
 
 		// J36: a stage clear's progress from the server (MissionUpdate) opens the panel on the daily tab holding its reward;
 		// receive-all gets it, applies it, and the daily mission is then completed for the day; the grow mission's exp then
-		// levels the player up, and the level-up dialog lists the stock unlocked at the new level
+		// levels the player up, and the level-up dialog lists the stock unlocked at the new level; closed, the level-up mission
+		// is claimed once
 		[Fact]
 		public void MissionRewardsAreReceivedAllAndApplied()
 		{
@@ -275,6 +276,12 @@ namespace Seltaria.Tests
 			LevelupDialog levelup = Game.Appeared<LevelupDialog>(20f);
 			Assert.Equal(2, GameData.Account.GetLev());
 			Assert.Equal(new[] { "w_lb_02" }, levelup.GetComponentsInChildren<DressRoomStockListItemContext>().Select(r => r.data.GetStockId()));
+			// the level reached, carried in the claim's answer, is the level-up mission's progress: closed, claimed once
+			levelup.OnClickBack();
+			Closed<LevelupDialog>();
+			Assert.Equal(MissionState.Receivable, GameData.MissionInfo.GetMissionState("grow_levelUp").state);
+			Assert.Equal(ErrorCode.None, Game.Refused(new Packet.MissionRewardGet("grow_levelUp")));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.MissionRewardGet("grow_levelUp")));
 		}
 
 		// J36: a mission's claim is refused before its progress reaches the phase; once claimed it stays claimed at the next
