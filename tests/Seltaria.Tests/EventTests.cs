@@ -371,7 +371,8 @@ namespace Seltaria.Tests
 			Assert.Equal(sent + 1, Game.server.HttpReceived("/api/EventRewardGet"));
 		}
 
-		// J39: the login-reward event's promotion, from its banner, gives the first day's reward once (EventRewardGet)
+		// J39: the login-reward event's promotion, from its banner, gives the first day's reward once (EventRewardGet); J09:
+		// so does the start event, its first day a costume of a set
 		[Fact]
 		public void LoginEventFromItsBannerGivesTheDaysReward()
 		{
@@ -387,6 +388,13 @@ namespace Seltaria.Tests
 			Assert.Equal(1, GameData.EventInfo.GetLoginEventInfo("login_01").cnt);
 			// the day's reward is taken
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.EventRewardGet(QuizEventType.login, "login_01")));
+			// the new player's start event gives its first day, a costume of the set its id names before "(", once a day too
+			Packet.EventRewardGet.ReceiveData start = null;
+			new Packet.EventRewardGet(QuizEventType.login, "newStartReward").Send(r => start = r);
+			Assert.True(Game.RunUntil(() => start != null, 10), "start event's reward not given");
+			string costume = start.rewards[0].GetCostumeId();
+			Assert.Contains(costume, Def.costumeDefinition.setList[costume.Substring(0, costume.LastIndexOf("("))].costumeIds);
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.EventRewardGet(QuizEventType.login, "newStartReward")));
 		}
 
 		// J40: the gem-fever event shows today's fever and refuses the gem reward before enough gems are spent

@@ -34,7 +34,7 @@ namespace Seltaria.Tests
 		}
 
 		// J09: once the first tutorial is done (its balloon tapped, then on the world tour), the notification card's tap
-		// starts the tutorial its notification names, whose balloon shows
+		// starts the tutorial its notification names, whose balloon shows; the login events' card names the start event
 		[Fact]
 		public void NotificationCardsTapShowsItsTutorialBalloon()
 		{
@@ -57,7 +57,7 @@ namespace Seltaria.Tests
 			NotiManager card = menu.GetComponentInChildren<NotiManager>();
 			UnityEngine.CanvasGroup shown = Game.Field<UnityEngine.CanvasGroup>(card, "_group");
 			Assert.True(Game.RunUntil(() => shown.gameObject.activeSelf && shown.alpha == 1f, 10), "no card shown");
-			Assert.Equal("Login rewards", Game.Field<Text>(card, "_title").text);
+			Assert.Equal("New start gifts", Game.Field<Text>(card, "_title").text);
 			card.OnClickNoti();
 			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon for the card");
 			Assert.Equal("LoginEventGuide", tutorial.CurrentRunningTutorial.Name);
