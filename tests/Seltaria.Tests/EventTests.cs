@@ -254,7 +254,8 @@ namespace Seltaria.Tests
 
 		// J36: a stage clear's progress from the server (MissionUpdate) opens the panel on the daily tab holding its reward;
 		// receive-all gets it, applies it, and the daily mission is then completed for the day; the grow mission's exp then
-		// levels the player up, and the level-up dialog lists the stock unlocked at the new level
+		// levels the player up, and the level-up dialog lists the stock unlocked at the new level; closed, the level-up mission
+		// is claimed once
 		[Fact]
 		public void MissionRewardsAreReceivedAllAndApplied()
 		{
@@ -281,6 +282,12 @@ namespace Seltaria.Tests
 			LevelupDialog levelup = Game.Appeared<LevelupDialog>(20f);
 			Assert.Equal(2, GameData.Account.GetLev());
 			Assert.Equal(new[] { "w_lb_02" }, levelup.GetComponentsInChildren<DressRoomStockListItemContext>().Select(r => r.data.GetStockId()));
+			// the level reached, carried in the claim's answer, is the level-up mission's progress: closed, claimed once
+			levelup.OnClickBack();
+			Closed<LevelupDialog>();
+			Assert.Equal(MissionState.Receivable, GameData.MissionInfo.GetMissionState("grow_levelUp").state);
+			Assert.Equal(ErrorCode.None, Game.Refused(new Packet.MissionRewardGet("grow_levelUp")));
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.MissionRewardGet("grow_levelUp")));
 		}
 
 		// J36: a mission's claim is refused before its progress reaches the phase; once claimed it stays claimed at the next
@@ -370,7 +377,8 @@ namespace Seltaria.Tests
 			Assert.Equal(sent + 1, Game.server.HttpReceived("/api/EventRewardGet"));
 		}
 
-		// J39: the login-reward event's promotion, from its banner, gives the first day's reward once (EventRewardGet)
+		// J39: the login-reward event's promotion, from its banner, gives the first day's reward once (EventRewardGet); J09:
+		// so does the start event, its first day a costume of a set
 		[Fact]
 		public void LoginEventFromItsBannerGivesTheDaysReward()
 		{
@@ -386,6 +394,13 @@ namespace Seltaria.Tests
 			Assert.Equal(1, GameData.EventInfo.GetLoginEventInfo("login_01").cnt);
 			// the day's reward is taken
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.EventRewardGet(QuizEventType.login, "login_01")));
+			// the new player's start event gives its first day, a costume of the set its id names before "(", once a day too
+			Packet.EventRewardGet.ReceiveData start = null;
+			new Packet.EventRewardGet(QuizEventType.login, "newStartReward").Send(r => start = r);
+			Assert.True(Game.RunUntil(() => start != null, 10), "start event's reward not given");
+			string costume = start.rewards[0].GetCostumeId();
+			Assert.Contains(costume, Def.costumeDefinition.setList[costume.Substring(0, costume.LastIndexOf("("))].costumeIds);
+			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.EventRewardGet(QuizEventType.login, "newStartReward")));
 		}
 
 		// J40: the gem-fever event shows today's fever and refuses the gem reward before enough gems are spent
