@@ -179,6 +179,7 @@ public class BrandNewSetEventPanel : PanelContext
         eventDef = Def.eventDefinition.events[eventId];
 
         UpdateUI();
+        new Packet.AccmGemUsageUpdate().Send(r => UpdateUI());
     }
 
     protected override void OnUncoverStart(bool fromOpaqueFullScreen)

@@ -395,8 +395,9 @@ namespace Seltaria.Tests
 			NothingSent("BrandNewSetEventRewardGet", () => panel.OnClickGetGachaTicket());
 		}
 
-		// J40: the gems spent while the gem-fever event runs are counted; the reward they reach is given once; both are kept
-		// for the next log-in, and the usage asked again is the kept one
+		// J40: the gems spent while the gem-fever event runs are counted; the panel asks them when it appears, so its gauge is
+		// filled and the reward they reach is given once in the session they were spent; both are kept for the next log-in,
+		// and the usage asked again is the kept one
 		[Fact]
 		public void GemFeverCountsTheGemsSpentAndGivesItsRewardOnce()
 		{
@@ -406,11 +407,14 @@ namespace Seltaria.Tests
 				new Packet.ShopItemPurchase("shopItems", "money1").Send(r => bought++);
 			Assert.True(Game.RunUntil(() => bought == 11, 10), "money not bought");
 			int tickets = GameData.Account.gachaTicket;
-			Packet.BrandNewSetEventRewardGet.ReceiveData got = null;
-			new Packet.BrandNewSetEventRewardGet("fever_01").Send(r => got = r);
-			Assert.True(Game.RunUntil(() => got != null, 10), "no fever reward");
-			Assert.Equal(110, got.accmGemUsageInfo.GetAmt());
-			Assert.Equal(tickets + 1, GameData.Account.gachaTicket);
+			OpenFromEventList("fever_01");
+			BrandNewSetEventPanel panel = Opened<BrandNewSetEventPanel>();
+			Assert.True(Game.RunUntil(() => Game.Field<Button>(panel, "_btnGetGachaTicket").interactable, 10), "gauge not filled");
+			Assert.Equal(1f, Game.Field<Slider>(panel, "_sliderDiaUsage").value);
+			panel.OnClickGetGachaTicket();
+			Assert.True(Game.RunUntil(() => GameData.Account.gachaTicket == tickets + 1, 10), "no fever reward");
+			Assert.Equal(110, GameData.Account.accmGemUsageInfo.GetAmt());
+			NothingSent("BrandNewSetEventRewardGet", () => panel.OnClickGetGachaTicket());
 
 			Game.LogInAgain();
 			bool updated = false;
