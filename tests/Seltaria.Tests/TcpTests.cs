@@ -39,9 +39,11 @@ namespace Seltaria.Tests
 			var pushes = new List<string>();
 			List<string> ranks = null;
 			DateTime loadingDtm = DateTime.MinValue;
+			// the stand-in server's clock, which stamps the room's times (the game's synced clock lags it by a reply's way back)
+			Func<DateTime> serverNow = () => DateTime.UtcNow.Add(GameServer.Server.ahead);
 			ContestGameData.OnStartContestLoadingEvent = room =>
 			{
-				loadingDtm = Util.SyncUtcNow;
+				loadingDtm = serverNow();
 				queue.AddRange(room.players.Select(p => p.ownerId));
 				contest.OnGameRoomLoadDone();
 			};
@@ -53,7 +55,7 @@ namespace Seltaria.Tests
 			};
 			ContestGameData.OnStartDecisionMakingEvent = endDtm =>
 			{
-				Assert.InRange((endDtm - Util.SyncUtcNow).TotalSeconds, definition.finalElectionDecisionMakingSecs - 1, definition.finalElectionDecisionMakingSecs);
+				Assert.InRange((endDtm - serverNow()).TotalSeconds, definition.finalElectionDecisionMakingSecs - 1, definition.finalElectionDecisionMakingSecs);
 				contest.OnDecisionMaking(queue[0] == me ? 0 : 1);
 				contest.OnDecisionMaking(queue[1] == me ? 1 : 0);
 			};
