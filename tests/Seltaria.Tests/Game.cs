@@ -90,12 +90,15 @@ namespace Seltaria.Tests
 			LogInAgain();
 		}
 
-		// logged in through LoginSequence (again: the player's account as the server kept it, as at the app's next start)
+		// logged in through LoginSequence (again: the player's account as the server kept it, as at the app's next start);
+		// waits for the log-in or its refusal as long as a slow machine takes, and names a refusal
 		public static void LogInAgain()
 		{
 			bool loggedIn = false;
-			new PacketSequence.LoginSequence(r => loggedIn = true, (ec, em) => false);
-			Assert.True(RunUntil(() => loggedIn, 10f), "not logged in");
+			string refused = null;
+			new PacketSequence.LoginSequence(r => loggedIn = true, (ec, em) => { refused = ec + " " + em; return false; });
+			Assert.True(RunUntil(() => loggedIn || refused != null), "not logged in");
+			Assert.True(loggedIn, "log-in refused: " + refused);
 		}
 
 		// logged in, a female character created (the first time) and selected with the packets CharacterCreatePanel sends:
