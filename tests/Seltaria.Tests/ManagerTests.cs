@@ -35,9 +35,8 @@ namespace Seltaria.Tests
 			servedTutorialSteps = Def.tutorialST;
 			Def.tutorialDefinition = JsonMapper.Deserialize<CTutorialDefinition>(
 				"{\"tutorial\":{\"LuckyBoxNormal\":{\"enable\":true,\"phase\":[\"LuckyBoxNormal_1\",\"LuckyBoxNormal_2\"]}}}");
-			Def.tutorialST = JsonMapper.Deserialize<CTutorialST>(
-				"{\"phase\":{\"LuckyBoxNormal_1\":[{\"text\":\"Tap the lucky box\"}]}}");
 			TutorialManager tutorial = TutorialManager.Instance;
+			var balloon = tutorial.transform.Find("Message").GetComponent<Text>();
 			tutorial.enable = true;
 			int tickets = GameData.Account.gachaTicket;
 			int done = Game.server.HttpReceived("/api/TutorialDone");
@@ -46,14 +45,18 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => tutorial.CurrentRunningTutorial != null, 10), "started on the shop");
 			Assert.Equal("LuckyBoxNormal", tutorial.CurrentRunningTutorial.Name);
 			Assert.Equal(tickets + 1, GameData.Account.gachaTicket);
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon in the shop");
+			Assert.Equal(Def.tutorialST.phase["LuckyBoxNormal_1"][0].text, balloon.text);
 
-			// the balloon is tapped: phase 1 ends, phase 2 waits for the lucky box shop
+			// the balloon is tapped: phase 1 ends, phase 2 waits for the lucky box shop, whose balloon then ends it
 			tutorial.OnClickMessage();
 			Game.RunUntil(() => false, 0.3f);
 			Assert.True(tutorial.CurrentRunningTutorial != null, "ended before its last phase");
 			Assert.False(GameData.Account.CheckTutorialDone("LuckyBoxNormal"));
 
 			Game.Top<ShoppingPanel>().OnClickLuckyBox();
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf && balloon.text == Def.tutorialST.phase["LuckyBoxNormal_2"][0].text, 10), "no balloon in the lucky box shop");
+			tutorial.OnClickMessage();
 			Assert.True(Game.RunUntil(() => tutorial.CurrentRunningTutorial == null, 10), "completed on the lucky box shop");
 			Assert.Equal(tickets, GameData.Account.gachaTicket);
 			Assert.True(GameData.Account.CheckTutorialDone("LuckyBoxNormal"));
