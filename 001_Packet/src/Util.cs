@@ -86,9 +86,12 @@ public static class Util
 		return time.ToString(format, CultureInfo.InvariantCulture);
 	}
 
-	// A (Mongo) object id starts with its creation time: 8 hex digits of Unix seconds.
+	// A (Mongo) object id starts with its creation time: 8 hex digits of Unix seconds. An object made on the client (a
+	// tutorial's sample appraisal) has no id yet: made now.
 	public static DateTime GetDateFromObjectId(string objectId)
 	{
+		if (string.IsNullOrEmpty(objectId))
+			return SyncUtcNow;
 		return UnixTimeStampToDateTime(Convert.ToInt64(objectId.Substring(0, 8), 16));
 	}
 
