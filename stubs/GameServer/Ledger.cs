@@ -2313,7 +2313,7 @@ namespace GameServer
 			Give(new JArray(data["reward"]));
 		}
 
-		// each costume's palettes set by slot, for the dyeCost of its type and grade
+		// each costume's palettes set by slot, for the dyeCost of its type and grade (free: the tutorial's dye)
 		private void DressDye(JObject request, JToken data)
 		{
 			JObject costumes = server.Definition("costumeDefinition");
@@ -2336,7 +2336,10 @@ namespace GameServer
 				changed.Add(item.DeepClone());
 			}
 			JObject delta = Delta();
-			Move(delta, "money", -cost);
+			if ((bool?)request["isTutorial"] != true)
+			{
+				Move(delta, "money", -cost);
+			}
 			data["changedItems"] = changed;
 			data["assetDeltaInfo"] = delta;
 		}
