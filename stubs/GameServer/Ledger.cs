@@ -1983,10 +1983,18 @@ namespace GameServer
 			return new JArray(stage["rewards"].Where(r => (int)r["star"] <= stars && random.Next(100) < ((int?)r["prob"] ?? 100)).Select(Granted));
 		}
 
-		// a reward of a definition as given: a costume with its new item
+		// a reward of a definition as given: a costume with its new item, a costume's design with its item of cnt 0
 		private JObject Granted(JToken reward)
 		{
-			return (string)reward["type"] == "costume" ? Costume((string)reward["param"][0]) : new JObject { ["type"] = reward["type"], ["param"] = reward["param"].DeepClone() };
+			string type = (string)reward["type"];
+			if (type == "design")
+			{
+				JObject design = Costume((string)reward["param"][0]);
+				design["type"] = type;
+				design["item"]["cnt"] = 0;
+				return design;
+			}
+			return type == "costume" ? Costume((string)reward["param"][0]) : new JObject { ["type"] = reward["type"], ["param"] = reward["param"].DeepClone() };
 		}
 
 		// the tokens the running drop events drop for a stage clear (each drop of a "stage" dropInfo: its cnt for the stars

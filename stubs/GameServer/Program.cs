@@ -553,7 +553,7 @@ namespace GameServer
 			{
 				return;
 			}
-			// rewards of costumes and materials go into the bag (CReward: type, param [id, cnt], item)
+			// rewards of costumes, designs and materials go into the bag (CReward: type, param [id, cnt], item)
 			foreach (JToken reward in data.SelectTokens("$..rewards[*]").Concat(data.SelectTokens("$..rewards[*][*]")).Concat(data.SelectTokens("$..newItems[*]")).ToList())
 			{
 				if (!(reward is JObject))
@@ -562,18 +562,18 @@ namespace GameServer
 				}
 				string kind = (string)reward["type"];
 				JArray param = (reward["param"] as JArray) ?? new JArray();
-				if ((kind != "costume" && kind != "material") || param.Count == 0)
+				if ((kind != "costume" && kind != "design" && kind != "material") || param.Count == 0)
 				{
 					continue;
 				}
-				string list = kind == "costume" ? "items" : "materials";
-				string key = kind == "costume" ? "itemId" : "materialId";
+				string list = kind == "material" ? "materials" : "items";
+				string key = kind == "material" ? "materialId" : "itemId";
 				var bag = (JArray)(state[list][characterId] ?? (state[list][characterId] = new JArray()));
 				JObject have = bag.OfType<JObject>().FirstOrDefault(o => (string)o[key] == (string)param[0]);
 				if (have != null)
 				{
-					// one more of what is held (a costume's design, cnt 0, becomes the costume)
-					have["cnt"] = (int)have["cnt"] + (param.Count > 1 ? (int)param[1] : 1);
+					// one more of what is held (a costume's design, cnt 0, becomes the costume; a design adds none)
+					have["cnt"] = (int)have["cnt"] + (kind == "design" ? 0 : param.Count > 1 ? (int)param[1] : 1);
 				}
 				else
 				{

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -128,9 +129,22 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => { next.OnClickNext(); return balloon.gameObject.activeSelf; }, 20f), "no tutorial on stage 1-2");
 			Assert.Equal("Single2", tutorial.CurrentRunningTutorial.Name);
 			Assert.Equal(Def.tutorialST.phase["Single2_1"][0].text, balloon.text);
+			// Single4's dye (its confirm shows 0) is free; chapter 1's outro gives the npc request's design, which, as its costume
+			// and design source a new character does not own, leaves SingleOutro1..3 to run
+			int money = GameData.Account.money;
+			var dye = new Dictionary<string, List<DyeConsumeInfo>> { [GameData.Items[0].id] = new List<DyeConsumeInfo> { new DyeConsumeInfo { slotId = 0, paletteName = "red" } } };
+			bool dyed = false, designed = false, selected = false;
+			new Packet.DressDye(dye, true).Send(r => dyed = true);
+			new Packet.SingleModeStageOutroRewardGet(1, 1, 5).Send(r => designed = true);
+			Assert.True(Game.RunUntil(() => dyed && designed, 10f), "not dyed or no outro reward");
 			// kept for the next log-in
 			Game.LogInAgain();
 			Assert.True(GameData.Account.CheckTutorialDone("Start"));
+			Assert.Equal(money, GameData.Account.money);
+			new Packet.CharacterSelect(GameData.MyCharacters[0]).Send(r => selected = true);
+			Assert.True(Game.RunUntil(() => selected, 10f), "not selected");
+			Assert.True(GameData.Items.GetItemByItemId(Def.singleModeDefinition.npcRequests[101].costume).IsDesign());
+			Assert.True(HardcodeTutorial.SingleOutro3.SingleOutro3_1.CheckSpecificCondition());
 		}
 
 		// J52, J33: after Start, the messenger's tutorial runs in the admin's talk, opened by the admin's button its first balloon points at: the player's tap on

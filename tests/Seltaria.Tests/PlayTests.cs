@@ -161,7 +161,7 @@ namespace Seltaria.Tests
 			Assert.True(GameData.Character.IsClearSingleModeStage(1, 1, 5));
 
 			Game.LogInAgain();
-			Assert.Equal(money + 400, GameData.Account.money);
+			Assert.Equal(money + 300, GameData.Account.money);
 			Assert.Equal(energy - Def.generalDefinition.energy.energyCostSingleMode, GameData.Account.energy.UpdateValueLastUpdateTime().value);
 			Assert.True(GameData.MyCharacters[0].AlreadyGetSingleStarReward(1, 0));
 			Assert.NotEqual(ErrorCode.None, Game.Refused(new Packet.SingleModeStageClear(1, 1, 1, 0, null)));
