@@ -548,7 +548,7 @@ namespace Seltaria.Tests
 			Assert.Equal(1, groups.Count);
 			var group = OfferTests.Row<CollectionGroupItemContext>(groups, 0);
 			Assert.Equal("Basics", Game.Field<Text>(group, "_name").text);
-			Assert.Equal("1/1", Game.Field<Text>(group, "_progress").text);
+			Assert.Equal("1/2", Game.Field<Text>(group, "_progress").text);
 
 			group.OnClick();
 			Opened<CollectionViewPanel>();
