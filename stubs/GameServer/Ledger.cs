@@ -1820,9 +1820,15 @@ namespace GameServer
 		private void FamilySendMsg(JObject request)
 		{
 			string familyId = (string)request["familyId"];
+			deliveredChat.Add(familyId + "|msg|" + KeepFamilyMsg(familyId, "Normal", request["msg"]));
+		}
+
+		// a message of the player's kept for the family's chat (FamilyGetMsg): its index there
+		private int KeepFamilyMsg(string familyId, string type, JToken msg)
+		{
 			var msgs = (JArray)(Kept("familyMsgs")[familyId] ?? (Kept("familyMsgs")[familyId] = new JArray()));
-			deliveredChat.Add(familyId + "|msg|" + msgs.Count);
-			msgs.Add(new JObject { ["type"] = "Normal", ["msg"] = request["msg"], ["sender"] = state["accountId"], ["time"] = new DateTimeOffset(Server.UtcNow).ToUnixTimeMilliseconds() });
+			msgs.Add(new JObject { ["type"] = type, ["msg"] = msg, ["sender"] = state["accountId"], ["time"] = new DateTimeOffset(Server.UtcNow).ToUnixTimeMilliseconds() });
+			return msgs.Count - 1;
 		}
 
 		// the familyDefinition's celebrateReward of the boast's type, once for each member's boast of a day (not the player's own);
@@ -1837,8 +1843,7 @@ namespace GameServer
 				throw new Refusal(Refusal.RewardNotExist, "boast celebrated already");
 			}
 			Kept("celebrated")[key] = Now();
-			var msgs = (JArray)(Kept("familyMsgs")[familyId ?? ""] ?? (Kept("familyMsgs")[familyId ?? ""] = new JArray()));
-			msgs.Add(new JObject { ["type"] = "Celebrate", ["msg"] = to, ["sender"] = state["accountId"], ["time"] = new DateTimeOffset(Server.UtcNow).ToUnixTimeMilliseconds() });
+			KeepFamilyMsg(familyId ?? "", "Celebrate", to);
 			Give(new JArray(reward));
 			data["reward"] = reward.DeepClone();
 		}
@@ -2183,7 +2188,8 @@ namespace GameServer
 		// rewards the client applies itself (CReward.ApplyReward): the account's assets and energy kept the same
 		private void Give(JArray rewards)
 		{
-			int lev = Players.Lev(server.Definition("expDefinition"), (int)account["exp"]);
+			JObject levels = server.Definition("expDefinition");
+			int lev = Players.Lev(levels, (int)account["exp"]);
 			foreach (JToken reward in rewards)
 			{
 				string type = (string)reward["type"];
@@ -2196,13 +2202,12 @@ namespace GameServer
 					account[type] = (int)account[type] + (int)reward["param"][0];
 				}
 			}
-			LevelUp(lev);
+			LevelUp(lev, Players.Lev(levels, (int)account["exp"]));
 		}
 
 		// a level-up from the level before: the level reached is the progress of every mission whose code's phases are levels
-		private void LevelUp(int before)
+		private void LevelUp(int before, int lev)
 		{
-			int lev = Players.Lev(server.Definition("expDefinition"), (int)account["exp"]);
 			if (lev <= before)
 			{
 				return;
