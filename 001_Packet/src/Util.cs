@@ -425,9 +425,15 @@ public static class Util
 	private static readonly Dictionary<string, byte[]> textureCache = new Dictionary<string, byte[]>();
 
 	// GETs an image off the main thread; the request completes on the main thread with the texture, or null on failure.
+	// An "assetBundle/{name}" url is that texture of the downloaded asset bundles (the appraisal tutorial's sample photos).
 	public static AsyncRequest<Texture2D> DownloadTexture(string url, bool useCache = false)
 	{
 		var request = new AsyncRequest<Texture2D>();
+		if (url != null && url.StartsWith("assetBundle/"))
+		{
+			request.Set(true, ABManager.LoadAsset<Texture2D>(url.Substring("assetBundle/".Length)));
+			return request;
+		}
 		byte[] cached;
 		if (useCache && textureCache.TryGetValue(url, out cached))
 		{

@@ -151,7 +151,7 @@ namespace Host
 					Call(dot < 0 ? top : Find(top, words[1].Substring(0, dot), c => c.GetType().Name), words[1].Substring(dot + 1), words.Skip(2).ToArray());
 					break;
 				case "click":
-					Clickable(top, words[1]).OnPointerClick(new PointerEventData(null));
+					Clickable(top, string.Join(" ", words.Skip(1))).OnPointerClick(new PointerEventData(null));
 					break;
 				case "type":
 					FindInput(top, words[1]).text = string.Join(" ", words.Skip(2));

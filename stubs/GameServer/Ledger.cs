@@ -188,8 +188,7 @@ namespace GameServer
 					PictorialAppraisalCandidateListGet(request, data);
 					break;
 				case "PictorialAppraisedHistoryGet":
-					// the other players' appraisals of the player's photos, with their assessors' names
-					data["appraisedHistory"] = state["appraised"].DeepClone();
+					// the other players' appraisals of the player's photos (the template's kept $appraised), with their assessors' names
 					data["nameMap"] = new JObject(Others().Select(p => new JProperty((string)p["id"], p["name"])));
 					break;
 				case "PictorialAppraisedRewardGet":
@@ -746,7 +745,7 @@ namespace GameServer
 		}
 
 		// each other player with photos appraises the player's new photo among three of the others' photos, in an order drawn
-		// at random: kept for PictorialAppraisedHistoryGet
+		// at random: kept for PictorialAppraisedHistoryGet and the log-in's CharacterSelect
 		private void AppraisedByOthers(JObject photo)
 		{
 			List<JObject> photos = OtherPhotos();

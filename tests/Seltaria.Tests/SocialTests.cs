@@ -59,15 +59,21 @@ namespace Seltaria.Tests
 			Assert.DoesNotContain(candidates.pictorialUrlInfos, p => p.accountId == GameData.Account.id);
 		}
 
-		// J28: the other players appraise a photo the player takes: the history lists their appraisals of it by their names,
-		// whose rewards (the definition's of the grade each gave) are claimed once, then shown on the studio under it;
-		// a row's show opens its ranking
+		// J28: the other players appraise a photo the player takes: the next log-in's character answers their appraisals
+		// (whose unclaimed rewards the notices' card tells), the history lists them by their names, whose rewards (the
+		// definition's of the grade each gave) are claimed once, then shown on the studio under it; a row's show opens its ranking
 		[Fact]
 		public void OthersAppraisalsOfMyPhotoAreListedAndRewardedOnce()
 		{
 			Game.Enter();
 			Game.LoadAssetBundles();
 			Shot(1);
+			Game.LogInAgain();
+			bool selected = false;
+			new Packet.CharacterSelect(GameData.MyCharacters[0]).Send(r => selected = true);
+			Assert.True(Game.RunUntil(() => selected, 10), "not selected");
+			Assert.Equal(4, GameData.PictorialAppraisedHistory.Count);
+			Assert.True(GameData.IsPictorialAppraisedRewardReceivable());
 			UI.Appear<PictorialMainPanel>();
 			PictorialMainPanel studio = Game.Appeared<PictorialMainPanel>(20f);
 			studio.OnClickAppraisalHistory();
