@@ -121,7 +121,7 @@ public class TutorialContestProcessor : IContestProcessor {
             // 제한된 선택지
             else {
                 // 승자 결정
-                for(int i = 0; i < Math.Min(6, players.Count); ++i) {
+                for(int i = 0; i < 6; ++i) {
                     CContestGameRoom.Member member = players[players.Count - 1 - i];
                     if(member.isNPC == false) {
                         continue;
@@ -132,7 +132,7 @@ public class TutorialContestProcessor : IContestProcessor {
                 }
 
                 // 패자 결정
-                for(int i = 0; i < players.Count - 6; ++i) {
+                for(int i = 0; i < 3; ++i) {
                     CContestGameRoom.Member member = players[i];
                     
                     member.choice = 1 - winningChoice;

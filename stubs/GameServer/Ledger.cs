@@ -2167,6 +2167,13 @@ namespace GameServer
 			{
 				done.Add(tId);
 				rewards = new JArray(((request["rewards"] as JArray) ?? new JArray()).Select(Granted));
+				if (tId == "Contest")
+				{
+					// the tutorial's contest ranks the player first: that rank's reward of the contest in force, which
+					// ContestFinalElectionPanel showed and applied itself (so not among the rewards the reply shows again)
+					string ingameRew = (string)server.ContestInForce((string)state["gender"] ?? "w")["ingameRew"];
+					Give((JArray)server.ContestDefinition()["rewards"][ingameRew][0]);
+				}
 			}
 			Give(rewards);
 			data["rewards"] = rewards;

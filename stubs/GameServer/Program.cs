@@ -749,6 +749,14 @@ namespace GameServer
 			return File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
 		}
 
+		// the detail of a gender's contest schedule in force, for this hour (as CContestDefinition.GetCurrentAppliedContestInfo picks it)
+		internal JToken ContestInForce(string gender)
+		{
+			DateTime now = UtcNow;
+			JToken schedule = Definition("contestDefinition_" + gender)["schedules"].Last(s => (DateTime)s["dateFrom"] <= now && now < (DateTime)s["dateTo"]);
+			return schedule["details"][now.Hour % schedule["details"].Count()];
+		}
+
 		// for the TCP link: a rule of the ledger applied to the kept state, then saved (a Refusal leaves it unsaved)
 		internal JToken Keep(Func<Ledger, JToken> rule)
 		{

@@ -285,20 +285,12 @@ namespace GameServer
 				players.Add(client.Server.TcpTemplate("member_me", values));
 				values["players"] = players;
 				// each gender's contest in force, the player's the one joined
-				var detailInfos = new JObject { ["w"] = InForce("w"), ["m"] = InForce("m") };
+				var detailInfos = new JObject { ["w"] = client.Server.ContestInForce("w"), ["m"] = client.Server.ContestInForce("m") };
 				detailInfos[(string)players[0]["gender"]] = join["detailInfo"];
 				values["detailInfos"] = detailInfos;
 				values["totalRound"] = (int)definition["finalUserCnt"] - 1;
 				gameRoom = (JObject)client.Server.TcpTemplate("gameRoom", values);
 				timer = new Timer(_ => Start(true, false), null, (int)definition["roomWaitingSecs"] * 1000, Timeout.Infinite);
-			}
-
-			// the detail of a gender's contest schedule in force, for this hour (as CContestDefinition.GetCurrentAppliedContestInfo picks it)
-			private JToken InForce(string gender)
-			{
-				DateTime now = Server.UtcNow;
-				JToken schedule = Definition("contestDefinition_" + gender)["schedules"].Last(s => (DateTime)s["dateFrom"] <= now && now < (DateTime)s["dateTo"]);
-				return schedule["details"][now.Hour % schedule["details"].Count()];
 			}
 
 			public void AddValues(JObject values)
@@ -394,7 +386,8 @@ namespace GameServer
 				return JObject.Parse(File.ReadAllText(Path.Combine(client.Server.dataDir, "definitions", name + ".json")));
 			}
 
-			// a bot's dress: for each of the player's costumes, one of the same type and gender from the costume definition, by the bot's index
+			// a bot's dress: for each of the player's costumes, one of the same type and gender from the costume definition, in turn by
+			// the bot's index (the first bot, the player's first rival, wears the first ones: a starter's outfit)
 			private JArray Dress(JArray costumes, string gender, int index)
 			{
 				JObject all = (JObject)Definition("costumeDefinition")["costumes"];
@@ -403,7 +396,7 @@ namespace GameServer
 				{
 					JToken worn = all[(string)costume["di"] ?? ""];
 					List<JProperty> same = all.Properties().Where(p => worn != null && (string)p.Value["type"] == (string)worn["type"] && (string)p.Value["gender"] == gender).ToList();
-					dress.Add(same.Count == 0 ? costume.DeepClone() : new JObject { ["type"] = costume["type"], ["di"] = same[index % same.Count].Name });
+					dress.Add(same.Count == 0 ? costume.DeepClone() : new JObject { ["type"] = costume["type"], ["di"] = same[(index - 1) % same.Count].Name });
 				}
 				return dress;
 			}

@@ -133,17 +133,20 @@ namespace Seltaria.Tests
 			Assert.Equal("Single2", tutorial.CurrentRunningTutorial.Name);
 			Assert.Equal(Def.tutorialST.phase["Single2_1"][0].text, balloon.text);
 			// Single4's dye (its confirm shows 0) is free; chapter 1's outro gives the npc request's design, which, as its costume
-			// and design source a new character does not own, leaves SingleOutro1..3 to run
+			// and design source a new character does not own, leaves SingleOutro1..3 to run; the contest tutorial's end keeps the
+			// reward of rank 1 that its result showed and applied
 			int money = GameData.Account.money;
 			var dye = new Dictionary<string, List<DyeConsumeInfo>> { [GameData.Items[0].id] = new List<DyeConsumeInfo> { new DyeConsumeInfo { slotId = 0, paletteName = "red" } } };
-			bool dyed = false, designed = false, selected = false;
+			bool dyed = false, designed = false, contested = false, selected = false;
 			new Packet.DressDye(dye, true).Send(r => dyed = true);
 			new Packet.SingleModeStageOutroRewardGet(1, 1, 5).Send(r => designed = true);
-			Assert.True(Game.RunUntil(() => dyed && designed, 10f), "not dyed or no outro reward");
+			new Packet.TutorialDone("Contest", new List<CReward>()).Send(r => contested = true);
+			Assert.True(Game.RunUntil(() => dyed && designed && contested, 10f), "not dyed, no outro reward or contest tutorial not done");
+			int reward = Def.contestDefinition.rewards[Def.contestDefinition.GetCurrentAppliedContestInfo(Util.SyncUtcNow).ingameRew][0][0].GetPureAmount();
 			// kept for the next log-in
 			Game.LogInAgain();
 			Assert.True(GameData.Account.CheckTutorialDone("Start"));
-			Assert.Equal(money, GameData.Account.money);
+			Assert.Equal(money + reward, GameData.Account.money);
 			new Packet.CharacterSelect(GameData.MyCharacters[0]).Send(r => selected = true);
 			Assert.True(Game.RunUntil(() => selected, 10f), "not selected");
 			Assert.True(GameData.Items.GetItemByItemId(Def.singleModeDefinition.npcRequests[101].costume).IsDesign());
