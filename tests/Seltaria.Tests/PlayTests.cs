@@ -67,9 +67,18 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => best.GetComponentsInChildren<BestDresserListItemContext>().Length == 1, 10f), "no best dresser");
 			Assert.Equal(best.GetComponentInChildren<BestDresserListItemContext>().data.bestDresserInfo.costumes.Count, best.GetComponentsInChildren<DressRoomStockListItemContext>().Length);
 
-			// J08: the first stage (maleAvailableStageNum) cleared, the second slot makes a male character
+			// J07, J08: the second slot makes a male character once chapter 1's outro (maleAvailableStageNum, stage 1-5) is cleared,
+			// not before
 			UI.Appear<CharacterSelectPanel>();
-			Game.Appeared<CharacterSelectPanel>(20f).OnClickCharacterCreate(1);
+			CharacterSelectPanel select = Game.Appeared<CharacterSelectPanel>(20f);
+			select.OnClickCharacterCreate(1);
+			Game.RunUntil(() => false, 1f);
+			Assert.Same(select, Game.Top<CharacterSelectPanel>());
+			for (int i = 2; i <= 4; i++)
+				new Packet.SingleModeStageClear(1, 1, i, 3, null).Send();
+			new Packet.SingleModeStageOutroRewardGet(1, 1, 5).Send();
+			Assert.True(Game.RunUntil(() => GameData.Character.IsClearSingleModeStage(1, 1, 5), 10f), "stages not cleared");
+			select.OnClickCharacterCreate(1);
 			CharacterCreatePanel create = Game.Appeared<CharacterCreatePanel>(20f);
 			Assert.True(Game.RunUntil(() => Game.Field<ListItemSource>(create, "items_category").Count > 0, 20f), "no male avatar");
 			create.OnClickSelectFace();
