@@ -50,8 +50,30 @@ namespace Seltaria.Tests
 			tutorial.OnClickMessage();
 			Assert.True(Game.RunUntil(() => tutorial.CurrentRunningTutorial == null, 10), "first tutorial not done");
 			map.OnClickBack();
-			// the attendance pops up by itself on the menu
-			Game.Appeared<AttendEventDialog>(20f).OnClickBack();
+			// the event list pops up by itself on the menu, its start event's balloons shown on the list and on the start event's
+			// page; once the list is closed, the attendance, received with its balloons
+			EventListDialog events = Game.Appeared<EventListDialog>(20f);
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon on the event list");
+			tutorial.OnClickMessage();
+			events.GetComponentsInChildren<EventListItemContext>().Single(e => e.data.eventId == "newStartReward").OnClick();
+			EventPopupPanel start = Game.Appeared<EventPopupPanel>();
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon on the start event");
+			tutorial.OnClickMessage();
+			Assert.True(Game.RunUntil(() => tutorial.CurrentRunningTutorial == null, 10), "start event's tutorial not done");
+			start.OnClickBack();
+			Game.Appeared<EventListDialog>().OnClickBack();
+			AttendEventDialog board = Game.Appeared<AttendEventDialog>(20f);
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon on the attendance");
+			tutorial.OnClickMessage();
+			board.OnClickReceive();
+			SimpleRewardGetPanel reward = Game.Appeared<SimpleRewardGetPanel>();
+			Assert.True(Game.RunUntil(() => Game.Field<GameObject>(reward, "_clickAreaClose").activeSelf, 10), "reward panel stays locked");
+			reward.OnClickBack();
+			Game.Appeared<AttendEventDialog>();
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon on the attendance received");
+			tutorial.OnClickMessage();
+			Assert.True(Game.RunUntil(() => tutorial.CurrentRunningTutorial == null, 10), "attendance's tutorial not done");
+			board.OnClickBack();
 			Assert.True(Game.RunUntil(() => Game.Top<MainMenuPanel>() == menu && menu.state == PanelState.Top, 10), "menu not back");
 
 			NotiManager card = menu.GetComponentInChildren<NotiManager>();

@@ -161,10 +161,18 @@ namespace Seltaria.Tests
 			AsyncRequest<bool> gifts = CSeltariaGiftInventory.RefreshSeltariaGifts();
 			Assert.True(Game.RunUntil(() => gifts.isDone, 10), "gifts not got");
 			new Packet.TutorialDone("Start", new System.Collections.Generic.List<CReward>()).Send();
+			// J09: a player back with today's attendance and login events claimed: the event list pops up over the main menu
+			// (after Start is done), and once it is closed the notification card shows
+			new Packet.EventRewardGet(QuizEventType.attend, "attend_01").Send();
+			new Packet.EventRewardGet(QuizEventType.login, "login_01").Send();
+			new Packet.EventRewardGet(QuizEventType.login, "newStartReward").Send();
+			Assert.True(Game.RunUntil(() => GameData.EventInfo.GetOneEventReceivable() == null && !GameData.EventInfo.IsAttendEventReceivable(), 10), "not claimed");
 			UI.Appear<CharacterSelectPanel>();
 			Game.Appeared<CharacterSelectPanel>(20f).OnClickCharacterSelect(0);
-			// the main menu (with the day's attendance shown over it) after Start is done
-			Game.Appeared<AttendEventDialog>(20f);
+			Game.Appeared<EventListDialog>(20f).OnClickBack();
+			MainMenuPanel menu = Game.Appeared<MainMenuPanel>();
+			CanvasGroup card = Game.Field<CanvasGroup>(menu.GetComponentInChildren<NotiManager>(), "_group");
+			Assert.True(Game.RunUntil(() => card.gameObject.activeSelf && card.alpha == 1f, 10), "no card shown");
 			TutorialManager tutorial = TutorialManager.Instance;
 			var balloon = tutorial.transform.Find("Message").GetComponent<Text>();
 			var steps = Def.tutorialST.phase["Messenger_2"];
