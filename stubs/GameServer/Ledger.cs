@@ -2211,13 +2211,15 @@ namespace GameServer
 			LevelUp(lev, Players.Lev(levels, (int)account["exp"]));
 		}
 
-		// a level-up from the level before: the level reached is the progress of every mission whose code's phases are levels
+		// a level-up from the level before: the energy the client adds itself (CAccount's energyLevelUpReward), and the level
+		// reached is the progress of every mission whose code's phases are levels
 		private void LevelUp(int before, int lev)
 		{
 			if (lev <= before)
 			{
 				return;
 			}
+			AddEnergy((int)server.Definition("generalDefinition")["energy"]["energyLevelUpReward"]);
 			JObject definition = server.Definition("missionDefinition");
 			foreach (JProperty mission in ((JObject)definition["missions"]).Properties().Where(m => (string)definition["code"][(string)m.Value["code"]]?["phaseType"] == "level"))
 			{

@@ -255,7 +255,7 @@ namespace Seltaria.Tests
 		// J36: a stage clear's progress from the server (MissionUpdate) opens the panel on the daily tab holding its reward;
 		// receive-all gets it, applies it, and the daily mission is then completed for the day; the grow mission's exp then
 		// levels the player up, and the level-up dialog lists the stock unlocked at the new level; closed, the level-up mission
-		// is claimed once
+		// is claimed once; the level-up's energy is kept
 		[Fact]
 		public void MissionRewardsAreReceivedAllAndApplied()
 		{
@@ -288,6 +288,10 @@ namespace Seltaria.Tests
 			Assert.Equal(MissionState.Receivable, GameData.MissionInfo.GetMissionState("grow_levelUp").state);
 			Assert.Equal(ErrorCode.None, Game.Refused(new Packet.MissionRewardGet("grow_levelUp")));
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.MissionRewardGet("grow_levelUp")));
+			// the energy the level-up gave is kept for the next log-in
+			int energy = GameData.Account.energy.UpdateValueLastUpdateTime().value;
+			Game.LogInAgain();
+			Assert.Equal(energy, GameData.Account.energy.UpdateValueLastUpdateTime().value);
 		}
 
 		// J36: a mission's claim is refused before its progress reaches the phase; once claimed it stays claimed at the next
