@@ -338,7 +338,8 @@ namespace GameServer
 			}
 		}
 
-		// {"errorCode":0,"errorMessage":null,"now":ms,"data":{...}} for one HTTP packet;
+		// {"errorCode":0,"errorMessage":null,"now":ms,"data":{...}} for one HTTP packet, with "missionInfo":{"map":{...}} (the
+		// kept missions) when it moved them;
 		// a packet other than Login carrying another session id than the last Login gave is answered AuthorizeFail (2)
 		public JObject Answer(string packetName, string requestJson, string sessionId = null)
 		{
@@ -375,8 +376,13 @@ namespace GameServer
 					return new JObject { ["errorCode"] = refusal.errorCode, ["errorMessage"] = refusal.Message, ["now"] = now, ["data"] = null };
 				}
 				Save();
+				var reply = new JObject { ["errorCode"] = 0, ["errorMessage"] = null, ["now"] = now, ["data"] = data };
+				if (!JToken.DeepEquals(state["missions"], was["missions"]))
+				{
+					reply["missionInfo"] = new JObject { ["map"] = state["missions"].DeepClone() };
+				}
+				return reply;
 			}
-			return new JObject { ["errorCode"] = 0, ["errorMessage"] = null, ["now"] = now, ["data"] = data };
 		}
 
 		// the values a template may name: the server's own, then the request's fields

@@ -252,7 +252,7 @@ namespace Seltaria.Tests
 			Assert.Equal(new[] { "Jun" }, asking.Select(f => f.name));
 		}
 
-		// J36: a stage clear's progress from the server (MissionUpdate) opens the panel on the daily tab holding its reward;
+		// J36: a stage clear's progress, carried in its reply's envelope, opens the panel on the daily tab holding its reward;
 		// receive-all gets it, applies it, and the daily mission is then completed for the day; the grow mission's exp then
 		// levels the player up, and the level-up dialog lists the stock unlocked at the new level; closed, the level-up mission
 		// is claimed once; the level-up's energy is kept
@@ -260,9 +260,9 @@ namespace Seltaria.Tests
 		public void MissionRewardsAreReceivedAllAndApplied()
 		{
 			Game.Enter();
-			bool updated = false;
-			new Packet.SingleModeStageClear(1, 1, 1, 3, null).Send(r => new Packet.MissionUpdate().Send(u => updated = true));
-			Assert.True(Game.RunUntil(() => updated, 10), "no MissionUpdate");
+			bool cleared = false;
+			new Packet.SingleModeStageClear(1, 1, 1, 3, null).Send(r => cleared = true);
+			Assert.True(Game.RunUntil(() => cleared, 10), "not cleared");
 			UI.Appear<MissionPanel>(p => p.Init());
 			MissionPanel panel = Game.Appeared<MissionPanel>();
 			Assert.Equal(0, Game.Field<int>(panel, "currentTab"));

@@ -152,6 +152,10 @@ namespace Packet
 			}
 
 			PhoneInterface.logProvider.Log(data);
+			if (reply.missionInfo != null)
+			{
+				GameData.MissionInfo = reply.missionInfo;
+			}
 			data.__sendData = sendData;
 			OnResponse(data);
 			response = data;
@@ -194,13 +198,15 @@ namespace Packet
 			}
 		}
 
-		// {"errorCode":0,"errorMessage":null,"now":<server UTC ms>,"data":{...}}
+		// {"errorCode":0,"errorMessage":null,"now":<server UTC ms>,"data":{...}}, with "missionInfo":{"map":{...}} when the request
+		// moved the player's missions
 		private class Reply
 		{
 			public ErrorCode errorCode;
 			public string errorMessage;
 			public long now;
 			public JToken data;
+			public CMission missionInfo;
 		}
 	}
 }
