@@ -186,6 +186,7 @@ public class BrandNewSetEventPanel : PanelContext
     {
         base.OnUncoverStart(fromOpaqueFullScreen);
         UpdateUI();
+        new Packet.AccmGemUsageUpdate().Send(r => UpdateUI());
     }
 
     protected override void OnUncoverWithModal(PanelContext parentModalContext)

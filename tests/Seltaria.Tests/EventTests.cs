@@ -420,20 +420,24 @@ namespace Seltaria.Tests
 			NothingSent("BrandNewSetEventRewardGet", () => panel.OnClickGetGachaTicket());
 		}
 
-		// J40: the gems spent while the gem-fever event runs are counted; the panel asks them when it appears, so its gauge is
-		// filled and the reward they reach is given once in the session they were spent; both are kept for the next log-in,
-		// and the usage asked again is the kept one
+		// J40: the gems spent while the gem-fever event runs are counted; the panel asks them again when the shop it opened
+		// closes, so its gauge is filled and the reward they reach is given once in the session they were spent; both are kept
+		// for the next log-in, and the usage asked again is the kept one
 		[Fact]
 		public void GemFeverCountsTheGemsSpentAndGivesItsRewardOnce()
 		{
 			Game.Enter();
+			Game.LoadAssetBundles();
+			int tickets = GameData.Account.gachaTicket;
+			OpenFromEventList("fever_01");
+			BrandNewSetEventPanel panel = Opened<BrandNewSetEventPanel>();
+			panel.OnClickGoToShop();
+			SpecialBoxPanel shop = Game.Appeared<SpecialBoxPanel>(20f);
 			int bought = 0;
 			for (int i = 0; i < 11; i++)
 				new Packet.ShopItemPurchase("shopItems", "money1").Send(r => bought++);
 			Assert.True(Game.RunUntil(() => bought == 11, 10), "money not bought");
-			int tickets = GameData.Account.gachaTicket;
-			OpenFromEventList("fever_01");
-			BrandNewSetEventPanel panel = Opened<BrandNewSetEventPanel>();
+			shop.OnClickBack();
 			Assert.True(Game.RunUntil(() => Game.Field<Button>(panel, "_btnGetGachaTicket").interactable, 10), "gauge not filled");
 			Assert.Equal(1f, Game.Field<Slider>(panel, "_sliderDiaUsage").value);
 			panel.OnClickGetGachaTicket();
