@@ -25,10 +25,12 @@ public static class FamilyManager
 		return !GameData.Account.fId.IsNullOrEmpty();
 	}
 
-	// the family info is missing, of another family, or new chat came since it was read
+	// the family info is missing, of another family, or new chat came since it was read; or its box is not full, since
+	// the members' energy uses fill it and no push tells of them
 	public static bool NeedRecieveFamilyInfo()
 	{
-		return family == null || family._id != GameData.Account.fId || newChatData.cnt > 0;
+		return family == null || family._id != GameData.Account.fId || newChatData.cnt > 0
+			|| family.box < Def.familyDefinition.maxBoxCnt;
 	}
 
 	public static void SetMyFamilyInfo(CFamily newFamily, Dictionary<string, CFamilyMember> newMemberMap)

@@ -80,17 +80,17 @@ namespace Seltaria.Tests
 		}
 
 		// J34, J35: the recommended family is joined from its detail panel, where a member's boast comes in the chat and the player's
-		// message is kept over a restart of the server, and left again (the account's fId follows); a search by region finds
-		// families; a family is created from the create tab at its price
+		// message is kept over a restart of the server, and left again (the account's fId follows); the box filled by the player's
+		// energy use is full when the family is opened again; a search by region finds families; a family is created from the
+		// create tab at its price
 		[Fact]
 		public void FamilyIsJoinedLeftSearchedAndCreated()
 		{
 			string kept = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "SeltariaTests", Guid.NewGuid().ToString("N") + ".json");
 			Game.RestartServer(kept);
-			Game.Enter();
-			Game.LoadAssetBundles();
+			MainMenuPanel menu = Game.MainMenu();
 			int recommended = Game.server.HttpReceived("/api/FamilyRecommandListGet");
-			UI.Appear<FamilyPanel>();
+			menu.OnClickFamily();
 			FamilyPanel panel = Game.Appeared<FamilyPanel>();
 			var families = Game.Field<ListItemSource>(panel, "_recommandFamilyItems");
 			Assert.True(Game.RunUntil(() => families.Count == 1, 10), "recommended list not shown");
@@ -129,6 +129,13 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => contributions.GetComponentsInChildren<FamilyMemberListItemContext>().Length == FamilyManager.GetFamily().members.Count, 10), "no member rows");
 			Assert.Equal(new[] { "99", "0" }, contributions.GetComponentsInChildren<FamilyMemberListItemContext>().Select(r => Game.Field<Text>(r, "_contribution").text));
 			contributions.OnClickBack();
+			// the player's energy use adds the box's last one, which no push tells of
+			panel.OnClickBack();
+			Assert.Equal(ErrorCode.None, Game.Refused(new Packet.SingleModeStageEnter(1, 1, 1, new List<string>())));
+			Game.Appeared<MainMenuPanel>().OnClickFamily();
+			panel = Game.Appeared<FamilyPanel>();
+			Assert.True(Game.RunUntil(() => Game.Field<Text>(panel, "_familyBoxCnt").text == "100/100", 10), "box not full");
+			Assert.True(Game.Field<GameObject>(panel, "_familyBoxRewardGetBtnObj").activeSelf);
 
 			Game.Field<SolnetiaInputField>(panel, "_inputChat").text = "Hello family";
 			panel.OnClickSendChat();
