@@ -259,21 +259,28 @@ namespace Seltaria.Tests
 			Assert.Equal(new[] { "Jun" }, asking.Select(f => f.name));
 		}
 
-		// J36: a stage clear's progress, carried in its reply's envelope, opens the panel on the daily tab holding its reward;
+		// J36: a stage clear's progress, carried in its reply's envelope, lights the main menu's mission badge and opens the panel on the daily tab holding its reward;
 		// receive-all gets it, applies it, and the daily mission is then completed for the day; the grow mission's exp then
 		// levels the player up, and the level-up dialog lists the stock unlocked at the new level; closed, the level-up mission
 		// is claimed once; the level-up's energy is kept
 		[Fact]
 		public void MissionRewardsAreReceivedAllAndApplied()
 		{
-			Game.Enter();
+			MainMenuPanel menu = Game.MainMenu();
+			GameObject badge = menu.transform.Find("UIArea/missionBtn/alarm").gameObject;
+			Assert.False(badge.activeSelf);
 			bool cleared = false;
 			new Packet.SingleModeStageClear(1, 1, 1, 3, null).Send(r => cleared = true);
 			Assert.True(Game.RunUntil(() => cleared, 10), "not cleared");
-			UI.Appear<MissionPanel>(p => p.Init());
+			menu.OnClickMission();
 			MissionPanel panel = Game.Appeared<MissionPanel>();
 			Assert.Equal(0, Game.Field<int>(panel, "currentTab"));
 			Assert.True(Game.Field<Button>(panel, "_btnReceiveAll").interactable);
+			// back on the main menu, its mission badge counts the reward
+			panel.OnClickBack();
+			Assert.True(Game.RunUntil(() => badge.activeSelf, 10), "the main menu's mission badge unlit");
+			menu.OnClickMission();
+			panel = Game.Appeared<MissionPanel>();
 			int money = GameData.Account.money;
 			int available = GameData.MissionInfo.GetAvailableMissionRewardCnt();
 
