@@ -34,7 +34,7 @@ public class CollectionListItemContext : ListItemContext, IDragHandler
 	[SerializeField]
 	GameObject _downBtn;
 	[SerializeField]
-	Button _btnGetReward;
+	public Button _btnGetReward;
 
 	public int idx;
 	public Action<int, float> onAvatarRotateHandler;	// (index, drag as a fraction of the screen width / 100)

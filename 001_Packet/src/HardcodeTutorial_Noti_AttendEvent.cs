@@ -322,6 +322,7 @@ public partial class HardcodeTutorial
 
             private IEnumerator EnableMarker(CollectionViewPanel panel)
             {
+                _btnGetReward = Array.Find(panel.GetComponentsInChildren<CollectionListItemContext>(), item => item.data.setId == setId)._btnGetReward;
                 hooker = new ButtonOnClickHooker(_btnGetReward, () =>
                 {
                     isClicked = true;

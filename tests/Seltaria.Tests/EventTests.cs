@@ -53,23 +53,52 @@ namespace Seltaria.Tests
 			Assert.Equal(before, Game.server.HttpReceived("/api/" + packet));
 		}
 
-		// J38: the row of a completed set claims its reward once: the request is sent and the reward shown; a second tap sends nothing
+		// J38, J09/J52: a completed set's reward, named by the main menu's notification card, whose tap starts its guide: on the
+		// collection's set, the row's reward button claims it once (the request sent and the reward shown; a second tap sends
+		// nothing) and ends the guide
 		[Fact]
 		public void CompletedCollectionSetRewardIsClaimedOnce()
 		{
 			Game.Enter();
+			Game.LoadAssetBundles();
 			// the collection's set of the character's gender, whose costumes the new character starts with
 			string setId = Def.collectionDefinition.setList.First(s => s.Value.gender == GameData.Character.gender).Key;
 			Assert.True(GameData.Character.IsCostumeSetRewardReceivable(setId));
-			var row = ObjectPool.Spawn("Prefab/UIListItem/CollectionListItemContext").GetComponent<CollectionListItemContext>();
-			row.data = new CollectionListItemContext.DataPrototype(setId, true, true, null, null);
+			// a player past the first tutorial and the shop's card, the day's events and the survey claimed: the card is the set's reward
+			new Packet.TutorialDone("Start", new List<CReward>()).Send();
+			new Packet.TutorialDone("ShoppingTutorialNoti", new List<CReward>()).Send();
+			new Packet.EventRewardGet(QuizEventType.attend, "attend_01").Send();
+			new Packet.EventRewardGet(QuizEventType.login, "login_01").Send();
+			new Packet.EventRewardGet(QuizEventType.login, "newStartReward").Send();
+			bool surveyed = false;
+			new Packet.ResearchAnswerSend("cbtResearch", new List<int> { 0, 0 }).Send(r => new Packet.EventRewardGet(QuizEventType.research, "cbtResearch").Send(rr => surveyed = true));
+			Assert.True(Game.RunUntil(() => surveyed && GameData.Account.CheckTutorialDone("ShoppingTutorialNoti"), 10), "not claimed");
+			UI.Appear<CharacterSelectPanel>();
+			Game.Appeared<CharacterSelectPanel>(20f).OnClickCharacterSelect(0);
+			Game.Appeared<EventListDialog>(20f).OnClickBack();
+			MainMenuPanel menu = Game.Appeared<MainMenuPanel>();
+			NotiManager card = menu.GetComponentInChildren<NotiManager>();
+			Assert.True(Game.RunUntil(() => Game.Field<CanvasGroup>(card, "_group").alpha == 1f, 10), "no card shown");
+			Assert.Equal(string.Format(ST.Get("notiCollectionRewardRemainTitle"), ST.GetCostumeSetName(setId)), Game.Field<Text>(card, "_title").text);
+			TutorialManager tutorial = TutorialManager.Instance;
+			var balloon = tutorial.transform.Find("Message").GetComponent<Text>();
+			card.OnClickNoti();
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon for the card");
+			tutorial.OnClickMessage();
+			menu.OnClickCollection();
+			OfferTests.Row<CollectionGroupItemContext>(Game.Appeared<CollectionPanel>().items, 0).OnClick();
+			CollectionViewPanel view = Opened<CollectionViewPanel>();
+			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon on the collection");
+			tutorial.OnClickMessage();
+			Assert.True(Game.RunUntil(() => balloon.text == Def.tutorialST.phase["CollectionRewardRemainGuide_2"][1].text, 10), "no reward button to tap");
 
+			var row = view.GetComponentsInChildren<CollectionListItemContext>().Single(r => r.data.setId == setId);
 			int before = Game.server.HttpReceived("/api/CostumeSetRewardRequest");
 			int gem = GameData.Account.gem;
-			row.OnClickGetReward();
+			row._btnGetReward.OnPointerClick(null);
 			Game.Appeared<SimpleRewardGetPanel>();
 			row.OnClickGetReward();
-			Game.RunUntil(() => false, 0.5f);
+			Assert.True(Game.RunUntil(() => GameData.Account.CheckTutorialDone("CollectionRewardRemainGuide"), 10), "guide not done");
 			Assert.Equal(before + 1, Game.server.HttpReceived("/api/CostumeSetRewardRequest"));
 			Assert.False(GameData.Character.IsCostumeSetRewardReceivable(setId));
 			// the set's reward given; the claim kept, so the server refuses another
