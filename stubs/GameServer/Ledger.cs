@@ -1129,7 +1129,13 @@ namespace GameServer
 			{
 				Mission(mission.Name);
 			}
-			data["missionInfo"] = new JObject { ["map"] = state["missions"].DeepClone() };
+			data["missionInfo"] = MissionInfo();
+		}
+
+		// the kept missions as a reply carries them (CMission)
+		internal JObject MissionInfo()
+		{
+			return new JObject { ["map"] = state["missions"].DeepClone() };
 		}
 
 		// the rewards of the missions' phases their progress reached and not yet received; refused when there are none
@@ -1157,7 +1163,7 @@ namespace GameServer
 			}
 			Give(rewards);
 			data["rewards"] = rewards;
-			data["missionInfo"] = new JObject { ["map"] = state["missions"].DeepClone() };
+			data["missionInfo"] = MissionInfo();
 		}
 
 		// new slots, kept: a costume of each gacha bundle of the stockDefinition's row for the chapters the character cleared,
@@ -2264,7 +2270,7 @@ namespace GameServer
 			kept["name"] = data["account"]["name"];
 			kept["energy"] = Energy();
 			data["account"] = kept;
-			data["missionInfo"] = new JObject { ["map"] = state["missions"].DeepClone() };
+			data["missionInfo"] = MissionInfo();
 			data["kakaoSendQuota"] = state["kakaoSendQuota"].DeepClone();
 			data["avatarIconUrl"] = AvatarIconUrl();
 		}

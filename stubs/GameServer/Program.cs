@@ -379,7 +379,7 @@ namespace GameServer
 				var reply = new JObject { ["errorCode"] = 0, ["errorMessage"] = null, ["now"] = now, ["data"] = data };
 				if (!JToken.DeepEquals(state["missions"], was["missions"]))
 				{
-					reply["missionInfo"] = new JObject { ["map"] = state["missions"].DeepClone() };
+					reply["missionInfo"] = ledger.MissionInfo();
 				}
 				return reply;
 			}
