@@ -97,6 +97,8 @@ namespace Seltaria.Tests
 			rewards.OnClickBack();
 			Game.Appeared<PictorialAppraisalHistoryPanel>().OnClickBack();
 			Assert.True(Game.RunUntil(() => Game.Field<Text>(studio, "_pictorialMoney").text == ST.GetDigitGroupingNumber(ptMoney + due), 10), "studio's ptMoney not shown");
+			// the history's badge, its count inside, hidden once nothing is left to claim
+			Assert.False(Game.Field<Text>(studio, "_textHistoryRewardBadge").gameObject.activeInHierarchy);
 		}
 
 		// a photo taken in that slot

@@ -69,6 +69,9 @@ namespace Seltaria.Tests
 			story.OnClickAccountNameSet();
 			Until(() => Game.Top<CharacterSelectPanel>() != null && Game.Top<CharacterSelectPanel>().state == PanelState.Top);
 			Assert.Equal("Player_Two", GameData.Account.name);
+			// J52: the new account's empty list shows the first tutorial's balloon, done once the character is made
+			Until(() => TutorialManager.Instance.CurrentRunningTutorial?.Name == "CharacterCreate");
+			TutorialManager.Instance.OnClickMessage();
 
 			Game.Top<CharacterSelectPanel>().OnClickCharacterCreate(0);
 			Until(() => Game.Top<CharacterCreatePanel>() != null);
@@ -102,6 +105,7 @@ namespace Seltaria.Tests
 			Assert.Equal("Alice", GameData.Character.name);
 			Assert.Equal(Gender.w, GameData.Character.gender);
 			Assert.Same(GameData.MyCharacters.Single(), GameData.Character);
+			Until(() => GameData.Account.CheckTutorialDone("CharacterCreate"));
 
 			// J07: the status bar's change-character button goes back to the character list
 			UI.instance.statusBar.OnClickChangeCharacter();

@@ -21,6 +21,10 @@ namespace Packet
 			if (data.characters != null)
 				GameData.MyCharacters = data.characters;
 
+			// a new account's first tutorial (CharacterCreate) runs on its empty character list; CharacterSelect turns them on or off by gender
+			if (GameData.MyCharacters.Count == 0)
+				TutorialManager.Instance.enable = true;
+
 			if (data.missionInfo != null)
 				GameData.MissionInfo = data.missionInfo;
 
