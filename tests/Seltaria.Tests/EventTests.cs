@@ -85,8 +85,8 @@ namespace Seltaria.Tests
 			card.OnClickNoti();
 			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon for the card");
 			tutorial.OnClickMessage();
-			menu.OnClickCollection();
-			OfferTests.Row<CollectionGroupItemContext>(Game.Appeared<CollectionPanel>().items, 0).OnClick();
+			// the guide's hooked button opens the set's group
+			menu._collectionBtn.onClick.Invoke();
 			CollectionViewPanel view = Opened<CollectionViewPanel>();
 			Assert.True(Game.RunUntil(() => balloon.gameObject.activeSelf, 10), "no balloon on the collection");
 			tutorial.OnClickMessage();
@@ -313,7 +313,7 @@ namespace Seltaria.Tests
 			int money = GameData.Account.money;
 			int available = GameData.MissionInfo.GetAvailableMissionRewardCnt();
 
-			panel.OnClickReceiveAll();
+			Game.Field<Button>(panel, "_btnReceiveAll").onClick.Invoke();
 			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
 			Assert.Equal(MissionState.Completed, GameData.MissionInfo.GetMissionState("daily_01").state);
@@ -321,7 +321,9 @@ namespace Seltaria.Tests
 			// nothing left to receive: refused
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.MissionRewardGetAll(CMissionDefinition.MissionTabType.daily)));
 			panel.OnClickTabEditor(1);
-			panel.GetComponentsInChildren<MissionListItemContext>().First(r => r.Data.missionKey == "grow_01").OnClickReceive();
+			// the grow tab shows its own rows only
+			Assert.All(panel.GetComponentsInChildren<MissionListItemContext>(), r => Assert.Equal(CMissionDefinition.MissionTabType.grow, Def.missionDefinition.missions[r.Data.missionKey].tab));
+			Game.Field<Button>(panel.GetComponentsInChildren<MissionListItemContext>().First(r => r.Data.missionKey == "grow_01"), "_receiveBtn").onClick.Invoke();
 			LevelupDialog levelup = Game.Appeared<LevelupDialog>(20f);
 			Assert.Equal(2, GameData.Account.GetLev());
 			Assert.Equal(new[] { "w_lb_02" }, levelup.GetComponentsInChildren<DressRoomStockListItemContext>().Select(r => r.data.GetStockId()));
@@ -610,16 +612,15 @@ namespace Seltaria.Tests
 			var daily = Game.Field<ListItemSource>(panel, "_dailyMissions");
 			Assert.Equal(1, daily.Count);
 
-			OfferTests.Row<MissionListItemContext>(daily, 0).OnClickGo();
+			Game.Field<Button>(OfferTests.Row<MissionListItemContext>(daily, 0), "_goBtn").onClick.Invoke();
 			Opened<SingleModePanel>();
 		}
 
-		// J38: the collection lists the player's gender's group with its sets done; a tap opens the group
+		// J38: the main menu's collection button opens the collection, listing the player's gender's group with its sets done; a tap opens the group
 		[Fact]
 		public void CollectionListsAGroupAndOpensIt()
 		{
-			Game.Enter();
-			UI.Appear<CollectionPanel>();
+			Game.MainMenu()._collectionBtn.onClick.Invoke();
 			var groups = Game.Appeared<CollectionPanel>().items;
 			Assert.Equal(1, groups.Count);
 			var group = OfferTests.Row<CollectionGroupItemContext>(groups, 0);

@@ -175,7 +175,7 @@ namespace Seltaria.Tests
 			int money = GameData.Account.money;
 			Shown<MessengerTalkListItemContext>(talks, talks.Count - 1)._rewardReceiveBtn.onClick.Invoke();
 			Assert.True(talk._dialogRoulettePanel.gameObject.activeSelf);
-			talk._dialogRoulettePanel.OnClickRoll();
+			talk._dialogRoulettePanel._rollBtn.onClick.Invoke();
 			Game.Appeared<SimpleRewardGetPanel>();
 			Assert.True(roulette.rewardInfo.isReceived);
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "reward not applied");
@@ -186,7 +186,7 @@ namespace Seltaria.Tests
 			Game.Appeared<MessageBoxPanel>().OnClickButton0();
 			Assert.True(Game.RunUntil(() => talk._dialogRoulettePanel.messengerRewardId == string.Empty, 10), "own roulette not opened");
 			Assert.False(Shown<MessengerTalkListItemContext>(talks, talks.Count - 1)._rewardReceiveBtn.gameObject.activeSelf);
-			talk._dialogRoulettePanel.OnClickRoll();
+			talk._dialogRoulettePanel._rollBtn.onClick.Invoke();
 			Assert.True(Game.RunUntil(() => GameData.Account.gem == gem + 5, 10), "own roulette not rolled");
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.RouletteRewardGet(null, "gem_bronze", false)));
 
