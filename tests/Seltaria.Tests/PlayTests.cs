@@ -36,14 +36,18 @@ namespace Seltaria.Tests
 			Assert.Equal(1, bag.stageNum);
 			// the stage's wished and recommended items come first (a tap on one not had offers where to get it): the bag's own costumes,
 			// a costume of each part worn from the bag's rows dresses the stage's avatar
-			var categories = Game.Field<ListItemSource>(bag, "items_category");
-			foreach (int category in Enumerable.Range(0, categories.Count).Where(i => !new[] { "hope", "recommend", "prev" }.Contains(((CategoryListItemContext.DataPrototype)categories[i]).category)))
+			void Dress(FashionShowMyBagPanel bag)
 			{
-				bag.OnClickCategory(category);
-				DressRoomStockListItemContext row = bag.items.GetComponentsInChildren<DressRoomStockListItemContext>().First();
-				row.OnClick();
-				Assert.True(Game.RunUntil(() => bag._singleAvatarContext.GetAvatar().GetCostumeList().Exists(c => c.di == row.data.GetStockId()), 10f), "not dressed");
+				var categories = Game.Field<ListItemSource>(bag, "items_category");
+				foreach (int category in Enumerable.Range(0, categories.Count).Where(i => !new[] { "hope", "recommend", "prev" }.Contains(((CategoryListItemContext.DataPrototype)categories[i]).category)))
+				{
+					bag.OnClickCategory(category);
+					DressRoomStockListItemContext row = bag.items.GetComponentsInChildren<DressRoomStockListItemContext>().First();
+					row.OnClick();
+					Assert.True(Game.RunUntil(() => bag._singleAvatarContext.GetAvatar().GetCostumeList().Exists(c => c.di == row.data.GetStockId()), 10f), "not dressed");
+				}
 			}
+			Dress(bag);
 
 			// the stage's fashion battle takes the stage's energy, plays (the photo time's notes missed) and offers its result
 			int energy = GameData.Account.energy.UpdateValueLastUpdateTime().value;
@@ -87,6 +91,26 @@ namespace Seltaria.Tests
 			create.OnClickCreateCharacter();
 			Assert.True(Game.RunUntil(() => GameData.MyCharacters.Count == 2, 20f), "no male created");
 			Assert.Equal(Gender.m, GameData.MyCharacters[1].gender);
+
+			// his world tour is the male definition's: his stage 1-1, dressed from his bag, clears with the stars and money it earns
+			Game.Appeared<MainMenuPanel>(20f).OnClickFashionShow();
+			Assert.Equal("Bob", GameData.Character.name);
+			Game.Appeared<SingleModePanel>(20f).OnClickStage(0);
+			Game.Appeared<SingleModeStageEnterDialog>(20f).OnClickEnter();
+			stage = Game.Appeared<SingleModeStagePanel>(20f);
+			Assert.True(Game.RunUntil(() => { stage.OnClickNext(); return !stage._btnNext.gameObject.activeSelf; }, 20f), "his story not over");
+			stage.OnClickStart();
+			Assert.True(Game.RunUntil(() => Game.Top<FashionShowMyBagPanel>() != null, 10f), "no dress-up for his stage");
+			bag = Game.Top<FashionShowMyBagPanel>();
+			Dress(bag);
+			int money = GameData.Account.money;
+			bag.OnClickOK();
+			show = Game.Appeared<SingleFashionBattlePanel>(20f);
+			Assert.True(Game.RunUntil(() => Game.Field<Button>(Game.Field<FashionBattleScoreContext>(show, "scoreContext"), "_btnShowResult").gameObject.activeSelf, 60f), "his show not over");
+			show.OnClickShowResult();
+			Assert.True(Game.RunUntil(() => Game.Top<SingleModeStageResultPanel>() != null, 10f), "no result for him");
+			Assert.Equal(3, GameData.Character.GetSingleModeGetScore(1, 1, 1));
+			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10f), "his stage's money not given");
 		}
 
 		// J24: a stage played out (five plays) asks for a count reset, the reset dialog charges it back to zero; an
