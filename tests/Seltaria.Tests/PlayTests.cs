@@ -226,6 +226,8 @@ namespace Seltaria.Tests
 			bag.OnClickContestParticipation();
 
 			ContestFinalElectionPanel show = Game.Appeared<ContestFinalElectionPanel>(20f);
+			// the waiting room counts the player out of the room's seats
+			Assert.Equal("1/8", Game.Field<Text>(Game.Field<ContestStartWaitingContext>(show, "_areaStartWaitingRect"), "_userCntText").text);
 			var choice = Game.Field<ContestTasteCatchChoiceAnswerObj>(show, "_choiceAnswerObj");
 			Assert.True(Game.RunUntil(() =>
 			{
