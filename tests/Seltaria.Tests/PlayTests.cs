@@ -26,13 +26,18 @@ namespace Seltaria.Tests
 			UI.Appear<SingleModePanel>();
 			SingleModePanel map = Game.Appeared<SingleModePanel>(20f);
 			Assert.False(GameData.Character.IsSingleModeStageEnterable(1, 1, 2));
-			map.OnClickStage(0);
-			Game.Appeared<SingleModeStageEnterDialog>(20f).OnClickEnter();
-			SingleModeStagePanel stage = Game.Appeared<SingleModeStagePanel>(20f);
-			Assert.True(Game.RunUntil(() => { stage.OnClickNext(); return !stage._btnNext.gameObject.activeSelf; }, 20f), "story not over");
-			stage.OnClickStart();
-			Assert.True(Game.RunUntil(() => Game.Top<FashionShowMyBagPanel>() != null, 10f), "no dress-up for the stage");
-			FashionShowMyBagPanel bag = Game.Top<FashionShowMyBagPanel>();
+			// stage 1-1 entered from the map and its story read to its end: its dress-up
+			FashionShowMyBagPanel EnterStage(SingleModePanel map)
+			{
+				map.OnClickStage(0);
+				Game.Appeared<SingleModeStageEnterDialog>(20f).OnClickEnter();
+				SingleModeStagePanel stage = Game.Appeared<SingleModeStagePanel>(20f);
+				Assert.True(Game.RunUntil(() => { stage.OnClickNext(); return !stage._btnNext.gameObject.activeSelf; }, 20f), "story not over");
+				stage.OnClickStart();
+				Assert.True(Game.RunUntil(() => Game.Top<FashionShowMyBagPanel>() != null, 10f), "no dress-up for the stage");
+				return Game.Top<FashionShowMyBagPanel>();
+			}
+			FashionShowMyBagPanel bag = EnterStage(map);
 			Assert.Equal(1, bag.stageNum);
 			// the stage's wished and recommended items come first (a tap on one not had offers where to get it): the bag's own costumes,
 			// a costume of each part worn from the bag's rows dresses the stage's avatar
@@ -95,13 +100,7 @@ namespace Seltaria.Tests
 			// his world tour is the male definition's: his stage 1-1, dressed from his bag, clears with the stars and money it earns
 			Game.Appeared<MainMenuPanel>(20f).OnClickFashionShow();
 			Assert.Equal("Bob", GameData.Character.name);
-			Game.Appeared<SingleModePanel>(20f).OnClickStage(0);
-			Game.Appeared<SingleModeStageEnterDialog>(20f).OnClickEnter();
-			stage = Game.Appeared<SingleModeStagePanel>(20f);
-			Assert.True(Game.RunUntil(() => { stage.OnClickNext(); return !stage._btnNext.gameObject.activeSelf; }, 20f), "his story not over");
-			stage.OnClickStart();
-			Assert.True(Game.RunUntil(() => Game.Top<FashionShowMyBagPanel>() != null, 10f), "no dress-up for his stage");
-			bag = Game.Top<FashionShowMyBagPanel>();
+			bag = EnterStage(Game.Appeared<SingleModePanel>(20f));
 			Dress(bag);
 			int money = GameData.Account.money;
 			bag.OnClickOK();
