@@ -268,7 +268,7 @@ public abstract class AuthProvider
 		case -132:
 		{
 			string oS = PhoneInterface.GetOS();
-			int arg = (int)otherInfos["paid_cash"];
+			int arg = GetIntFromObject(otherInfos["paid_cash"]);
 			if (oS == "android")
 			{
 				string title = ST.Get("titleForbidUnregisterGem_" + oS);
