@@ -27,8 +27,11 @@ public class AvatarIdleAnimControl : MonoBehaviour
         ec = GetComponent<EmotionAnimationController>();
         AnimationClipHolder idleHolder = ABManager.LoadAsset<AnimationClipHolder>(idleName + ".fbx");
         Dictionary<string, EmotionAnimationClipInfo> dic = new Dictionary<string, EmotionAnimationClipInfo>();
-        AnimationClipHolder greetingHolder = ABManager.LoadAsset<AnimationClipHolder>(greetingAnimName + ".fbx");
-        dic.Add("greeting", new EmotionAnimationClipInfo() { clips = greetingHolder.animationClips });
+        if (!greetingAnimName.IsNullOrEmpty())
+        {
+            AnimationClipHolder greetingHolder = ABManager.LoadAsset<AnimationClipHolder>(greetingAnimName + ".fbx");
+            dic.Add("greeting", new EmotionAnimationClipInfo() { clips = greetingHolder.animationClips });
+        }
 
         for (int i = 0; i < shuffleAnimList.Count; i++)
         {
