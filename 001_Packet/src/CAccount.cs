@@ -746,6 +746,8 @@ public class CAccount
     public void SyncAssets(CAccount account)
     {
         this.money = account.money;
+        this.gem = account.gem;
+        this.adTicket = account.adTicket;
         this.energy = account.energy;
         this.exp = account.exp;
         this.vipExp = account.vipExp;
