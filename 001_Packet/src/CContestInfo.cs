@@ -62,6 +62,6 @@ public struct CContestInfo
 		if ((curTime - trimmedAppliedDtm).TotalMinutes < 60) // 지난 콘테스트가 아님.
 			return false;	
 
-		return curTime.Hour < 50;
+		return curTime.Minute < 50;
 	}
 }
