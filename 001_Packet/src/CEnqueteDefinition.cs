@@ -65,7 +65,7 @@ public class CEnqueteDefinition
     public bool IsEnquetePlayingTime()
     {
         DateTime now = Util.SyncNow;
-        bool result = now.Hour > Def.enqueteDefinition.startClock && now.Hour < Def.enqueteDefinition.endClock;
+        bool result = now.Hour >= Def.enqueteDefinition.startClock && now.Hour < Def.enqueteDefinition.endClock;
 
         return result;
     }

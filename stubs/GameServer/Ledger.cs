@@ -1645,7 +1645,7 @@ namespace GameServer
 		{
 			JObject enquete = server.Definition("enqueteDefinition");
 			int hour = Kst(Server.UtcNow).Hour;
-			bool playing = hour > (int)enquete["startClock"] && hour < (int)enquete["endClock"];
+			bool playing = hour >= (int)enquete["startClock"] && hour < (int)enquete["endClock"];
 			string mine = (string)account["selectedEnqueteIdx"];
 			JObject day = EnqueteDay(account["selectedEnqueteDT"]);
 			var votes = (JObject)day["votes"];
