@@ -222,7 +222,7 @@ public class CharacterSelectPanel : PanelContext
 		{
 			int stageNum = Def.generalDefinition.maleAvailableStageNum;
 			List<int> stageInfo = CSingleModeDefinition.ConvertStagePK(stageNum);
-			bool option = GameData.MyCharacters[0].IsClearSingleModeStage(stageInfo[0], stageInfo[1], stageInfo[2]);
+			bool option = GameData.MyCharacters.Count > 0 && GameData.MyCharacters[0].IsClearSingleModeStage(stageInfo[0], stageInfo[1], stageInfo[2]);
 
 			// 조건 부적합.
 			if (!option)
