@@ -389,7 +389,11 @@ public class CollectionViewPanel : PanelContext
 
 	private void RotateAvatar(int idx, float delta)
 	{
-		_avatarContext.GetAvatar(idx).transform.Rotate(new Vector3(0, -delta * 10000, 0));
+		Transform avatarTransform;
+		if (avatarTransformMap.TryGetValue(idx, out avatarTransform) == true)
+		{
+			avatarTransform.Rotate(new Vector3(0, -delta * 10000, 0));
+		}
 	}
 	#endregion
 }
