@@ -183,11 +183,6 @@ public class ContestMyBagPanel : MyBagPanel
 			return false;
 		}
 
-		if (!GameData.Character.ReduceCurCostumeDurability(Avatar.GetCostumeList()))
-		{
-			return false;
-		}
-
 		if (!GameData.EnsureAssetEnough(RewardType.energy, Def.generalDefinition.energy.energyCostContest))
 		{
 			return false;
@@ -197,6 +192,11 @@ public class ContestMyBagPanel : MyBagPanel
 		{
 			OverlayIconManager.Instance.ShowSimpleNoticeST("NotReceivedContestReward");
 
+			return false;
+		}
+
+		if (!GameData.Character.ReduceCurCostumeDurability(Avatar.GetCostumeList()))
+		{
 			return false;
 		}
 
@@ -229,6 +229,7 @@ public class ContestMyBagPanel : MyBagPanel
 		},
 		(ec, em) =>
 		{
+			UI.UnblockInput();
 			UI.ShowMessageBoxST(ec.ToString(), null, false);
 			InitContestUI();
 			GameData.Character.CancelReduceCurCostumeDurability(costumeInfo);
@@ -245,6 +246,7 @@ public class ContestMyBagPanel : MyBagPanel
 		},
 		(ec, em) =>
 		{
+			UI.UnblockInput();
 			UI.ShowMessageBoxST(ec.ToString(), null, false);
 			InitContestUI();
 			GameData.Character.CancelReduceCurCostumeDurability(costumeInfo);
