@@ -124,8 +124,12 @@ public class CostumeMakePanel : PanelContext {
                 this.items_category.Add(new CategoryListItemContext.DataPrototype(pair.Key, false, this.items_category.Count == 0, GameData.Character.gender, false));
             }
         }
-        this.items_category.GetComponent<UIGridEx>().SetCenterItemByIndex(0);
-        this.selectedCategory = ((CategoryListItemContext.DataPrototype)this.items_category[0]).category;
+        if (this.items_category.Count > 0) {
+            this.items_category.GetComponent<UIGridEx>().SetCenterItemByIndex(0);
+            this.selectedCategory = ((CategoryListItemContext.DataPrototype)this.items_category[0]).category;
+        } else {
+            this.items.Clear();
+        }
 
         this.UpdateUI();
     }
