@@ -63,8 +63,11 @@ public class CostumePreviewPanel : PanelContext
 
         for (int i = 0; i < rewards.Count; i++)
         {
-            var item = new CCostumeItem() { itemId = rewards[i].GetCostumeId() };
-            costumes.Add(item.GetCostumeInfo());
+            if (rewards[i].type == RewardType.costume || rewards[i].type == RewardType.design)
+            {
+                var item = new CCostumeItem() { itemId = rewards[i].GetCostumeId() };
+                costumes.Add(item.GetCostumeInfo());
+            }
             _decoGrid.GetChild(i).gameObject.SetActive(true);
         }
 
