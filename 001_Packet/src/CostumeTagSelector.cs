@@ -49,8 +49,9 @@ public class CostumeTagSelector : MonoBehaviour
             updater.hideFlags = HideFlags.HideAndDontSave;
         }
 
-        var selector = updater.GetComponent<CostumeTagSelector>() ??
-                       updater.AddComponent<CostumeTagSelector>();
+        var selector = updater.GetComponent<CostumeTagSelector>();
+        if (selector == null)
+            selector = updater.AddComponent<CostumeTagSelector>();
 
         selector.open = true;
         selector.costumeName = costumeName;
