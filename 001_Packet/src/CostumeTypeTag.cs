@@ -81,7 +81,7 @@ public class CostumeTypeTag
             return true;
         if (other == null || other.Type == null)
             return this.Type == null;
-        if (!this.Type.Equals(other.Type))
+        if (!string.Equals(this.Type, other.Type))
             return false;
         if (!this.tag.SetEquals(other.tag))
             return false;
