@@ -201,7 +201,7 @@ public class DanceAnimationController : AnimationController
                     {
 						avatar.PlayFacialExpressionAnim ("default");
                     }
-                    nextClipChangeMeasure += nextClipInfo.GetBeatCount() / 4;
+                    nextClipChangeMeasure += nextClipInfo.GetBeatCount() / 4.0f;
 					currentClipIndex = nextClipIndex;
 				}
 			}
@@ -215,7 +215,7 @@ public class DanceAnimationController : AnimationController
 			animator.speed = (beatProvider.BPM / clipInfo.GetBpm());
 			animator.CrossFade (currentClipIndex.ToString (), 1.0f / 9.0f, -1, 1.0f / (1.0f + clipInfo.GetBeatCount()));
 
-			nextClipChangeMeasure = clipInfo.GetBeatCount () / 4;
+			nextClipChangeMeasure = clipInfo.GetBeatCount () / 4.0f;
 		}
 
 		if (metronome) 
