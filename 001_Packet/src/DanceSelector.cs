@@ -35,8 +35,9 @@ public class DanceSelector : MonoBehaviour
             updater.hideFlags = HideFlags.HideAndDontSave;
         }
 
-        var selector = updater.GetComponent<DanceSelector>() ??
-                       updater.AddComponent<DanceSelector>();
+        var selector = updater.GetComponent<DanceSelector>();
+        if (selector == null)
+            selector = updater.AddComponent<DanceSelector>();
 
         selector.Callback = Callback;
         selector.open = true;
