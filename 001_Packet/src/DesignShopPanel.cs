@@ -1069,7 +1069,8 @@ public class DesignShopPanel : DressRoomPanelBase
 	{
 		if (!selectedDressByPart.ContainsKey(selectedCategory))
 		{
-			throw new Exception("no [" + selectedCategory + "] in selectedDressByPart!");
+			UI.ShowMessageBoxST("PleaseSelectItem" + shopType);
+			return;
 		}
 		var currentPart = selectedDressByPart[selectedCategory];
 		if (currentPart.IsNullOrEmpty())
