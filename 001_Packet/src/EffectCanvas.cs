@@ -475,21 +475,21 @@ public class EffectCanvas : MonoBehaviour, IRepresentativeAssetIndicator
 					break;
 				case RewardType.gachaTicket:
 					if (isAlreadyAdded)
-						yield return Util.RollUp(this, increaseTextAnimDuration, (float)(GameData.Account.gachaTicket - alreadyAddedAmount), (float)GameData.Account.gachaTicket, (v) => { _labelOtherMoney.text = string.Format(ST.Get("format_digitGrouping"), v); } );
+						yield return Util.RollUp(this, increaseTextAnimDuration, (float)(GameData.Account.gachaTicket - alreadyAddedAmount), (float)GameData.Account.gachaTicket, (v) => { _labelTicket.text = string.Format(ST.Get("format_digitGrouping"), v); } );
 					else
-						yield return Util.RollUp(this, increaseTextAnimDuration, (float)GameData.Account.gachaTicket, (float)(GameData.Account.gachaTicket + alreadyAddedAmount), (v) => { _labelOtherMoney.text = string.Format(ST.Get("format_digitGrouping"), v); } );
+						yield return Util.RollUp(this, increaseTextAnimDuration, (float)GameData.Account.gachaTicket, (float)(GameData.Account.gachaTicket + alreadyAddedAmount), (v) => { _labelTicket.text = string.Format(ST.Get("format_digitGrouping"), v); } );
 					break;
 				case RewardType.sBoxVoucher:
 					if (isAlreadyAdded)
-						yield return Util.RollUp(this, increaseTextAnimDuration, (float)(GameData.Account.sBoxVoucher - alreadyAddedAmount), (float)GameData.Account.sBoxVoucher, (v) => { _labelOtherMoney.text = string.Format(ST.Get("format_digitGrouping"), v); } );
+						yield return Util.RollUp(this, increaseTextAnimDuration, (float)(GameData.Account.sBoxVoucher - alreadyAddedAmount), (float)GameData.Account.sBoxVoucher, (v) => { _labelTicket.text = string.Format(ST.Get("format_digitGrouping"), v); } );
 					else
-						yield return Util.RollUp(this, increaseTextAnimDuration, (float)GameData.Account.sBoxVoucher, (float)(GameData.Account.sBoxVoucher + alreadyAddedAmount), (v) => { _labelOtherMoney.text = string.Format(ST.Get("format_digitGrouping"), v); } );
+						yield return Util.RollUp(this, increaseTextAnimDuration, (float)GameData.Account.sBoxVoucher, (float)(GameData.Account.sBoxVoucher + alreadyAddedAmount), (v) => { _labelTicket.text = string.Format(ST.Get("format_digitGrouping"), v); } );
 					break;
 				case RewardType.adTicket:
 					if (isAlreadyAdded)
-						yield return Util.RollUp(this, increaseTextAnimDuration, (float)(GameData.Account.adTicket - alreadyAddedAmount), (float)GameData.Account.adTicket, (v) => { _labelOtherMoney.text = string.Format(ST.Get("format_digitGrouping"), v); } );
+						yield return Util.RollUp(this, increaseTextAnimDuration, (float)(GameData.Account.adTicket - alreadyAddedAmount), (float)GameData.Account.adTicket, (v) => { _labelTicket.text = string.Format(ST.Get("format_digitGrouping"), v); } );
 					else
-						yield return Util.RollUp(this, increaseTextAnimDuration, (float)GameData.Account.adTicket, (float)(GameData.Account.adTicket + alreadyAddedAmount), (v) => { _labelOtherMoney.text = string.Format(ST.Get("format_digitGrouping"), v); } );
+						yield return Util.RollUp(this, increaseTextAnimDuration, (float)GameData.Account.adTicket, (float)(GameData.Account.adTicket + alreadyAddedAmount), (v) => { _labelTicket.text = string.Format(ST.Get("format_digitGrouping"), v); } );
 					break;
 				case RewardType.ptTicket:
 					if (isAlreadyAdded)
