@@ -35,7 +35,9 @@ public class FacialExpressionSelector : MonoBehaviour
             updater.AddComponent<FS_Cleanup>();
             updater.hideFlags = HideFlags.HideAndDontSave;
         }
-        var fes = updater.GetComponent<FacialExpressionSelector>() ?? updater.AddComponent<FacialExpressionSelector>();
+        var fes = updater.GetComponent<FacialExpressionSelector>();
+        if (fes == null)
+            fes = updater.AddComponent<FacialExpressionSelector>();
         fes.open = true;
         fes.ap = ap;
     }
