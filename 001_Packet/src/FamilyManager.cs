@@ -115,7 +115,7 @@ public static class FamilyManager
 	// a Celebrate element's msg is the boast owner's id: count the celebrater on that owner's boast
 	static void AddCelebrate(string boastOwnerId, string celebraterId)
 	{
-		CFamilyTalkElement boastElem = chatList.Find(e => e.type == CFamilyTalkElement.FamilyTalkElementType.Boast && e.sender == boastOwnerId);
+		CFamilyTalkElement boastElem = chatList.FindLast(e => e.type == CFamilyTalkElement.FamilyTalkElementType.Boast && e.sender == boastOwnerId);
 		if (boastElem == null)
 		{
 			return;
