@@ -139,7 +139,7 @@ public class FamilyTalkListItemContext : ListItemSizeGetterableContext
 			{
 				ST.Get(boast.type.ToString(), null),
 				ST.Get("unit_rank", null),
-				this.data.member.name
+				(this.data.member != null) ? this.data.member.name : this.data.talkElem.sender
 			});
 			component7.text = boast.celebrateIds.Count.ToString();
 			Transform transform3 = transform2.Find("baloon/type");
@@ -194,14 +194,14 @@ public class FamilyTalkListItemContext : ListItemSizeGetterableContext
 		{
 			UI.Appear(delegate(CelebratePictorialPanel p)
 			{
-				p.Init(boastInfo, this.data.talkElem.sender, this.data.member.name);
+				p.Init(boastInfo, this.data.talkElem.sender, (this.data.member != null) ? this.data.member.name : this.data.talkElem.sender);
 			}, null, null, true);
 		}
 		else if (boastInfo.type == BoastType.contest)
 		{
 			UI.Appear(delegate(CelebrateContestPanel p)
 			{
-				p.Init(boastInfo, this.data.talkElem.sender, this.data.member.name);
+				p.Init(boastInfo, this.data.talkElem.sender, (this.data.member != null) ? this.data.member.name : this.data.talkElem.sender);
 			}, null, null, true);
 		}
 	}
