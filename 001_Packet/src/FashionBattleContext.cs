@@ -38,6 +38,7 @@ public abstract class FashionBattleContext : PanelContext
     public bool                     photoTimeStart = false;
     protected float                 duration = 0f;
     protected float                 needStopPositionZ = 0f;
+    protected List<PhotoTimeNotePrototype> photoTimeNoteInfos = new List<PhotoTimeNotePrototype>();
 
     public FashionBattleContext()
     {
@@ -340,9 +341,11 @@ public abstract class FashionBattleContext : PanelContext
 
         int totalNoteCnt = 0;
 
+        photoTimeNoteInfos.Clear();
         foreach (var elem in photoTimeNote)
         {
             var noteInfo = Def.singleModeDefinition.photoTimeNote[elem.Value.GetRandom()];
+            photoTimeNoteInfos.Add(noteInfo);
             totalNoteCnt += noteInfo.note.Count;
         }
 
@@ -396,17 +399,20 @@ public abstract class FashionBattleContext : PanelContext
         effPrefab.SetActive(false);
 
         int noteCnt = 0;
+        int noteIdx = 0;
 
         foreach (var elem in photoTimeNote)
         {
             int photoTimeAniIdx = UnityEngine.Random.Range(0, photoTimeAni.Count);
 
             _avatarContext.GetAvatar(0).EmotionAnimationController.Play("photoTime_" + photoTimeAniIdx, 0.5f, true);
-            PhotoTimeNotePrototype noteInfo = Def.singleModeDefinition.photoTimeNote[elem.Value.GetRandom()];
+            PhotoTimeNotePrototype noteInfo = noteIdx < photoTimeNoteInfos.Count ? photoTimeNoteInfos[noteIdx] : Def.singleModeDefinition.photoTimeNote[elem.Value.GetRandom()];
+            noteIdx++;
             noteCnt += noteInfo.note.Count;
 
             yield return photoTimeCtr.PlayNotes(noteInfo, targetPos);
         }
+        photoTimeNoteInfos.Clear();
 
         yield return new WaitUntil(() => photoTimeCtr.IsFinishAllNoteProcess());
 
