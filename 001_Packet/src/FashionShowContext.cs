@@ -23,6 +23,7 @@ public abstract class FashionShowContext : PanelContext
 	protected TasteCatchStagePrototype tc;
 	protected Dictionary<int, List<string>> photoTimeNote;
 	protected List<string> photoTimeAni;
+	private Dictionary<int, string> photoTimePickedNote = new Dictionary<int, string>();
 	public System.Func<bool> WaitForNextRoundHandler;
 
 	protected Animator _bgAnimator;
@@ -348,8 +349,10 @@ public abstract class FashionShowContext : PanelContext
 		avatar.transform.localEulerAngles = Vector3.zero;
 
 		int totalNoteCnt = 0;
+		photoTimePickedNote.Clear();
 		foreach (var elem in photoTimeNote) {
-			var noteInfo = Def.singleModeDefinition.photoTimeNote [elem.Value.GetRandom()];
+			photoTimePickedNote[elem.Key] = elem.Value.GetRandom();
+			var noteInfo = Def.singleModeDefinition.photoTimeNote [photoTimePickedNote[elem.Key]];
 			totalNoteCnt += noteInfo.note.Count;
 		}
 		photoTimeCtr.SetStat (ST.Get ("photoTime"), GetTotalScore (), totalNoteCnt);
@@ -397,7 +400,7 @@ public abstract class FashionShowContext : PanelContext
 		foreach (var elem in photoTimeNote) {
 			int photoTimeAniIdx = UnityEngine.Random.Range(0, photoTimeAni.Count);
 			avatar.EmotionAnimationController.Play("photoTime_" + photoTimeAniIdx, 0.5f);
-			var noteInfo = Def.singleModeDefinition.photoTimeNote [elem.Value.GetRandom ()];
+			var noteInfo = Def.singleModeDefinition.photoTimeNote [photoTimePickedNote[elem.Key]];
 			noteCnt += noteInfo.note.Count;
 			yield return photoTimeCtr.PlayNotes (noteInfo, targetPos);
 		}
