@@ -3908,7 +3908,7 @@ public class LayeredAvatar : MonoBehaviour
                     cutSmr = ubSmr;
                     cp = lbCP;
                 }
-                else
+                else if (ubCP != null)
                 {
                     cutObj = onpLB;
                     cutSmr = lbSmr;
