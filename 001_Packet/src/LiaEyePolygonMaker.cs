@@ -470,6 +470,9 @@ public class LiaEyePolygonMaker
                 }
             }
 
+            if (bottomIdx >= source.Count)
+                bottomIdx = source.Count - 1;
+
             if (bottomIdx > topIdx)
             {
                 var avg = Vector2.zero;
