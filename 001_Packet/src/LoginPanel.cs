@@ -513,6 +513,21 @@ public class LoginPanel : PanelContext, ILoginStateViewer
 		downloadEarlyStageAssetBundlesOperation = ABManager.DownloadAssetBundlesBatch(assetBundleDownloadList.ToList(), false);
 	}
 
+	static int CompareVersionStrings(string a, string b)
+	{
+		string[] pa = (a ?? "").Split('.');
+		string[] pb = (b ?? "").Split('.');
+		for (int i = 0; i < Math.Max(pa.Length, pb.Length); i++)
+		{
+			string sa = i < pa.Length ? pa[i] : "0";
+			string sb = i < pb.Length ? pb[i] : "0";
+			int na, nb;
+			int c = (int.TryParse(sa, out na) && int.TryParse(sb, out nb)) ? na.CompareTo(nb) : string.Compare(sa, sb);
+			if (c != 0) return c;
+		}
+		return 0;
+	}
+
 	Yieldable CheckVersionAndMaintenance()
 	{
 		WaitFrameYieldable ay = new WaitFrameYieldable();
@@ -547,7 +562,7 @@ public class LoginPanel : PanelContext, ILoginStateViewer
 				SettingsDialog.RecentVersion = appVer;
 
 				// 버전비교 (현재버전 < 최신버전)
-				if (string.Compare(Version, appVer) < 0 && appupdate == AuthProvider.AppUpdateType.RECOMMEND)
+				if (CompareVersionStrings(Version, appVer) < 0 && appupdate == AuthProvider.AppUpdateType.RECOMMEND)
 				{
 					string recommendUpdateTitle = ST.Get("titleUpdateRecommended");
 					string recommendUpdateMessage = string.Format(ST.Get("textUpdateRecommended"), appVer);
@@ -569,7 +584,7 @@ public class LoginPanel : PanelContext, ILoginStateViewer
 						}
 					});
 				}
-				else if (string.Compare(Version, appVer) < 0 && appupdate == AuthProvider.AppUpdateType.FORCE)
+				else if (CompareVersionStrings(Version, appVer) < 0 && appupdate == AuthProvider.AppUpdateType.FORCE)
 				{
 					string updateTitle = ST.Get("titleUpdateForce");
 					string updateMessage = string.Format(ST.Get("textUpdateForce"), appVer);
