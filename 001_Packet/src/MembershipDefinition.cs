@@ -94,7 +94,7 @@ public class CMembershipDefinition {
 
     // 레벨 "exp" 이퀄 맥스 exp 여부.
     public bool IsMaxLev(List<ExpNormal> exps, int lev) {
-        return (lev - 1) == exps.Count;
+        return lev == exps.Count;
     }
 
     public int GetLev<T>(List<T> list, int exp)
