@@ -568,14 +568,14 @@ public class MessengerTalkPanel : MonoBehaviour, IMessengerEventHandler, OnMesse
                     CMessengerTalkElem seltariaGift = seltariaGifts[j];
                     CMessengerTalkElem talk = newMsgList[k];
 
-                    if (k == newMsgList.Count - 1 && seltariaGift.time > talk.time)
+                    if (seltariaGift.time >= talk.time)
                     {
-                        insertPositions.Add(newMsgList.Count);
+                        insertPositions.Add(k + 1);
                         break;
                     }
-                    else if (seltariaGift.time < talk.time)
+                    else if (k == 0)
                     {
-                        insertPositions.Add(k);
+                        insertPositions.Add(0);
                         break;
                     }
                 }
