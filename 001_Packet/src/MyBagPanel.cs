@@ -480,7 +480,7 @@ public class MyBagPanel : DressRoomPanelBase {
 
 			if ( Avatar.IsMainAvatar ) {
 				DressSave();
-			} else {
+			} else if ( r != null ) {
 				bool changed = false;
 				LayeredAvatar mainavatar = AvatarManager.GetMainAvatarNoChangeAppliedAvatar();
 				for ( int i=0; i < r.changedItems.Count; ++i ) {
@@ -502,7 +502,7 @@ public class MyBagPanel : DressRoomPanelBase {
 			_DyeObjs.SetActive(false);
 
 			RefreshItemList ();
-			OnDressDyeComplete( r.changedItems );
+			OnDressDyeComplete( r != null ? r.changedItems : new List<CItem>() );
 		};
 
 		if ( !VolatilityMode ) {
@@ -513,7 +513,7 @@ public class MyBagPanel : DressRoomPanelBase {
 				if ( !dataPrototype.setDyePaletteName.IsNullOrEmpty() ) {
 					if ( targetDyeItem.palettes == null )
 						targetDyeItem.palettes = new Dictionary<string, string>();
-					targetDyeItem.palettes[i.ToString()] = dataPrototype.setDyePaletteName;
+					targetDyeItem.palettes[dataPrototype.slotId.ToString()] = dataPrototype.setDyePaletteName;
 				}
 			}
 			callback(null);
@@ -847,7 +847,7 @@ public class MyBagPanel : DressRoomPanelBase {
 			string name = avatar.GetDefaultPalette ((costumeProto.IsFaceCostume () ? PartType.Face : PartType.Body), costumeProto.part [j].ToString (), pi);
 
 			if ( name == null )
-				name = avatar.GetDefaultPalette (PartType.Skin, costumeProto.part [j].ToString (), j);
+				name = avatar.GetDefaultPalette (PartType.Skin, costumeProto.part [j].ToString (), pi);
 			if ( name == null )
 				name = avatar.GetDefaultPalette (PartType.Face, costumeProto.part [j].ToString (), pi);
 			if ( name == null )
@@ -870,7 +870,7 @@ public class MyBagPanel : DressRoomPanelBase {
 		var dyeProto = Def.costumeDefinition.costumes [dyeTargetItemClone.itemId];
 		var dyeType = dyeProto.dyeType;
 
-		var palettename = GetDefaultPaletteName ( selectedDyeNeedTabIdx );
+		var palettename = GetDefaultPaletteName ( needInfo.slotId );
 		DyePalettePrototype paletteproto = new DyePalettePrototype();
 		paletteproto.p = palettename;
 		paletteproto.l = 0;
@@ -1034,7 +1034,7 @@ public class MyBagPanel : DressRoomPanelBase {
 		}
 		avatar.Apply();
 
-		needInfo.setDyePaletteName = GetDefaultPaletteName( index );
+		needInfo.setDyePaletteName = GetDefaultPaletteName( slotId );
 		items_dyeNeed[index] = needInfo;
 
 		for (int i = 0; i < items_dyeNeed.Count; ++i) {
