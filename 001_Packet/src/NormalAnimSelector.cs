@@ -69,7 +69,8 @@ public class NormalAnimSelector : MonoBehaviour
             updater.hideFlags = HideFlags.HideInHierarchy;
         }
 
-        NormalAnimSelector script = updater.GetComponent<NormalAnimSelector>() ?? updater.AddComponent<NormalAnimSelector>();
+        NormalAnimSelector script = updater.GetComponent<NormalAnimSelector>();
+        if (script == null) script = updater.AddComponent<NormalAnimSelector>();
         script.Callback = Callback;
         script.open = true;
         script.ap = ap;
