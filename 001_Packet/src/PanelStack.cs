@@ -64,7 +64,8 @@ public class PanelStack : IEnumerable
 
     public PanelContext Pop(PanelContext panelContext = null)
     {
-        return this.PopAndPeek(panelContext).poppedContext;
+        var result = this.PopAndPeek(panelContext);
+        return result == null ? null : result.poppedContext;
     }
 
     public bool Contains<T>()
