@@ -9,6 +9,12 @@ public class PartInfoEqualityComparer :IEqualityComparer<List<PartInfo>> {
     }
 
     public int GetHashCode(List<PartInfo> obj) {
-        return obj.GetHashCode();
+        unchecked {
+            int hash = obj.Count;
+            foreach (PartInfo part in obj) {
+                hash = hash * _multiplier + (part == null ? 0 : part.GetHashCode());
+            }
+            return hash;
+        }
     }
 }
