@@ -193,6 +193,9 @@ public class PhotoTimeNote : MonoBehaviour
 
     public void OnPointerDown()
     {
+        if (alreadyShowScore)
+            return;
+
         PhotoTimeNoteScoreKind noteScore = PhotoTimeNoteScoreKind.bad;
 
         float absTimeDiff = Mathf.Abs((onTargetTime - Time.time) * 1000);
