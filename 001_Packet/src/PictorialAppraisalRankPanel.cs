@@ -71,6 +71,8 @@ public class PictorialAppraisalRankPanel : PanelContext {
 		
 	public void Init(List<Pictorial> pictorials, string title, bool forTutorial, List<PictorialUrlInfo> pictorialUrls = null) {
 		myPictorialUrl = null;
+		myPictorialTex = null;
+		isBan = false;
 		this.forTutorial = forTutorial;
 		_pictorialLists.Clear ();
 		this.pictorials = pictorials;
