@@ -159,7 +159,7 @@ public class PictorialMainPanel : PanelContext {
 				for(int i = 0; i < GameData.PictorialStorageCnt; i++) {
 					if(r.reportCnts.ContainsKey(i) && r.reportCnts[i] >= Def.pictorialDefinition.banReportCritic)
 						itemData = new PictorialMyItemContext.Data(i, true, null, GameData.RepresentPictorialIdx == i, r.pictorialUrls[i]);
-					else if(r.pictorialUrls.ContainsKey(i)){
+					else if(r.pictorialUrls.ContainsKey(i) && pictorials.ContainsKey(i)){
 						itemData = new PictorialMyItemContext.Data(i, false, pictorials[i].texture, GameData.RepresentPictorialIdx == i, r.pictorialUrls[i]);
 						textures.Add(pictorials[i].texture);
 					}
