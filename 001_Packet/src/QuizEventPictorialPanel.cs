@@ -256,7 +256,7 @@ public class QuizEventPictorialPanel : PanelContext
             _areaUI.alpha = 1f - v;
         });
 
-        MonoSingleton<UICoroutineExecutor>.instance.StartCoroutine(StartAppraisal());
+        StartCoroutine(StartAppraisal());
     }
 
     IEnumerator StartAppraisal()
