@@ -246,7 +246,7 @@ public class RankingPanel : PanelContext
 
 	public void OnClickRankingItem(int idx, bool force = false)
 	{
-		if(lockUI && !force){ return; }
+		if((lockUI || pageLoadingCoroutine != null) && !force){ return; }
 		if(currentIdx == idx && !force){ return; }
 
 		lockUI		= true;
