@@ -19,7 +19,7 @@ public class RecommendListItemContext : CostumeListItemContext
         base.SetUI();
         if (_haveCheck != null)
         {
-            _haveCheck.SetActive(!alreadyHave);
+            _haveCheck.SetActive(alreadyHave);
         }
     }
 
