@@ -91,7 +91,7 @@ public static class RenderTexturePool
 					}
 				}
 
-				if( eList.Count == 0 )
+				if( eList.Count == 0 && pair.Key != rt )
 				{
 					poolRemoveList.Add( pair.Key );
 				}
