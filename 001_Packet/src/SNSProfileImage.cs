@@ -18,6 +18,7 @@ public class SnSProfileImage : MonoBehaviour, IDisposable
     [SerializeField] private TweenPosition _tweenPosition;
 
     CFriend currentFriend;
+    private int _requestSeq;
 
     public void SetTween(bool enable)
     {
@@ -138,10 +139,19 @@ public class SnSProfileImage : MonoBehaviour, IDisposable
                 return;
             }
 
+            var requestId = _requestSeq;
             Util.RunIfAsyncRequestDone(MonoSingleton<GlobalSingleton>.instance,
                 Util.DownloadTexture(value),
                 tex =>
                 {
+                    if (requestId != _requestSeq)
+                    {
+                        if (tex != null)
+                        {
+                            Destroy(tex);
+                        }
+                        return;
+                    }
                     if(tex != null)
                     {
                         _tex.gameObject.SetActive(true);
@@ -189,6 +199,8 @@ public class SnSProfileImage : MonoBehaviour, IDisposable
 
     public void Dispose()
     {
+        _requestSeq++;
+
         if (_tex.texture != null)
         {
             Destroy(_tex.texture);
