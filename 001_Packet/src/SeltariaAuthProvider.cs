@@ -253,6 +253,8 @@ public class SeltariaAuthProvider : AuthProvider
         this.uid = uid;
         this.authToken = authToken;
         this.timestamp = timestamp;
+        this._localUser = null;
+        this.kakaoid = this.nickname = this.profile_img_url = null;
 
         // 유저 정보 파싱
         if (otherInfos.ContainsKey("userinfo"))
@@ -352,7 +354,11 @@ public class SeltariaAuthProvider : AuthProvider
 
                     ar.Set(true, true);
                 },
-                OnSDKFailureShowDialog
+                (int errorCode, string errorMsg, Dictionary<string, object> otherInfos) =>
+                {
+                    OnSDKFailureShowDialog(errorCode, errorMsg, otherInfos);
+                    ar.Set(true, true);
+                }
             );
         }
         catch (Exception)
