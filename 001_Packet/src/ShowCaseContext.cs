@@ -21,6 +21,7 @@ public abstract class ShowCaseContext : PanelContext {
 	protected float photoTimeScore = 0f;
 	public bool photoTimeStart = false;
 	float duration = 0f;
+	List<PhotoTimeNotePrototype> pickedNoteInfos = new List<PhotoTimeNotePrototype>();
 
 	public ShowCaseContext() {
 		_showStatusBar = false;
@@ -169,8 +170,10 @@ public abstract class ShowCaseContext : PanelContext {
 		_avatarContext.GetAvatar(0).transform.localEulerAngles = Vector3.zero;
 		
 		int totalNoteCnt = 0;
+		pickedNoteInfos.Clear();
 		foreach(var elem in photoTimeNote) {
 			PhotoTimeNotePrototype noteInfo = Def.singleModeDefinition.photoTimeNote[elem.Value.GetRandom()];
+			pickedNoteInfos.Add(noteInfo);
 			totalNoteCnt += noteInfo.note.Count;
 		}
 		
@@ -203,12 +206,13 @@ public abstract class ShowCaseContext : PanelContext {
 		effPrefab.SetActive(false);
 		
 		int noteCnt = 0;
+		int pickIdx = 0;
 		foreach(var elem in photoTimeNote) {
 			// 카테고리당 랜덤하게 하나의 포즈를 선택한다.
 			int photoTimeAniIdx = UnityEngine.Random.Range(0, photoTimeAni.Count);
 			_avatarContext.GetAvatar(0).EmotionAnimationController.Play("photoTime_" + photoTimeAniIdx, 0.5f, true, false);
 		
-			PhotoTimeNotePrototype noteInfo = Def.singleModeDefinition.photoTimeNote[elem.Value.GetRandom()];
+			PhotoTimeNotePrototype noteInfo = pickedNoteInfos[pickIdx++];
 			noteCnt += noteInfo.note.Count;
 			
 			yield return photoTimeCtr.PlayNotes(noteInfo, targetPos);
