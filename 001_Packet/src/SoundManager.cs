@@ -115,6 +115,7 @@ public class SoundManager : MonoSingleton<SoundManager> {
         if (MonoSingleton<SoundManager>.instance.audioSourceEFS.clip != null)
         {
             MonoSingleton<SoundManager>.instance.audioSourceEFS.Stop();
+            MonoSingleton<SoundManager>.instance.audioSourceEFS.loop = false;
             MonoSingleton<SoundManager>.instance.audioSourceEFS.clip = null;
         }
     }
