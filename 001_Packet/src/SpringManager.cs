@@ -264,10 +264,16 @@ public class CollisionSolver
         float dotTestDir = testDir.x * testDir.x + testDir.y * testDir.y + testDir.z * testDir.z;
         float dotTestStartTestDir = diff.x * dirX + diff.y * dirY + diff.z * dirZ;
         float dotTestEndDirTestDir = diff.x * testDir.x + diff.y * testDir.y + diff.z * testDir.z;
-        float dotBToE = 1.0f / (dotTestDirTestDir * dotTestDirTestDir - dotDir * dotTestDir);
+        float det = dotTestDirTestDir * dotTestDirTestDir - dotDir * dotTestDir;
+        float dotBToE = 1.0f / det;
 
         ratioOnCollider = ((dotTestDirTestDir * dotTestEndDirTestDir - dotTestDir * dotTestStartTestDir) * dotBToE);
         ratioOnTest = ((dotDir * dotTestEndDirTestDir - dotTestDirTestDir * dotTestStartTestDir) * dotBToE);
+        if (det == 0)
+        {
+            ratioOnTest = ratioOnTestMin;
+            ratioOnCollider = this.GetMinDistPosRatio(testStart + testDir * ratioOnTestMin);
+        }
 
         if (ratioOnTest < ratioOnTestMin)
         {
@@ -325,10 +331,16 @@ public class CollisionSolver
         float dotTestDir = testDir.x * testDir.x + testDir.y * testDir.y + testDir.z * testDir.z;
         float dotTestStartTestDir = diff.x * dirX + diff.y * dirY + diff.z * dirZ;
         float dotTestEndDirTestDir = diff.x * testDir.x + diff.y * testDir.y + diff.z * testDir.z;
-        float dotBToE = 1.0f / (dotTestDirTestDir * dotTestDirTestDir - dotDir * dotTestDir);
+        float det = dotTestDirTestDir * dotTestDirTestDir - dotDir * dotTestDir;
+        float dotBToE = 1.0f / det;
 
         ratioOnCollider = ((dotTestDirTestDir * dotTestEndDirTestDir - dotTestDir * dotTestStartTestDir) * dotBToE);
         ratioOnTest = ((dotDir * dotTestEndDirTestDir - dotTestDirTestDir * dotTestStartTestDir) * dotBToE);
+        if (det == 0)
+        {
+            ratioOnTest = ratioOnTestMin;
+            ratioOnCollider = this.GetMinDistPosRatio(testStart + testDir * ratioOnTestMin);
+        }
 
         if (ratioOnTest < ratioOnTestMin)
         {
