@@ -200,7 +200,10 @@ public class TutorialManager : MonoSingleton<TutorialManager>
 								EnableFocusMask(bounds, meta.focusAnim);
 							// a hard finger's step is ended by the player's tap on the button it points at, not by the balloon
 							if (meta.type == CTutorialST.MetaType.hard_finger)
-								pointed = FindTarget(panel, meta.pos).GetComponent<Button>();
+							{
+								var fingerTarget = FindTarget(panel, meta.pos);
+								pointed = fingerTarget == null ? null : fingerTarget.GetComponent<Button>();
+							}
 							break;
 						case CTutorialST.MetaType.curtain:
 							EnableCurtain(meta.param.IsNullOrEmpty() ? 1f : float.Parse(meta.param, CultureInfo.InvariantCulture));
