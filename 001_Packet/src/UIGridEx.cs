@@ -222,7 +222,7 @@ public class UIGridEx : MonoBehaviour, IGrid, IListView
 		Vector3 itemPos = listItems[index].localPosition;
 		Vector3 from = transform.localPosition;
 		Vector3 to = from;
-		if (this.arrangement == Arrangement.Horizontal && this.maxPerLine <= 0)
+		if ((this.arrangement == Arrangement.Horizontal) == (this.maxPerLine <= 0))
 		{
 			to.x = -(itemPos.x + this.cellWidth / 2f) + viewport.width / 2f;
 		}
