@@ -11,6 +11,8 @@ public class UIGridSnapEx : UIGridEx
 
     private bool breakStopAnim = false;
     private bool ineriaStart = false;
+    private bool snapRunning = false;
+    private ScrollRect.MovementType snapPrevMovementType;
 
     [HideInInspector]
     public int curIdx;
@@ -154,7 +156,12 @@ public class UIGridSnapEx : UIGridEx
         breakStopAnim = false;
         var dstPos = GetCenterPosByIndex(index);
         GetScrollRect().inertia = false;
-        var prevMovementType = GetScrollRect().movementType;
+        if (!snapRunning)
+        {
+            snapPrevMovementType = GetScrollRect().movementType;
+            snapRunning = true;
+        }
+        var prevMovementType = snapPrevMovementType;
         GetScrollRect().movementType = ScrollRect.MovementType.Clamped;
         var duration = Vector3.Distance(transform.localPosition, dstPos) / speed + 0.1f;
         Util.RollUp(this, duration, transform.localPosition, dstPos, (Vector3 v) =>
@@ -164,6 +171,7 @@ public class UIGridSnapEx : UIGridEx
         {
             GetScrollRect().inertia = true;
             GetScrollRect().movementType = prevMovementType;
+            snapRunning = false;
             breakStopAnim = false;
             curIdx = index;
             this.onSnapEndHandler.CallIfNotNull();
