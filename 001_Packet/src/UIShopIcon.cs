@@ -115,9 +115,10 @@ public class UIShopIcon : MonoBehaviour{
 	Texture2D MakeIconForPIsTop(List<Texture2D> pTexList, Texture2D cTex, List<Texture2D> palettes)
 	{
     	var resultPixels = new Color32[pTexList[0].width * pTexList[0].height];
-		var cPixels = cTex.GetPixels32();
-		int width = cTex.width;
-		int height = cTex.height;
+		var cPixels = cTex != null ? cTex.GetPixels32() : new Color32[resultPixels.Length];
+		int width = pTexList[0].width;
+		int height = pTexList[0].height;
+		Array.Copy(cPixels, resultPixels, resultPixels.Length);
 
 		//prepare colors
 		List<Color32[]> colors = new List<Color32[]>();
@@ -144,7 +145,6 @@ public class UIShopIcon : MonoBehaviour{
 						pColor = colors[t * 3 + 2][pPixels[i].b * colors[t * 3 + 2].Length / 256];
 					}
 					else { // 레이어 안그려진 곳은 색 계산 X
-						resultPixels[i] = cPixels[i];
 						continue;
 					}
 					pColor.a = pPixels[i].a; // 템플릿대로
@@ -155,7 +155,7 @@ public class UIShopIcon : MonoBehaviour{
 					resultPixels[i] = pColor;
 				}
 				else {
-					Color32 mc = cPixels[i];
+					Color32 mc = resultPixels[i];
 					if (pColor.a == 0) { // 그리려는 픽셀이 완전히 안 보임
 						resultPixels[i] = mc;
 					}
