@@ -137,6 +137,7 @@ public class UIVariableSizeGridEx : UIGridEx
         do
         {
             repositionNow = false;
+            cnt = listItems.Count;
             x = 0;
             y = 0;
             maxX = 0;
@@ -166,6 +167,8 @@ public class UIVariableSizeGridEx : UIGridEx
             yield return null;
 
         } while (!allSet && startTm + 2.0f > Time.realtimeSinceStartup);
+
+        cnt = listItems.Count;
 
         float yOffset = padding.y;
 
