@@ -123,7 +123,7 @@ public partial class UVAnimation : MonoBehaviour
     void Update()
     {
         Vector2 o = targetMaterial.GetTextureOffset("_MainTex");
-        float u_offset = o.x;
+        float u_offset = -o.x;
         if (animInfoMap.ContainsKey(MaxCutsomAnimType.u_offset))
             u_offset = animInfoMap[MaxCutsomAnimType.u_offset].cur;
         float v_offset = o.y;
