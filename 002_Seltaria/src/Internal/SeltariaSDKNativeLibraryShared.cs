@@ -39,6 +39,7 @@ namespace Seltaria.Internal
             internal static extern void _patiunity_logout(CSCallback success, CSCallback failure);
 
             [DllImport("patisdk", CallingConvention = CallingConvention.Cdecl)]
+            [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool _patiunity_clearLocalLoginInfo();
 
             [DllImport("patisdk", CallingConvention = CallingConvention.Cdecl)]
@@ -136,6 +137,7 @@ namespace Seltaria.Internal
             internal static extern bool _patiunity_initKakao(string clientID, string clientSecret);
 
             [DllImport("patisdk", CallingConvention = CallingConvention.Cdecl)]
+            [return: MarshalAs(UnmanagedType.I1)]
             internal static extern bool _patiunity_initKakao_v3(string clientID, string clientSecret);
 
             [DllImport("patisdk", CallingConvention = CallingConvention.Cdecl)]
