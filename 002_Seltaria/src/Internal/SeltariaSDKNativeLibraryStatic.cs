@@ -213,6 +213,7 @@ namespace Seltaria.Internal {
 			internal static extern void _patiunity_logout(CSCallback success, CSCallback failure);
 
 			[DllImport("__Internal", CallingConvention=CallingConvention.Cdecl)]
+			[return: MarshalAs(UnmanagedType.I1)]
 			internal static extern bool _patiunity_clearLocalLoginInfo();
 
 			[DllImport("__Internal", CallingConvention=CallingConvention.Cdecl)]
@@ -302,6 +303,7 @@ namespace Seltaria.Internal {
 			internal static extern bool _patiunity_initKakao(string clientID, string clientSecret);
 
 			[DllImport("__Internal", CallingConvention=CallingConvention.Cdecl)]
+			[return: MarshalAs(UnmanagedType.I1)]
 			internal static extern bool _patiunity_initKakao_v3(string clientID, string clientSecret);
 
 			[DllImport("__Internal", CallingConvention=CallingConvention.Cdecl)]
