@@ -181,9 +181,11 @@ public class CoupleFashionshowEventPlayPanel : FashionBattleContext
         _avatarContext.GetAvatar(0).transform.localEulerAngles = Vector3.zero;
 
         int totalNoteCnt = 0;
+        photoTimeNoteInfos.Clear();
         foreach (var innerList in photoTimeNote)
         {
             PhotoTimeNotePrototype photoTimeNotePro = Def.singleModeDefinition.photoTimeNote[innerList.Value.GetRandom()];
+            photoTimeNoteInfos.Add(photoTimeNotePro);
             totalNoteCnt += photoTimeNotePro.note.Count;
         }
         int totalScore = GetTotalScore();
