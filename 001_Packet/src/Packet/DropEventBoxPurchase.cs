@@ -17,7 +17,7 @@ namespace Packet
 
             if (!data.rewards.IsNullOrEmpty())
             {
-                PhoneInterface.logProvider.LogEventRewardGet(data.eventInfos[0].eventId, sendData.setIdx, data.rewards);
+                PhoneInterface.logProvider.LogEventRewardGet(sendData.eventId, sendData.setIdx, data.rewards);
             }
         }
 
