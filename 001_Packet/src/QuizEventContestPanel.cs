@@ -342,7 +342,7 @@ public class QuizEventContestPanel : PanelContext, IAvatarVisibleControllable
 		InitAvatars();
 		_contestConceptText.text = ST.GetContestTitle(quizData.tcMap[Gender.w]);
 		StartCoroutine(ShowConceptAndHide());
-		UICoroutineExecutor.instance.StartCoroutine(ProcessChoice());
+		StartCoroutine(ProcessChoice());
 	}
 
 	private IEnumerator ShowConceptAndHide()
