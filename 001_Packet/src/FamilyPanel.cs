@@ -683,7 +683,7 @@ public class FamilyPanel : PanelContext
             }
             else if (targetElem.type == CFamilyTalkElement.FamilyTalkElementType.Celebrate)
             {
-                for (int i = 0; i < _chatItems.Count; ++i)
+                for (int i = _chatItems.Count - 1; i >= 0; --i)
                 {
                     var currentElem = _chatItems[i] as FamilyTalkListItemContext.DataPrototype;
                     if (currentElem.talkElem.type == CFamilyTalkElement.FamilyTalkElementType.Boast
