@@ -62,7 +62,9 @@ public class CostumeConceptSelector : MonoBehaviour
             updater.hideFlags = HideFlags.HideInHierarchy;
         }
 
-        CostumeConceptSelector selector = updater.GetComponent<CostumeConceptSelector>() ?? updater.AddComponent<CostumeConceptSelector>();
+        CostumeConceptSelector selector = updater.GetComponent<CostumeConceptSelector>();
+        if (selector == null)
+            selector = updater.AddComponent<CostumeConceptSelector>();
         selector.open = true;
         selector.costumeName = costumeName;
         selector.conceptInfo = new CostumeConcept(CostumeConceptManager.Instance.GetCostumeConcept(costumeName));
