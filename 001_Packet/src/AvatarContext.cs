@@ -118,7 +118,9 @@ public class AvatarContext : MonoBehaviour
 			avatar.EmotionAnimationController.AnimIdle();
 			return;
 		}
-		var idleControl = avatar.GetComponent<AvatarIdleAnimControl>() ?? avatar.gameObject.AddComponent<AvatarIdleAnimControl>();
+		var idleControl = avatar.GetComponent<AvatarIdleAnimControl>();
+		if (idleControl == null)
+			idleControl = avatar.gameObject.AddComponent<AvatarIdleAnimControl>();
 		idleControl.idleName = holder.IdleAnimationName;
 		idleControl.greetingAnimName = holder.IdleAnimationName;
 		idleControl.shuffleAnimList = holder.ShuffleAnimList ?? new List<string> { holder.IdleAnimationName };
