@@ -54,7 +54,7 @@ public class CostumeTagManager
         {
             string modelname = modelTag.Key;
 
-            if (modelTag.Value.Type.Equals(filter.Type) && filter.GetTag().IsSubsetOf(modelTag.Value.GetTag()))
+            if (string.Equals(modelTag.Value.Type, filter.Type) && filter.GetTag().IsSubsetOf(modelTag.Value.GetTag()))
                 modelnames.Add(modelname);
         }
         return modelnames;
