@@ -49,12 +49,24 @@ namespace Seltaria.Tests
 			Game.Reset();
 			LoginPanel login = StartToLoginButtons();
 			Assert.IsType<SeltariaAuthProvider>(PhoneInterface.authProvider);
+			// a Kakao user logged in and out first in this session (the terms then asked again): the guest is reported, not the Kakao user
+			PhoneInterface.authProvider.Login(AuthProvider.LoginType.Kakao, null);
+			Assert.True(Game.RunUntil(() => PhoneInterface.authProvider.Authorized(), 20), Panels());
+			Assert.False(string.IsNullOrEmpty(PhoneInterface.authProvider.localUser.name));
+			bool loggedOut = false;
+			PhoneInterface.authProvider.Logout(b => loggedOut = true);
+			Assert.True(Game.RunUntil(() => loggedOut, 10), Panels());
+			PhoneInterface.authProvider.ShowTerms(null, null);
+			Assert.True(Game.RunUntil(() => Game.Top<TermsDialog>() != null, 10), Panels());
+			Game.Top<TermsDialog>().OnCheckedAgreeAll(true);
+			Game.Top<TermsDialog>().OnClickOK();
 
 			LogInAsGuest(login);
 
 			AuthProvider auth = PhoneInterface.authProvider;
 			Assert.True(SeltariaSDK.Instance.LoggedInUserId > 0);
 			Assert.Equal(SeltariaSDK.Instance.LoggedInUserId.ToString(), auth.localUser.id);
+			Assert.True(string.IsNullOrEmpty(auth.localUser.name));
 			Assert.Equal(AuthProvider.LoginType.Guest, auth.localUser.loginType);
 			Assert.False(string.IsNullOrEmpty(auth.authToken));
 			Assert.True(SeltariaSDK.Instance.IsGuest);

@@ -73,6 +73,10 @@ namespace Seltaria.Tests
 			Until(() => TutorialManager.Instance.CurrentRunningTutorial?.Name == "CharacterCreate");
 			TutorialManager.Instance.OnClickMessage();
 
+			// the second slot's create button, shown on the empty list, only tells its stage condition: the list stays
+			CharacterSelectPanel select = Game.Top<CharacterSelectPanel>();
+			select.OnClickCharacterCreate(1);
+			Assert.Same(select, Game.Top<CharacterSelectPanel>());
 			Game.Top<CharacterSelectPanel>().OnClickCharacterCreate(0);
 			Until(() => Game.Top<CharacterCreatePanel>() != null);
 			CharacterCreatePanel create = Game.Top<CharacterCreatePanel>();
