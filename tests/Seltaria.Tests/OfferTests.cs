@@ -264,8 +264,15 @@ namespace Seltaria.Tests
 		public void VipGiftsAreReceivedOnceEach()
 		{
 			Game.Enter();
+			Game.LoadAssetBundles();
 			UI.Appear<VipInfoDialog>(p => { p.Init(); });
 			VipInfoDialog dialog = Game.Appeared<VipInfoDialog>();
+			// the level's gift (gems, no costume) previewed: the preview's avatar still loads
+			dialog.OnClickAchieveGiftPreview();
+			CostumePreviewPanel preview = Game.Appeared<CostumePreviewPanel>(20f);
+			Assert.True(Game.RunUntil(() => Game.Field<SingleAvatarContext>(preview, "_singleAvatarContext").GetAvatar() != null, 10f), "no avatar");
+			UI.Disappear(preview);
+			dialog = Game.Appeared<VipInfoDialog>();
 
 			dialog.OnClickAchieveGiftRecv();
 			Game.Appeared<SimpleRewardGetPanel>();

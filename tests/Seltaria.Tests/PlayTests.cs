@@ -59,6 +59,14 @@ namespace Seltaria.Tests
 			bag.OnClickOK();
 			SingleFashionBattlePanel show = Game.Appeared<SingleFashionBattlePanel>(20f);
 			Assert.Equal(energy - Def.generalDefinition.energy.energyCostSingleMode, GameData.Account.energy.value);
+			// a photo time note tapped twice counts once
+			PhotoTimeController ctr = Game.Field<PhotoTimeController>(show, "photoTimeCtr");
+			PhotoTimeNote note = null;
+			Assert.True(Game.RunUntil(() => (note = ctr.GetComponentsInChildren<PhotoTimeNote>().FirstOrDefault()) != null, 60f), "no note");
+			note.OnPointerDown();
+			int pt = ctr.totalScorePt;
+			note.OnPointerDown();
+			Assert.Equal(pt, ctr.totalScorePt);
 			Assert.True(Game.RunUntil(() => Game.Field<Button>(Game.Field<FashionBattleScoreContext>(show, "scoreContext"), "_btnShowResult").gameObject.activeSelf, 60f), "show not over");
 			// its notes went back to the pool (one left would wake at the next show with this show's avatar gone)
 			Assert.Empty(show.GetComponentsInChildren<PhotoTimeNote>(true));
