@@ -247,6 +247,19 @@ namespace Seltaria.Tests
 			FamilyManager.RecieveChatList(() => got = true);
 			Assert.True(Game.RunUntil(() => got, 10), "no chat got");
 			Assert.Equal(new[] { GameData.Account.id }, JsonMapper.Deserialize<CFamilyBoastElement>(FamilyManager.GetChatList().Find(e => e.type == CFamilyTalkElement.FamilyTalkElementType.Boast && e.sender == other).msg).celebrateIds);
+			// a boast of one no longer in the family: its row is filled and its celebrate opens the celebrate panel
+			SimpleRewardGetPanel reward = Game.Appeared<SimpleRewardGetPanel>();
+			Assert.True(Game.RunUntil(() => Game.Field<GameObject>(reward, "_clickAreaClose").activeSelf, 10), "reward panel stays locked");
+			reward.OnClickBack();
+			FamilyPanel panel = Game.Appeared<FamilyPanel>();
+			FamilyManager.AddChatElem(new CFamilyTalkElement(CFamilyTalkElement.FamilyTalkElementType.Boast, JsonMapper.Serialize(boast), "local:gone"));
+			Game.Field<FamilyTabBtnItemContext[]>(panel, "_tabBtns")[0].OnClick();
+			Func<int> gone = () => Enumerable.Range(0, chat.Count).FirstOrDefault(i => ((FamilyTalkListItemContext.DataPrototype)chat[i]).talkElem.sender == "local:gone");
+			Assert.True(Game.RunUntil(() => gone() > 0, 10), "gone member's boast not in the chat");
+			var goneRow = ObjectPool.Spawn("Prefab/UIListItem/FamilyTalkListItemContext").GetComponent<FamilyTalkListItemContext>();
+			chat.FillContext(gone(), goneRow);
+			goneRow.OnClickCelebrate();
+			Game.Appeared<CelebratePictorialPanel>();
 		}
 
 		// J34: a full family refuses a join; its info is the kept family's (name, members)
@@ -692,6 +705,10 @@ namespace Seltaria.Tests
 		public void EnqueteRanksThePickAndGivesItsRewardOnce()
 		{
 			Game.Enter();
+			// in the start clock's hour (the game's clock synced by an answer) the survey is open to a pick
+			Game.ClockAt(Def.enqueteDefinition.startClock);
+			Assert.Equal(ErrorCode.None, Game.Refused(new Packet.EnqueteResultGet()));
+			Assert.Equal(EnqueteState.CanJoin, Def.enqueteDefinition.GetEnqueteState());
 			Game.ClockAt(Def.enqueteDefinition.startClock + 1);
 			Assert.Equal(ErrorCode.None, Game.Refused(new Packet.EnqueteSelect(3)));
 			Assert.Equal((ErrorCode)100, Game.Refused(new Packet.EnqueteSelect(4)));

@@ -94,9 +94,13 @@ namespace Seltaria.Tests
 			int money = GameData.Account.money + 500;
 			JObject account = JObject.Parse(JsonMapper.Serialize(GameData.Account));
 			account["money"] = money;
+			// the gem balance pushed with it is taken too
+			int gem = GameData.Account.gem + 30;
+			account["gem"] = gem;
 			Game.server.TcpPush("SSyncInformation", new JObject { ["account"] = account });
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money, 10), "assets not synced");
 			Assert.Equal(string.Format(ST.Get("format_digitGrouping"), money), UI.instance.statusBar._labelMoney.text);
+			Assert.Equal(gem, GameData.Account.gem);
 		}
 	}
 }
