@@ -236,21 +236,19 @@ public abstract class AuthProvider
 		{
 		case -130:
 		{
-			string text4 = (string)otherInfos["status"];
-			if (text4 == "blocked")
+			string status = (string)otherInfos["status"];
+			if (status == "blocked")
 			{
-				string text5 = otherInfos.ContainsKey("message") ? ((string)otherInfos["message"]) : null;
-				int target3 = GetIntFromObject(otherInfos["timeleft"]);
-				string formattedRemainTime2 = ST.GetFormattedRemainTime(TimeSpan.FromSeconds(target3));
-				string titleKey2 = "titleAccountBlocked";
-				string msgKey2 = "textAccountBlocked";
-				string title = ST.Get(titleKey2);
-				string message = string.Format(ST.Get(msgKey2), text5, formattedRemainTime2);
-				string text6 = title;
-				string msgBody = message;
+				string blockMessage = otherInfos.ContainsKey("message") ? ((string)otherInfos["message"]) : null;
+				int timeLeft = GetIntFromObject(otherInfos["timeleft"]);
+				string formattedRemainTime = ST.GetFormattedRemainTime(TimeSpan.FromSeconds(timeLeft));
+				string titleKey = "titleAccountBlocked";
+				string msgKey = "textAccountBlocked";
+				string title = ST.Get(titleKey);
+				string message = string.Format(ST.Get(msgKey), blockMessage, formattedRemainTime);
 				string buttonOk = ST.Get("buttonOK");
 				string buttonCsCenterText = ST.Get("cs");
-				UI.ShowMessageBox(text6, msgBody, buttonOk, null, buttonCsCenterText, delegate
+				UI.ShowMessageBox(title, message, buttonOk, null, buttonCsCenterText, delegate
 				{
 					SettingsDialog.ProcessOnClickCs();
 				}, null, null, delegate
@@ -260,8 +258,8 @@ public abstract class AuthProvider
 			}
 			else
 			{
-				int target2 = GetIntFromObject(otherInfos["timeleft"]);
-				ExtensionMethods.CallIfNotNull(PhoneInterface.authProvider.showReregisterPopupCallback, target2);
+				int timeLeft = GetIntFromObject(otherInfos["timeleft"]);
+				ExtensionMethods.CallIfNotNull(PhoneInterface.authProvider.showReregisterPopupCallback, timeLeft);
 			}
 			break;
 		}
@@ -272,10 +270,10 @@ public abstract class AuthProvider
 			if (oS == "android")
 			{
 				string title = ST.Get("titleForbidUnregisterGem_" + oS);
-				string message2 = string.Format(ST.Get("textForbidUnregisterGem_" + oS), arg);
+				string message = string.Format(ST.Get("textForbidUnregisterGem_" + oS), arg);
 				string buttonCsCenterText = ST.Get("askToCs");
 				Action onRightClick = SettingsDialog.ProcessOnClickCs;
-				UI.ShowMessageBox(title, message2, null, null, buttonCsCenterText, onRightClick);
+				UI.ShowMessageBox(title, message, null, null, buttonCsCenterText, onRightClick);
 			}
 			else
 			{
@@ -319,10 +317,10 @@ public abstract class AuthProvider
 	{
 		string titleKey = "titleSeltariaError" + Mathf.Abs(errorCode);
 		string key = "textSeltariaError" + Mathf.Abs(errorCode);
-		string text = ST.Get(titleKey);
-		string text2 = ST.Get(key);
-		text2 = ((text2 == key) ? errorMsg : text2);
-		UI.ShowMessageBox(text, text2, null, null, null, null, null, null, delegate
+		string title = ST.Get(titleKey);
+		string message = ST.Get(key);
+		message = ((message == key) ? errorMsg : message);
+		UI.ShowMessageBox(title, message, null, null, null, null, null, null, delegate
 		{
 			if (onCloseCallback == null)
 			{
