@@ -155,38 +155,38 @@ public class AvatarDataHolder
                 }
             }
         }
-        bool flag = false;
-        bool flag2 = false;
+        bool faceFound = false;
+        bool skinColorFound = false;
         for (int j = 0; j < Def.costumeDefinition.initSelectDresses.Count; j++)
         {
-            string text = Def.costumeDefinition.initSelectDresses[j];
-            if (!flag)
+            string costumeId = Def.costumeDefinition.initSelectDresses[j];
+            if (!faceFound)
             {
-                if (Def.costumeDefinition.costumes[text].type == "face")
+                if (Def.costumeDefinition.costumes[costumeId].type == "face")
                 {
-                    CostumePrototype costumePrototype = Def.costumeDefinition.costumes[text];
+                    CostumePrototype costumePrototype = Def.costumeDefinition.costumes[costumeId];
                     if (costumePrototype.gender == gender)
                     {
-                        TextAsset assetNow = MonoSingleton<CachedAsset>.instance.GetAssetNow<TextAsset>(AssetWhere.AssetBundle, text + ".txt", true);
+                        TextAsset assetNow = MonoSingleton<CachedAsset>.instance.GetAssetNow<TextAsset>(AssetWhere.AssetBundle, costumeId + ".txt", true);
                         list.Add(JsonMapper.Deserialize<CostumeInfo>(assetNow.text));
                     }
-                    flag = true;
+                    faceFound = true;
                 }
             }
-            if (!flag2)
+            if (!skinColorFound)
             {
-                if (Def.costumeDefinition.costumes[text].type == "skinColor")
+                if (Def.costumeDefinition.costumes[costumeId].type == "skinColor")
                 {
-                    CostumePrototype costumePrototype = Def.costumeDefinition.costumes[text];
+                    CostumePrototype costumePrototype = Def.costumeDefinition.costumes[costumeId];
                     if (costumePrototype.gender == gender)
                     {
-                        TextAsset assetNow = MonoSingleton<CachedAsset>.instance.GetAssetNow<TextAsset>(AssetWhere.AssetBundle, text + ".txt", true);
+                        TextAsset assetNow = MonoSingleton<CachedAsset>.instance.GetAssetNow<TextAsset>(AssetWhere.AssetBundle, costumeId + ".txt", true);
                         list.Add(JsonMapper.Deserialize<CostumeInfo>(assetNow.text));
                     }
-                    flag2 = true;
+                    skinColorFound = true;
                 }
             }
-            if (flag && flag2)
+            if (faceFound && skinColorFound)
             {
                 break;
             }

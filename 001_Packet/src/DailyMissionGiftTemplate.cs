@@ -105,12 +105,12 @@ public class DailyMissionGiftTemplate : MonoBehaviour
 		{
 			list.Add(prevGetRewardCnt + i);
 		}
-		List<Transform> list2 = new List<Transform>();
+		List<Transform> transforms = new List<Transform>();
 		foreach (int item in list)
 		{
 			WeeklyRewardListItemContext.DataPrototype obj = (WeeklyRewardListItemContext.DataPrototype)_rewardItems[item];
-			list2.Add(obj.ctx.transform);
+			transforms.Add(obj.ctx.transform);
 		}
-		return list2;
+		return transforms;
 	}
 }

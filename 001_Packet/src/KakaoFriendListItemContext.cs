@@ -69,12 +69,12 @@ public class KakaoFriendListItemContext : ListItemContext
 		this._snsProfileLoader.InitWithFriend(this.data.kf, false);
 		this._lev.text = string.Format(ST.Get("format_level", null), this.data.lev);
 		this._name.text = Util.RemoveEmoji(this.data.name);
-		bool flag = GameData.KakaoSendQuota.IsAlreadySended(CKakaoSendQuota.KakaoMsgType.Msg, this._data.kakaoId);
-		bool flag2 = this._data.isDisabled || this._data.isMessageBlocked;
-		this._btnBoast.gameObject.SetActive(!flag && !flag2);
-		this._btnBoastDisabled.gameObject.SetActive(!flag && flag2);
-		this._remainTime.gameObject.SetActive(flag);
-		if (flag)
+		bool alreadySent = GameData.KakaoSendQuota.IsAlreadySended(CKakaoSendQuota.KakaoMsgType.Msg, this._data.kakaoId);
+		bool boastDisabled = this._data.isDisabled || this._data.isMessageBlocked;
+		this._btnBoast.gameObject.SetActive(!alreadySent && !boastDisabled);
+		this._btnBoastDisabled.gameObject.SetActive(!alreadySent && boastDisabled);
+		this._remainTime.gameObject.SetActive(alreadySent);
+		if (alreadySent)
 		{
 			this._remainTime.Init(GameData.KakaoSendQuota.GetNextSendableDtmForSameTarget(CKakaoSendQuota.KakaoMsgType.Msg, this._data.kakaoId), delegate(TimeSpan span, Text t)
 			{

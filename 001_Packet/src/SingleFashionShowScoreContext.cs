@@ -228,22 +228,22 @@ public class SingleFashionShowScoreContext : MonoBehaviour
 		}
 		if (curStarCnt < 3)
 		{
-			float num = 0f;
-			float num2 = 0f;
+			float prevCond = 0f;
+			float nextCond = 0f;
 			if (curStarCnt == 0)
 			{
-				num = 0f;
-				num2 = clear_cond[curStarCnt];
+				prevCond = 0f;
+				nextCond = clear_cond[curStarCnt];
 			}
 			else
 			{
-				num = clear_cond[curStarCnt - 1];
-				num2 = clear_cond[curStarCnt];
+				prevCond = clear_cond[curStarCnt - 1];
+				nextCond = clear_cond[curStarCnt];
 			}
-			float num3 = (curPct - num) / (num2 - num);
-			SetProgressBarElem(curStarCnt, num3);
-			_progressBarCursor.anchoredPosition = new Vector2(979f * num3, 0f);
-			_progressBarMoveEffect.rectTransform.sizeDelta = new Vector2(979f * num3, 161f);
+			float ratio = (curPct - prevCond) / (nextCond - prevCond);
+			SetProgressBarElem(curStarCnt, ratio);
+			_progressBarCursor.anchoredPosition = new Vector2(979f * ratio, 0f);
+			_progressBarMoveEffect.rectTransform.sizeDelta = new Vector2(979f * ratio, 161f);
 		}
 		else
 		{
