@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the blank prefab a Resources load of a GameObject returns (PLAN.md "Prefabs and art").
+// Stand-in for the Unity engine: the blank prefab a Resources load of a GameObject returns.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Seltaria.Tests
 {
-	// Terms, notices, profile, settings, account, notifications, and the event panels reached from the main menu (J02, J05, J43-J46, J48-J50).
+	// Terms, notices, profile, settings, account, notifications, and the event panels reached from the main menu.
 	public class AccountTests
 	{
 		static void Until(Func<bool> done, float seconds = 20f)
@@ -75,7 +75,7 @@ namespace Seltaria.Tests
 			UntilLoggedIn();
 		}
 
-		// J02: OK refused until both terms are checked; agreed, the SDK keeps it and the version gate (checkSeltariaVersion) reads the SDK's version
+		// OK refused until both terms are checked; agreed, the SDK keeps it and the version gate (checkSeltariaVersion) reads the SDK's version
 		[Fact]
 		public void Terms_RefusedUntilAgreed_ThenVersionGateRuns()
 		{
@@ -96,7 +96,7 @@ namespace Seltaria.Tests
 			Assert.Equal("1.0.0", SettingsDialog.RecentVersion);
 		}
 
-		// J05: the notices in force show one after another after login; "don't show for a day" keeps one away
+		// the notices in force show one after another after login; "don't show for a day" keeps one away
 		[Fact]
 		public void LoginNotices_ShownInTurn_DontShowForADay()
 		{
@@ -124,7 +124,7 @@ namespace Seltaria.Tests
 			Assert.Equal(new[] { "n2" }, Def.noticeDefinition.GetAppliedNotices(Util.SyncUtcNow).Select(n => n.id));
 		}
 
-		// J05: the admin's instant notice pushed on the real-time link shows in the notice bar
+		// the admin's instant notice pushed on the real-time link shows in the notice bar
 		[Fact]
 		public void InstantNotice_PushedOnTcp_Shown()
 		{
@@ -149,7 +149,7 @@ namespace Seltaria.Tests
 			return row;
 		}
 
-		// J44: each question needs an answer; the answers sent, the survey's reward is asked and given
+		// each question needs an answer; the answers sent, the survey's reward is asked and given
 		[Fact]
 		public void CbtResearch_AnswersSent_RewardGiven()
 		{
@@ -171,7 +171,7 @@ namespace Seltaria.Tests
 			Assert.Equal(money + 100, GameData.Account.money);
 		}
 
-		// J46: my status shows the representative photo the account's info answers; a tap on the profile dialog's owned frame row changes the frame on the server, which the next log-in answers
+		// my status shows the representative photo the account's info answers; a tap on the profile dialog's owned frame row changes the frame on the server, which the next log-in answers
 		// with the avatar icon the game sent
 		[Fact]
 		public void MyStatus_ProfileFrameChange_Sent()
@@ -206,7 +206,7 @@ namespace Seltaria.Tests
 			Assert.Equal(icon, Convert.ToBase64String(new System.Net.Http.HttpClient().GetByteArrayAsync(GameData.avatarIconUrl).Result));
 		}
 
-		// J48: the check boxes tapped and the slider moved change the settings and the SDK's push flags, are kept in PlayerPrefs,
+		// the check boxes tapped and the slider moved change the settings and the SDK's push flags, are kept in PlayerPrefs,
 		// and closing sends them
 		[Fact]
 		public void Settings_Toggled_SavedAndSentOnClose()
@@ -236,7 +236,7 @@ namespace Seltaria.Tests
 			Assert.Equal(0.3f, kept.BGMVolume);
 		}
 
-		// J49: a guest links Kakao from the settings, then logs out: the SDK and the game session are left, the app quits
+		// a guest links Kakao from the settings, then logs out: the SDK and the game session are left, the app quits
 		[Fact]
 		public void Guest_LinksKakao_ThenLogsOut()
 		{
@@ -262,7 +262,7 @@ namespace Seltaria.Tests
 			Assert.False(SeltariaSDK.Instance.TermsAgreed);
 		}
 
-		// J49: a Kakao user leaves (unregisters) from the settings; a relogin (MainScene.ProcessLogout) goes back to the login panel
+		// a Kakao user leaves (unregisters) from the settings; a relogin (MainScene.ProcessLogout) goes back to the login panel
 		[Fact]
 		public void KakaoUser_Unregisters_AndReloginReturnsToLogin()
 		{
@@ -280,8 +280,8 @@ namespace Seltaria.Tests
 			Assert.Empty(GameData.MyCharacters);
 		}
 
-		// J03: a Kakao log-in right after leaving is refused by the SDK as a pending unregister; the player confirms
-		// cancelling it and is logged in as the same user. J02: the terms agreed in full turned the SDK's push flags on
+		// a Kakao log-in right after leaving is refused by the SDK as a pending unregister; the player confirms
+		// cancelling it and is logged in as the same user; the terms agreed in full turned the SDK's push flags on
 		[Fact]
 		public void KakaoLogin_RightAfterLeaving_OffersToCancelTheUnregister()
 		{
@@ -298,7 +298,7 @@ namespace Seltaria.Tests
 			Assert.Equal(uid, SeltariaSDK.Instance.LoggedInUserId);
 		}
 
-		// J50: entering with a character schedules the start-event notification while push is on (as the terms' agree-all
+		// entering with a character schedules the start-event notification while push is on (as the terms' agree-all
 		// sets it), in place of the one an earlier run set (its id the same in every run); with push switched off in the
 		// settings it is not set again
 		[Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Seltaria.Tests
 {
-	// J10 my bag, J12 material sale, J13 acquisition guide, J14 cart, J15 item making, through their panels' own handlers
+	// my bag, material sale, acquisition guide, cart, item making, through their panels' own handlers
 	public class BagShopTests
 	{
 		// row `index` of the panel's list holding TData, as its grid shows it: a blank row prefab bound by the panel's own Binder
@@ -18,7 +18,7 @@ namespace Seltaria.Tests
 			return row;
 		}
 
-		// J10: the main menu's bag lists the categories and the held costumes as rows; wearing a costume from a row,
+		// the main menu's bag lists the categories and the held costumes as rows; wearing a costume from a row,
 		// then one of another category, sends DressChange with each
 		[Fact]
 		public void MyBagListsRowsAndSendsDressChangeForEachCostumeWorn()
@@ -69,7 +69,7 @@ namespace Seltaria.Tests
 			Game.Appeared<SingleModeStageEnterDialog>(20f);
 		}
 
-		// J13: a stage's recommended costume opens the guide from its row; the guide lists the costume's routes as rows, and
+		// a stage's recommended costume opens the guide from its row; the guide lists the costume's routes as rows, and
 		// the lucky box's route opens the lucky box
 		[Fact]
 		public void StageRecommendedCostumeGuideListsRoutesThatOpenTheirScreen()
@@ -85,7 +85,7 @@ namespace Seltaria.Tests
 			Game.Appeared<LuckyBoxShopPanel>(20f);
 		}
 
-		// J14: the beauty shop lists its stock (bStockList) of the character's gender
+		// the beauty shop lists its stock (bStockList) of the character's gender
 		[Fact]
 		public void BeautyShopListsItsStock()
 		{
@@ -132,7 +132,7 @@ namespace Seltaria.Tests
 			return bought.Select(r => r.GetCostumeId()).ToList();
 		}
 
-		// J14: a cart of two costumes costs the sum of their prices
+		// a cart of two costumes costs the sum of their prices
 		[Fact]
 		public void CartOfTwoCostumesCostsTheirSum()
 		{
@@ -141,7 +141,7 @@ namespace Seltaria.Tests
 			Assert.Equal(Def.stockDefinition.GetStockInfo("w_hr_02").price.actual + Def.stockDefinition.GetStockInfo("w_ft_02").price.actual, cost);
 		}
 
-		// J14: a cart row's remove takes its costume out of the cart: the other one alone is bought, for its own price
+		// a cart row's remove takes its costume out of the cart: the other one alone is bought, for its own price
 		[Fact]
 		public void CartRowRemovedIsNotBought()
 		{
@@ -150,7 +150,7 @@ namespace Seltaria.Tests
 			Assert.Equal(Def.stockDefinition.GetStockInfo("w_ft_02").price.actual, cost);
 		}
 
-		// J11: DyeConfirmPanel charges the dyeCost of the costume's type and grade and the server keeps the palette
+		// DyeConfirmPanel charges the dyeCost of the costume's type and grade and the server keeps the palette
 		[Fact]
 		public void DyeChargesTheCostumesDyeCost()
 		{

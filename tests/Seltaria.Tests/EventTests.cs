@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Seltaria.Tests
 {
-	// J34 family, J36 missions, J37 ranking, J38 collection, J39-J42 events: each through its panel's own handlers.
+	// family, missions, ranking, collection, events: each through its panel's own handlers.
 	public class EventTests
 	{
 		// a modal picked from: gone, its closing callback run
@@ -53,7 +53,7 @@ namespace Seltaria.Tests
 			Assert.Equal(before, Game.server.HttpReceived("/api/" + packet));
 		}
 
-		// J38, J09/J52: a completed set's reward, named by the main menu's notification card, whose tap starts its guide: on the
+		// a completed set's reward, named by the main menu's notification card, whose tap starts its guide: on the
 		// collection's set, the row's reward button claims it once (the request sent and the reward shown; a second tap sends
 		// nothing) and ends the guide
 		[Fact]
@@ -108,7 +108,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => refused == ErrorCode.RewardNotExist, 10), "claimed twice");
 		}
 
-		// J34, J35: the recommended family is joined from its detail panel, where a member's boast comes in the chat and the player's
+		// the recommended family is joined from its detail panel, where a member's boast comes in the chat and the player's
 		// message is kept over a restart of the server, and left again (the account's fId follows); the box filled by the player's
 		// energy use is full when the family is opened again; a search by region finds families; a family is created from the
 		// create tab at its price
@@ -214,7 +214,7 @@ namespace Seltaria.Tests
 			Assert.Equal(CFamily.FamilyAuthType.represent, FamilyManager.GetFamilyMemberAuthTypeById(GameData.Account.id));
 		}
 	
-		// J35: another member's boast in the family chat is celebrated from its row: FamilySendCelebrate sent, its reward given
+		// another member's boast in the family chat is celebrated from its row: FamilySendCelebrate sent, its reward given
 		[Fact]
 		public void AMembersBoastIsCelebratedFromItsChatRow()
 		{
@@ -262,7 +262,7 @@ namespace Seltaria.Tests
 			Game.Appeared<CelebratePictorialPanel>();
 		}
 
-		// J34: a full family refuses a join; its info is the kept family's (name, members)
+		// a full family refuses a join; its info is the kept family's (name, members)
 		[Fact]
 		public void AFullFamilyRefusesAJoin()
 		{
@@ -275,7 +275,7 @@ namespace Seltaria.Tests
 			Assert.Equal((ErrorCode)100, Game.Refused(new Packet.FamilyJoin("fam-roses")));
 		}
 
-		// J34: a player in no family asks to join the family the player made, until accepted as its member or declined
+		// a player in no family asks to join the family the player made, until accepted as its member or declined
 		[Fact]
 		public void APlayerAsksToJoinTheFamilyThePlayerMade()
 		{
@@ -301,7 +301,7 @@ namespace Seltaria.Tests
 			Assert.Equal(new[] { "Jun" }, asking.Select(f => f.name));
 		}
 
-		// J36: a stage clear's progress, carried in its reply's envelope, lights the main menu's mission badge and opens the panel on the daily tab holding its reward;
+		// a stage clear's progress, carried in its reply's envelope, lights the main menu's mission badge and opens the panel on the daily tab holding its reward;
 		// receive-all gets it, applies it, and the daily mission is then completed for the day; the grow mission's exp then
 		// levels the player up, and the level-up dialog lists the stock unlocked at the new level; closed, the level-up mission
 		// is claimed once; the level-up's energy is kept
@@ -352,7 +352,7 @@ namespace Seltaria.Tests
 			Assert.Equal(energy, GameData.Account.energy.UpdateValueLastUpdateTime().value);
 		}
 
-		// J36: a mission's claim is refused before its progress reaches the phase; once claimed it stays claimed at the next
+		// a mission's claim is refused before its progress reaches the phase; once claimed it stays claimed at the next
 		// log-in and is refused again
 		[Fact]
 		public void AMissionIsClaimedOnceWhenAchieved()
@@ -369,7 +369,7 @@ namespace Seltaria.Tests
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.MissionRewardGet("grow_01")));
 		}
 
-		// J37: the ranking lists the kept players and the player by total score, the best first in her clothes, with the
+		// the ranking lists the kept players and the player by total score, the best first in her clothes, with the
 		// player's own rank; a ranker of both genders shows her male character's clothes, one without shows none; the friends
 		// tab lists the player alone (no friends yet), first
 		[Fact]
@@ -415,7 +415,7 @@ namespace Seltaria.Tests
 			return ids;
 		}
 
-		// J39: the event list shows the running attendance event; its board receives today's slot once (EventRewardGet),
+		// the event list shows the running attendance event; its board receives today's slot once (EventRewardGet),
 		// the reward applied and the board closed for the day
 		[Fact]
 		public void AttendanceEventFromTheEventListGivesTodaysRewardOnce()
@@ -439,7 +439,7 @@ namespace Seltaria.Tests
 			Assert.Equal(sent + 1, Game.server.HttpReceived("/api/EventRewardGet"));
 		}
 
-		// J39: the login-reward event's promotion, from its banner, gives the first day's reward once (EventRewardGet); J09:
+		// the login-reward event's promotion, from its banner, gives the first day's reward once (EventRewardGet);
 		// so does the start event, its first day a costume of a set
 		[Fact]
 		public void LoginEventFromItsBannerGivesTheDaysReward()
@@ -465,7 +465,7 @@ namespace Seltaria.Tests
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.EventRewardGet(QuizEventType.login, "newStartReward")));
 		}
 
-		// J40: the gem-fever event shows today's fever and refuses the gem reward before enough gems are spent
+		// the gem-fever event shows today's fever and refuses the gem reward before enough gems are spent
 		[Fact]
 		public void GemFeverEventRefusesItsRewardBeforeGemsAreSpent()
 		{
@@ -478,7 +478,7 @@ namespace Seltaria.Tests
 			NothingSent("BrandNewSetEventRewardGet", () => panel.OnClickGetGachaTicket());
 		}
 
-		// J40: the gems spent while the gem-fever event runs are counted; the panel asks them again when the shop it opened
+		// the gems spent while the gem-fever event runs are counted; the panel asks them again when the shop it opened
 		// closes, so its gauge is filled and the reward they reach is given once in the session they were spent; both are kept
 		// for the next log-in, and the usage asked again is the kept one
 		[Fact]
@@ -512,7 +512,7 @@ namespace Seltaria.Tests
 			Assert.Equal((ErrorCode)100, Game.Refused(new Packet.BrandNewSetEventRewardGet("fever_01")));
 		}
 
-		// J43: a couple show uses a ticket, each npc once a day; its clear adds the points of the score, once a show;
+		// a couple show uses a ticket, each npc once a day; its clear adds the points of the score, once a show;
 		// the shop's costume takes more points than one show gives
 		[Fact]
 		public void CoupleShowGivesItsPointsOnceAShow()
@@ -527,7 +527,7 @@ namespace Seltaria.Tests
 			Assert.Equal((ErrorCode)100, Game.Refused(new Packet.EventItemPurchase(new List<string> { "w_ft_02" }, "couple_01")));
 		}
 
-		// J41: the drop event shows its token prices and the day's combines, and refuses a box without the tokens for it
+		// the drop event shows its token prices and the day's combines, and refuses a box without the tokens for it
 		[Fact]
 		public void DropEventRefusesABoxWithoutItsTokens()
 		{
@@ -540,7 +540,7 @@ namespace Seltaria.Tests
 			NothingSent("DropEventBoxPurchase", () => panel.OnClickPurchase(0));
 		}
 
-		// J41: the tokens ten stage clears drop are combined into a box token, which buys the first box's costume once
+		// the tokens ten stage clears drop are combined into a box token, which buys the first box's costume once
 		[Fact]
 		public void DroppedTokensCombineIntoABox()
 		{
@@ -554,7 +554,7 @@ namespace Seltaria.Tests
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.DropEventBoxPurchase("drop_01", 0)));
 		}
 
-		// J43: the couple show offers a partner of the other gender with the day's tickets; the partner list picks another
+		// the couple show offers a partner of the other gender with the day's tickets; the partner list picks another
 		[Fact]
 		public void CoupleEventOffersAPartnerOfTheOtherGender()
 		{
@@ -572,7 +572,7 @@ namespace Seltaria.Tests
 			Assert.Equal(ST.GetNpcName("npc01"), Game.Field<Text>(panel, "_npcName").text);
 		}
 
-		// J43: the couple show, started with a ticket, plays without Skip to its result: CoupleEventClear and the reward
+		// the couple show, started with a ticket, plays without Skip to its result: CoupleEventClear and the reward
 		[Fact]
 		public void CoupleShowPlaysToItsResult()
 		{
@@ -586,7 +586,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => Game.server.HttpReceived("/api/CoupleEventClear") == clears + 1 && Game.Top<SimpleRewardGetPanel>() != null, 90), "no result");
 		}
 
-		// J44: the survey takes one answer a question (none: refused), sends them and gives its reward; the event is then done
+		// the survey takes one answer a question (none: refused), sends them and gives its reward; the event is then done
 		[Fact]
 		public void ResearchSurveySendsItsAnswersAndGivesItsReward()
 		{
@@ -614,7 +614,7 @@ namespace Seltaria.Tests
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.EventRewardGet(QuizEventType.research, "cbtResearch")));
 		}
 
-		// J36: a daily mission's shortcut opens the screen where it is done (stageClear: the world tour)
+		// a daily mission's shortcut opens the screen where it is done (stageClear: the world tour)
 		[Fact]
 		public void MissionShortcutOpensTheWorldTour()
 		{
@@ -629,7 +629,7 @@ namespace Seltaria.Tests
 			Opened<SingleModePanel>();
 		}
 
-		// J38: the main menu's collection button opens the collection, listing the player's gender's group with its sets done; a tap opens the group
+		// the main menu's collection button opens the collection, listing the player's gender's group with its sets done; a tap opens the group
 		[Fact]
 		public void CollectionListsAGroupAndOpensIt()
 		{
@@ -644,7 +644,7 @@ namespace Seltaria.Tests
 			Opened<CollectionViewPanel>();
 		}
 
-		// J42: the quiz event shows its boxes' token prices and the day's tickets, refuses a box without the tokens for it,
+		// the quiz event shows its boxes' token prices and the day's tickets, refuses a box without the tokens for it,
 		// and its contest quiz counts an answer
 		[Fact]
 		public void QuizEventRefusesABoxWithoutItsTokens()
@@ -668,7 +668,7 @@ namespace Seltaria.Tests
 			Assert.Equal(Game.Field<bool>(quiz, "leftWin") ? rewards.successGetPt : rewards.failGetPt, GameData.EventInfo.GetCurrentQuizEventInfo("quiz_01").cnt);
 		}
 
-		// J45: the enquete shows two looks at a time, the one not picked replaced by the next; after the eighth look
+		// the enquete shows two looks at a time, the one not picked replaced by the next; after the eighth look
 		// the last pick is sent (EnqueteSelect) and the main panel then waits for the result (or offers it, out of playing time)
 		[Fact]
 		public void EnqueteSendsTheLookPickedLast()
@@ -700,7 +700,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => helper.text == ST.Get(wait), 10), "not waiting for the result: " + helper.text);
 		}
 
-		// J45: one pick a day, ranked by the day's votes; the reward of its rank is given once, when the day's vote has closed
+		// one pick a day, ranked by the day's votes; the reward of its rank is given once, when the day's vote has closed
 		[Fact]
 		public void EnqueteRanksThePickAndGivesItsRewardOnce()
 		{

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Seltaria.Tests
 {
-	// J09: the main menu and its status bar, as the player first sees them.
+	// the main menu and its status bar, as the player first sees them.
 	public class MainMenuTests : IDisposable
 	{
 		public void Dispose()
@@ -15,7 +15,7 @@ namespace Seltaria.Tests
 			TcpServer.Disconnect();
 		}
 
-		// J09/J20: the level-up package's event button, which the menu spawns and wires itself, opens the package; it stays
+		// the level-up package's event button, which the menu spawns and wires itself, opens the package; it stays
 		// once the attendance is received (its badge counts the package's rewards, not the attendance's)
 		[Fact]
 		public void LevelupPackageEventButtonOpensThePackage()
@@ -33,7 +33,7 @@ namespace Seltaria.Tests
 			Game.Appeared<LevelupPkgPanel>();
 		}
 
-		// J09: once the first tutorial is done (its balloon tapped, then on the world tour), the notification card's tap
+		// once the first tutorial is done (its balloon tapped, then on the world tour), the notification card's tap
 		// starts the tutorial its notification names, whose balloon shows; the login events' card names the start event
 		[Fact]
 		public void NotificationCardsTapShowsItsTutorialBalloon()

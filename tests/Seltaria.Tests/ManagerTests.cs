@@ -8,8 +8,8 @@ using Xunit;
 
 namespace Seltaria.Tests
 {
-	// Issue 9: the feature managers: TutorialManager (J52), FamilyManager with the SFamily* pushes (J34),
-	// MessengerManager with SMessengerMsgReach (J29).
+	// the feature managers: TutorialManager, FamilyManager with the SFamily* pushes,
+	// MessengerManager with SMessengerMsgReach.
 	public class ManagerTests : IDisposable
 	{
 		CTutorialDefinition servedTutorials;
@@ -26,7 +26,7 @@ namespace Seltaria.Tests
 			}
 		}
 
-		// J52: a tutorial starts when its first phase's panel appears, the next phase waits for its own panel,
+		// a tutorial starts when its first phase's panel appears, the next phase waits for its own panel,
 		// and the last one sends TutorialDone and marks it done, so it never starts again
 		[Fact]
 		public void TutorialRunsPhaseByPhaseAndCompletesOnce()
@@ -69,7 +69,7 @@ namespace Seltaria.Tests
 			Assert.Equal(tickets, GameData.Account.gachaTicket);
 		}
 
-		// J52: the first tutorial starts on a new player's main menu with its balloon; tapped, its last phase waits for the
+		// the first tutorial starts on a new player's main menu with its balloon; tapped, its last phase waits for the
 		// world tour, where it is done (TutorialDone); the next one (Single1, after Start) then starts on stage 1-1 and
 		// runs through its dress-up, battle and result into Single2 on stage 1-2
 		[Fact]
@@ -153,7 +153,7 @@ namespace Seltaria.Tests
 			Assert.True(HardcodeTutorial.SingleOutro3.SingleOutro3_1.CheckSpecificCondition());
 		}
 
-		// J52, J33: after Start, the messenger's tutorial runs in the admin's talk, opened by the admin's button its first balloon points at: the player's tap on
+		// after Start, the messenger's tutorial runs in the admin's talk, opened by the admin's button its first balloon points at: the player's tap on
 		// the send button (not the balloon) lists the new player's gem_bronze roulette, which is sent to the admin; the admin thanks
 		// and sends a roulette back, whose receive opens the tutorial's roulette and whose roll gives its reward; the tutorial is then done
 		[Fact]
@@ -164,7 +164,7 @@ namespace Seltaria.Tests
 			AsyncRequest<bool> gifts = CSeltariaGiftInventory.RefreshSeltariaGifts();
 			Assert.True(Game.RunUntil(() => gifts.isDone, 10), "gifts not got");
 			new Packet.TutorialDone("Start", new System.Collections.Generic.List<CReward>()).Send();
-			// J09: a player back with today's attendance and login events claimed: the event list pops up over the main menu
+			// a player back with today's attendance and login events claimed: the event list pops up over the main menu
 			// (after Start is done), and once it is closed the notification card shows
 			new Packet.EventRewardGet(QuizEventType.attend, "attend_01").Send();
 			new Packet.EventRewardGet(QuizEventType.login, "login_01").Send();
@@ -215,7 +215,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10), "roulette's reward not given");
 		}
 
-		// J34: the pushes join the player (accept), add and remove members (leave), and drop the player's family (kick)
+		// the pushes join the player (accept), add and remove members (leave), and drop the player's family (kick)
 		[Fact]
 		public void FamilyPushesChangeTheMembersAndThePlayersFamily()
 		{
@@ -257,7 +257,7 @@ namespace Seltaria.Tests
 			Assert.Null(FamilyManager.GetFamilyMemberById(me));
 		}
 
-		// J34: what the representative (the player, who made the family) does to a member comes back as the family's push: an accepted join adds the member
+		// what the representative (the player, who made the family) does to a member comes back as the family's push: an accepted join adds the member
 		// (a refused one nobody), a rank change moves the member one rank (a new representative makes the player an elder),
 		// a kick removes the member
 		[Fact]
@@ -294,7 +294,7 @@ namespace Seltaria.Tests
 			Assert.Equal(1, FamilyManager.GetFamily().memberCnt);
 		}
 
-		// J29: each message that reaches the player counts as unread for its sender and in the total, unless the player
+		// each message that reaches the player counts as unread for its sender and in the total, unless the player
 		// blocks messages from non-friends; opening the talk with the friend reads them
 		[Fact]
 		public void MessagesCountAsUnreadUntilTheTalkIsOpened()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Seltaria.Tests
 {
-	// J29: the messenger (a talk with a friend, message rewards, block/unblock); J51: the Seltaria gift box in the admin talk.
+	// the messenger (a talk with a friend, message rewards, block/unblock); the Seltaria gift box in the admin talk.
 	public class MessengerTests : IDisposable
 	{
 		public void Dispose()
@@ -55,7 +55,7 @@ namespace Seltaria.Tests
 			return (CMessengerTalkElem)talks[talks.Count - 1];
 		}
 
-		// J29: from the status bar's messenger button a talk with a friend is opened; the player's message is sent,
+		// from the status bar's messenger button a talk with a friend is opened; the player's message is sent,
 		// the friend's pushed message is shown, its reward taken, and the friend blocked (listed by the kept player's name and
 		// exp) then unblocked from the settings
 		[Fact]
@@ -105,7 +105,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => count == 0, 10), "still blocked on the server");
 		}
 
-		// J30: the players the server keeps are recommended, and the friend search typed as the host types it finds one by part of
+		// the players the server keeps are recommended, and the friend search typed as the host types it finds one by part of
 		// her name; her talk brings her message with a gift, she is followed by her name and removed from the game-friend tab,
 		// each kept for the next log-in
 		[Fact]
@@ -146,7 +146,7 @@ namespace Seltaria.Tests
 			Assert.DoesNotContain(GameData.Followings, f => f.id == rose.id);
 		}
 
-		// J29: the friends asked of the server by id (as the Kakao friends and the talks ask them) answer with their names when
+		// the friends asked of the server by id (as the Kakao friends and the talks ask them) answer with their names when
 		// known: a Kakao friend who plays, and the player's own account
 		[Fact]
 		public void KnownAccountsAreAnsweredByName()
@@ -158,7 +158,7 @@ namespace Seltaria.Tests
 			Assert.Equal(new[] { "Mina", GameData.Account.name }, friends.Select(f => f.name));
 		}
 
-		// J29, J33: a kept player's roulette is rolled from her talk; the roulette marks the slot won, shows the reward and gives
+		// a kept player's roulette is rolled from her talk; the roulette marks the slot won, shows the reward and gives
 		// it, once: with the server started again, her message is not delivered again and its roulette is refused; a roulette
 		// sent to her is rolled by the player once, also refused after the restart
 		[Fact]
@@ -200,7 +200,7 @@ namespace Seltaria.Tests
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.RouletteRewardGet(null, "gem_bronze", false)));
 		}
 
-		// J51: the gifts waiting in the SDK, got as the login screen gets them, are shown in the admin's talk with their rewards;
+		// the gifts waiting in the SDK, got as the login screen gets them, are shown in the admin's talk with their rewards;
 		// a claimed gift is consumed in the SDK, so the gifts got at the next log-in no longer hold it
 		[Fact]
 		public void SdkGiftsAreShownInTheAdminTalk()

@@ -7,7 +7,7 @@ using SdkStandIn = Seltaria.Internal.SeltariaSDKNativeLibraryStandIn;
 
 namespace Seltaria.Tests
 {
-	// J16-J22: lucky box, special box, the in-app store, monthly VIP, level-up package, hot deal, VIP rewards,
+	// lucky box, special box, the in-app store, monthly VIP, level-up package, hot deal, VIP rewards,
 	// each through its panel's own handlers. Real-money purchases stay unpaid unless a test sets the SDK stand-in to pay.
 	public class OfferTests
 	{
@@ -63,7 +63,7 @@ namespace Seltaria.Tests
 			}
 		}
 
-		// J16: the slots come on opening, a costume of each gacha bundle; a ticket draws one slot into the bag; the box is kept
+		// the slots come on opening, a costume of each gacha bundle; a ticket draws one slot into the bag; the box is kept
 		// for the next start, its slot drawn marked; a free refresh renews the slots; without a ticket the box's gem price is
 		// taken, and a refresh past the free ones its gems
 		[Fact]
@@ -120,7 +120,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => GameData.Account.gem == gem - Def.stockDefinition_c.GetGachaRefreshCost(0), 10), "refresh not paid");
 		}
 
-		// J17: the special box lists the new sets; a voucher buys the set shown for the gender chosen
+		// the special box lists the new sets; a voucher buys the set shown for the gender chosen
 		[Fact]
 		public void SpecialBoxBuysTheSetShownWithAVoucher()
 		{
@@ -136,7 +136,7 @@ namespace Seltaria.Tests
 			Assert.True(GameData.Items.HaveItemByItemId("w_lbub_02"));
 		}
 
-		// J18: gems are bought through billing (unpaid: nothing; paid: ShopItemPurchase adds them);
+		// gems are bought through billing (unpaid: nothing; paid: ShopItemPurchase adds them);
 		// money and energy are bought with gems through ShopItemPurchase
 		[Fact]
 		public void StoreSellsGemsForCashAndMoneyAndEnergyForGems()
@@ -169,7 +169,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => shown.text.StartsWith(GameData.Account.energy.value + " /"), 10), shown.text);
 		}
 
-		// J18: the server sells money for gems while the gems cover the price, then refuses, and nothing moves
+		// the server sells money for gems while the gems cover the price, then refuses, and nothing moves
 		[Fact]
 		public void MoneyForGemsIsRefusedWhenTheGemsAreShort()
 		{
@@ -188,7 +188,7 @@ namespace Seltaria.Tests
 			Assert.Equal(gem % price, GameData.Account.gem);
 		}
 
-		// J19: the monthly membership starts only after a paid purchase; its daily gems are then received once
+		// the monthly membership starts only after a paid purchase; its daily gems are then received once
 		[Fact]
 		public void MonthlyMembershipStartsWhenPaidAndGivesTheDailyGems()
 		{
@@ -212,7 +212,7 @@ namespace Seltaria.Tests
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.MembershipRewardGet()));
 		}
 
-		// J20: the level-up package is joined only after a paid purchase; then a reached level's reward is received
+		// the level-up package is joined only after a paid purchase; then a reached level's reward is received
 		[Fact]
 		public void LevelupPackageJoinsWhenPaidAndGivesTheLevelReward()
 		{
@@ -230,7 +230,7 @@ namespace Seltaria.Tests
 			Assert.Equal(1050, GameData.Account.gem);
 		}
 
-		// J21: the hot deal of the running event is bought only when paid, and once: its rewards and the purchase are kept for
+		// the hot deal of the running event is bought only when paid, and once: its rewards and the purchase are kept for
 		// the next log-in, where it is refused again
 		[Fact]
 		public void HotDealIsBoughtWhenPaidAndOnlyOnce()
@@ -259,7 +259,7 @@ namespace Seltaria.Tests
 			Assert.Contains("AlreadyPurchasedHotdeal", Game.Appeared<MessageBoxPanel>().Title);
 		}
 
-		// J22: the VIP level's achievement gift and today's daily gift are received once each
+		// the VIP level's achievement gift and today's daily gift are received once each
 		[Fact]
 		public void VipGiftsAreReceivedOnceEach()
 		{
@@ -293,7 +293,7 @@ namespace Seltaria.Tests
 			Assert.Equal(dailies, Sent("VipDailyRewardGet"));
 		}
 
-		// J22: the VIP claims are kept: at the next log-in the level's gift and the day's gift are taken, and asked again (or for
+		// the VIP claims are kept: at the next log-in the level's gift and the day's gift are taken, and asked again (or for
 		// a level not reached) they are refused
 		[Fact]
 		public void VipClaimsAreKeptAndRefusedAgain()

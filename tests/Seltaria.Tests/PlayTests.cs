@@ -7,10 +7,10 @@ using Xunit;
 
 namespace Seltaria.Tests
 {
-	// J23-J26: world tour stages, auto-clear and clear-count reset, audition and contest, played through their panels
+	// world tour stages, auto-clear and clear-count reset, audition and contest, played through their panels
 	public class PlayTests
 	{
-		// J23: the map opens stage 1-1, its story plays to the end, its start dresses for the show; the show's result
+		// the map opens stage 1-1, its story plays to the end, its start dresses for the show; the show's result
 		// handler clears the stage: the character's clear state follows the server and the next stage opens
 		[Fact]
 		public void WorldTourStageStoryDressAndClearOpenTheNextStage()
@@ -84,7 +84,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => best.GetComponentsInChildren<BestDresserListItemContext>().Length == 1, 10f), "no best dresser");
 			Assert.Equal(best.GetComponentInChildren<BestDresserListItemContext>().data.bestDresserInfo.costumes.Count, best.GetComponentsInChildren<DressRoomStockListItemContext>().Length);
 
-			// J07, J08: the second slot makes a male character once chapter 1's outro (maleAvailableStageNum, stage 1-5) is cleared,
+			// the second slot makes a male character once chapter 1's outro (maleAvailableStageNum, stage 1-5) is cleared,
 			// not before
 			UI.Appear<CharacterSelectPanel>();
 			CharacterSelectPanel select = Game.Appeared<CharacterSelectPanel>(20f);
@@ -120,7 +120,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + 100, 10f), "his stage's money not given");
 		}
 
-		// J24: a stage played out (five plays) asks for a count reset, the reset dialog charges it back to zero; an
+		// a stage played out (five plays) asks for a count reset, the reset dialog charges it back to zero; an
 		// auto-clear of one counts a clear, one of five needs the VIP level that allows it and sends nothing; at that level
 		// the plays left are played at once, their dialog lists each play's rewards and closes
 		[Fact]
@@ -172,7 +172,7 @@ namespace Seltaria.Tests
 			Assert.Equal(5, GameData.GetSingleModeStageClearCount(1, 1, 1));
 		}
 
-		// J23, J24, J41: a clear gives the stage's rewards of its stars and drops the drop event's token; an auto-clear takes the
+		// a clear gives the stage's rewards of its stars and drops the drop event's token; an auto-clear takes the
 		// energy and gives the rewards again; the chapter's stars reach its star reward, and the outro gives its own; all are kept
 		// for the next log-in; a clear with too few fans, an auto-clear of five below the VIP level and a second star or outro
 		// reward are refused
@@ -210,7 +210,7 @@ namespace Seltaria.Tests
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.SingleModeStageOutroRewardGet(1, 1, 5)));
 		}
 
-		// J26: the contest main panel opens from the main menu and loads the contest in force, its taste-catch read before any
+		// the contest main panel opens from the main menu and loads the contest in force, its taste-catch read before any
 		// contest was loaded; dressed in the bag, the player joins, votes in each round and reaches the result: the entry's energy
 		// taken, the rank's reward given, and the main panel shows the rank as the contest's best, whose boxes are opened once
 		[Fact]
@@ -270,7 +270,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => boxRefused == ErrorCode.RewardNotExist && bonusRefused == ErrorCode.RewardNotExist, 10f), "a box opened twice");
 		}
 
-		// J25: the audition's main panel, its bag dressed in each part and its show played to the photo time's end: the
+		// the audition's main panel, its bag dressed in each part and its show played to the photo time's end: the
 		// result handler sends AuditionClear and shows the reward
 		[Fact]
 		public void AuditionPlaysToItsResult()
@@ -290,7 +290,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => Game.server.HttpReceived("/api/AuditionClear") == clears + 1 && Game.Top<SimpleRewardGetPanel>() != null, 90f), "no AuditionClear");
 		}
 
-		// J25: each entry (AuditionMyBagPanel's packet) counts a play and faces five other entrants; a play's clear places the
+		// each entry (AuditionMyBagPanel's packet) counts a play and faces five other entrants; a play's clear places the
 		// character among them and gives the definition's reward for each grade its score reached; the score, the rank, the best
 		// outfit and the outfits worn are kept for the next log-in; a clear with no play entered, and an entry past the
 		// definition's plays, are refused

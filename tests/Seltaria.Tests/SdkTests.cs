@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Seltaria.Tests
 {
-	// Issue 6: the Seltaria SDK facade over its stand-in, reached through the providers the release build uses.
+	// the Seltaria SDK facade over its stand-in, reached through the providers the release build uses.
 	public class SdkTests
 	{
 		static string Panels()

@@ -6,10 +6,10 @@ using Xunit;
 
 namespace Seltaria.Tests
 {
-	// J27 pictorial studio, J28 appraisal, J32 Kakao share, J33 friend roulette.
+	// pictorial studio, appraisal, Kakao share, friend roulette.
 	public class SocialTests
 	{
-		// J27: a photo slot is made the profile's representative one from its select panel, which then closes
+		// a photo slot is made the profile's representative one from its select panel, which then closes
 		[Fact]
 		public void PhotoSlotIsMadeRepresentative()
 		{
@@ -22,7 +22,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => GameData.RepresentPictorialIdx == 1 && Game.Top<PictorialSelectPanel>() == null, 10), "not made representative");
 		}
 
-		// J27: the main menu's studio lists one slot a storage place of the player's membership
+		// the main menu's studio lists one slot a storage place of the player's membership
 		[Fact]
 		public void StudioListsItsSlots()
 		{
@@ -31,7 +31,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => studio.GetComponentsInChildren<PictorialMyItemContext>().Length == GameData.PictorialStorageCnt, 10), "slots not listed");
 		}
 
-		// J28: an appraisal done takes the appraisal's energy cost and gives the definition's appraisal reward
+		// an appraisal done takes the appraisal's energy cost and gives the definition's appraisal reward
 		[Fact]
 		public void AppraisalTakesItsEnergyCost()
 		{
@@ -47,7 +47,7 @@ namespace Seltaria.Tests
 			Assert.True(Game.RunUntil(() => GameData.Account.money == money + Def.pictorialDefinition.rewards["appraisal"].Single().GetPureAmount(), 10), "reward not applied");
 		}
 
-		// J28: the candidates to appraise are other players' photos, as many as a knockout of two rounds takes
+		// the candidates to appraise are other players' photos, as many as a knockout of two rounds takes
 		[Fact]
 		public void AppraisalCandidatesAreOtherPlayersPhotos()
 		{
@@ -59,7 +59,7 @@ namespace Seltaria.Tests
 			Assert.DoesNotContain(candidates.pictorialUrlInfos, p => p.accountId == GameData.Account.id);
 		}
 
-		// J28: the other players appraise a photo the player takes: the next log-in's character answers their appraisals
+		// the other players appraise a photo the player takes: the next log-in's character answers their appraisals
 		// (whose unclaimed rewards the notices' card tells), the history lists them by their names, whose rewards (the
 		// definition's of the grade each gave) are claimed once, then shown on the studio under it; a row's show opens its ranking
 		[Fact]
@@ -110,7 +110,7 @@ namespace Seltaria.Tests
 			return sent;
 		}
 
-		// J27: a shot's reward panel gives the definition's shot reward, then offers its bonus box, which takes its gems for
+		// a shot's reward panel gives the definition's shot reward, then offers its bonus box, which takes its gems for
 		// its reward once
 		[Fact]
 		public void ShotRewardOffersItsBonusBoxOnce()
@@ -134,7 +134,7 @@ namespace Seltaria.Tests
 			Assert.Equal(ErrorCode.RewardNotExist, Game.Refused(new Packet.BonusBoxPictorialRewardGet()));
 		}
 
-		// J27: a photo taken takes the definition's tickets, is kept in its slot and served at the url given
+		// a photo taken takes the definition's tickets, is kept in its slot and served at the url given
 		[Fact]
 		public void PhotoTakenIsKeptAndServed()
 		{
@@ -149,7 +149,7 @@ namespace Seltaria.Tests
 			Assert.Equal(sent.ptUrl, mine.pictorialUrls.Single(u => u.Key == 2).Value);
 		}
 
-		// J32: a share to a friend gives the day's share reward and counts against the daily quota; the same friend again
+		// a share to a friend gives the day's share reward and counts against the daily quota; the same friend again
 		// within the definition's wait is refused
 		[Fact]
 		public void KakaoShareIsRewardedAndWaitsForTheSameFriend()
@@ -165,7 +165,7 @@ namespace Seltaria.Tests
 			Assert.NotEqual(ErrorCode.None, Game.Refused(new Packet.KakaoShareRewardGet(CKakaoSendQuota.KakaoMsgType.Msg, SNSShareDialog.ShareReason.Pictorial, "88000002")));
 		}
 
-		// J31: a friend invited counts toward the invite rewards, the first given once; kept: the next log-in has the invite and
+		// a friend invited counts toward the invite rewards, the first given once; kept: the next log-in has the invite and
 		// the claim, so the same friend again and the reward again are refused
 		[Fact]
 		public void KakaoInviteIsCountedAndItsRewardGivenOnce()
@@ -188,7 +188,7 @@ namespace Seltaria.Tests
 			Assert.NotEqual(ErrorCode.None, Game.Refused(new Packet.KakaoInviteReport("88000004")));
 		}
 
-		// J32: sharing from the bag takes its picture with the UI root's click effects hidden, shows them again and offers the picture
+		// sharing from the bag takes its picture with the UI root's click effects hidden, shows them again and offers the picture
 		[Fact]
 		public void BagShareTakesThePictureAndOffersIt()
 		{
@@ -198,7 +198,7 @@ namespace Seltaria.Tests
 			Assert.True(UI.instance.GetComponentInChildren<GlobalEffectManager>().gameObject.activeSelf);
 		}
 
-		// J33: the day's roulette pack is received once: the roulettes are counted and a second try is refused; the roulette
+		// the day's roulette pack is received once: the roulettes are counted and a second try is refused; the roulette
 		// picked from the case lists the friends to send it to
 		[Fact]
 		public void DailyRoulettePackIsReceivedOnce()

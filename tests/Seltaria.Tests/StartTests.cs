@@ -22,7 +22,7 @@ namespace Seltaria.Tests
 			Game.Top<LoginPanel>().OnClickStart();
 		}
 
-		// J01: Unity's first scene, Splash, plays its movie and loads "Main", whose start shows the terms over LoginPanel
+		// Unity's first scene, Splash, plays its movie and loads "Main", whose start shows the terms over LoginPanel
 		[Fact]
 		public void SplashSceneLoadsMainUpToTheTerms()
 		{
@@ -60,7 +60,7 @@ namespace Seltaria.Tests
 				story.OnClickNext();
 				return nameInput.activeSelf;
 			});
-			// J06: a name of characters ngWordDefinition does not allow is refused; its "_" is allowed
+			// a name of characters ngWordDefinition does not allow is refused; its "_" is allowed
 			Game.Field<InputField>(story, "_inputAccountName").text = "Bad Name!";
 			story.OnClickAccountNameSet();
 			Game.Appeared<MessageBoxPanel>().OnClickButton0();
@@ -69,7 +69,7 @@ namespace Seltaria.Tests
 			story.OnClickAccountNameSet();
 			Until(() => Game.Top<CharacterSelectPanel>() != null && Game.Top<CharacterSelectPanel>().state == PanelState.Top);
 			Assert.Equal("Player_Two", GameData.Account.name);
-			// J52: the new account's empty list shows the first tutorial's balloon, done once the character is made
+			// the new account's empty list shows the first tutorial's balloon, done once the character is made
 			Until(() => TutorialManager.Instance.CurrentRunningTutorial?.Name == "CharacterCreate");
 			TutorialManager.Instance.OnClickMessage();
 
@@ -82,7 +82,7 @@ namespace Seltaria.Tests
 			CharacterCreatePanel create = Game.Top<CharacterCreatePanel>();
 			// the face categories listed once the avatar is loaded
 			Until(() => Game.Field<ListItemSource>(create, "items_category").Count > 0);
-			// J08: "Next" moves the stage from the face to the dress to the name (the stage toggles' listeners)
+			// "Next" moves the stage from the face to the dress to the name (the stage toggles' listeners)
 			create.OnClickSelectFace();
 			Assert.Equal(1, Game.Field<int>(create, "_stageNum"));
 			// the face tab tapped takes the stage back (the tabs' group turned it off), "Next" again to the dress
@@ -111,12 +111,12 @@ namespace Seltaria.Tests
 			Assert.Same(GameData.MyCharacters.Single(), GameData.Character);
 			Until(() => GameData.Account.CheckTutorialDone("CharacterCreate"));
 
-			// J07: the status bar's change-character button goes back to the character list
+			// the status bar's change-character button goes back to the character list
 			UI.instance.statusBar.OnClickChangeCharacter();
 			Until(() => Game.Top<CharacterSelectPanel>() != null && Game.Top<CharacterSelectPanel>().state == PanelState.Top);
 		}
 
-		// J07: the app run again on the player's folder logs in by itself and selects from the character made before
+		// the app run again on the player's folder logs in by itself and selects from the character made before
 		[Fact]
 		public void ReturningPlayerSelectsTheCharacterMadeBefore()
 		{

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Seltaria.Tests
 {
-	// Issue 7 / J54, J26: the real-time link against the stand-in server's TCP side.
+	// the real-time link against the stand-in server's TCP side.
 	public class TcpTests : IDisposable
 	{
 		public void Dispose()
@@ -23,7 +23,7 @@ namespace Seltaria.Tests
 			ContestGameData.OnEndStageEvent = null;
 		}
 
-		// J26: the room waits roomWaitingSecs, fills up with bots and plays a knockout, moved on by CGameRoomLoadDone as
+		// the room waits roomWaitingSecs, fills up with bots and plays a knockout, moved on by CGameRoomLoadDone as
 		// ContestFinalElectionPanel sends it; each round is won by the side with more votes (the player's among them),
 		// and the end ranks the last winner first
 		[Fact]
