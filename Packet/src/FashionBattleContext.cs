@@ -406,13 +406,11 @@ public abstract class FashionBattleContext : PanelContext
             int photoTimeAniIdx = UnityEngine.Random.Range(0, photoTimeAni.Count);
 
             _avatarContext.GetAvatar(0).EmotionAnimationController.Play("photoTime_" + photoTimeAniIdx, 0.5f, true);
-            PhotoTimeNotePrototype noteInfo = noteIdx < photoTimeNoteInfos.Count ? photoTimeNoteInfos[noteIdx] : Def.singleModeDefinition.photoTimeNote[elem.Value.GetRandom()];
-            noteIdx++;
+            PhotoTimeNotePrototype noteInfo = photoTimeNoteInfos[noteIdx++];
             noteCnt += noteInfo.note.Count;
 
             yield return photoTimeCtr.PlayNotes(noteInfo, targetPos);
         }
-        photoTimeNoteInfos.Clear();
 
         yield return new WaitUntil(() => photoTimeCtr.IsFinishAllNoteProcess());
 
