@@ -115,15 +115,6 @@ public class AutoClearRewardsListItemContext : ListItemContext
                         levelUpdlgInfos.Add(levelUpdlgInfo);
                     }
 
-                    foreach (var elem in levelUpdlgInfos)
-                    {
-                        UI.Appear<LevelupDialog>((p) =>
-                        {
-                            p.Init(elem.prevLev, elem.curLev);
-                        });
-                    }
-
-
                     UI.instance.effectCanvas.StartAnimation(RewardType.exp, exp, items.transform.GetChild(i).gameObject, true, () =>
                     {
                         foreach (var elem in levelUpdlgInfos)
