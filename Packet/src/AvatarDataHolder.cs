@@ -169,8 +169,8 @@ public class AvatarDataHolder
                     {
                         TextAsset assetNow = MonoSingleton<CachedAsset>.instance.GetAssetNow<TextAsset>(AssetWhere.AssetBundle, costumeId + ".txt", true);
                         list.Add(JsonMapper.Deserialize<CostumeInfo>(assetNow.text));
+                        faceFound = true;
                     }
-                    faceFound = true;
                 }
             }
             if (!skinColorFound)
@@ -182,8 +182,8 @@ public class AvatarDataHolder
                     {
                         TextAsset assetNow = MonoSingleton<CachedAsset>.instance.GetAssetNow<TextAsset>(AssetWhere.AssetBundle, costumeId + ".txt", true);
                         list.Add(JsonMapper.Deserialize<CostumeInfo>(assetNow.text));
+                        skinColorFound = true;
                     }
-                    skinColorFound = true;
                 }
             }
             if (faceFound && skinColorFound)
