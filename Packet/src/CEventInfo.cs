@@ -335,10 +335,10 @@ public class CEventInfo
                 default:
                     throw new Exception("undefined type=" + info.type);
             }
-
-            if (cinfo != null)
-                CreateOrUpdateAttendInfo(cinfo);
         }
+
+        if (cinfo != null)
+            CreateOrUpdateAttendInfo(cinfo);
     }
 
     void CreateOrUpdateLoginEventInfo(SEventInfo sinfo)
