@@ -181,7 +181,10 @@ public class FamilyDetailPanel : ModalPanel
     {
         if (FamilyManager.GetFamilyMemberAuthTypeById(GameData.Account.id) != CFamily.FamilyAuthType.member)
         {
-            UI.Appear<FamilyJoinAceptPanel>(null);
+            new Packet.FamilyJoinRequestListGet(family._id).Send((d) =>
+            {
+                UI.Appear<FamilyJoinAceptPanel>((p) => p.Init(d.rList));
+            });
         }
         else
         {
