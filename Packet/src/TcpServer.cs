@@ -70,9 +70,13 @@ public static class TcpServer
 		}
 
 		var message = new OutMessage { name = packet.GetType().Name, seq = seq, data = packet };
-		if (conn != null)
+		if (conn != null && !conn.IsDiconnected())
 		{
 			conn.Write(JsonMapper.Serialize(message));
+		}
+		else
+		{
+			EngineLoop.Post(() => FailReply(seq));
 		}
 		return seq;
 	}
@@ -80,6 +84,17 @@ public static class TcpServer
 	internal static void CancelReply(int seq)
 	{
 		replyHandlers.Remove(seq);
+	}
+
+	// A request the link cannot answer (not sent, or its reply lost with the link) gets NetworkError.
+	private static void FailReply(int seq)
+	{
+		Action<ErrorCode, string, string> onReply;
+		if (replyHandlers.TryGetValue(seq, out onReply))
+		{
+			replyHandlers.Remove(seq);
+			onReply(ErrorCode.NetworkError, "disconnected", "{}");
+		}
 	}
 
 	private static void OnOpened(string hostAndPort)
@@ -283,6 +298,13 @@ public static class TcpServer
 				if (client != null)
 				{
 					client.Close();
+				}
+			}
+			if (conn == this)
+			{
+				foreach (int seq in new List<int>(replyHandlers.Keys))
+				{
+					FailReply(seq);
 				}
 			}
 			if (conn == this && !closed && MonoSingleton<Session>.instance.isLoggedIn)
