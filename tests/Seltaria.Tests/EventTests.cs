@@ -212,6 +212,10 @@ namespace Seltaria.Tests
 			Assert.Equal("family_symbol_01", FamilyManager.GetFamily().selectedSymbolName);
 			Assert.Equal(money - 1000, GameData.Account.money);
 			Assert.Equal(CFamily.FamilyAuthType.represent, FamilyManager.GetFamilyMemberAuthTypeById(GameData.Account.id));
+			// its info's join approval lists the players asking to join
+			panel.OnClickShowFamilyInfo();
+			Game.Appeared<FamilyDetailPanel>().OnClickJoinAcept();
+			Assert.Equal(3, Game.Field<ListItemSource>(Game.Appeared<FamilyJoinAceptPanel>(), "items").Count);
 		}
 	
 		// another member's boast in the family chat is celebrated from its row: FamilySendCelebrate sent, its reward given
@@ -437,6 +441,13 @@ namespace Seltaria.Tests
 			board.OnClickReceive();
 			Game.RunUntil(() => false, 0.3f);
 			Assert.Equal(sent + 1, Game.server.HttpReceived("/api/EventRewardGet"));
+
+			// of the server's attendance entries, the newest is the current one
+			var info = new CEventInfo();
+			info.UpdateEventInfo(new List<SEventInfo> {
+				new SEventInfo { id = "5a4a2b000000000000000000", type = QuizEventType.attend, eventId = "attend_00", cnt = "9", lastRecvDtm = Util.SyncUtcNow },
+				new SEventInfo { id = "5a6c5f800000000000000000", type = QuizEventType.attend, eventId = "attend_01", cnt = "1", lastRecvDtm = Util.SyncUtcNow } });
+			Assert.Equal("attend_01", info.GetCurrentEventAttendInfo().eventId);
 		}
 
 		// the login-reward event's promotion, from its banner, gives the first day's reward once (EventRewardGet);

@@ -98,6 +98,8 @@ namespace Seltaria.Tests
 			select.OnClickCharacterCreate(1);
 			CharacterCreatePanel create = Game.Appeared<CharacterCreatePanel>(20f);
 			Assert.True(Game.RunUntil(() => Game.Field<ListItemSource>(create, "items_category").Count > 0, 20f), "no male avatar");
+			// his default look wears the male face, though the list's first face is the female one
+			Assert.Contains(Game.Field<AvatarContext>(create, "_avatarContext").GetAvatar(0).GetCostumeList(), c => c.di == "m_face_01");
 			create.OnClickSelectFace();
 			create.OnClickSelectDress();
 			Game.Field<InputField>(create, "_inputCharacterName").text = "Bob";
@@ -170,6 +172,13 @@ namespace Seltaria.Tests
 			rewards.OnClickBack();
 			Assert.True(Game.RunUntil(() => Game.Top<AutoClearRewardDialog>() == null, 10f), "plays' dialog not closed");
 			Assert.Equal(5, GameData.GetSingleModeStageClearCount(1, 1, 1));
+
+			// a play's exp that levels the player up opens the level-up dialog once, after its effect
+			int exp = Def.expDefinition.GetMaxExpByLev(GameData.Account.GetLev()) - GameData.Account.exp + 1;
+			UI.Appear<AutoClearRewardDialog>(p => p.Init("", new List<List<CReward>> { new List<CReward> { new CReward(RewardType.exp, exp) } }));
+			Game.Appeared<LevelupDialog>(20f).OnClickBack();
+			Game.RunUntil(() => false, 3f);
+			Assert.Empty(UI.GetAllPanelContextsInStack().OfType<LevelupDialog>());
 		}
 
 		// a clear gives the stage's rewards of its stars and drops the drop event's token; an auto-clear takes the

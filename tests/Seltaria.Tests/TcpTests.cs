@@ -110,6 +110,10 @@ namespace Seltaria.Tests
 			Game.server.TcpDrop();
 			Game.RunUntil(() => false, 4);
 			Assert.Equal(identifies + 1, Game.server.TcpReceived("CSelfIdentify"));
+			// a request with the link down gets its error
+			ErrorCode failed = ErrorCode.None;
+			new Tcp.CGameRoomResume().Send(null, (ec, em) => { failed = ec; return true; });
+			Assert.True(Game.RunUntil(() => failed == ErrorCode.NetworkError, 5), "no error for the unsent request");
 		}
 
 		[Fact]
