@@ -76,7 +76,7 @@ public static class TcpServer
 		}
 		else
 		{
-			EngineLoop.Post(() => FailReply(seq));
+			EngineLoop.Post(() => Reply(seq, ErrorCode.NetworkError, "disconnected", "{}"));
 		}
 		return seq;
 	}
@@ -86,14 +86,15 @@ public static class TcpServer
 		replyHandlers.Remove(seq);
 	}
 
-	// A request the link cannot answer (not sent, or its reply lost with the link) gets NetworkError.
-	private static void FailReply(int seq)
+	// Answers the request of that seq once: with the server's reply, or with NetworkError when the link cannot answer it
+	// (not sent, or its reply lost with the link).
+	private static void Reply(int seq, ErrorCode errorCode, string errorMessage, string data)
 	{
 		Action<ErrorCode, string, string> onReply;
 		if (replyHandlers.TryGetValue(seq, out onReply))
 		{
 			replyHandlers.Remove(seq);
-			onReply(ErrorCode.NetworkError, "disconnected", "{}");
+			onReply(errorCode, errorMessage, data);
 		}
 	}
 
@@ -118,12 +119,7 @@ public static class TcpServer
 
 		if (message.seq != null)
 		{
-			Action<ErrorCode, string, string> onReply;
-			if (replyHandlers.TryGetValue(message.seq.Value, out onReply))
-			{
-				replyHandlers.Remove(message.seq.Value);
-				onReply(message.errorCode, message.errorMessage, data);
-			}
+			Reply(message.seq.Value, message.errorCode, message.errorMessage, data);
 			return;
 		}
 
@@ -304,7 +300,7 @@ public static class TcpServer
 			{
 				foreach (int seq in new List<int>(replyHandlers.Keys))
 				{
-					FailReply(seq);
+					Reply(seq, ErrorCode.NetworkError, "disconnected", "{}");
 				}
 			}
 			if (conn == this && !closed && MonoSingleton<Session>.instance.isLoggedIn)
